@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+
+// Classe para realizar transações com o banco de dados MOBILE
+namespace ClasseBiblioteca
+{
+    public class BDTransactionMobile
+    {
+        private string conectaBanco = System.Configuration.ConfigurationManager.ConnectionStrings["elvilorConnectionMobile"].ToString();
+
+        // Conexão com o banco de dados
+        SqlConnection conexao = new SqlConnection();
+
+        // Comando para execução no banco (por enquanto SQL)
+        SqlCommand comando = new SqlCommand();
+
+        // DataSet - Dados retornados do SQL
+        SqlDataAdapter adapter = null;
+        DataSet dataset = null;
+
+        // Comando de comunicação
+        public SqlCommand Comando
+        {
+            get{ return comando; }
+            set { comando = value; }
+        }
+
+        // Recupera todo a listagem de dados na memória
+        public DataSet Dataset
+        {
+            get { return dataset; }
+            set { dataset = value; }
+        }
+
+        // Recupera erro SQL
+        private string msgErro = string.Empty;
+
+        public string MsgErro
+        {
+            get { return msgErro; }
+            set { msgErro = value; }
+        }
+
+        // Construtor
+        public BDTransactionMobile(){ }
+
+        // Construtor com parametros de instancia de Dataset
+        public BDTransactionMobile(bool bIInstancia)
+        {
+            if (bIInstancia)
+            {
+                adapter = new SqlDataAdapter();
+                dataset = new DataSet();
+            }
+        }
+
+        // Função que realiza a conexão com o banco de dados
+        public Boolean AbreConexao()
+        {
+            Boolean bRetorno = false;
+
+            // Abre conexão
+            if (conexao != null && conexao.State != ConnectionState.Open)
+            {
+                conexao.ConnectionString = conectaBanco;
+                conexao.Open();
+                bRetorno = true;
+            }
+
+            return bRetorno;
+        }
+
+        // Função que realiza o fechamento do banco de dados
+        public void FechaConexao()
+        {
+            if (conexao.State == ConnectionState.Open)
+            {
+                comando.Connection.Close();
+                comando.Dispose();
+                conexao.Dispose();
+            }
+        }
+
+        
+        // SELECT
+        // Função que retorna a execução do SELECT - De Sucesso ou Erro - Realiza o select e não retorna resultado
+        public Boolean selectSQL(string strSelect)
+        {
+            Boolean bRetorno = false;
+            comando.CommandText = strSelect;
+            comando.Connection = conexao;
+            comando.CommandType = CommandType.Text;
+
+            // Executa reader
+            SqlDataReader read = comando.ExecuteReader();
+
+            // Verifica se possui registro
+            bRetorno = read.HasRows;
+
+            // Fecha read
+            read.Close();
+
+            return bRetorno;
+        }
+
+        // EXECUTA SQL
+        // Função que retorna a execução - De Sucesso ou Erro - Realiza Insert, Update, Delete, SP
+        public Boolean executaSQL(string strSQL, int intTpExec)
+        {
+            Boolean bRetorno = false;
+            comando.CommandText = strSQL;
+            comando.Connection = conexao;
+            if (intTpExec == 1)
+            {
+                comando.CommandType = CommandType.Text;
+                bRetorno = comando.ExecuteNonQuery() > 0;
+            }
+
+            return bRetorno;
+        }
+
+        // Função que retorna o SqlDataReader do SQL exec
+        // MODIFICAÇÃO: 10/10/2009 - #ADICIONADO O IF PARA FORMATAR O TIPO DE PROC PARA TEXT
+        public SqlDataReader executaSQLDataReader(string strSQL, int intTpExec)
+        {            
+            comando.CommandText = strSQL;
+            comando.Connection = conexao;
+            if (intTpExec == 1)
+                comando.CommandType = CommandType.Text;
+            return comando.ExecuteReader();            
+        }
+
+        // Função que retorna a execução do SELECT - De Sucesso ou Erro
+        public DataTable selectDataTable(string strSelect)
+        {
+            // Instancia do DataTable
+            DataTable dt = new DataTable();
+
+            // Passando o SQL para executação no comando
+            comando.CommandText = strSelect;
+            comando.Connection = conexao;
+            comando.CommandType = CommandType.Text;
+
+            // Carregando o retorno da consulta no DataTable
+            dt.Load(comando.ExecuteReader());
+
+            return dt;
+        }
+
+        // Função que retorna a execução do SELECT - De Sucesso ou Erro
+        public SqlDataReader selectDataReader(string strSelect)
+        {
+            comando.CommandText = strSelect;
+            comando.Connection = conexao;
+            comando.CommandType = CommandType.Text;
+            return comando.ExecuteReader();
+        }
+
+        // Função que retorna a execução do SELECT (Manipulando Dataset) - De Sucesso ou Erro
+        public DataSet selectDataSet(string strSelect)
+        {
+            // Instancia do DataSet
+            DataSet ds = new DataSet();
+
+            try
+            {
+                // Passando o SQL para executação no comando
+                comando.CommandText = strSelect;
+                comando.Connection = conexao;
+                comando.CommandType = CommandType.Text;
+
+                // Carregando o strSelect 
+                adapter = new SqlDataAdapter(strSelect, conexao);
+
+                // Preenche dataset
+                adapter.Fill(ds);
+            }
+            catch (Exception e)
+            {                
+                msgErro = e.Message;
+            }
+
+            return ds;
+        }
+
+
+        // INSERT INTO
+        // Função que realiza o insert no objeto informado com os parametros passados
+        public Boolean InsertSQL(string tabela, string campos, Object[] valores)
+        {
+            Boolean bRetorno = false;
+
+            try
+            {
+                string SQL;
+
+                // Montando comando SQL do INSERT
+                SQL = "insert into " + tabela + "(" + campos + ")values(";
+
+                // Montando quantidade de parametros
+                for (int i = 0; i < valores.Length; i++)
+                {
+                    SQL = SQL + "@Param" + i.ToString();
+
+                    if (i == valores.Length - 1)
+                        SQL = SQL + ")";
+                    else
+                        SQL = SQL + ",";
+                }
+
+                // Informando parametros do comando
+                comando.Connection = conexao;
+                comando.CommandText = SQL.Trim();
+
+                // Montando parametros do SQL
+                for (int i = 0; i < valores.Length; i++)
+                {
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                }
+
+                // Executa insert
+                comando.ExecuteNonQuery();
+
+                // Sucesso na execução
+                bRetorno = true;
+            }
+            catch (Exception e)
+            {                
+                msgErro = e.Message;
+            }
+            return bRetorno;
+        }
+
+        // UPDATE SQL
+        // Função que realiza o update no objeto informado com os parametros passados
+        public Boolean UpdateSQL(string tabela, string campos, Object[] valores, string chave)
+        {
+            Boolean bRetorno = false;
+
+            try
+            {
+                // Variavel que controla quantidade de campos
+                int qntCampos = 0;
+
+                // Variavel que monta campos SQL
+                string camposSQL = string.Empty;
+
+                // Variavel que recebe variavel "campos" passada como parametro
+                string campo = campos;
+
+                string SQL;
+
+                // Contador para contar quantidade de campos para update
+                // EXAMPLE: "cod, login" -> Tem 1 virgula, ou seja, tem 2 campos
+                for (int i = 0; i < campos.Length; i++)
+                {
+                    if (campos[i] == ',')
+                        qntCampos++;
+                }
+
+                // Variavel para montagens de substituição
+                for (int i = 0; i < qntCampos; i++)
+                {
+
+                    if (i < qntCampos - 1)
+                    {
+                        camposSQL = camposSQL + campo.Substring(0, campo.IndexOf(',')) + " = @Param" + i.ToString() + ",";
+
+                        campo = campo.Remove(0, campo.IndexOf(',') + 1);
+                    }
+                    else
+                    {
+                        camposSQL = camposSQL + campo.Substring(0, campo.IndexOf(',')) + " = @Param" + i.ToString();
+
+                        campo = campo.Remove(0, campo.IndexOf(','));
+                    }
+                }
+
+                // Retirar virgula do ultimo campo
+                camposSQL = camposSQL + campo.Substring(0, campo.Length) + " = @Param" + qntCampos.ToString();
+
+                // Montando comando SQL do UPDATE
+                SQL = "update " + tabela + " set " + camposSQL + " " + chave;
+
+                // Informando parametros do comando
+                comando.Connection = conexao;
+                comando.CommandText = SQL.Trim();
+
+                // Montando parametros do SQL
+                for (int i = 0; i < valores.Length; i++)
+                {
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                }
+
+                // Executa update
+                comando.ExecuteNonQuery();
+
+                // Sucesso na execução
+                bRetorno = true;
+            }
+            catch (Exception e)
+            {
+                msgErro = e.Message;
+            }
+            return bRetorno;
+        }
+    }
+}
