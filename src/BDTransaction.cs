@@ -144,7 +144,7 @@ namespace ClasseBiblioteca
         /*Este método é responsavel por realizar a execução dos scripts inseridos na variavel pela página em questão
         * tendo como parametro uma string contendo o script que deverá ser executado e a tipagem da execução
         * (1 = comando SQL em texto).*/
-        public bool executaSQL(string strSQL, int intTpExec){
+        public bool executaSQL(string strSQL, int intTpExec = 1){
             bool ret = false;
 
             try

@@ -1,5 +1,5 @@
 #region Using
-using Maskara;
+using static ClasseBiblioteca.Maskara;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -186,7 +186,7 @@ namespace ClasseBiblioteca
                             baseb.Comando.Parameters.AddWithValue("@nrMacro", pnumeroMacro);
                             // This branch always searches received-message macros, whatever
                             // ptipoMensagen says.
-                            baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Vallebex.TiposMensagen.Recebimento);
+                            baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Maskara.TiposMensagen.Recebimento);
 
                             dr = baseb.selectDataReader(
                            " select nrContaEmpRastr,cdMacro,dsMascara,dsMacroCli from MacroCli (nolock)\t\r\n" +
@@ -247,7 +247,7 @@ namespace ClasseBiblioteca
                                 // on an account id.
                                 baseb.Comando.Parameters.AddWithValue("@nrContaEmpRastr", idclientetecno);
                                 baseb.Comando.Parameters.AddWithValue("@nrMacro", pnumeroMacro);
-                                baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Vallebex.TiposMensagen.Recebimento);
+                                baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Maskara.TiposMensagen.Recebimento);
 
                                 dr = baseb.selectDataReader(
                                   " select nrContaEmpRastr,cdMacro,dsMascara,dsMacroCli from MacroCli (nolock)\t\r\n" +
@@ -337,7 +337,7 @@ namespace ClasseBiblioteca
                             baseb.Comando.Parameters.AddWithValue("@nrMacro", pnumeroMacro);
                             // From here on the search is limited to received-message macros,
                             // whatever type the caller asked for.
-                            baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Vallebex.TiposMensagen.Recebimento);
+                            baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Maskara.TiposMensagen.Recebimento);
 
                             dr = baseb.selectDataReader(
                            " select nrContaEmpRastr,cdMacro,dsMascara,dsMacroCli from MacroCli (nolock)\t\r\n" +
@@ -364,7 +364,7 @@ namespace ClasseBiblioteca
                                 baseb.Comando.Parameters.Clear();
                                 baseb.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
                                 baseb.Comando.Parameters.AddWithValue("@nrMacro", pnumeroMacro);
-                                baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Vallebex.TiposMensagen.Recebimento);
+                                baseb.Comando.Parameters.AddWithValue("@flTipoMacro", Maskara.TiposMensagen.Recebimento);
                                 
 
                                 // The last fallback looks at macros with no account, where
@@ -577,10 +577,10 @@ namespace ClasseBiblioteca
         /// <param name="pcodigoEmpRastrea">Código da empresa de rastreamento</param>
         /// <param name="pidComandoVeiculo">ID do comando Veículo</param>
         /// <returns>listaComandoEnviado</returns>
-        public static Vallebex.ListaComandosEnviado DetalheDoComandoEnviado(int pcodigoEmpRastrea, int pidComandoVeiculo)
+        public static Maskara.ListaComandosEnviado DetalheDoComandoEnviado(int pcodigoEmpRastrea, int pidComandoVeiculo)
         {
             // Comes back with default fields when no command matches or an error occurs.
-            Vallebex.ListaComandosEnviado retorno = new Vallebex.ListaComandosEnviado();
+            Maskara.ListaComandosEnviado retorno = new Maskara.ListaComandosEnviado();
             try
             {
                 BDTransaction baseb = new BDTransaction();

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using Vallebex;
+using static ClasseBiblioteca.Maskara;
 
 namespace ClasseBiblioteca
 {
@@ -8,7 +8,7 @@ namespace ClasseBiblioteca
     /// Realiza todas as transações com o banco de dados
     /// Select
     /// </summary>
-    public class Consulta
+    public partial class Consulta
     {
         /// <summary>
         /// Função responsável por consultar o último evento de um comando recebido
@@ -450,9 +450,9 @@ namespace ClasseBiblioteca
         /// </summary>
         /// <param name="pcodigoRastreador">Código do rastreador</param>
         /// <returns>Retorna os dados do veiculo</returns>
-        public static Veiculo DadosDoVeiculo(int pcodigoEmpRastrea, string pcodigoRastreador)
+        public static Maskara.Veiculo DadosDoVeiculo(int pcodigoEmpRastrea, string pcodigoRastreador)
         {
-            Veiculo Veic = new Veiculo();
+            Maskara.Veiculo Veic = new Maskara.Veiculo();
 
             BDTransaction Escolta = new BDTransaction();
 

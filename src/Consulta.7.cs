@@ -1,4 +1,4 @@
-using ClasseBiblioteca.Maskara;
+using static ClasseBiblioteca.Maskara;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -12,7 +12,7 @@ namespace ClasseBiblioteca
     /// On any exception it logs through Grava.LogDecorrencias and returns its default value instead
     /// of throwing, so a caller cannot tell "not found" from "query failed".
     /// </summary>
-    public class Consulta
+    public partial class Consulta
     {
         #region Integração
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using Maskara;
+using static ClasseBiblioteca.Maskara;
 using System.Data.SqlClient;
 using log4net.Config;
 using log4net;

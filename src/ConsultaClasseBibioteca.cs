@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using ClasseBiblioteca;
-using Maskara;
+using static ClasseBiblioteca.Maskara;
 
 namespace ClasseBiblioteca 
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using Vallebex;
+using static ClasseBiblioteca.Maskara;
 
 namespace ClasseBiblioteca
 {
@@ -60,10 +60,10 @@ namespace ClasseBiblioteca
         /// </summary>
         /// <param name="pCodigoEmpRastreamento"> Código da empresa de rastreamento </param>
         /// <returns> Lista dos veículos em monitoração </returns>
-        public static List<Vallebex.VeiculoMonitoracao> VeiculosEmMonitoracao(int pCodigoEmpRastreamento)
+        public static List<Maskara.VeiculoMonitoracao> VeiculosEmMonitoracao(int pCodigoEmpRastreamento)
         {
-            List<Vallebex.VeiculoMonitoracao> lstVeiculosMonitoracao = new List<Vallebex.VeiculoMonitoracao>();
-            Vallebex.VeiculoMonitoracao tpVeiculoMonit;
+            List<Maskara.VeiculoMonitoracao> lstVeiculosMonitoracao = new List<Maskara.VeiculoMonitoracao>();
+            Maskara.VeiculoMonitoracao tpVeiculoMonit;
             SqlDataReader dateReaderRetorno;
             try
             {
@@ -85,7 +85,7 @@ namespace ClasseBiblioteca
                     {
                         while (dateReaderRetorno.Read())
                         {
-                            tpVeiculoMonit = new Vallebex.VeiculoMonitoracao();
+                            tpVeiculoMonit = new Maskara.VeiculoMonitoracao();
                             // A NULL column gives "" from ToString, which maps to 0; a non-numeric
                             // value makes int.Parse throw, and the whole list built so far is
                             // returned after logging.

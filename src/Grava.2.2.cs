@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Configuration;
-using Maskara;
+using static ClasseBiblioteca.Maskara;
 
 namespace ClasseBiblioteca
 {

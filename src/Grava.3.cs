@@ -1,16 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using LORREVEX_Store_Interface;
-using Vallebex.Conversor.Select.R__EventoForaDaCerca;
-using Vallebex.Conversor.Select.R__EventoDentroDaCerca;
-using Vallebex.Conversor.Select.R__EntradaZonaRisco;
-using Vallebex.Conversor.Select.R__SaidaZonaRisco;
-using Vallebex.Conversor.Select.R__EntradaAreaRisco;
-using Vallebex.Conversor.Select.R__SaidaAreaRisco;
-using Vallebex.Conversor.Select.R__ComandoNaoEnviado;
-using Vallebex.MonitoracaoWebService;
 using System.Linq;
-using Vallebex.Conversor.Select;
 
 namespace ClasseBiblioteca
 {
@@ -174,13 +164,13 @@ namespace ClasseBiblioteca
                                 // thing that can still turn it off.
                                 lpodeGerarAlerta = true;
 
-                                Vallebex.Viagem ldadosViagem = Consulta.DetalhesDaViagem(ldadosMonitoracao.codigoViagem);
+                                Maskara.Viagem ldadosViagem = Consulta.DetalhesDaViagem(ldadosMonitoracao.codigoViagem);
 
                                 int lalertasDaViagem = Consulta.AlertasDaViagem(ldadosViagem.codigoCliente, ldadosViagem.codigoGerRiscoCli, pcodigoAlerta);
                                 // Blocks the alert only when the client's setting for this alert
                                 // type is "AIniciar" and the trip itself is also still "AIniciar".
                                 // Otherwise the alert continues.
-                                if (lalertasDaViagem == Vallebex.TipoSituacaoViagem.AIniciar && ldadosViagem.situacao == Vallebex.TipoSituacaoViagem.AIniciar)
+                                if (lalertasDaViagem == Maskara.TipoSituacaoViagem.AIniciar && ldadosViagem.situacao == Maskara.TipoSituacaoViagem.AIniciar)
                                     lpodeGerarAlerta = false;
 
                                 if (lpodeGerarAlerta)
@@ -200,7 +190,7 @@ namespace ClasseBiblioteca
                                                 // second duplicate check because its descriptions
                                                 // are needed for the alarm fallback in the else
                                                 // branch.
-                                                Consulta.dadosEventoTecnologia lEventoTec = Consulta.DadosDoEventoDaTecnologia(pcodigoEmpRastrea, lcodigoEvento.ToString(), Vallebex.TiposEvento.Padrao);
+                                                Consulta.dadosEventoTecnologia lEventoTec = Consulta.DadosDoEventoDaTecnologia(pcodigoEmpRastrea, lcodigoEvento.ToString(), Maskara.TiposEvento.Padrao);
 
                                                 // If this check finds a match, no NCONF is written.
                                                 // The event goes to AlarmeMonitoracao instead, which
@@ -258,7 +248,7 @@ namespace ClasseBiblioteca
                                                                 // current culture's format. Event code zero means
                                                                 // the alert type has no monitoring event.
                                                                 if (lcodigoEvento > 0) {
-                                                                    EventoMonitoracao(ldadosMonitoracao.codigoMonitoracao, ldadosMonitoracao.codigoViagem, lcodigoEvento, codigoAlerta, pdataPosicao.ToString(), "", 0, 0, Vallebex.TipoUsuario.Sistema);
+                                                                    EventoMonitoracao(ldadosMonitoracao.codigoMonitoracao, ldadosMonitoracao.codigoViagem, lcodigoEvento, codigoAlerta, pdataPosicao.ToString(), "", 0, 0, Maskara.TipoUsuario.Sistema);
                                                                 }
                                                             }
                                                         }
@@ -269,7 +259,7 @@ namespace ClasseBiblioteca
                                                         if (Consulta.EnviarParaSupervisor(pcodigoEmpRastrea, pcodigoAlerta))
                                                         {
                                                             MonitoracaoParaSupervisor(ldadosMonitoracao.codigoMonitoracao, ldadosMonitoracao.codigoViagem, pcodigoMonitoracaoSuper,
-                                                                Vallebex.SituacaoDoRegistroSupervisor.EmAndamento, pcodigoRastreador, pdescricaoEvento);
+                                                                Maskara.SituacaoDoRegistroSupervisor.EmAndamento, pcodigoRastreador, pdescricaoEvento);
                                                         }
 
                                                         lbd.FechaConexao();
@@ -467,30 +457,30 @@ namespace ClasseBiblioteca
             {
                 switch (pcodigoEmpresaRastreamento)
                 {
-                    case (int)Vallebex.CodigosRastreamento.RASTREAMENTO_RND:
-                    case (int)Vallebex.CodigosRastreamento.EBS:
-                    case (int)Vallebex.CodigosRastreamento.EBS_2_WAY:
-                    case (int)Vallebex.CodigosRastreamento.SASCAR:
-                    case (int)Vallebex.CodigosRastreamento.INTERVIAS_AMERICANA:
-                    case (int)Vallebex.CodigosRastreamento.CMO_SEG:
+                    case (int)Maskara.CodigosRastreamento.RASTREAMENTO_RND:
+                    case (int)Maskara.CodigosRastreamento.EBS:
+                    case (int)Maskara.CodigosRastreamento.EBS_2_WAY:
+                    case (int)Maskara.CodigosRastreamento.SASCAR:
+                    case (int)Maskara.CodigosRastreamento.INTERVIAS_AMERICANA:
+                    case (int)Maskara.CodigosRastreamento.CMO_SEG:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTEVENTO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTEVENTO.ToString();
                             else
-                                    if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTMSG.ToString();
+                                    if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTMSG.ToString();
                             else
-                                        if (ptipoRequisicao == Vallebex.TipoRequisicao.MACROS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTMACRO.ToString();
+                                        if (ptipoRequisicao == Maskara.TipoRequisicao.MACROS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTMACRO.ToString();
                             else
-                                            if (ptipoRequisicao == Vallebex.TipoRequisicao.ACESSORIOS_VEICULO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
+                                            if (ptipoRequisicao == Maskara.TipoRequisicao.ACESSORIOS_VEICULO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
                             else
-                                                if (ptipoRequisicao == Vallebex.TipoRequisicao.LAYOUTS_MACRO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTATUALIZALAYMACRO.ToString();
+                                                if (ptipoRequisicao == Maskara.TipoRequisicao.LAYOUTS_MACRO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTATUALIZALAYMACRO.ToString();
 
                             // This conversion runs even when no column matched the request type.
                             // Text that is not a date throws, and the catch logs it with an empty
@@ -500,112 +490,112 @@ namespace ClasseBiblioteca
                             break;
                         }
 
-                    case (int)Vallebex.CodigosRastreamento.OMNILINK:
-                    case (int)Vallebex.CodigosRastreamento.GLOBALSAT_SOLO:
-                    case (int)Vallebex.CodigosRastreamento.A_BROADCASTING:
-                    case (int)Vallebex.CodigosRastreamento.MAESTRO:
-                    case (int)Vallebex.CodigosRastreamento.LINCE_FULL:
+                    case (int)Maskara.CodigosRastreamento.OMNILINK:
+                    case (int)Maskara.CodigosRastreamento.GLOBALSAT_SOLO:
+                    case (int)Maskara.CodigosRastreamento.A_BROADCASTING:
+                    case (int)Maskara.CodigosRastreamento.MAESTRO:
+                    case (int)Maskara.CodigosRastreamento.LINCE_FULL:
                     // 37206 is a provider code without an enum name. It follows the
                     // sequence-number group, so its value is stored unconverted.
                     case 37206:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTPOS.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMSG.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMSG.ToString();
                             else
-                                    if (ptipoRequisicao == Vallebex.TipoRequisicao.MACROS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMACRO.ToString();
+                                    if (ptipoRequisicao == Maskara.TipoRequisicao.MACROS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMACRO.ToString();
                             else
-                                        if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTEVENTO.ToString();
+                                        if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTEVENTO.ToString();
                             else
-                                            if (ptipoRequisicao == Vallebex.TipoRequisicao.TEMPERATURA.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTTEMP.ToString();
+                                            if (ptipoRequisicao == Maskara.TipoRequisicao.TEMPERATURA.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTTEMP.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.STATUS_COMANDOS.ToString())
-                                    lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTSTATUSCMD.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.STATUS_COMANDOS.ToString())
+                                    lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTSTATUSCMD.ToString();
                                 else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.GLOBAL.ToString())
-                                    lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTDADOS.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.GLOBAL.ToString())
+                                    lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTDADOS.ToString();
                                 else
-                                    if (ptipoRequisicao == Vallebex.TipoRequisicao.IMPORTACAO.ToString())
-                                        lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTIMPORT.ToString();
+                                    if (ptipoRequisicao == Maskara.TipoRequisicao.IMPORTACAO.ToString())
+                                        lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTIMPORT.ToString();
 
                             lvalor = pvalorSequencial;
 
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.GERENCIA_DE_RISCO:
+                    case (int)Maskara.CodigosRastreamento.GERENCIA_DE_RISCO:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTIDROTA.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTIDROTA.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTEVENTO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTEVENTO.ToString();
 
                             lvalor = pvalorSequencial;
 
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.WIZCOM:
+                    case (int)Maskara.CodigosRastreamento.WIZCOM:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
                                 // WIZCOM mixes both kinds of column: positions and vehicle data
                                 // resume by date, and the other request types by sequence number.
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMSG.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMSG.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.MACROS.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.MACROS.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMACRO.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMACRO.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTEVENTO.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTEVENTO.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.TEMPERATURA.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.TEMPERATURA.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTTEMP.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTTEMP.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.LAYOUTS_MACRO.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.LAYOUTS_MACRO.ToString())
                             {
                                 // The LAYOUTS_MACRO request is stored in the CDULTIMPORT column
                                 // for this provider.
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTIMPORT.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTIMPORT.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.VEICULO.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.VEICULO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                             }
 
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.AUTOTRAC_SOLARIS_CARGAS:
+                    case (int)Maskara.CodigosRastreamento.AUTOTRAC_SOLARIS_CARGAS:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTPOS.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMSG.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMSG.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.MACROS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMACRO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.MACROS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMACRO.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTEVENTO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTEVENTO.ToString();
 
                             // The column name decides the format. Here, EVENTOS maps to a date
                             // column, while the other request types are sequence numbers.
@@ -616,17 +606,17 @@ namespace ClasseBiblioteca
                             break;
                         }
 
-                    case (int)Vallebex.CodigosRastreamento.NSTECH:
+                    case (int)Maskara.CodigosRastreamento.NSTECH:
                         {
                             
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTPOS.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTEVENTO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTEVENTO.ToString();
                             else
-                                    if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMSG.ToString();
+                                    if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMSG.ToString();
 
                             if (lnomeColunaSequencial.Contains("DTULT"))
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
@@ -636,17 +626,17 @@ namespace ClasseBiblioteca
                             break;
                         }
 
-                    case (int)Vallebex.CodigosRastreamento.L_E_N_CARGAS:
+                    case (int)Maskara.CodigosRastreamento.L_E_N_CARGAS:
                         {
                             
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTPOS.ToString();
                             else
-                                if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTEVENTO.ToString();
+                                if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTEVENTO.ToString();
                             else
-                                    if (ptipoRequisicao == Vallebex.TipoRequisicao.MSG.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMSG.ToString();
+                                    if (ptipoRequisicao == Maskara.TipoRequisicao.MSG.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMSG.ToString();
 
                             if (lnomeColunaSequencial.Contains("DTULT"))
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
@@ -655,11 +645,11 @@ namespace ClasseBiblioteca
 
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.DATATRACK_MAIX:
+                    case (int)Maskara.CodigosRastreamento.DATATRACK_MAIX:
                         {
 
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
 
                             if (lnomeColunaSequencial.Contains("DTULT"))
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
@@ -672,8 +662,8 @@ namespace ClasseBiblioteca
                     // mapped for it, and they are stored as a date.
                     case 3164462:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
 
                             if (lnomeColunaSequencial.Contains("DTULT"))
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
@@ -682,41 +672,41 @@ namespace ClasseBiblioteca
 
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.LOGICKS:
+                    case (int)Maskara.CodigosRastreamento.LOGICKS:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.VEICULO.ToString())
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.VEICULO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
                                 lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                             }
                             break;
                         }
 
-                    case (int)Vallebex.CodigosRastreamento.MM_MOBILE:
+                    case (int)Maskara.CodigosRastreamento.MM_MOBILE:
                         {
                             // Every request type goes to DTULTPOS for this provider. The formatted
                             // date is overwritten on the next line, so the raw text is stored, but
                             // Convert.ToDateTime still throws on anything that is not a date.
-                            lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                            lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
                             lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                             lvalor = pvalorSequencial;
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.SPOT_TRACE:
+                    case (int)Maskara.CodigosRastreamento.SPOT_TRACE:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTPOS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTPOS.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.MACROS.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.MACROS.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.CDULTMACRO.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.CDULTMACRO.ToString();
                                 lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.VEICULO.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.VEICULO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTATUALIZAACESS.ToString();
                                 if (lnomeColunaSequencial.Contains("DTULT"))
                                     lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                                 else
@@ -724,19 +714,19 @@ namespace ClasseBiblioteca
                             }
                             break;
                         }
-                    case (int)Vallebex.CodigosRastreamento.GERENCIADOR_DE_RISCO_AUTOTRAC:
+                    case (int)Maskara.CodigosRastreamento.GERENCIADOR_DE_RISCO_AUTOTRAC:
                         {
-                            if (ptipoRequisicao == Vallebex.TipoRequisicao.POSICAO.ToString())
+                            if (ptipoRequisicao == Maskara.TipoRequisicao.POSICAO.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTPOS.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTPOS.ToString();
                                 if (lnomeColunaSequencial.Contains("DTULT"))
                                     lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                                 else
                                     lvalor = pvalorSequencial;
                             }
-                            else if (ptipoRequisicao == Vallebex.TipoRequisicao.EVENTOS.ToString())
+                            else if (ptipoRequisicao == Maskara.TipoRequisicao.EVENTOS.ToString())
                             {
-                                lnomeColunaSequencial = Vallebex.ParametrosRequisicao.DTULTEVENTO.ToString();
+                                lnomeColunaSequencial = Maskara.ParametrosRequisicao.DTULTEVENTO.ToString();
                                 if (lnomeColunaSequencial.Contains("DTULT"))
                                     lvalor = System.Convert.ToDateTime(pvalorSequencial).ToString("yyyy-MM-dd HH:mm:ss");
                                 else

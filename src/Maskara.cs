@@ -1,4 +1,3 @@
-using PostSharp.Aspects.Serialization;
 using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
@@ -944,6 +943,35 @@ namespace ClasseBiblioteca
             public const int CodOpenSatPlus = 3684063;
             public const int CodOpenOmnicom = 3701145;
             public const int CodOpenOmniFrota = 1815949;
+        }
+
+        /// <summary>
+        /// Tracking-company codes by provider name, as Grava.AtualizaUltimaSequenciaDaRequisicao
+        /// groups them; each value is the code Consulta.BuscaUltimaSequenciaDaRequisicao reads.
+        /// </summary>
+        public enum CodigosRastreamento
+        {
+            SASCAR = 164048,
+            RASTREAMENTO_RND = 669018,
+            EBS = 929720,
+            EBS_2_WAY = 696234,
+            INTERVIAS_AMERICANA = 177608,
+            CMO_SEG = 1815949,
+            OMNILINK = 17803,
+            GLOBALSAT_SOLO = 1515658,
+            A_BROADCASTING = 2460578,
+            MAESTRO = 2578438,
+            LINCE_FULL = 2428084,
+            GERENCIA_DE_RISCO = 236086,
+            WIZCOM = 580314,
+            AUTOTRAC_SOLARIS_CARGAS = 2293682,
+            NSTECH = 3515209,
+            L_E_N_CARGAS = 3219874,
+            DATATRACK_MAIX = 1280885,
+            LOGICKS = 701811,
+            MM_MOBILE = 75657,
+            SPOT_TRACE = 1093381,
+            GERENCIADOR_DE_RISCO_AUTOTRAC = 3701145
         }
 
         /// <summary>
