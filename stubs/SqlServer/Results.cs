@@ -49,6 +49,14 @@ namespace SqlServerStandIn
         public SqlError(int number, string message) : base(message) { Number = number; }
     }
 
+    /// <summary>One client connection: its database (the login's catalog) and whatever the engine
+    /// keeps for it between requests (State, e.g. the last identity).</summary>
+    public sealed class Session
+    {
+        public string Catalog;
+        public object State;
+    }
+
     /// <summary>What one request produced, in order; Error stops the request where it happened.</summary>
     public sealed class Execution
     {
