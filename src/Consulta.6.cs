@@ -483,9 +483,7 @@ namespace ClasseBiblioteca
                             Veic.codigoEmpRastrea = int.Parse(DrVeic["cdEmpRastrea2"].ToString());
 
                         Veic.codigoRastreador = DrVeic["cdEnderRastr"].ToString();
-                        // This assignment always overwrites the value set on the previous line. It
-                        // ends up holding cdEnderRastr2, which is "" when that column is NULL.
-                        Veic.codigoRastreador = DrVeic["cdEnderRastr2"].ToString();
+                        Veic.codigoRastreador2 = DrVeic["cdEnderRastr2"].ToString();
                         Veic.numeroPlaca = DrVeic["nrPlaca"].ToString();
                         Veic.nivelSeguraca = DrVeic["nrNivelSeg"].ToString();
                         Veic.numeroContaEmpRastr = DrVeic["nrContaEmpRastr"].ToString();

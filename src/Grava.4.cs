@@ -155,14 +155,14 @@ namespace ClasseBiblioteca
                             statusAntigo = oStatus.flAtuadorBau;
                             dataDeAlteracao = oStatus.dtAltAtuadorBau;
                         }
-                        if (pdescricaoEvento.Contains("Trava Bau Lateral"))
+                        if (pdescricaoEvento.Contains("Trava Bau Lateral") || pdescricaoEvento.Contains("Trava Baú Lateral"))
                         {
                             campo = Maskara.EntidadeSatatusEventoVeiculo.flAtuadorBauLateral.ToString();
                             dataBase = Maskara.EntidadeSatatusEventoVeiculo.dtAltAtuadorBauLateral.ToString();
                             statusAntigo = oStatus.flAtuadorBauLateral;
                             dataDeAlteracao = oStatus.dtAltAtuadorBauLateral;
                         }
-                        if (pdescricaoEvento.Contains("Trava Bau Traseiro"))
+                        if (pdescricaoEvento.Contains("Trava Bau Traseiro") || pdescricaoEvento.Contains("Trava Baú Traseiro"))
                         {
                             campo = Maskara.EntidadeSatatusEventoVeiculo.flAtuadorBauTraseiro.ToString();
                             dataBase = Maskara.EntidadeSatatusEventoVeiculo.dtAltAtuadorBauTraseiro.ToString();

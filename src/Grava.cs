@@ -514,11 +514,7 @@ namespace ClasseBiblioteca
                                 // method returns false.
                                 sbSQL.Insert(0, Environment.NewLine);
                                 sbSQL.Insert(0, "UPDATE Veiculo SET");
-                                // Each clause ends with a comma followed by the two characters of
-                                // Environment.NewLine, so cutting three characters drops the last
-                                // comma together with its line break; this relies on the newline
-                                // being two characters.
-                                sbSQL.Length = sbSQL.Length - 3; // Remove a última virgula que acabou de ser inserida.
+                                sbSQL.Length = sbSQL.Length - 1 - Environment.NewLine.Length; // Remove a última virgula que acabou de ser inserida.
                                 sbSQL.AppendLine();
                                 // The vehicle key is placed into the text rather than bound as a
                                 // parameter; it comes from the cdVeic column read above.
