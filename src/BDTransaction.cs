@@ -37,8 +37,8 @@ namespace ClasseBiblioteca
         //Tambem deve ser feito a importação SqlClient apartir do Using
         SqlConnection conexao = new SqlConnection(); //Creating object to connect with DataBase
         /// <summary>
-        /// One connection and one command serve every call. The query methods bind comando to
-        /// conexao but never open it, so AbreConexao must run first and FechaConexao afterwards.
+        /// One connection and one command serve every call. AbreConexao opens conexao and binds
+        /// comando to it, so AbreConexao must run first and FechaConexao afterwards.
         /// </summary>
         SqlCommand comando = new SqlCommand();
 
@@ -87,6 +87,7 @@ namespace ClasseBiblioteca
                 {
                     this.conexao.ConnectionString = this.conectaBanco;
                     this.conexao.Open();
+                    this.comando.Connection = this.conexao;
                     ret = true;
                 }
             }
@@ -99,7 +100,6 @@ namespace ClasseBiblioteca
         {
             if (this.conexao.State == ConnectionState.Open)
             {
-                // comando.Connection stays null until a query method binds it, hence the check.
                 if(this.comando.Connection != null) this.comando.Connection.Close(); //fecha conexão do comando
                 this.comando.Dispose(); //Desativa o objeto comando de conexão a BD
                 this.conexao.Dispose(); //Desativa o objeto conexão ao BD

@@ -94,7 +94,9 @@ namespace ClasseBiblioteca
             comando.CommandType = CommandType.Text;
 
             // Executa reader
-            bRetorno = comando.ExecuteNonQuery() > 0;
+            SqlDataReader read = comando.ExecuteReader();
+            bRetorno = read.HasRows;
+            read.Close();
 
             return bRetorno;
         }

@@ -129,8 +129,9 @@ namespace ClasseBiblioteca
         public bool executaSQL(string strSQL, int intTpExec)
         {
             // For intTpExec, 1 and 3 put the result in Reader, while 2 and 4 run without results.
-            // 1 and 2 take SQL text, and 3 and 4 take a procedure name. Exceptions are not caught
-            // here; they propagate after the finally block closes the connection.
+            // 1 and 2 take SQL text, and 3 and 4 take a procedure name. 1 and 3 leave the connection
+            // open for Reader; call fecharConexao after reading it. Exceptions propagate after the
+            // connection is closed.
             bool ret = false;
 
             try
@@ -166,9 +167,10 @@ namespace ClasseBiblioteca
 
                 ret = true;
             }
-            finally
+            catch
             {
                 fecharConexao();
+                throw;
             }
 
             return ret;
@@ -247,15 +249,16 @@ namespace ClasseBiblioteca
                     comando.CommandText = strSelect;
                     comando.Connection = conexao;
                     comando.CommandType = CommandType.Text;
+                    // The reader is left open on an open connection; call fecharConexao after
+                    // reading it.
                     reader = comando.ExecuteReader();
                 }
             }
             catch (Exception e)
             {
                 this._msgErro = e.Message;
+                this.fecharConexao();
             }
-
-            this.fecharConexao();
 
             return reader;
         }

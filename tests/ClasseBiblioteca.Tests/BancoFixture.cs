@@ -1,0 +1,67 @@
+using System;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace ClasseBiblioteca.Tests
+{
+    [CollectionDefinition("Banco")]
+    public class BancoCollection : ICollectionFixture<BancoFixture> { }
+
+    /// <summary>Starts the SQL Server stand-in (stubs/SqlServer) with db/schema.sql on the port of
+    /// elvilorConnectionString, and stops it when the tests are done.</summary>
+    public class BancoFixture : IDisposable
+    {
+        readonly Process servidor;
+
+        public BancoFixture()
+        {
+            string pasta = Path.GetDirectoryName(typeof(BancoFixture).Assembly.Location);
+            string raiz = pasta;
+            while (raiz != null && !File.Exists(Path.Combine(raiz, "ClasseBiblioteca.sln"))) raiz = Path.GetDirectoryName(raiz);
+            if (raiz == null) throw new InvalidOperationException("ClasseBiblioteca.sln not found above " + pasta);
+
+            string configuracao = pasta.Contains(Path.DirectorySeparatorChar + "Release" + Path.DirectorySeparatorChar) ? "Release" : "Debug";
+            string dll = Path.Combine(raiz, "stubs", "SqlServer", "bin", configuracao, "net10.0", "SqlServer.dll");
+            string fonte = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString).DataSource;
+            string porta = fonte.Substring(fonte.IndexOf(',') + 1).Trim();
+
+            var inicio = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
+                "\"" + dll + "\" --port " + porta + " --init \"" + Path.Combine(raiz, "db", "schema.sql") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            var erros = new StringBuilder();
+            var pronto = new ManualResetEventSlim();
+            servidor = new Process { StartInfo = inicio };
+            servidor.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("listening on")) pronto.Set(); };
+            servidor.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (erros) erros.AppendLine(e.Data); };
+            servidor.Start();
+            servidor.BeginOutputReadLine();
+            servidor.BeginErrorReadLine();
+
+            if (!pronto.Wait(TimeSpan.FromSeconds(60)))
+            {
+                bool terminou = servidor.WaitForExit(1000);
+                if (!terminou) servidor.Kill();
+                lock (erros)
+                    throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + porta + " within 60 s"
+                        + (terminou ? " (exit code " + servidor.ExitCode + ")" : "") + ":\n" + erros);
+            }
+        }
+
+        public void Dispose()
+        {
+            SqlConnection.ClearAllPools();
+            try { if (!servidor.HasExited) servidor.Kill(); servidor.WaitForExit(5000); }
+            catch (InvalidOperationException) { }
+            servidor.Dispose();
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using ClasseBiblioteca;
+using Xunit;
+
+namespace ClasseBiblioteca.Tests
+{
+    /// <summary>The connection wrappers through the SQL Server stand-in; each test makes its own table.</summary>
+    [Collection("Banco")]
+    public class ConexaoTests
+    {
+        /// <summary>Opens a wrapper (built with true) and creates the table with one row (1, 'um').</summary>
+        static dynamic Abre(Type tipo, string tabela)
+        {
+            dynamic banco = Activator.CreateInstance(tipo, true);
+            Assert.True(banco.AbreConexao());
+            banco.executaSQL("CREATE TABLE " + tabela + " (id int, nome varchar(50))", 1);
+            Assert.True(banco.executaSQL("INSERT INTO " + tabela + " (id, nome) VALUES (1, 'um')", 1));
+            return banco;
+        }
+
+        [Theory]
+        [InlineData(typeof(BDTransaction))]
+        [InlineData(typeof(BDTransactionMobile))]
+        [InlineData(typeof(BDTransactionMonitor))]
+        [InlineData(typeof(BDTransactionTecnologia))]
+        public void ConsultaEExecutaDizemSeHouveLinhas(Type tipo)
+        {
+            string tabela = "TesteConsulta" + tipo.Name;
+            dynamic banco = Abre(tipo, tabela);
+
+            Assert.True(banco.selectSQL("SELECT id FROM " + tabela + " WHERE id = 1"));
+            Assert.False(banco.selectSQL("SELECT id FROM " + tabela + " WHERE id = 2"));
+            Assert.True(banco.executaSQL("UPDATE " + tabela + " SET nome = 'dois' WHERE id = 1", 1));
+            Assert.False(banco.executaSQL("UPDATE " + tabela + " SET nome = 'tres' WHERE id = 2", 1));
+            banco.FechaConexao();
+        }
+
+        [Theory]
+        [InlineData(typeof(BDTransaction))]
+        [InlineData(typeof(BDTransactionMobile))]
+        [InlineData(typeof(BDTransactionMonitor))]
+        [InlineData(typeof(BDTransactionTecnologia))]
+        public void LeLinhasComoReaderDataTableEDataSet(Type tipo)
+        {
+            string tabela = "TesteLeitura" + tipo.Name;
+            dynamic banco = Abre(tipo, tabela);
+            string sql = "SELECT id, nome FROM " + tabela;
+
+            using (SqlDataReader leitor = banco.selectDataReader(sql))
+            {
+                Assert.True(leitor.Read());
+                Assert.Equal("um", leitor["nome"]);
+            }
+            using (SqlDataReader leitor = banco.executaSQLDataReader(sql, 1))
+                Assert.True(leitor.Read());
+            DataTable tabelaLida = banco.selectDataTable(sql);
+            Assert.Equal(1, tabelaLida.Rows[0]["id"]);
+            DataSet conjunto = banco.selectDataSet(sql);
+            Assert.Equal("um", conjunto.Tables[0].Rows[0]["nome"]);
+            banco.FechaConexao();
+        }
+
+        [Theory]
+        [InlineData(typeof(BDTransaction))]
+        [InlineData(typeof(BDTransactionMobile))]
+        [InlineData(typeof(BDTransactionMonitor))]
+        [InlineData(typeof(BDTransactionTecnologia))]
+        public void InsertEUpdateGeradosGravam(Type tipo)
+        {
+            string tabela = "TesteGravacao" + tipo.Name;
+            dynamic banco = Abre(tipo, tabela);
+
+            Assert.True(banco.InsertSQL(tabela, "id,nome", new object[] { 2, "dois" }));
+            banco.Comando.Parameters.Clear();
+            Assert.True(banco.UpdateSQL(tabela, "id,nome", new object[] { 3, "tres" }, "where id = 2"));
+            DataTable linhas = banco.selectDataTable("SELECT nome FROM " + tabela + " WHERE id = 3");
+            Assert.Equal("tres", linhas.Rows[0]["nome"]);
+            banco.FechaConexao();
+        }
+
+        [Fact]
+        public void ComandoDoBDTransactionUsaAConexaoAberta()
+        {
+            var banco = new BDTransaction();
+            banco.AbreConexao();
+            banco.Comando.CommandText = "CREATE TABLE TesteComando (id int)";
+            banco.Comando.ExecuteNonQuery();
+            banco.Comando.CommandText = "INSERT INTO TesteComando (id) VALUES (1)";
+            Assert.Equal(1, banco.Comando.ExecuteNonQuery());
+            banco.FechaConexao();
+        }
+
+        [Fact]
+        public void BancoTecnologiaGravaELeComAConexaoAbertaAteFechar()
+        {
+            Assert.True(new BancoTecnologia().executaSQL("CREATE TABLE TesteTecnologia (id int, nome varchar(50))", 2));
+            Assert.True(new BancoTecnologia().InsertSQL("TesteTecnologia", "id,nome", new object[] { 1, "um" }));
+            Assert.True(new BancoTecnologia().UpdateSQL("TesteTecnologia", "nome", new object[] { "dois" }, "where id = 1"));
+            string sql = "SELECT id, nome FROM TesteTecnologia";
+
+            var banco = new BancoTecnologia();
+            Assert.True(banco.selectSQL(sql));
+            Assert.True(banco.Reader.Read());
+            banco.fecharConexao();
+            using (var leitor = banco.selectDataReader(sql))
+            {
+                Assert.True(leitor.Read());
+                Assert.Equal("dois", leitor["nome"]);
+            }
+            banco.fecharConexao();
+            Assert.True(banco.executaSQL(sql, 1));
+            Assert.True(banco.Reader.Read());
+            banco.fecharConexao();
+            Assert.Equal(1, banco.selectDataTable(sql).Rows.Count);
+            Assert.Equal("dois", banco.selectDataSet(sql).Tables[0].Rows[0]["nome"]);
+
+            var cheio = new BancoTecnologia(true);
+            Assert.True(cheio.selectSQL(sql, CommandType.Text));
+            Assert.Equal(1, cheio.Dataset.Tables[0].Rows.Count);
+        }
+    }
+}
