@@ -19,7 +19,12 @@ namespace SqlServerStandIn
             {
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
                 else if (args[i] == "--init")
-                    while (i + 1 < args.Length && !args[i + 1].StartsWith("--")) batches.AddRange(SplitAtGo(File.ReadAllText(args[++i])));
+                    while (i + 1 < args.Length && !args[i + 1].StartsWith("--"))
+                    {
+                        string file = args[++i];
+                        if (!File.Exists(file)) { Console.Error.WriteLine("init script not found: " + file); return 1; }
+                        batches.AddRange(SplitAtGo(File.ReadAllText(file)));
+                    }
                 else { Console.Error.WriteLine("usage: SqlServer --port <n> --init <script.sql>..."); return 2; }
             }
 

@@ -65,17 +65,25 @@ namespace SqlServerStandIn
                     if ((status & (StatusResetConnection | StatusResetSkipTran)) != 0 && session != null)
                         session = new Session { Catalog = loginCatalog };
                     var reply = new TdsOut();
-                    switch (type)
+                    try
                     {
-                        case PreLogin: Send(PreLoginReply()); continue;
-                        case Login7: Login(body, reply); break;
-                        case SqlBatch: Batch(body, reply); break;
-                        case Rpc: RemoteCall(body, reply); break;
-                        case Attention: reply.Done(0xFD, TdsOut.DoneAttn, 0, 0); break;
-                        default:
-                            reply.Error(new SqlError(8009, "The stand-in does not handle TDS message type 0x" + type.ToString("X2") + "."));
-                            reply.Done(0xFD, TdsOut.DoneError, 0, 0);
-                            break;
+                        switch (type)
+                        {
+                            case PreLogin: reply.Raw(PreLoginReply()); break;
+                            case Login7: Login(body, reply); break;
+                            case SqlBatch: Batch(body, reply); break;
+                            case Rpc: RemoteCall(body, reply); break;
+                            case Attention: reply.Done(0xFD, TdsOut.DoneAttn, 0, 0); break;
+                            default: throw new SqlError(8009, "The stand-in does not handle TDS message type 0x" + type.ToString("X2") + ".");
+                        }
+                    }
+                    catch (Exception e) when (!(e is IOException || e is SocketException || e is ObjectDisposedException))
+                    {
+                        // A request the stand-in cannot decode or answer fails alone, as an error.
+                        if (!(e is SqlError)) Console.Error.WriteLine(e);
+                        reply = new TdsOut();
+                        reply.Error(e as SqlError ?? new SqlError(50000, "SQL Server stand-in: " + e.Message));
+                        reply.Done(0xFD, TdsOut.DoneError, 0, 0);
                     }
                     Send(reply.ToArray());
                 }

@@ -308,7 +308,7 @@ namespace SqlServerStandIn
                 case ColumnType.DateTime:
                     {
                         if (v == null) { U8(0); return; }
-                        var d = (DateTime)v;
+                        var d = Convert.ToDateTime(v, System.Globalization.CultureInfo.InvariantCulture);
                         int days = (d.Date - Base1900).Days;
                         long ticks = (long)Math.Round(d.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond);
                         if (ticks >= 300L * 86400) { days++; ticks -= 300L * 86400; }
