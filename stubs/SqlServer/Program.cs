@@ -1,11 +1,14 @@
 // SQL Server stand-in (not SQL Server): the program. Reads the init scripts (T-SQL split at GO
 // lines), prepares the "master" catalog with them, then serves the TDS protocol on 127.0.0.1:<port>
-// until killed. Usage: SqlServer --port <n> --init <script.sql>...
+// until killed (or, with --parent <pid>, until that process is gone).
+// Usage: SqlServer --port <n> --init <script.sql>... [--parent <pid>]
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace SqlServerStandIn
 {
@@ -18,6 +21,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
+                else if (args[i] == "--parent" && i + 1 < args.Length) WatchParent(int.Parse(args[++i]));
                 else if (args[i] == "--init")
                     while (i + 1 < args.Length && !args[i + 1].StartsWith("--"))
                     {
@@ -25,7 +29,7 @@ namespace SqlServerStandIn
                         if (!File.Exists(file)) { Console.Error.WriteLine("init script not found: " + file); return 1; }
                         batches.AddRange(SplitAtGo(File.ReadAllText(file)));
                     }
-                else { Console.Error.WriteLine("usage: SqlServer --port <n> --init <script.sql>..."); return 2; }
+                else { Console.Error.WriteLine("usage: SqlServer --port <n> --init <script.sql>... [--parent <pid>]"); return 2; }
             }
 
             var engine = new Engine(batches);
@@ -41,6 +45,22 @@ namespace SqlServerStandIn
             Console.Out.Flush();
             server.Serve();
             return 0;
+        }
+
+        /// <summary>Ends this process once the given one has ended (the tests that started it
+        /// may die without stopping it).</summary>
+        static void WatchParent(int pid)
+        {
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    try { using (var parent = Process.GetProcessById(pid)) if (parent.HasExited) break; }
+                    catch (ArgumentException) { break; }
+                    Thread.Sleep(1000);
+                }
+                Environment.Exit(0);
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>Splits a script at the lines that hold only GO; blank batches are dropped.</summary>

@@ -31,7 +31,7 @@ namespace ClasseBiblioteca.Tests
             string porta = fonte.Substring(fonte.IndexOf(',') + 1).Trim();
 
             var inicio = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                "\"" + dll + "\" --port " + porta + " --init \"" + Path.Combine(raiz, "db", "schema.sql") + "\"")
+                "\"" + dll + "\" --port " + porta + " --init \"" + Path.Combine(raiz, "db", "schema.sql") + "\" --parent " + Process.GetCurrentProcess().Id)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -46,13 +46,15 @@ namespace ClasseBiblioteca.Tests
             servidor.BeginOutputReadLine();
             servidor.BeginErrorReadLine();
 
-            if (!pronto.Wait(TimeSpan.FromSeconds(60)))
+            var limite = Stopwatch.StartNew();
+            while (!pronto.Wait(200))
             {
-                bool terminou = servidor.WaitForExit(1000);
-                if (!terminou) servidor.Kill();
+                bool terminou = servidor.HasExited;
+                if (!terminou && limite.Elapsed < TimeSpan.FromSeconds(60)) continue;
+                if (terminou) servidor.WaitForExit(); else servidor.Kill();
                 lock (erros)
-                    throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + porta + " within 60 s"
-                        + (terminou ? " (exit code " + servidor.ExitCode + ")" : "") + ":\n" + erros);
+                    throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + porta
+                        + (terminou ? " (exit code " + servidor.ExitCode + ")" : " within 60 s") + ":\n" + erros);
             }
         }
 
