@@ -189,7 +189,12 @@ namespace SqlServerStandIn
         public void I32(int v) => ms.Write(BitConverter.GetBytes(v));
         public void U64(ulong v) => ms.Write(BitConverter.GetBytes(v));
         public void Raw(byte[] v) => ms.Write(v);
-        public void BVarChar(string s) { s ??= ""; U8(s.Length); Raw(Encoding.Unicode.GetBytes(s)); }
+        public void BVarChar(string s, int max = 255)
+        {
+            s ??= "";
+            if (s.Length > max) s = s.Substring(0, max);
+            U8(s.Length); Raw(Encoding.Unicode.GetBytes(s));
+        }
         public void UsVarChar(string s) { s ??= ""; U16(s.Length); Raw(Encoding.Unicode.GetBytes(s)); }
 
         /// <summary>Writes a token whose body starts with a USHORT length.</summary>
@@ -218,7 +223,7 @@ namespace SqlServerStandIn
         public void Error(SqlError e) =>
             Sized(0xAA, t =>
             {
-                t.I32(e.Number); t.U8(e.State); t.U8(e.Class); t.UsVarChar(e.Message);
+                t.I32(e.Number); t.U8(e.State); t.U8(e.Class); t.UsVarChar(e.Message.Length > 4000 ? e.Message.Substring(0, 4000) : e.Message);
                 t.BVarChar("127.0.0.1"); t.BVarChar(e.Procedure); t.I32(e.Line);
             });
 
@@ -262,7 +267,7 @@ namespace SqlServerStandIn
                     case ColumnType.NVarChar: U8(0xE7); U16(max[c] ? 0xFFFF : 8000); Raw(Collation); break;
                     case ColumnType.VarBinary: U8(0xA5); U16(max[c] ? 0xFFFF : 8000); break;
                 }
-                BVarChar(col.Name);
+                BVarChar(col.Name, 128);                                   // an identifier's longest
             }
 
             foreach (var row in r.Values)
