@@ -1,0 +1,173 @@
+// SQL Server stand-in's engine (not SQL Server): rewrites the tokens of one T-SQL expression or
+// statement as SQLite SQL: drops table hints and dbo., turns TOP into LIMIT, T-SQL functions into
+// SQLite's or the ones registered in EngineValues.cs, '+' between texts into '||', variables into
+// SQLite parameters.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace SqlServerStandIn
+{
+    sealed class Translator
+    {
+        static readonly HashSet<string> Hints = new HashSet<string> { "nolock", "readuncommitted", "readpast", "rowlock", "updlock", "holdlock",
+            "tablock", "tablockx", "paglock", "xlock", "nowait", "readcommitted", "serializable", "repeatableread" };
+        static readonly HashSet<string> TextFunctions = new HashSet<string> { "ltrim", "rtrim", "upper", "lower", "substring", "replace", "left",
+            "right", "str", "space", "replicate", "char", "nchar", "db_name", "concat" };
+        static readonly Dictionary<string, string> Renamed = new Dictionary<string, string> {
+            { "isnull", "ifnull" }, { "left", "tsleft" }, { "right", "tsright" }, { "substring", "substr" }, { "sysdatetime", "getdate" } };
+
+        readonly List<Tok> t;
+        readonly Interp run;
+        public readonly HashSet<string> Vars = new HashSet<string>();
+
+        public Translator(List<Tok> toks, Interp interp) { t = toks; run = interp; }
+
+        public static string Quote(string s) => "'" + s.Replace("'", "''") + "'";
+        public static string Ident(string s) => "\"" + s.Replace("\"", "\"\"") + "\"";
+
+        public int Match(int open)
+        {
+            for (int d = 0, i = open; i < t.Count; i++)
+                if (t[i].Sym("(")) d++;
+                else if (t[i].Sym(")") && --d == 0) return i;
+            throw new SqlError(102, "Incorrect syntax near '('.");
+        }
+
+        bool Hint(int i, int end)
+        {
+            if (!t[i].Sym("(")) return false;
+            for (i++; i + 1 < end && t[i].Kind == K.Word && Hints.Contains(t[i].L); i += 2)
+                if (!t[i + 1].Sym(",")) return t[i + 1].Sym(")");
+            return false;
+        }
+
+        static string Literal(object v) => v == null ? "NULL" : v is string s ? Quote(s) : System.Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The SQLite text of tokens [a, b).</summary>
+        public string Sql(int a, int b)
+        {
+            var sb = new StringBuilder();
+            var limits = new Dictionary<int, string>();
+            int depth = 0;
+            for (int i = a; i < b; i++)
+            {
+                var k = t[i];
+                var next = i + 1 < b ? t[i + 1] : new Tok(K.Sym, "");
+                string o = null;
+                if (k.Name && k.L == "dbo" && next.Sym(".")) { i++; continue; }
+                if (k.Is("with") && i + 1 < b && Hint(i + 1, b) || Hint(i, b)) { while (!t[i].Sym(")")) i++; continue; }
+                switch (k.Kind)
+                {
+                    case K.Var: Vars.Add(k.L); o = "@" + k.L; break;
+                    case K.Sys: o = Literal(run.Sys(k.L)); break;
+                    case K.Str: o = Quote(k.Text); break;
+                    case K.Bin: o = "X'" + (k.Text.Length % 2 == 1 ? "0" : "") + k.Text + "'"; break;
+                    case K.Quoted: case K.Temp: o = Ident(k.Text); break;
+                    case K.Num: o = k.Text; break;
+                    case K.Sym:
+                        if (k.Sym("(")) depth++;
+                        else if (k.Sym(")"))
+                        {
+                            if (limits.Remove(depth, out var lim)) sb.Append(" LIMIT ").Append(lim);
+                            depth--;
+                        }
+                        o = k.Sym("+") && (TextAt(i - 1, a, true) || TextAt(i + 1, b, false)) ? "||" : k.Sym(";") ? "" : k.Text;
+                        break;
+                    default:
+                        if (k.L == "top")
+                        {
+                            int e = next.Sym("(") ? Match(i + 1) : i + 1;
+                            limits[depth] = Sql(i + 1, e + 1);
+                            i = e;
+                            if (i + 1 < b && t[i + 1].Is("percent")) i++;
+                            continue;
+                        }
+                        if (k.L == "current_timestamp") { o = "getdate()"; break; }
+                        if (!next.Sym("(")) { o = k.Text; break; }
+                        int close = Match(i + 1);
+                        switch (k.L)
+                        {
+                            case "cast":
+                                {
+                                    int asAt = Enumerable.Range(i + 2, close - i - 2).Last(j => t[j].Is("as"));
+                                    o = "tscast(" + Sql(i + 2, asAt) + ", " + Quote(string.Concat(t.Skip(asAt + 1).Take(close - asAt - 1).Select(x => x.Text))) + ")";
+                                    i = close;
+                                    break;
+                                }
+                            case "convert":
+                                {
+                                    var args = Args(i + 1, close);
+                                    o = "tscast(" + Sql(args[1].a, args[1].b) + ", " + Quote(string.Concat(t.Skip(args[0].a).Take(args[0].b - args[0].a).Select(x => x.Text)))
+                                        + (args.Count > 2 ? ", " + Sql(args[2].a, args[2].b) : "") + ")";
+                                    i = close;
+                                    break;
+                                }
+                            case "dateadd": case "datediff": case "datepart":
+                                o = k.L + "(" + Quote(t[i + 2].Text);
+                                i += 2;
+                                depth++;
+                                break;
+                            case "db_name": case "scope_identity": case "ident_current": case "getdate": case "getutcdate": case "sysdatetime":
+                                o = k.L == "db_name" ? Quote(run.Cat.Name) : k.L == "scope_identity" ? Literal(run.Sys("identity"))
+                                    : k.L == "ident_current" ? "(SELECT seq FROM sqlite_sequence WHERE name = " + Quote(t[close - 1].Text.Split('.').Last()) + " COLLATE NOCASE)"
+                                    : (k.L == "getutcdate" ? "getutcdate" : "getdate") + "()";
+                                i = close;
+                                break;
+                            default:
+                                o = Renamed.TryGetValue(k.L, out var r) ? r : k.Text;
+                                break;
+                        }
+                        break;
+                }
+                sb.Append(o).Append(' ');
+            }
+            if (limits.TryGetValue(0, out var top)) sb.Append(" LIMIT ").Append(top);
+            return sb.ToString();
+        }
+
+        /// <summary>The comma-separated arguments inside the parentheses at open..close.</summary>
+        public List<(int a, int b)> Args(int open, int close)
+        {
+            var r = new List<(int, int)>();
+            int st = open + 1;
+            for (int d = 0, i = open + 1; i <= close; i++)
+            {
+                if (t[i].Sym("(")) d++;
+                else if (t[i].Sym(")") && i < close) d--;
+                else if (d == 0 && (t[i].Sym(",") || i == close)) { r.Add((st, i)); st = i + 1; }
+            }
+            return r;
+        }
+
+        /// <summary>Whether the operand beside a '+' at j is text, so that '+' concatenates.</summary>
+        bool TextAt(int j, int limit, bool left)
+        {
+            if (left ? j < limit : j >= limit) return false;
+            var k = t[j];
+            if (k.Kind == K.Str) return true;
+            if (k.Kind == K.Var) return run.IsText(k.L);
+            if (left && k.Sym(")"))
+            {
+                int d = 0, m = j;
+                for (; m >= limit; m--) if (t[m].Sym(")")) d++; else if (t[m].Sym("(") && --d == 0) break;
+                return m > limit && t[m - 1].Kind == K.Word && TextCall(m - 1);
+            }
+            if (!k.Name) return false;
+            if (!left && j + 1 < limit && t[j + 1].Sym("(")) return TextCall(j);
+            if (!left && j + 2 < limit && t[j + 1].Sym(".")) return TextAt(j + 2, limit, false);
+            return run.Cat.TextColumns.Contains(k.L);
+        }
+
+        bool TextCall(int f)
+        {
+            string name = t[f].L;
+            int close = Match(f + 1);
+            var inner = t.Skip(f + 2).Take(close - f - 2).ToList();
+            if (TextFunctions.Contains(name)) return true;
+            if (name == "cast" || name == "convert") return inner.Any(x => x.L.Contains("char") || x.L.Contains("text"));
+            if (name == "isnull" || name == "coalesce" || name == "nullif") return inner.Any(x => x.Kind == K.Str) || TextAt(f + 2, close, false);
+            return run.Cat.Funcs.TryGetValue(name, out var fn) && Values.Kind(fn.Returns, out _, out _) == "text";
+        }
+    }
+}
