@@ -28,9 +28,8 @@ namespace SqlServerStandIn
             c = new Catalog(name);
             for (int i = 0; i < init.Count; i++)
             {
-                var x = new Execution();
-                new Interp(c, new Session { Catalog = name }, x).Batch(init[i], new List<Parameter>());
-                if (x.Error != null) throw new SqlError(x.Error.Number, "init batch " + (i + 1) + " (" + init[i].Trim().Split('\n')[0].Trim() + "): " + x.Error.Message);
+                try { new Interp(c, new Session { Catalog = name }, new Execution()).Batch(init[i], new List<Parameter>()); }
+                catch (SqlError e) { throw new SqlError(e.Number, "init batch " + (i + 1) + " (" + init[i].Trim().Split('\n')[0].Trim() + "): " + e.Message); }
             }
             return catalogs[name] = c;
         }
@@ -436,7 +435,8 @@ namespace SqlServerStandIn
                 if ((m = Regex.Match(msg, @"^NOT NULL constraint failed: (.*)\.(.*)$")).Success)
                     throw new SqlError(515, "Cannot insert the value NULL into column '" + m.Groups[2].Value + "', table '" + Cat.Name + ".dbo." + m.Groups[1].Value
                         + "'; column does not allow nulls. INSERT fails.");
-                if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success) throw new SqlError(102, "Incorrect syntax near '" + m.Groups[1].Value + "'.");
+                if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success || msg == "incomplete input")
+                    throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.");
                 if ((m = Regex.Match(msg, @"^no such function: (.*)$")).Success) throw new SqlError(195, "'" + m.Groups[1].Value + "' is not a recognized built-in function name.");
                 if (msg.Contains("values were supplied") || msg.Contains("values for")) throw new SqlError(213, "Column name or number of supplied values does not match table definition.");
                 throw new SqlError(50000, "SQL Server stand-in: " + msg);

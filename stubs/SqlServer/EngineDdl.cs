@@ -73,7 +73,7 @@ namespace SqlServerStandIn
                     else if (m.Is("references")) break;
                     else if (m.Is("default"))
                     {
-                        int e = q[i].Sym("(") ? tr.Match(i) + 1 : q[i].Sym("-") ? i + 2 : i + 1;
+                        int e = q[i].Sym("(") ? tr.Match(i) + 1 : q[i].Sym("-") ? i + 2 : i + 1 < b && q[i + 1].Sym("(") ? tr.Match(i + 1) + 1 : i + 1;
                         def = "(" + tr.Sql(i, e) + ")";
                         i = e;
                     }

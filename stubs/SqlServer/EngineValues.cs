@@ -33,8 +33,8 @@ namespace SqlServerStandIn
             return false;
         }
 
-        static DateTime Date(object v) => v is string s && s.Length == 23 && TryDate(s, out var d) || TryDate(v, out d) ? d
-            : v is long || v is double ? new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(v))
+        static DateTime Date(object v) => TryDate(v, out var d) ? d
+            : v is long || v is double || v is string s && double.TryParse(s, NumberStyles.Float, Inv, out _) ? new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(v, Inv))
             : throw new SqlError(241, "Conversion failed when converting date and/or time from character string.");
 
         /// <summary>A client's parameter value as SQLite keeps it.</summary>
