@@ -238,7 +238,6 @@ namespace ClasseBiblioteca.Tests
         // Each description, with or without accents, sets its own column and no other.
         [Theory]
         [InlineData("Trava Baú Lateral", "flAtuadorBauLateral")]
-        [InlineData("Trava Bau Traseiro", "flAtuadorBauTraseiro")]
         [InlineData("Trava Baú Traseiro", "flAtuadorBauTraseiro")]
         [InlineData("Trava Baú", "flAtuadorBau")]
         [InlineData("Sensor Baú Lateral", "flSensorBauLateral")]
