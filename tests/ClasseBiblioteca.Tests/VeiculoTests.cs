@@ -87,7 +87,7 @@ namespace ClasseBiblioteca.Tests
             var v1 = lista.Single(v => v.codigoMonitoracao == 6000201);
             Assert.Equal((6000121, "R6000121", 61, "PLA6000121"), (v1.codigoVeiculo, v1.codigoRastreador, v1.codigoViagem, v1.numeroPlaca));
             Assert.Equal(new[] { "R6000121", "R6000122" }, Consulta.VeiculosEmMonitoracaoSemAE(Emp).Rows.Cast<DataRow>().Select(r => (string)r[0]).OrderBy(r => r));
-            Assert.Equal(new[] { "6000121", "6000122", "6000123" }, Consulta.CodigoEPlacaVeiculoEmMonitoracao(Emp).Select(t => t.Item1).OrderBy(c => c));
+            Assert.Equal(new[] { "6000121 PLA6000121", "6000122 PLA6000122", "6000123 PLA6000123" }, Consulta.CodigoEPlacaVeiculoEmMonitoracao(Emp).Select(t => t.Item1 + " " + t.Item2).OrderBy(c => c));
             Assert.Empty(Consulta.VeiculosEmMonitoracao(6999999));
             Assert.Equal(Emp, Consulta.BuscaEmpresaRastreamentoDaMonitoracao(6000204));
             Assert.Equal(0, Consulta.BuscaEmpresaRastreamentoDaMonitoracao(6999999));
