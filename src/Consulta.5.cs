@@ -684,9 +684,9 @@ namespace ClasseBiblioteca
                 {
                     bdTransaction.Comando.Parameters.Clear();
                     bdTransaction.Comando.Parameters.AddWithValue("@cdComando", pcodigoComando);
-                    // The result comes from selectSQL for this single-column query. An unknown
+                    // True only when the command's flVisualizaCMDComposto flag is 1. An unknown
                     // command or an error returns false.
-                    retorno = bdTransaction.selectSQL(" SELECT flVisualizaCMDComposto FROM dbo.CMD (NOLOCK) WHERE cdComando = @cdComando");
+                    retorno = bdTransaction.selectSQL(" SELECT flVisualizaCMDComposto FROM dbo.CMD (NOLOCK) WHERE cdComando = @cdComando AND flVisualizaCMDComposto = 1");
                 }
                 bdTransaction.FechaConexao();
             }

@@ -81,8 +81,6 @@ namespace ClasseBiblioteca
                     Escolta.Comando.Parameters.Clear();
                     Escolta.Comando.Parameters.AddWithValue("@cdComando", pcodigoComando);
 
-                    // flSit5Roda is selected but never copied into the result, so that property
-                    // keeps its default.
                     SqlDataReader DrSituacao = Escolta.selectDataReader(" SELECT flSitBau,flSitBloqueio,flSitDesengate,flSitSireneLed,flSit5Roda,flAlerta\r\n" +
                                                                         "                            FROM dbo.CMD (NOLOCK) WHERE cdComando = @cdComando");
 
@@ -103,6 +101,9 @@ namespace ClasseBiblioteca
 
                         if (!string.IsNullOrEmpty(DrSituacao["flSitSireneLed"].ToString()))
                             SituacaoEquipamentos.flSitSireneLed = int.Parse(DrSituacao["flSitSireneLed"].ToString());
+
+                        if (!string.IsNullOrEmpty(DrSituacao["flSit5Roda"].ToString()))
+                            SituacaoEquipamentos.flSit5Roda = int.Parse(DrSituacao["flSit5Roda"].ToString());
 
                         if (!string.IsNullOrEmpty(DrSituacao["flAlerta"].ToString()))
                             SituacaoEquipamentos.flAlerta = int.Parse(DrSituacao["flAlerta"].ToString());

@@ -528,6 +528,7 @@ namespace ClasseBiblioteca
                         nvComando.numeroMacro = dados.Rows[i]["nrMacro"].ToString();
                         nvComando.situacaoComando = dados.Rows[i]["flSituacao"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["flSituacao"].ToString());
                         nvComando.IdExterno = dados.Rows[i]["idExterno"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["idExterno"].ToString());
+                        nvComando.IdEnvio = dados.Rows[i]["idEnvio"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["idEnvio"].ToString());
                         nvComando.codigoEventoAcao = dados.Rows[i]["cdEvtAcao"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["cdEvtAcao"].ToString());
                         // Trip situation and the stopped condition use -1 for NULL. This keeps "no
                         // trip/event" apart from a real situation 0.

@@ -1832,17 +1832,17 @@ namespace ClasseBiblioteca
             for (int index = 0; index < dt.Rows.Count; index++)
             {
               comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdComando"].ToString());
-              comandoTemp.descricaoComando = dt.Rows[index]["descComando"].ToString();
+              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdCmdSimples"].ToString());
+              comandoTemp.descricaoComando = dt.Rows[index]["dsCmd"].ToString();
               comandoTemp.descricaoComandoBIN = dt.Rows[index]["dsCmdBin"].ToString();
 
-              Grava.ComandosParaEnvio(comandoTemp);
+              retorno = Grava.ComandosParaEnvio(comandoTemp);
             }
           }
           else
           {
             comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-            Grava.ComandosParaEnvio(comandoTemp);
+            retorno = Grava.ComandosParaEnvio(comandoTemp);
             
           }
         }
@@ -2061,8 +2061,8 @@ namespace ClasseBiblioteca
 
       if (ultimoComandoEnviado == 0)
         ultimoComandoEnviado = 100000000;
-      if (ultimoComandoEnviado <= 999999999)
-        seqNumerica = ultimoComandoEnviado;
+      if (ultimoComandoEnviado < 999999999)
+        seqNumerica = ultimoComandoEnviado + 1;
       else
         seqNumerica = 100000000;
       return Int32.Parse(string.Format("{0:000000000}", seqNumerica));

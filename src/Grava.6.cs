@@ -276,7 +276,6 @@ namespace ClasseBiblioteca
                     oConT.Comando.Parameters.Clear();
                     oConT.Comando.Parameters.AddWithValue("@cdMonit", pcodigoMonitoracao);
 
-                    oConT.Comando.Parameters.AddWithValue("@campo", pcampo);
                     // Only the value 1 is sent as is. Any other value, such as the -1 used by the
                     // callers for "off", is sent as NULL.
                     if (pvaloDoCampo == 1)
@@ -288,17 +287,16 @@ namespace ClasseBiblioteca
                     // no SQL fragment.
                     if (!string.IsNullOrEmpty(pcampoDataAlteracao))
                     {
-                        oConT.Comando.Parameters.AddWithValue("@campoDataAlteracao", pcampoDataAlteracao);
                         oConT.Comando.Parameters.AddWithValue("@valorCampoDataAlteracao", DateTime.Now);
                         // This fragment starts with a comma so it can be appended straight after
-                        // the first assignment.
-                        camposDataAlteracao = ",@campoDataAlteracao = @valorCampoDataAlteracao";                        
+                        // the first assignment. The column names are the callers' own constants.
+                        camposDataAlteracao = "," + pcampoDataAlteracao + " = @valorCampoDataAlteracao";                        
                     }
 
                     // A checkpoint is written only when the statement reports success. Its text is
                     // the caller's message followed by the current time, for example "Sirene
                     // Ligada as  22/02/2008 13:30:35".
-                    if (oConT.executaSQL(" UPDATE dbo.Monitoracao SET @campo	= @valorCampo " + camposDataAlteracao +
+                    if (oConT.executaSQL(" UPDATE dbo.Monitoracao SET " + pcampo + "	= @valorCampo " + camposDataAlteracao +
                         " WHERE Monitoracao.cdMonit	= @cdMonit",1))
                         Grava.CheckPoint(pcodigoMonitoracao, (ptextoChecPoint + " " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")));
                 }
