@@ -240,7 +240,7 @@ namespace ClasseBiblioteca.Tests
             if (causaManutencao != null)
                 Exec("INSERT INTO HistManutVeic (cdVeic, dsCausaManut, dtIncl) VALUES (@p0,@p1,@p2)", 9000151, causaManutencao, agora);
             if (macroDeReinicio)
-                Exec("INSERT INTO Mensagens (cdMonit, cdMacro, dtCriacao) VALUES (@p0,1,@p1)", Monit, agora);
+                Exec("INSERT INTO Mensagens (cdMsg, cdMonit, cdMacro, dtCriacao) VALUES (@p0,@p0,1,@p1)", Monit, agora);
 
             Assert.Equal(esperado, Funcao.VerificaVeiculoParado(Emp, monit, agora.AddMinutes(-1), situacaoViagem, "Desbloquear"));
             var textos = Ler("SELECT dsDesc FROM MONITCHECKPOINT WHERE cdMonit = @p0", Monit).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
