@@ -615,10 +615,10 @@ namespace ClasseBiblioteca
               else
               {
                 //Verifica se possui algum caracter error da mascara "c1#", "c2#" até "c20#". Caractare c1 ou c2 ou c20 deve vir minusculo
-                for (int i = 0; i < 20; i++)
+                for (int i = 1; i <= 20; i++)
                 {
                   charTeste = "C" + i + "#";
-                  if (charTeste.IndexOf(pdescricaoMaskara.ToUpper()) > 0)
+                  if (pdescricaoMaskara.Contains(charTeste))
                   {
                     retorna.msgMacro = "Macro Autotrac com caracteres inválidos";
                     retorna.msgMacroOriginal = "Macro Autotrac com caracteres inválidos";
@@ -936,7 +936,7 @@ namespace ClasseBiblioteca
 
               auxOrgMascara1 = (auxOrgMascara1 + auxDscMsgOrg + "|").Trim();
             }
-            auxOrgMascara1 = auxOrgMascara1.Replace("", "");
+            auxOrgMascara1 = auxOrgMascara1.Replace("#", "");
             auxOrgMascara1 = auxOrgMascara1.Replace("]", "");
 
             retorna.msgMacro = aux;
@@ -1220,11 +1220,11 @@ namespace ClasseBiblioteca
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.HORAS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Hours.ToString());
+        retorno = (int)pdataAtual.Subtract(pdataAnterior).TotalHours;
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.MINUTOS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Minutes.ToString());
+        retorno = (int)pdataAtual.Subtract(pdataAnterior).TotalMinutes;
       }
       return retorno;
     }
@@ -1328,10 +1328,10 @@ namespace ClasseBiblioteca
       n_vezes = pHexDec.Length;
 
       n_decimal = 0;
-      for (i = 1; i < n_vezes; i++)
+      for (i = 1; i <= n_vezes; i++)
       {
         for (j = 0; j < 15; j++)
-          if (pHexDec.Contains(carAceitos[i].ToString()))
+          if (pHexDec[i - 1] == carAceitos[j])
           {
             break;
           }
@@ -1435,6 +1435,7 @@ namespace ClasseBiblioteca
           File.WriteAllLines(file, lines);
 
         }
+        retorno = true;
 
       }
       return retorno;
@@ -1670,7 +1671,7 @@ namespace ClasseBiblioteca
     {
       //-- Expressão Regular para encontrar qualquer caracter que não seja alfanumérico.
       //-- Esse regex usa caracteres Unicode.
-      string regexRemoveCaracterEspecial = @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s]";
+      string regexRemoveCaracterEspecial = ptipo ?? @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s]";
       string newtext = "";
 
       Regex rgx = new Regex(regexRemoveCaracterEspecial);
