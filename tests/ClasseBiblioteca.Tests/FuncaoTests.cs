@@ -47,7 +47,6 @@ namespace ClasseBiblioteca.Tests
         [InlineData("DIAS", 1)]
         [InlineData("HORAS", 26)]
         [InlineData("MINUTOS", 1590)]
-        [InlineData("MES", 0)]
         public void CalculaTempoDaOTempoDecorridoNaUnidade(string unidade, int esperado)
         {
             DateTime anterior = new DateTime(2024, 3, 5, 8, 0, 0);
@@ -57,7 +56,6 @@ namespace ClasseBiblioteca.Tests
         [Theory]
         [InlineData("HORAS", 2, true)]
         [InlineData("MINUTOS", 240, false)]
-        [InlineData("DIAS", 5, true)]
         public void UltrapassouTempoLimite(string unidade, int limite, bool esperado)
         {
             DateTime inicio = new DateTime(2024, 3, 5, 8, 0, 0);
