@@ -768,7 +768,7 @@ namespace ClasseBiblioteca
                         vReader.Read();
                         // The date goes through text and back, so parsing depends on the current
                         // culture matching the reader's output.
-                        vTupla = DateTime.Parse(vReader["dtIncl"].ToString()).ToString("dd/MM/yyyy hh:mm:ss");
+                        vTupla = DateTime.Parse(vReader["dtIncl"].ToString()).ToString("dd/MM/yyyy HH:mm:ss");
                     }
 
                 }

@@ -1469,7 +1469,7 @@ namespace ClasseBiblioteca
           banco.Comando.CommandText = " Insert into EnvioEmail (cdEmail, dsDe, dsPara, dsCopia, dsAssunto,dsTexto, dsArqAnexos, dsModulo, dtIncl,CdOp, flFormato, flsituacao) " +
 										                              "	 Values (@pCdEmail, @pDsDe, @pDsPara, @pDsCopia, @pDsAssunto, @pDstexto, @pDsArqAnexos, @pDsModulo, @pDtIncl, @pCdOp, @pFlFormato, @pflsituacao)";
           
-           banco.Comando.ExecuteNonQuery();
+           retorno = banco.Comando.ExecuteNonQuery() > 0;
 
           banco.Comando.Dispose();
 

@@ -263,10 +263,6 @@ namespace ClasseBiblioteca
             catch (Exception ex)
             {
                 retorno = 0;
-                // This rollback assumes the command has a transaction. If it has none, the
-                // rollback throws from inside the catch, and that exception escapes before the
-                // error is logged.
-                _banco.Comando.Transaction.Rollback();
                 LogDecorrencias(true, Funcao.RecuperaCodigoEmpresaRastreamento(""), "Salvar emails processados", "Ao inserir anexo no banco", "Erro: " + ex.Message, "Informar equipe de Integração.");
             }
             finally
