@@ -86,6 +86,7 @@ namespace ClasseBiblioteca.Tests
         public void EmailRecebidoSemDadosOuSemParametroDaZeroOuFalso()
         {
             Assert.Equal(0, Grava.SalvaEmailRecebido(null, 12000011));
+            Assert.NotEmpty(Sql("SELECT dsExcecao FROM LogIntegracao WHERE dsRotina = 'Salvar emails processados'").Rows);
             Assert.False(Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = "nulo.txt", Dados = null }, 12000011));
             Assert.False(Grava.AtualizaUltimoEmailProcessado(12000011, 5));
         }
