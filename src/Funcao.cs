@@ -1941,7 +1941,7 @@ namespace ClasseBiblioteca
 
                           auxDsNome = EliminaCaracterEspecial(auxDsNome, @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s*]");
                           if (auxDsNome.Length > 50) 
-                            auxDsNome = auxDsNome.Substring(1, 50);
+                            auxDsNome = auxDsNome.Substring(0, 50);
 
                           //seta todos os dados e grava no embarcado.
                           if (Grava.AlvoEmbarcado(0 /*Codigo do alvo SEMPRE 0, por enquanto*/, null /*Eixo nessa rotina SEMPRE null*/,
