@@ -344,6 +344,22 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(grava ? 1 : 0, Sql("SELECT vlTemp1 FROM MonitHistTemp WHERE cdMonit = 11000252").Rows.Count);
         }
 
+        // The vehicle's device keeps -40..28 for 164048 and 17803, -50..80 for other companies.
+        [Theory]
+        [InlineData(164048, 30, null)]
+        [InlineData(17803, -45, null)]
+        [InlineData(1515658, 30, 30000)]
+        [InlineData(164048, 20.5, 20500)]
+        public void DispositivoDeTemperatura_FaixaDaEmpresa(int emp, double temperatura, int? gravado)
+        {
+            Sql("DELETE FROM Veiculo WHERE cdVeic = 11000502");
+            Sql("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (11000502, @p0, 'R11000503')", emp);
+            Sql("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
+
+            Consulta.DispositivoDeTemperaturaDoVeiculo(emp, "R11000503", temperatura, -999, -999, Inicio, -999, -999, -999);
+            Assert.Equal(gravado.HasValue ? new object[] { gravado.Value } : new object[0], Coluna("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
+        }
+
         // 164048 gives its readings in thousandths, 37206 in degrees (stored x1000), 696234 as
         // stored; other companies run no test.
         [Theory]
