@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using ClasseBiblioteca;
 using Xunit;
 
@@ -121,7 +120,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void AssociaAlvos_EmbarcaOsPontosDaViagem()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             const int viag = 11000121;
             string longo = "Centro de Distribuicao Regional Sudeste Paulista Norte";
             Sql("DELETE FROM EmpRastreamento WHERE CDEMPRASTREA = @p0", Emp);
@@ -166,7 +165,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void AlvosEmbarcados_GravaListaEDetalha()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             const int viag = 11000125;
             Viagem(viag, 1);
             Deleta.AlvosEmbarcado(viag);
@@ -192,7 +191,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void Alvos_SituacaoTipoViagemEDelecao()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             const int viag = 11000126;
             Viagem(viag, 1);
             Deleta.AlvosEmbarcado(viag);
@@ -226,7 +225,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void QualEraAlvoDoVeiculo_PelaDistanciaOuOProximo()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             const int viag = 11000127;
             Deleta.AlvosEmbarcado(viag);
             Alvo(viag, 1, 77, 0, 5, "Apoio", "-23.5", "-46.6");
