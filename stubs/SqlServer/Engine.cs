@@ -350,6 +350,7 @@ namespace SqlServerStandIn
             foreach (var (a, b) in Split(q, set + 1, end))
             {
                 int eq = Find(q, a, b, k => k.Sym("="));
+                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.");
                 if (eq == a + 1 && q[a].Kind == K.Var) vars.Add((q[a].L, q.GetRange(eq + 1, b - eq - 1)));
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
@@ -428,7 +429,7 @@ namespace SqlServerStandIn
                 var m = Regex.Match(e.Message, @"^SQLite Error \d+: '(.*)'\.?$", RegexOptions.Singleline);
                 string msg = m.Success ? m.Groups[1].Value : e.Message;
                 if ((m = Regex.Match(msg, @"^no such table: (?:\w+\.)?(.*)$")).Success) throw new SqlError(208, "Invalid object name '" + m.Groups[1].Value + "'.");
-                if ((m = Regex.Match(msg, @"^no such column: (.*)$")).Success)
+                if ((m = Regex.Match(msg, @"^(?:no such column: |table \S+ has no column named )(.*)$")).Success)
                     throw m.Groups[1].Value.Contains('.') ? new SqlError(4104, "The multi-part identifier \"" + m.Groups[1].Value + "\" could not be bound.")
                         : new SqlError(207, "Invalid column name '" + m.Groups[1].Value + "'.");
                 if ((m = Regex.Match(msg, @"^ambiguous column name: (.*)$")).Success) throw new SqlError(209, "Ambiguous column name '" + m.Groups[1].Value + "'.");
