@@ -73,7 +73,7 @@ namespace SqlServerStandIn
         public readonly Dictionary<string, Table> Tables = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Procs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Funcs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
-        public readonly HashSet<string> TextColumns = new HashSet<string>();
+        public readonly HashSet<string> TextColumns = new HashSet<string>(), NumberColumns = new HashSet<string>();
         public Interp Current;
         public int Seq;
 
@@ -270,34 +270,42 @@ namespace SqlServerStandIn
             {
                 int n = Ddl.SkipName(q, into + 1);
                 string name = q[n].Text, temp = q[n].Kind == K.Temp ? "TEMP " : "";
-                var toks = q.Take(into).Concat(q.Skip(n + 1)).ToList();
-                var ti = new Translator(toks, this);
-                string sql = "CREATE " + temp + "TABLE " + Translator.Ident(name) + " AS " + ti.Sql(0, toks.Count);
+                var intoToks = q.Take(into).Concat(q.Skip(n + 1)).ToList();
+                var ti = new Translator(intoToks, this);
+                string sql = "CREATE " + temp + "TABLE " + Translator.Ident(name) + " AS " + ti.Sql(0, intoToks.Count);
                 Sqlite(() => Command(sql, ti.Vars).ExecuteNonQuery());
                 if (temp != "") Temps.Add(name);
                 Count((int)(long)Sqlite(() => Scalar("SELECT count(*) FROM " + Translator.Ident(name))));
                 return;
             }
             int first = q[1].Is("distinct") ? 2 : 1;
-            if (q[first].Kind == K.Var && q[first + 1].Sym("="))
+            if (q[first].Is("top")) first = q[first + 1].Sym("(") ? tr.Match(first + 1) + 1 : first + 2;
+            // "@v = expr" items assign variables; "name = expr" items name their column
+            var items = Split(q, first, from);
+            bool assign = q[first].Kind == K.Var && q[first + 1].Sym("=");
+            var toks = q.Take(first).ToList();
+            foreach (var (a, b) in items)
             {
-                var items = Split(q, first, from);
-                var toks = q.Take(first).ToList();
-                foreach (var (a, b) in items) toks.AddRange(q.Skip(a + 2).Take(b - a - 2).Append(new Tok(K.Sym, ",")));
-                toks.RemoveAt(toks.Count - 1);
-                toks.AddRange(q.Skip(from));
-                var t2 = new Translator(toks, this);
-                string sql = t2.Sql(0, toks.Count);
+                bool named = b > a + 2 && q[a + 1].Sym("=") && (q[a].Name || q[a].Kind == K.Str || q[a].Kind == K.Var);
+                toks.AddRange(q.Skip(named ? a + 2 : a).Take(named ? b - a - 2 : b - a));
+                if (named && !assign) toks.AddRange(new[] { new Tok(K.Word, "AS"), q[a].Kind == K.Str ? new Tok(K.Quoted, q[a].Text) : q[a] });
+                toks.Add(new Tok(K.Sym, ","));
+            }
+            toks.RemoveAt(toks.Count - 1);
+            toks.AddRange(q.Skip(from));
+            tr = new Translator(toks, this);
+            string text = tr.Sql(0, toks.Count);
+            if (assign)
+            {
                 Sqlite(() =>
                 {
-                    using var r = Command(sql, t2.Vars).ExecuteReader();
+                    using var r = Command(text, tr.Vars).ExecuteReader();
                     while (r.Read())
                         for (int i = 0; i < items.Count; i++) { var v = Lookup(q[items[i].a].L); v.Value = Values.Conv(r.IsDBNull(i) ? null : r.GetValue(i), v.Type); }
                     return 0;
                 });
                 return;
             }
-            string text = tr.Sql(0, q.Count);
             var rows = new Rows();
             Sqlite(() =>
             {

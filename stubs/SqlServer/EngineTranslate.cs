@@ -156,7 +156,7 @@ namespace SqlServerStandIn
             if (!k.Name) return false;
             if (!left && j + 1 < limit && t[j + 1].Sym("(")) return TextCall(j);
             if (!left && j + 2 < limit && t[j + 1].Sym(".")) return TextAt(j + 2, limit, false);
-            return run.Cat.TextColumns.Contains(k.L);
+            return run.Cat.TextColumns.Contains(k.L) && !run.Cat.NumberColumns.Contains(k.L);
         }
 
         bool TextCall(int f)
