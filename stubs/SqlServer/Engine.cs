@@ -247,6 +247,8 @@ namespace SqlServerStandIn
             return b;
         }
 
+        static Tok At(List<Tok> q, int i) => i < q.Count ? q[i] : new Tok(K.Sym, "");
+
         static List<(int a, int b)> Split(List<Tok> q, int a, int b)
         {
             var r = new List<(int, int)>();
@@ -278,11 +280,11 @@ namespace SqlServerStandIn
                 Count((int)(long)Sqlite(() => Scalar("SELECT count(*) FROM " + Translator.Ident(name))));
                 return;
             }
-            int first = q[1].Is("distinct") ? 2 : 1;
-            if (q[first].Is("top")) first = q[first + 1].Sym("(") ? tr.Match(first + 1) + 1 : first + 2;
+            int first = At(q, 1).Is("distinct") ? 2 : 1;
+            if (At(q, first).Is("top")) first = q[first + 1].Sym("(") ? tr.Match(first + 1) + 1 : first + 2;
             // "@v = expr" items assign variables; "name = expr" items name their column
             var items = Split(q, first, from);
-            bool assign = q[first].Kind == K.Var && q[first + 1].Sym("=");
+            bool assign = At(q, first).Kind == K.Var && At(q, first + 1).Sym("=");
             var toks = q.Take(first).ToList();
             foreach (var (a, b) in items)
             {
@@ -315,7 +317,7 @@ namespace SqlServerStandIn
                     rows.Values.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : r.GetValue(i)).ToArray());
                 for (int i = 0; i < r.FieldCount; i++)
                 {
-                    string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#@][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
+                    string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
                     rows.Columns.Add(Values.ColumnOf(name, decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
                 }
                 return 0;
@@ -334,12 +336,12 @@ namespace SqlServerStandIn
             int rest = n + 1;
             if (table?.Identity != null && !st.IdentityInsert.Contains(table.Name))
             {
-                if (q[rest].Sym("(") && !q[rest + 1].Is("select"))
+                if (At(q, rest).Sym("(") && !At(q, rest + 1).Is("select"))
                 {
                     if (q.Skip(rest).TakeWhile(k => !k.Sym(")")).Any(k => k.Name && k.L == table.Identity.ToLowerInvariant()))
                         throw new SqlError(544, "Cannot insert explicit value for identity column in table '" + table.Name + "' when IDENTITY_INSERT is set to OFF.");
                 }
-                else if (!q[rest].Is("default"))
+                else if (!At(q, rest).Is("default"))
                     cols = "(" + string.Join(", ", table.Cols.Where(c => !c.Computed && c.Name != table.Identity).Select(c => Translator.Ident(c.Name))) + ") ";
             }
             int count = NonQuery(q, rest, q.Count, "INSERT INTO " + Translator.Ident(q[n].Text) + " " + cols);
