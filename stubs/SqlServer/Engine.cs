@@ -73,7 +73,6 @@ namespace SqlServerStandIn
         public readonly Dictionary<string, Table> Tables = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Procs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Funcs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
-        public readonly HashSet<string> TextColumns = new HashSet<string>(), NumberColumns = new HashSet<string>();
         public Interp Current;
         public int Seq;
 

@@ -79,7 +79,6 @@ namespace SqlServerStandIn
                     }
                 }
                 string kind = Values.Kind(type, out _, out _);
-                (kind == "text" ? r.Cat.TextColumns : r.Cat.NumberColumns).Add(col.ToLowerInvariant());
                 if (identity) t.Identity = col;
                 t.Cols.Add((col, type, false));
                 cols.Add((col, identity ? "INTEGER PRIMARY KEY AUTOINCREMENT" : Values.Decl(type) + (kind == "text" ? " COLLATE tstext" : kind.StartsWith("date") ? " COLLATE tsdate" : ""), notNull, def));

@@ -156,7 +156,10 @@ namespace SqlServerStandIn
             if (!k.Name) return false;
             if (!left && j + 1 < limit && t[j + 1].Sym("(")) return TextCall(j);
             if (!left && j + 2 < limit && t[j + 1].Sym(".")) return TextAt(j + 2, limit, false);
-            return run.Cat.TextColumns.Contains(k.L) && !run.Cat.NumberColumns.Contains(k.L);
+            // a column of the statement's tables, text in each of them that has it
+            var kinds = t.Where(x => x.Name && run.Cat.Tables.ContainsKey(x.Text)).Select(x => run.Cat.Tables[x.Text]).Distinct()
+                .SelectMany(tb => tb.Cols.Where(c => c.Name.ToLowerInvariant() == k.L)).Select(c => Values.Kind(c.Type, out _, out _)).ToList();
+            return kinds.Count > 0 && kinds.All(x => x == "text");
         }
 
         bool TextCall(int f)
