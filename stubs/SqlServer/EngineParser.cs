@@ -18,7 +18,6 @@ namespace SqlServerStandIn
         public bool Is(string word) => Kind == K.Word && L == word;
         public bool Sym(string s) => Kind == K.Sym && Text == s;
         public bool Name => Kind == K.Word || Kind == K.Quoted || Kind == K.Temp;
-        public override string ToString() => Kind == K.Str ? "'" + Text + "'" : Kind == K.Var ? "@" + Text : Text;
     }
 
     abstract class Stmt { }
@@ -88,7 +87,7 @@ namespace SqlServerStandIn
                 else
                 {
                     string two = i + 1 < n ? s.Substring(i, 2) : "";
-                    string op = two == "<=" || two == ">=" || two == "<>" || two == "!=" || two == "+=" || two == "-=" || two == "||" || two == "!<" || two == "!>" ? two : c.ToString();
+                    string op = two == "<=" || two == ">=" || two == "<>" || two == "!=" || two == "+=" || two == "-=" || two == "!<" || two == "!>" ? two : c.ToString();
                     i += op.Length;
                     r.Add(new Tok(K.Sym, op == "!<" ? ">=" : op == "!>" ? "<=" : op));
                 }
@@ -102,7 +101,7 @@ namespace SqlServerStandIn
     {
         static readonly HashSet<string> Starts = new HashSet<string> {
             "select", "insert", "update", "delete", "if", "else", "begin", "end", "declare", "set", "exec", "execute",
-            "create", "alter", "drop", "return", "truncate", "print", "while", "use", "go", "commit", "rollback", "break", "continue" };
+            "create", "alter", "drop", "return", "truncate", "print", "while", "use", "go", "commit", "rollback" };
         readonly List<Tok> t;
         int p;
         Parser(List<Tok> toks) { t = toks; }
