@@ -67,7 +67,7 @@ CREATE TABLE LogIntegracao (
     dsExcecao varchar(max) NULL,
     dsAcao varchar(max) NULL,
     dsProcesso varchar(max) NULL,
-    dtIncl datetime NULL
+    dtIncl datetime NOT NULL DEFAULT getdate()
 )
 GO
 
@@ -716,7 +716,7 @@ CREATE TABLE MonitNConf (
     flSituacao int NULL,
     cdTpNConf int NULL,
     dtUltPos datetime NULL,
-    dtIncl datetime NULL,
+    dtIncl datetime NOT NULL DEFAULT getdate(),
     CONSTRAINT PK_MonitNConf PRIMARY KEY (cdNConf, cdMonit)
 )
 GO

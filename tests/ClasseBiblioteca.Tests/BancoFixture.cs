@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -16,6 +17,11 @@ namespace ClasseBiblioteca.Tests
     /// elvilorConnectionString, and stops it when the tests are done.</summary>
     public class BancoFixture : IDisposable
     {
+        /// <summary>Tracking company of the test program: its paramemprastrea row names the test
+        /// exe, as Funcao.RecuperaCodigoEmpresaRastreamento looks it up, so the library's error log
+        /// is written under this code.</summary>
+        public const int CodigoEmpRastrea = 900100;
+
         readonly Process servidor;
 
         public BancoFixture()
@@ -55,6 +61,15 @@ namespace ClasseBiblioteca.Tests
                 lock (erros)
                     throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + porta
                         + (terminou ? " (exit code " + servidor.ExitCode + ")" : " within 60 s") + ":\n" + erros);
+            }
+
+            using (var conexao = new SqlConnection(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString))
+            using (var comando = new SqlCommand("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel) VALUES (@cdEmpRastrea, @dsExecutavel)", conexao))
+            {
+                comando.Parameters.AddWithValue("@cdEmpRastrea", CodigoEmpRastrea);
+                comando.Parameters.AddWithValue("@dsExecutavel", Path.GetFileName(Assembly.GetEntryAssembly().GetName().CodeBase));
+                conexao.Open();
+                comando.ExecuteNonQuery();
             }
         }
 

@@ -1,0 +1,86 @@
+using System.Linq;
+using System.Threading;
+using ClasseBiblioteca;
+using Xunit;
+
+namespace ClasseBiblioteca.Tests
+{
+    /// <summary>The error log, the tracking company of the running program, the named counters and
+    /// the database name (issue 4). Company codes 9400xx belong to this file.</summary>
+    [Collection("Banco")]
+    public class LogIntegracaoTests
+    {
+        [Fact]
+        public void LogDecorrenciasGravaEConsultaDevolveOsDezMaisNovos()
+        {
+            for (int i = 1; i <= 11; i++)
+            {
+                Grava.LogDecorrencias(true, 940001, "Rotina " + i, "Regra", "Excecao " + i, "Acao");
+                Thread.Sleep(20);
+            }
+            Grava.LogDecorrencias(false, 940001, "Nao gravada", "Regra", "Excecao", "Acao");
+
+            var logs = Consulta.ConsultaLogIntegracao(940001);
+
+            Assert.Equal(Enumerable.Range(2, 10).Reverse().Select(i => "Rotina " + i), logs.Select(l => l.dsRotina));
+            Assert.Equal("Excecao 11", logs[0].dsExcecao);
+            Assert.Equal("ClasseBiblioteca.Tests.exe", logs[0].dsProcesso);
+        }
+
+        [Fact]
+        public void GravaLogOcorrenciaGravaPeloNomeDosParametros()
+        {
+            GravaLog.GravaLogOcorrencia(true, 940002, "Ocorrencia", "Regra", "Excecao", "Acao");
+            GravaLog.GravaLogOcorrencia(false, 940002, "Nao gravada", "Regra", "Excecao", "Acao");
+
+            var log = Assert.Single(Consulta.ConsultaLogIntegracao(940002));
+            Assert.Equal("Ocorrencia", log.dsRotina);
+            Assert.Equal("Excecao", log.dsExcecao);
+            Assert.Equal("", log.dsProcesso);
+        }
+
+        [Fact]
+        public void RecuperaCodigoEmpresaRastreamentoPeloExecutavel()
+        {
+            Assert.Equal(BancoFixture.CodigoEmpRastrea, Funcao.RecuperaCodigoEmpresaRastreamento());
+            Assert.Equal(BancoFixture.CodigoEmpRastrea, Funcao.RecuperaCodigoEmpresaRastreamento("ClasseBiblioteca.Tests.exe"));
+            Assert.Equal(0, Funcao.RecuperaCodigoEmpresaRastreamento("Nao_Cadastrado_940.exe"));
+        }
+
+        [Fact]
+        public void BuscaIdDevolveOProximoValorDoContador()
+        {
+            int primeiro = Funcao.BuscaID("cdTeste940");
+
+            Assert.Equal(1, primeiro);
+            Assert.Equal(2, Funcao.BuscaID("cdTeste940"));
+        }
+
+        [Fact]
+        public void BuscaIdMensagemUsaOContadorCdMsg()
+        {
+            int mensagem = Funcao.ExecutaSP.BuscaIDMensagem();
+
+            Assert.True(mensagem > 0);
+            Assert.Equal(mensagem + 1, Funcao.BuscaID("cdMsg"));
+            Assert.Equal(mensagem + 2, Funcao.ExecutaSP.BuscaIDMensagem());
+        }
+
+        [Fact]
+        public void BaseDadosDevolveOCatalogoConectado()
+        {
+            Assert.Equal("elvilor", Consulta.BaseDados());
+        }
+
+        [Fact]
+        public void ErroCapturadoViraLogEOTrabalhoDevolveOPadrao()
+        {
+            bool existe = Consulta.ExisteCadrastroPFJComJoin("12345678000190", "TabelaInexistente940", "cdPFJ");
+
+            Assert.False(existe);
+            var log = Assert.Single(Consulta.ConsultaLogIntegracao(BancoFixture.CodigoEmpRastrea),
+                l => l.dsExcecao.Contains("Invalid object name 'TabelaInexistente940'"));
+            Assert.Equal("selectDataReader", log.dsRotina);
+        }
+    }
+}
