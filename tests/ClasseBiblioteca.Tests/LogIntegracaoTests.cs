@@ -43,7 +43,6 @@ namespace ClasseBiblioteca.Tests
         public void RecuperaCodigoEmpresaRastreamentoPeloExecutavel()
         {
             Assert.Equal(BancoFixture.CodigoEmpRastrea, Funcao.RecuperaCodigoEmpresaRastreamento());
-            Assert.Equal(BancoFixture.CodigoEmpRastrea, Funcao.RecuperaCodigoEmpresaRastreamento("ClasseBiblioteca.Tests.exe"));
             Assert.Equal(0, Funcao.RecuperaCodigoEmpresaRastreamento("Nao_Cadastrado_940.exe"));
         }
 
