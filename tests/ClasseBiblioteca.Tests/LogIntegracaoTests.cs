@@ -1,4 +1,10 @@
+using System;
+using System.Configuration;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using ClasseBiblioteca;
 using Xunit;
@@ -44,6 +50,55 @@ namespace ClasseBiblioteca.Tests
         {
             Assert.Equal(BancoFixture.CodigoEmpRastrea, Funcao.RecuperaCodigoEmpresaRastreamento());
             Assert.Equal(0, Funcao.RecuperaCodigoEmpresaRastreamento("Nao_Cadastrado_940.exe"));
+        }
+
+        [Fact]
+        public void RecuperaCodigoEmpresaRastreamentoDeExecutavelSascar()
+        {
+            // A program whose exe name holds "Sascar" is looked up as Kernel_Sascar.exe: an exe
+            // named Teste_Sascar_940.exe, run in its own application domain, calls the library.
+            string pasta = Path.Combine(Path.GetTempPath(), "sascar940");
+            Directory.CreateDirectory(pasta);
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Teste_Sascar_940"), AssemblyBuilderAccess.Save, pasta);
+            var tipo = assembly.DefineDynamicModule("Teste_Sascar_940.exe", "Teste_Sascar_940.exe").DefineType("Programa", TypeAttributes.Public);
+            var main = tipo.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+            var il = main.GetILGenerator();
+            il.Emit(OpCodes.Call, typeof(AppDomain).GetProperty("CurrentDomain").GetGetMethod());
+            il.Emit(OpCodes.Ldstr, "codigo");
+            il.Emit(OpCodes.Ldstr, "");
+            il.Emit(OpCodes.Call, typeof(Funcao).GetMethod("RecuperaCodigoEmpresaRastreamento"));
+            il.Emit(OpCodes.Box, typeof(int));
+            il.Emit(OpCodes.Callvirt, typeof(AppDomain).GetMethod("SetData", new[] { typeof(string), typeof(object) }));
+            il.Emit(OpCodes.Ret);
+            tipo.CreateType();
+            assembly.SetEntryPoint(main);
+            assembly.Save("Teste_Sascar_940.exe");
+            Executa("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel) VALUES (164048, 'Kernel_Sascar.exe')");
+            var dominio = AppDomain.CreateDomain("Sascar", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
+            });
+            try
+            {
+                dominio.ExecuteAssembly(Path.Combine(pasta, "Teste_Sascar_940.exe"));
+                Assert.Equal(164048, dominio.GetData("codigo"));
+            }
+            finally
+            {
+                AppDomain.Unload(dominio);
+                Executa("DELETE ParamEmpRastrea WHERE dsExecutavel = 'Kernel_Sascar.exe'");
+            }
+        }
+
+        static void Executa(string sql)
+        {
+            using (var conexao = new SqlConnection(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString))
+            using (var comando = new SqlCommand(sql, conexao))
+            {
+                conexao.Open();
+                comando.ExecuteNonQuery();
+            }
         }
 
         [Fact]
