@@ -606,7 +606,13 @@ CREATE TABLE Monitoracao (
     flsupervisor int NULL,
     DSNAOGERARALERTAS varchar(500) NULL,
     DSNAOGERARALERTASALVO varchar(500) NULL,
-    vlNivelAlerta int NULL
+    vlNivelAlerta int NULL,
+    FLBLOQUEADO int NULL,
+    dtbloqueio datetime NULL,
+    flTravaBau int NULL,
+    flProibeDesEngate int NULL,
+    flSitSireneLed int NULL,
+    flAlerta int NULL
 )
 GO
 
