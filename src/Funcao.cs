@@ -615,10 +615,10 @@ namespace ClasseBiblioteca
               else
               {
                 //Verifica se possui algum caracter error da mascara "c1#", "c2#" até "c20#". Caractare c1 ou c2 ou c20 deve vir minusculo
-                for (int i = 0; i < 20; i++)
+                for (int i = 1; i <= 20; i++)
                 {
                   charTeste = "C" + i + "#";
-                  if (charTeste.IndexOf(pdescricaoMaskara.ToUpper()) > 0)
+                  if (pdescricaoMaskara.Contains(charTeste))
                   {
                     retorna.msgMacro = "Macro Autotrac com caracteres inválidos";
                     retorna.msgMacroOriginal = "Macro Autotrac com caracteres inválidos";
@@ -936,7 +936,7 @@ namespace ClasseBiblioteca
 
               auxOrgMascara1 = (auxOrgMascara1 + auxDscMsgOrg + "|").Trim();
             }
-            auxOrgMascara1 = auxOrgMascara1.Replace("", "");
+            auxOrgMascara1 = auxOrgMascara1.Replace("#", "");
             auxOrgMascara1 = auxOrgMascara1.Replace("]", "");
 
             retorna.msgMacro = aux;
@@ -1220,11 +1220,11 @@ namespace ClasseBiblioteca
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.HORAS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Hours.ToString());
+        retorno = (int)pdataAtual.Subtract(pdataAnterior).TotalHours;
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.MINUTOS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Minutes.ToString());
+        retorno = (int)pdataAtual.Subtract(pdataAnterior).TotalMinutes;
       }
       return retorno;
     }
@@ -1328,10 +1328,10 @@ namespace ClasseBiblioteca
       n_vezes = pHexDec.Length;
 
       n_decimal = 0;
-      for (i = 1; i < n_vezes; i++)
+      for (i = 1; i <= n_vezes; i++)
       {
         for (j = 0; j < 15; j++)
-          if (pHexDec.Contains(carAceitos[i].ToString()))
+          if (pHexDec[i - 1] == carAceitos[j])
           {
             break;
           }
@@ -1435,6 +1435,7 @@ namespace ClasseBiblioteca
           File.WriteAllLines(file, lines);
 
         }
+        retorno = true;
 
       }
       return retorno;
@@ -1468,7 +1469,7 @@ namespace ClasseBiblioteca
           banco.Comando.CommandText = " Insert into EnvioEmail (cdEmail, dsDe, dsPara, dsCopia, dsAssunto,dsTexto, dsArqAnexos, dsModulo, dtIncl,CdOp, flFormato, flsituacao) " +
 										                              "	 Values (@pCdEmail, @pDsDe, @pDsPara, @pDsCopia, @pDsAssunto, @pDstexto, @pDsArqAnexos, @pDsModulo, @pDtIncl, @pCdOp, @pFlFormato, @pflsituacao)";
           
-           banco.Comando.ExecuteNonQuery();
+           retorno = banco.Comando.ExecuteNonQuery() > 0;
 
           banco.Comando.Dispose();
 
@@ -1670,7 +1671,7 @@ namespace ClasseBiblioteca
     {
       //-- Expressão Regular para encontrar qualquer caracter que não seja alfanumérico.
       //-- Esse regex usa caracteres Unicode.
-      string regexRemoveCaracterEspecial = @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s]";
+      string regexRemoveCaracterEspecial = ptipo ?? @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s]";
       string newtext = "";
 
       Regex rgx = new Regex(regexRemoveCaracterEspecial);
@@ -1832,17 +1833,17 @@ namespace ClasseBiblioteca
             for (int index = 0; index < dt.Rows.Count; index++)
             {
               comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdComando"].ToString());
-              comandoTemp.descricaoComando = dt.Rows[index]["descComando"].ToString();
+              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdCmdSimples"].ToString());
+              comandoTemp.descricaoComando = dt.Rows[index]["dsCmd"].ToString();
               comandoTemp.descricaoComandoBIN = dt.Rows[index]["dsCmdBin"].ToString();
 
-              Grava.ComandosParaEnvio(comandoTemp);
+              retorno = Grava.ComandosParaEnvio(comandoTemp);
             }
           }
           else
           {
             comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-            Grava.ComandosParaEnvio(comandoTemp);
+            retorno = Grava.ComandosParaEnvio(comandoTemp);
             
           }
         }
@@ -1940,7 +1941,7 @@ namespace ClasseBiblioteca
 
                           auxDsNome = EliminaCaracterEspecial(auxDsNome, @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s*]");
                           if (auxDsNome.Length > 50) 
-                            auxDsNome = auxDsNome.Substring(1, 50);
+                            auxDsNome = auxDsNome.Substring(0, 50);
 
                           //seta todos os dados e grava no embarcado.
                           if (Grava.AlvoEmbarcado(0 /*Codigo do alvo SEMPRE 0, por enquanto*/, null /*Eixo nessa rotina SEMPRE null*/,
@@ -2061,8 +2062,8 @@ namespace ClasseBiblioteca
 
       if (ultimoComandoEnviado == 0)
         ultimoComandoEnviado = 100000000;
-      if (ultimoComandoEnviado <= 999999999)
-        seqNumerica = ultimoComandoEnviado;
+      if (ultimoComandoEnviado < 999999999)
+        seqNumerica = ultimoComandoEnviado + 1;
       else
         seqNumerica = 100000000;
       return Int32.Parse(string.Format("{0:000000000}", seqNumerica));
