@@ -263,7 +263,7 @@ namespace ClasseBiblioteca
                         oDataAccess.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastreamento);
                         oDataAccess.Comando.Parameters.AddWithValue("@cdEndRastr", pcodigoRastreador);
                         oDataAccess.Comando.Parameters.AddWithValue("@cdMonit", oMonitoracao.codigoMonitoracao);
-                        oDataAccess.Comando.Parameters.AddWithValue("@dsMsgOrig", DBNull.Value);
+                        oDataAccess.Comando.Parameters.AddWithValue("@dsMsgOrig", (object)pdescricaoMesnagemOriginal ?? DBNull.Value);
                         oDataAccess.Comando.Parameters.AddWithValue("@dsMsg", pdescricaoMesnagem);
                         oDataAccess.Comando.Parameters.AddWithValue("@dtCriacao", pdataCriacao);
                         oDataAccess.Comando.Parameters.AddWithValue("@dtIncl", DateTime.Now);

@@ -124,11 +124,9 @@ namespace ClasseBiblioteca
                         _banco.Comando.Parameters.AddWithValue("@CDULTDADOS", objParamEmpRastrea.idSeqDados);
                         _banco.executaSQL(" UPDATE PARAMEMPRASTREA SET CDULTDADOS = @CDULTDADOS WHERE CDEMPRASTREA = CDEMPRASTREA AND id = @id", 1);
                     }
-                    // This block tests idSeqDados again and writes the same value to CDULTIMPORT.
-                    // The result is that CDULTDADOS and CDULTIMPORT always move together.
-                    if (objParamEmpRastrea.idSeqDados > 0)
+                    if (objParamEmpRastrea.idSeqImportacao > 0)
                     {
-                        _banco.Comando.Parameters.AddWithValue("@CDULTIMPORT", objParamEmpRastrea.idSeqDados);
+                        _banco.Comando.Parameters.AddWithValue("@CDULTIMPORT", objParamEmpRastrea.idSeqImportacao);
                         _banco.executaSQL(" UPDATE PARAMEMPRASTREA SET CDULTIMPORT = @CDULTIMPORT WHERE CDEMPRASTREA = CDEMPRASTREA AND id = @id", 1);
                     }
                 }
