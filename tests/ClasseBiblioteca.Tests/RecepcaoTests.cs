@@ -28,6 +28,13 @@ namespace ClasseBiblioteca.Tests
 
         static object Valor(string sql, params object[] valores) => Sql(sql, valores).Rows[0][0];
 
+        /// <summary>Linha nova (e só ela) de ParamEmpRastrea destes testes; devolve o id.</summary>
+        static int NovaLinhaParam(int empresa, DateTime? dtUltPos = null)
+        {
+            Sql("DELETE FROM ParamEmpRastrea WHERE dsExecutavel = 'RecepcaoTests'");
+            return Convert.ToInt32(Valor("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel, DTULTPOS) VALUES (@p0, 'RecepcaoTests', @p1) SELECT @@IDENTITY AS id", empresa, dtUltPos));
+        }
+
         [Fact]
         public void GravaPosicaoUmaAUmaEEmLista()
         {
@@ -49,7 +56,7 @@ namespace ClasseBiblioteca.Tests
         public void TempoMinimoDesdeAUltimaPosicao(string rastreador, int segundos, bool esperado)
         {
             Sql("DELETE FROM VEICULOPOSICAO WHERE cdEmpRastrea = @p0", Emp);
-            Sql("INSERT INTO VEICULOPOSICAO (cdVeic, cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p0, @p1, @p2)", Emp, Rastr, Dt);
+            Sql("INSERT INTO VEICULOPOSICAO (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2)", Emp, Rastr, Dt);
             Assert.Equal(esperado, Consulta.TempoMinimoUltimaPosicaoVeiculo(Emp, rastreador, Dt.AddSeconds(segundos)));
         }
 
@@ -68,6 +75,24 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(2, t.Rows.Count);
             Assert.Equal(new object[] { 0, "TEXTO ORIGINAL", "texto", Monit, Dt }, new[] { t.Rows[0][0], t.Rows[0][1], t.Rows[0][2], t.Rows[0][4], t.Rows[0][5] });
             Assert.Equal(new object[] { 1, "MACRO ORIGINAL", "macro", "12" }, new[] { t.Rows[1][0], t.Rows[1][1], t.Rows[1][2], t.Rows[1][3].ToString() });
+        }
+
+        [Fact]
+        public void LeAsPosicoesEMensagensDoMobileDepoisDoUltimoId()
+        {
+            Sql("DELETE FROM MobPosicao WHERE cdEmpRastrea = @p0", Emp);
+            Sql("DELETE FROM MobMensagem WHERE cdEmpRastrea = @p0", Emp);
+            int[] pos = new int[3], msg = new int[3];
+            for (int i = 0; i < 3; i++)
+            {
+                pos[i] = Convert.ToInt32(Valor("INSERT INTO MobPosicao (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, Dt));
+                msg[i] = Convert.ToInt32(Valor("INSERT INTO MobMensagem (cdEmpRastrea, cdEnderRastr, dsMsg) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, "msg " + i));
+            }
+
+            var p = Consulta.PosicoesMobile(pos[0]).Rows.Cast<DataRow>().Where(r => r["cdEmpRastrea"].Equals(Emp));
+            Assert.Equal(new object[] { pos[1], "M1", pos[2], "M2" }, p.SelectMany(r => new[] { r["idPosicao"], r["cdEnderRastr"] }));
+            var m = Consulta.MensagemMobile(msg[0]).Rows.Cast<DataRow>().Where(r => r["cdEmpRastrea"].Equals(Emp));
+            Assert.Equal(new object[] { msg[1], "msg 1", msg[2], "msg 2" }, m.SelectMany(r => new[] { r["idMensagem"], r["dsMsg"] }));
         }
 
         [Fact]
@@ -114,9 +139,7 @@ namespace ClasseBiblioteca.Tests
         public void PontoDeRetomadaIdaEVolta(int empresa, string tipo, string coluna, string valor)
         {
             CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
-            int id = 7000000 + empresa % 100000;
-            Sql("DELETE FROM ParamEmpRastrea WHERE id = @p0", id);
-            Sql("INSERT INTO ParamEmpRastrea (id, cdEmpRastrea, dsExecutavel) VALUES (@p0, @p1, 'RecepcaoTests')", id, empresa);
+            int id = NovaLinhaParam(empresa);
 
             Grava.AtualizaUltimaSequenciaDaRequisicao(empresa, tipo, valor, id);
             string lido = Consulta.BuscaUltimaSequenciaDaRequisicao(empresa, tipo, id);
@@ -139,10 +162,9 @@ namespace ClasseBiblioteca.Tests
         public void GravaELeTodosOsMarcadoresDeUmaLinha()
         {
             CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
-            const int id = 7000201, empresa = 7000201;
-            Sql("DELETE FROM ParamEmpRastrea WHERE id = @p0", id);
-            Sql("INSERT INTO ParamEmpRastrea (id, cdEmpRastrea, dsExecutavel, CDULTMACRO) VALUES (@p0, @p1, 'RecepcaoTests', 99)", id, empresa);
-
+            const int empresa = 7000201;
+            int id = NovaLinhaParam(empresa);
+            Grava.AtualizaParamEmpRastrea(new Maskara.ParamEmpRastrea { Id = id, codigoEmpRastrea = empresa, idSeqMacro = 99 });
             Grava.AtualizaParamEmpRastrea(new Maskara.ParamEmpRastrea
             {
                 Id = id, codigoEmpRastrea = empresa, idSeqPosicao = 1, idSeqTemperatura = 2, idSeqEvento = 3, idSeqMensagem = 4,
@@ -163,8 +185,7 @@ namespace ClasseBiblioteca.Tests
         public void BuscaEAvancaADataDaUltimaRequisicao()
         {
             const int empresa = 7000301;
-            Sql("DELETE FROM ParamEmpRastrea WHERE cdEmpRastrea = @p0", empresa);
-            Sql("INSERT INTO ParamEmpRastrea (id, cdEmpRastrea, dsExecutavel, DTULTPOS) VALUES (@p0, @p0, 'RecepcaoTests', @p1)", empresa, Dt);
+            NovaLinhaParam(empresa, Dt);
 
             var datas = Grava.BuscaEAtualizaUltimaDataRequisicao(empresa);
 
@@ -221,7 +242,11 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(new object[] { 2, 3, Dt, Dt.AddSeconds(5) },
                 Sql("SELECT cdCiclo, cdRotina, dtIni, dtFim FROM TempoBanco WHERE cdProcesso = @p0", Proc).Rows[0].ItemArray);
 
+            Sql("DELETE FROM ControleMonitor WHERE cdProcesso = @p0", Proc);
             Assert.True(Grava.AtualizaControleMonitor(Proc, 2, 3, "OK", "FIM"));
+            Assert.True(Grava.AtualizaControleMonitor(Proc, 2, 3, "ERRO", "FIM"));
+            Assert.Equal(new object[] { 2, 3, "ERRO", "FIM" },
+                Sql("SELECT cdCiclo, cdRotina, dsStatusRotina, dsStatusCiclo FROM ControleMonitor WHERE cdProcesso = @p0", Proc).Rows.Cast<DataRow>().Single().ItemArray);
         }
     }
 }
