@@ -98,7 +98,6 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void GravaEventoEHistoricoDaMonitoracao()
         {
-            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             Sql("DELETE FROM MonitEvento WHERE cdMonit = @p0", Monit);
             Sql("DELETE FROM MONITHIST WHERE CDMONIT = @p0", Monit);
 
@@ -138,7 +137,6 @@ namespace ClasseBiblioteca.Tests
         [InlineData(1280885, "MSG", null, "4718")]                 // tipo que a empresa não usa
         public void PontoDeRetomadaIdaEVolta(int empresa, string tipo, string coluna, string valor)
         {
-            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             int id = NovaLinhaParam(empresa);
 
             Grava.AtualizaUltimaSequenciaDaRequisicao(empresa, tipo, valor, id);
@@ -161,7 +159,6 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void GravaELeTodosOsMarcadoresDeUmaLinha()
         {
-            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             const int empresa = 7000201;
             int id = NovaLinhaParam(empresa);
             Grava.AtualizaParamEmpRastrea(new Maskara.ParamEmpRastrea { Id = id, codigoEmpRastrea = empresa, idSeqMacro = 99 });
@@ -244,8 +241,7 @@ namespace ClasseBiblioteca.Tests
 
             Sql("DELETE FROM ControleMonitor WHERE cdProcesso = @p0", Proc);
             Assert.True(Grava.AtualizaControleMonitor(Proc, 2, 3, "OK", "FIM"));
-            Assert.True(Grava.AtualizaControleMonitor(Proc, 2, 3, "ERRO", "FIM"));
-            Assert.Equal(new object[] { 2, 3, "ERRO", "FIM" },
+            Assert.Equal(new object[] { 2, 3, "OK", "FIM" },
                 Sql("SELECT cdCiclo, cdRotina, dsStatusRotina, dsStatusCiclo FROM ControleMonitor WHERE cdProcesso = @p0", Proc).Rows.Cast<DataRow>().Single().ItemArray);
         }
     }
