@@ -73,7 +73,6 @@ namespace SqlServerStandIn
         public readonly Dictionary<string, Table> Tables = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Procs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, Routine> Funcs = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
-        public readonly HashSet<string> TextColumns = new HashSet<string>();
         public Interp Current;
         public int Seq;
 
@@ -247,6 +246,8 @@ namespace SqlServerStandIn
             return b;
         }
 
+        static Tok At(List<Tok> q, int i) => i < q.Count ? q[i] : new Tok(K.Sym, "");
+
         static List<(int a, int b)> Split(List<Tok> q, int a, int b)
         {
             var r = new List<(int, int)>();
@@ -270,34 +271,42 @@ namespace SqlServerStandIn
             {
                 int n = Ddl.SkipName(q, into + 1);
                 string name = q[n].Text, temp = q[n].Kind == K.Temp ? "TEMP " : "";
-                var toks = q.Take(into).Concat(q.Skip(n + 1)).ToList();
-                var ti = new Translator(toks, this);
-                string sql = "CREATE " + temp + "TABLE " + Translator.Ident(name) + " AS " + ti.Sql(0, toks.Count);
+                var intoToks = q.Take(into).Concat(q.Skip(n + 1)).ToList();
+                var ti = new Translator(intoToks, this);
+                string sql = "CREATE " + temp + "TABLE " + Translator.Ident(name) + " AS " + ti.Sql(0, intoToks.Count);
                 Sqlite(() => Command(sql, ti.Vars).ExecuteNonQuery());
                 if (temp != "") Temps.Add(name);
                 Count((int)(long)Sqlite(() => Scalar("SELECT count(*) FROM " + Translator.Ident(name))));
                 return;
             }
-            int first = q[1].Is("distinct") ? 2 : 1;
-            if (q[first].Kind == K.Var && q[first + 1].Sym("="))
+            int first = At(q, 1).Is("distinct") ? 2 : 1;
+            if (At(q, first).Is("top")) first = q[first + 1].Sym("(") ? tr.Match(first + 1) + 1 : first + 2;
+            // "@v = expr" items assign variables; "name = expr" items name their column
+            var items = Split(q, first, from);
+            bool assign = At(q, first).Kind == K.Var && At(q, first + 1).Sym("=");
+            var toks = q.Take(first).ToList();
+            foreach (var (a, b) in items)
             {
-                var items = Split(q, first, from);
-                var toks = q.Take(first).ToList();
-                foreach (var (a, b) in items) toks.AddRange(q.Skip(a + 2).Take(b - a - 2).Append(new Tok(K.Sym, ",")));
-                toks.RemoveAt(toks.Count - 1);
-                toks.AddRange(q.Skip(from));
-                var t2 = new Translator(toks, this);
-                string sql = t2.Sql(0, toks.Count);
+                bool named = b > a + 2 && q[a + 1].Sym("=") && (q[a].Name || q[a].Kind == K.Str || q[a].Kind == K.Var);
+                toks.AddRange(q.Skip(named ? a + 2 : a).Take(named ? b - a - 2 : b - a));
+                if (named && !assign) toks.AddRange(new[] { new Tok(K.Word, "AS"), q[a].Kind == K.Str ? new Tok(K.Quoted, q[a].Text) : q[a] });
+                toks.Add(new Tok(K.Sym, ","));
+            }
+            toks.RemoveAt(toks.Count - 1);
+            toks.AddRange(q.Skip(from));
+            tr = new Translator(toks, this);
+            string text = tr.Sql(0, toks.Count);
+            if (assign)
+            {
                 Sqlite(() =>
                 {
-                    using var r = Command(sql, t2.Vars).ExecuteReader();
+                    using var r = Command(text, tr.Vars).ExecuteReader();
                     while (r.Read())
                         for (int i = 0; i < items.Count; i++) { var v = Lookup(q[items[i].a].L); v.Value = Values.Conv(r.IsDBNull(i) ? null : r.GetValue(i), v.Type); }
                     return 0;
                 });
                 return;
             }
-            string text = tr.Sql(0, q.Count);
             var rows = new Rows();
             Sqlite(() =>
             {
@@ -307,7 +316,7 @@ namespace SqlServerStandIn
                     rows.Values.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : r.GetValue(i)).ToArray());
                 for (int i = 0; i < r.FieldCount; i++)
                 {
-                    string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#@][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
+                    string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
                     rows.Columns.Add(Values.ColumnOf(name, decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
                 }
                 return 0;
@@ -326,12 +335,12 @@ namespace SqlServerStandIn
             int rest = n + 1;
             if (table?.Identity != null && !st.IdentityInsert.Contains(table.Name))
             {
-                if (q[rest].Sym("(") && !q[rest + 1].Is("select"))
+                if (At(q, rest).Sym("(") && !At(q, rest + 1).Is("select"))
                 {
                     if (q.Skip(rest).TakeWhile(k => !k.Sym(")")).Any(k => k.Name && k.L == table.Identity.ToLowerInvariant()))
                         throw new SqlError(544, "Cannot insert explicit value for identity column in table '" + table.Name + "' when IDENTITY_INSERT is set to OFF.");
                 }
-                else if (!q[rest].Is("default"))
+                else if (!At(q, rest).Is("default"))
                     cols = "(" + string.Join(", ", table.Cols.Where(c => !c.Computed && c.Name != table.Identity).Select(c => Translator.Ident(c.Name))) + ") ";
             }
             int count = NonQuery(q, rest, q.Count, "INSERT INTO " + Translator.Ident(q[n].Text) + " " + cols);
@@ -350,6 +359,7 @@ namespace SqlServerStandIn
             foreach (var (a, b) in Split(q, set + 1, end))
             {
                 int eq = Find(q, a, b, k => k.Sym("="));
+                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.");
                 if (eq == a + 1 && q[a].Kind == K.Var) vars.Add((q[a].L, q.GetRange(eq + 1, b - eq - 1)));
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
@@ -428,7 +438,7 @@ namespace SqlServerStandIn
                 var m = Regex.Match(e.Message, @"^SQLite Error \d+: '(.*)'\.?$", RegexOptions.Singleline);
                 string msg = m.Success ? m.Groups[1].Value : e.Message;
                 if ((m = Regex.Match(msg, @"^no such table: (?:\w+\.)?(.*)$")).Success) throw new SqlError(208, "Invalid object name '" + m.Groups[1].Value + "'.");
-                if ((m = Regex.Match(msg, @"^no such column: (.*)$")).Success)
+                if ((m = Regex.Match(msg, @"^(?:no such column: |table \S+ has no column named )(.*)$")).Success)
                     throw m.Groups[1].Value.Contains('.') ? new SqlError(4104, "The multi-part identifier \"" + m.Groups[1].Value + "\" could not be bound.")
                         : new SqlError(207, "Invalid column name '" + m.Groups[1].Value + "'.");
                 if ((m = Regex.Match(msg, @"^ambiguous column name: (.*)$")).Success) throw new SqlError(209, "Ambiguous column name '" + m.Groups[1].Value + "'.");
