@@ -937,7 +937,7 @@ CREATE TABLE EventoAcao (
 )
 GO
 
--- Commands queued for the trackers. nrMesIncl is the month of dtIncl, written with the row.
+-- Commands queued for the trackers. nrMesIncl is the month of dtIncl (Consulta.UltimoComandoEnviado).
 CREATE TABLE CMDVeic (
     cdCmdVeic int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     CdEmpRastrea int NULL,
@@ -957,7 +957,7 @@ CREATE TABLE CMDVeic (
     dtConf datetime NULL,
     dtIncl datetime NULL,
     dtAlter datetime NULL,
-    nrMesIncl int NULL,
+    nrMesIncl AS MONTH(dtIncl),
     flSituacao int NULL,
     flConfirma int NULL,
     idExterno int NULL,

@@ -435,7 +435,6 @@ namespace ClasseBiblioteca
 
                     //preenche parametro com  22/02/2008 13:30:35 dtIncl
                     oCon.Comando.Parameters.AddWithValue("@dtIncl", DateTime.Now);
-                    oCon.Comando.Parameters.AddWithValue("@nrMesIncl", DateTime.Now.Month);
 
                     //preenche parametro com  22/02/2008 13:30:35 dtAlter
                     oCon.Comando.Parameters.AddWithValue("@dtAlter", DateTime.Now);
@@ -458,9 +457,9 @@ namespace ClasseBiblioteca
                     // are all taken from separate DateTime.Now calls, so they can differ by a few
                     // ticks.
                     retorno = oCon.executaSQL(@"INSERT INTO CMDVEIC (cdEmpRastrea,cdmonit,cdviag,cdVeic,nrPlacaVeic,cdEndRastr,nrNivelOBC,flTipoCmd,
-					cdComando,dsComando,dsComandoBin,dtComando,dtEnvio,dtIncl,nrMesIncl,dtAlter,flsituacao,flConfirma,IdExterno,CdOp)
+					cdComando,dsComando,dsComandoBin,dtComando,dtEnvio,dtIncl,dtAlter,flsituacao,flConfirma,IdExterno,CdOp)
 					VALUES (@cdEmpRastrea,@cdmonit,@cdviag,@cdVeic,@nrPlacaVeic,@cdEndRastr,@nrNivelOBC,@flTipoCmd,
-					@cdComando,@dsComando,@dsComandoBin,@dtComando,@dtEnvio,@dtIncl,@nrMesIncl,@dtAlter,@flsituacao,@flConfirma,@IdExterno,@CdOp)", 1);
+					@cdComando,@dsComando,@dsComandoBin,@dtComando,@dtEnvio,@dtIncl,@dtAlter,@flsituacao,@flConfirma,@IdExterno,@CdOp)", 1);
 
                     // The follow-up steps run only after the command row exists. A failed insert
                     // writes only a checkpoint.
@@ -493,12 +492,11 @@ namespace ClasseBiblioteca
                                 oCon.Comando.Parameters.AddWithValue("@dsComando", objComandos.descricaoComando);
                                 oCon.Comando.Parameters.AddWithValue("@dtComando", DateTime.Now);
                                 oCon.Comando.Parameters.AddWithValue("@dtIncl", DateTime.Now);
-                                oCon.Comando.Parameters.AddWithValue("@nrMesIncl", DateTime.Now.Month);
                                 oCon.Comando.Parameters.AddWithValue("@flSituacao", 0);
                                 oCon.Comando.Parameters.AddWithValue("@idExterno", objComandos.IdExterno);
                                 oCon.Comando.Parameters.AddWithValue("@CdOp", objComandos.codigoUsuario);
                                 bool retornoAutoTrac =
-                                    oCon.executaSQL(" INSERT INTO CMDVEIC (cdEmpRastrea,cdVeic,cdEndRastr,nrPlacaVeic,cdComando,dsComando,\r\n                                    dtComando,dtIncl,nrMesIncl,flsituacao,IdExterno,CdOp)\r\n\t\t\t\t\t                VALUES (@cdEmpRastrea,@cdVeic,@cdEndRastr,@nrPlacaVeic,@cdComando,@dsComando,\r\n                                    @dtComando,@dtIncl,@nrMesIncl,@flsituacao,@IdExterno,@CdOp)", 1);
+                                    oCon.executaSQL(" INSERT INTO CMDVEIC (cdEmpRastrea,cdVeic,cdEndRastr,nrPlacaVeic,cdComando,dsComando,\r\n                                    dtComando,dtIncl,flsituacao,IdExterno,CdOp)\r\n\t\t\t\t\t                VALUES (@cdEmpRastrea,@cdVeic,@cdEndRastr,@nrPlacaVeic,@cdComando,@dsComando,\r\n                                    @dtComando,@dtIncl,@flsituacao,@IdExterno,@CdOp)", 1);
                                 // A failed second insert does not change the method's return
                                 // value. It only leaves a checkpoint on the monitoring.
                                 if (!retornoAutoTrac)
