@@ -87,6 +87,7 @@ namespace ClasseBiblioteca.Tests
             finally
             {
                 AppDomain.Unload(dominio);
+                Directory.Delete(pasta, true);
                 Executa("DELETE ParamEmpRastrea WHERE dsExecutavel = 'Kernel_Sascar.exe'");
             }
         }
