@@ -31,6 +31,8 @@ namespace ClasseBiblioteca.Tests
                 Funcao._gravaLog = false;
             }
             Assert.EndsWith(" - recebido\r\n", File.ReadAllText(Funcao._caminhoLog));
+            Funcao.Log("direto");
+            Assert.EndsWith(" - direto\r\n", File.ReadAllText(Funcao._caminhoLog));
         }
 
         [Fact]
@@ -101,7 +103,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void LiberaMemoria()
         {
-            Funcao.LiberaMemoria();
+            Assert.Null(Record.Exception(() => Funcao.LiberaMemoria()));
         }
 
         [Fact]

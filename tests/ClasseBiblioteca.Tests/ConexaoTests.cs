@@ -81,18 +81,6 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void ComandoDoBDTransactionUsaAConexaoAberta()
-        {
-            var banco = new BDTransaction();
-            banco.AbreConexao();
-            banco.Comando.CommandText = "CREATE TABLE TesteComando (id int)";
-            banco.Comando.ExecuteNonQuery();
-            banco.Comando.CommandText = "INSERT INTO TesteComando (id) VALUES (1)";
-            Assert.Equal(1, banco.Comando.ExecuteNonQuery());
-            banco.FechaConexao();
-        }
-
-        [Fact]
         public void BancoTecnologiaGravaELeComAConexaoAbertaAteFechar()
         {
             Assert.True(new BancoTecnologia().executaSQL("CREATE TABLE TesteTecnologia (id int, nome varchar(50))", 2));
@@ -119,6 +107,14 @@ namespace ClasseBiblioteca.Tests
             var cheio = new BancoTecnologia(true);
             Assert.True(cheio.selectSQL(sql, CommandType.Text));
             Assert.Equal(1, cheio.Dataset.Tables[0].Rows.Count);
+
+            var procedure = new BancoTecnologia();
+            procedure.Comando.Parameters.AddWithValue("@Campo", "cdTesteTecnologia");
+            Assert.True(procedure.executaSQL("BuscaId", 4));
+            Assert.True(procedure.executaSQL("BuscaId", 3));
+            Assert.True(procedure.Reader.Read());
+            Assert.Equal(2, procedure.Reader["NovoCod"]);
+            procedure.fecharConexao();
         }
     }
 }

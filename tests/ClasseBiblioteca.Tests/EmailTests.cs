@@ -80,6 +80,11 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.AtualizaUltimoEmailProcessado(cliente, id));
             Assert.Empty(Consulta.BuscaArquivoAnexo(cliente));
+
+            Assert.True(Grava.SalvaEmailRecebidoCliente(id, 12000012));
+            Assert.True(Grava.SalvaEmailAnexo(id, 12000013));
+            Assert.Equal(id, Sql("SELECT cdEmailRecebido FROM EmailRecebidoCliente WHERE cdCliente = 12000012").Rows[0][0]);
+            Assert.Equal(id, Sql("SELECT cdEmailRecebido FROM EmailAnexo WHERE cdArquivo = 12000013").Rows[0][0]);
         }
 
         [Fact]

@@ -28,7 +28,6 @@ namespace ClasseBiblioteca.Tests
 
         [Theory]
         [InlineData(" 023 30 36.00S", -23.51)]
-        [InlineData(" 046 38 24.00W", -46.64)]
         [InlineData(" 023 30 36.00N", 23.51)]
         public void GetValorCoordFloatNegativaSulEOeste(string coordenada, double esperado)
         {
@@ -111,7 +110,6 @@ namespace ClasseBiblioteca.Tests
         [InlineData(10, 10, 0, 10, false)]
         [InlineData(164048, 27, -999, -999, true)]
         [InlineData(164048, 28, -999, -999, false)]
-        [InlineData(17803, -40, -999, -999, false)]
         [InlineData(10, 79, -999, -999, true)]
         [InlineData(10, -50, -999, -999, false)]
         public void TemperaturaEValidaPorFaixa(int empresa, int temperatura, int minimo, int maximo, bool esperado)

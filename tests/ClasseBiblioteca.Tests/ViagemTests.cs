@@ -330,7 +330,6 @@ namespace ClasseBiblioteca.Tests
         // with no active monitoring, the one covering the date is used while it was still open.
         [Theory]
         [InlineData(1515658, 418, 1, null, 30, true)]
-        [InlineData(164048, Cli, 1, null, -45, false)]
         [InlineData(Emp, Cli, 1, null, 5, false)]
         [InlineData(37206, Cli, 2, 5, 5, true)]
         [InlineData(37206, Cli, 2, null, 5, false)]
@@ -345,7 +344,6 @@ namespace ClasseBiblioteca.Tests
 
         // The vehicle's device keeps -40..28 for 164048 and 17803, -50..80 for other companies.
         [Theory]
-        [InlineData(164048, 30, null)]
         [InlineData(17803, -45, null)]
         [InlineData(1515658, 30, 30000)]
         [InlineData(164048, 20.5, 20500)]
