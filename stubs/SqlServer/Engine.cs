@@ -294,6 +294,7 @@ namespace SqlServerStandIn
             }
             toks.RemoveAt(toks.Count - 1);
             toks.AddRange(q.Skip(from));
+            var types = items.Select(it => tr.ItemType(it.a, it.b)).ToList();
             tr = new Translator(toks, this);
             string text = tr.Sql(0, toks.Count);
             if (assign)
@@ -317,7 +318,8 @@ namespace SqlServerStandIn
                 for (int i = 0; i < r.FieldCount; i++)
                 {
                     string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
-                    rows.Columns.Add(Values.ColumnOf(name, decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
+                    var type = types.Count == r.FieldCount ? types[i] : null;
+                    rows.Columns.Add(Values.ColumnOf(name, type != null ? Values.Decl(type) : decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
                 }
                 return 0;
             });

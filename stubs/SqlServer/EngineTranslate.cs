@@ -156,10 +156,27 @@ namespace SqlServerStandIn
             if (!k.Name) return false;
             if (!left && j + 1 < limit && t[j + 1].Sym("(")) return TextCall(j);
             if (!left && j + 2 < limit && t[j + 1].Sym(".")) return TextAt(j + 2, limit, false);
-            // a column of the statement's tables, text in each of them that has it
-            var kinds = t.Where(x => x.Name && run.Cat.Tables.ContainsKey(x.Text)).Select(x => run.Cat.Tables[x.Text]).Distinct()
-                .SelectMany(tb => tb.Cols.Where(c => c.Name.ToLowerInvariant() == k.L)).Select(c => Values.Kind(c.Type, out _, out _)).ToList();
+            var kinds = ColumnTypes(k.L).Select(x => Values.Kind(x, out _, out _)).ToList();
             return kinds.Count > 0 && kinds.All(x => x == "text");
+        }
+
+        /// <summary>The declared types of a column in the tables that the statement names.</summary>
+        public List<string> ColumnTypes(string column) => t.Where(x => x.Name && run.Cat.Tables.ContainsKey(x.Text)).Select(x => run.Cat.Tables[x.Text]).Distinct()
+            .SelectMany(tb => tb.Cols.Where(c => !c.Computed && c.Name.ToLowerInvariant() == column)).Select(c => c.Type).ToList();
+
+        /// <summary>The type SQL Server gives a select item [a, b) that SQLite computes: the identity
+        /// functions, and MIN / MAX / SUM of a column; null for the others.</summary>
+        public string ItemType(int a, int b)
+        {
+            if (b > a + 2 && t[a + 1].Sym("=")) a += 2;
+            int e = t[a].Kind == K.Sys ? a + 1 : a + 1 < b && t[a + 1].Sym("(") ? Match(a + 1) + 1 : b + 1;
+            if (e > b || !(e == b || t[e].Is("as") || e + 1 == b && t[e].Name)) return null;
+            string f = t[a].L;
+            if (f == "identity" || f == "scope_identity" || f == "ident_current") return "decimal(38,0)";
+            var types = (f == "max" || f == "min" || f == "sum") && t[e - 2].Name && (e - 2 == a + 2 || e - 4 == a + 2 && t[e - 3].Sym(".")) ? ColumnTypes(t[e - 2].L) : null;
+            if (types == null || types.Distinct().Count() != 1) return null;
+            string kind = Values.Kind(types[0], out _, out int s);
+            return f != "sum" ? types[0] : kind == "decimal" ? "decimal(38," + s + ")" : kind == "bigint" || kind == "float" ? kind : kind.EndsWith("int") ? "int" : null;
         }
 
         bool TextCall(int f)
