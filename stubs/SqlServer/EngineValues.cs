@@ -34,6 +34,7 @@ namespace SqlServerStandIn
         }
 
         static DateTime Date(object v) => TryDate(v, out var d) ? d
+            : v is string e && e.Trim() == "" ? new DateTime(1900, 1, 1)
             : v is long || v is double || v is string s && double.TryParse(s, NumberStyles.Float, Inv, out _) ? new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(v, Inv))
             : throw new SqlError(241, "Conversion failed when converting date and/or time from character string.");
 
