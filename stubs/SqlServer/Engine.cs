@@ -189,7 +189,7 @@ namespace SqlServerStandIn
                         case "select": Select(q.Toks); break;
                         case "insert": Insert(q.Toks); break;
                         case "update": Update(q.Toks); break;
-                        case "delete": Count(NonQuery(q.Toks, q.Toks[1].Is("from") ? 2 : 1, q.Toks.Count, "DELETE FROM ")); break;
+                        case "delete": Delete(q.Toks); break;
                         case "truncate": NonQuery(q.Toks, 2, q.Toks.Count, "DELETE FROM "); break;
                         case "set": SetOption(q.Toks); break;
                         case "drop": Drop(q.Toks); break;
@@ -354,7 +354,6 @@ namespace SqlServerStandIn
         {
             int set = Find(q, 1, q.Count, k => k.Is("set"));
             int end = Find(q, set + 1, q.Count, k => k.Is("from") || k.Is("where"));
-            if (end < q.Count && q[end].Is("from")) throw new SqlError(50000, "SQL Server stand-in: UPDATE ... FROM is not supported.");
             var tr = new Translator(q, this);
             var cols = new List<string>();
             var vars = new List<(string, List<Tok>)>();
@@ -366,10 +365,44 @@ namespace SqlServerStandIn
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
             string target = tr.Sql(1, set), where = tr.Sql(end, q.Count);
+            // UPDATE alias SET ... FROM T alias JOIN ...: the row of T that the FROM names
+            string table = end < q.Count && q[end].Is("from") ? Joined(q, end, q[set - 1]) : null;
+            if (table != null)
+            {
+                int w = Find(q, end + 1, q.Count, k => k.Is("where"));
+                target = Translator.Ident(table) + " AS tsupd";
+                where = tr.Sql(end, w) + " WHERE tsupd.rowid = " + Translator.Ident(q[set - 1].Text) + ".rowid" + (w < q.Count ? " AND (" + tr.Sql(w + 1, q.Count) + ")" : "");
+            }
             string sql = cols.Count > 0 ? "UPDATE " + target + " SET " + string.Join(", ", cols) + " " + where : "SELECT count(*) FROM " + target + " " + where;
             int n = Sqlite(() => cols.Count > 0 ? Command(sql, tr.Vars).ExecuteNonQuery() : (int)(long)Command(sql, tr.Vars).ExecuteScalar());
             if (n > 0) foreach (var (v, e) in vars) Lookup(v).Value = Values.Conv(Eval(e), Lookup(v).Type);
             Count(n);
+        }
+
+        void Delete(List<Tok> q)
+        {
+            int n = Ddl.SkipName(q, q[1].Is("from") ? 2 : 1), from = Find(q, n + 1, q.Count, k => k.Is("from"));
+            // DELETE alias FROM T alias JOIN ...: the rows of T that the FROM names
+            string table = from < q.Count ? Joined(q, from, q[n]) : null;
+            var tr = new Translator(q, this);
+            string sql = table == null ? "DELETE FROM " + tr.Sql(n, q.Count)
+                : "DELETE FROM " + Translator.Ident(table) + " WHERE rowid IN (SELECT " + Translator.Ident(q[n].Text) + ".rowid " + tr.Sql(from, q.Count) + ")";
+            Count(Sqlite(() => Command(sql, tr.Vars).ExecuteNonQuery()));
+        }
+
+        /// <summary>The table that the FROM clause at 'from' names 'alias' (a table name or an alias), or null.</summary>
+        string Joined(List<Tok> q, int from, Tok alias)
+        {
+            for (int i = from + 1; i < q.Count && !q[i].Is("where"); i++)
+            {
+                if (!q[i].Name || q[i].L != alias.L || i + 1 < q.Count && q[i + 1].Sym(".")) continue;
+                if (Cat.Tables.ContainsKey(q[i].Text)) return q[i].Text;
+                int k = i - 1;
+                if (q[k].Is("as")) k--;
+                if (q[k].Sym(")")) while (!q[k--].Sym("(")) { }
+                return q[k].Text;
+            }
+            return null;
         }
 
         // ---- expressions, variables and routines ----
