@@ -482,6 +482,8 @@ namespace SqlServerStandIn
                         + "'; column does not allow nulls. INSERT fails.");
                 if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success || msg == "incomplete input")
                     throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.");
+                if ((m = Regex.Match(msg, "^cannot (?:INSERT into|UPDATE) generated column \"(.*)\"$")).Success)
+                    throw new SqlError(271, "The column \"" + m.Groups[1].Value + "\" cannot be modified because it is either a computed column or is the result of a UNION operator.");
                 if ((m = Regex.Match(msg, @"^no such function: (.*)$")).Success) throw new SqlError(195, "'" + m.Groups[1].Value + "' is not a recognized built-in function name.");
                 if (msg.Contains("values were supplied") || msg.Contains("values for")) throw new SqlError(213, "Column name or number of supplied values does not match table definition.");
                 throw new SqlError(50000, "SQL Server stand-in: " + msg);
