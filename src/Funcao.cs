@@ -1469,7 +1469,7 @@ namespace ClasseBiblioteca
           banco.Comando.CommandText = " Insert into EnvioEmail (cdEmail, dsDe, dsPara, dsCopia, dsAssunto,dsTexto, dsArqAnexos, dsModulo, dtIncl,CdOp, flFormato, flsituacao) " +
 										                              "	 Values (@pCdEmail, @pDsDe, @pDsPara, @pDsCopia, @pDsAssunto, @pDstexto, @pDsArqAnexos, @pDsModulo, @pDtIncl, @pCdOp, @pFlFormato, @pflsituacao)";
           
-           banco.Comando.ExecuteNonQuery();
+           retorno = banco.Comando.ExecuteNonQuery() > 0;
 
           banco.Comando.Dispose();
 
@@ -1833,17 +1833,17 @@ namespace ClasseBiblioteca
             for (int index = 0; index < dt.Rows.Count; index++)
             {
               comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdComando"].ToString());
-              comandoTemp.descricaoComando = dt.Rows[index]["descComando"].ToString();
+              comandoTemp.codigoComando = int.Parse(dt.Rows[index]["cdCmdSimples"].ToString());
+              comandoTemp.descricaoComando = dt.Rows[index]["dsCmd"].ToString();
               comandoTemp.descricaoComandoBIN = dt.Rows[index]["dsCmdBin"].ToString();
 
-              Grava.ComandosParaEnvio(comandoTemp);
+              retorno = Grava.ComandosParaEnvio(comandoTemp);
             }
           }
           else
           {
             comandoTemp.IdExterno = BuscaID("cdMsgAutoTrac");
-            Grava.ComandosParaEnvio(comandoTemp);
+            retorno = Grava.ComandosParaEnvio(comandoTemp);
             
           }
         }
@@ -1941,7 +1941,7 @@ namespace ClasseBiblioteca
 
                           auxDsNome = EliminaCaracterEspecial(auxDsNome, @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s*]");
                           if (auxDsNome.Length > 50) 
-                            auxDsNome = auxDsNome.Substring(1, 50);
+                            auxDsNome = auxDsNome.Substring(0, 50);
 
                           //seta todos os dados e grava no embarcado.
                           if (Grava.AlvoEmbarcado(0 /*Codigo do alvo SEMPRE 0, por enquanto*/, null /*Eixo nessa rotina SEMPRE null*/,
@@ -2062,8 +2062,8 @@ namespace ClasseBiblioteca
 
       if (ultimoComandoEnviado == 0)
         ultimoComandoEnviado = 100000000;
-      if (ultimoComandoEnviado <= 999999999)
-        seqNumerica = ultimoComandoEnviado;
+      if (ultimoComandoEnviado < 999999999)
+        seqNumerica = ultimoComandoEnviado + 1;
       else
         seqNumerica = 100000000;
       return Int32.Parse(string.Format("{0:000000000}", seqNumerica));
