@@ -15,7 +15,7 @@ namespace SqlServerStandIn
         static readonly HashSet<string> TextFunctions = new HashSet<string> { "ltrim", "rtrim", "upper", "lower", "substring", "replace", "left",
             "right", "str", "space", "replicate", "char", "nchar", "db_name", "concat" };
         static readonly Dictionary<string, string> Renamed = new Dictionary<string, string> {
-            { "isnull", "ifnull" }, { "left", "tsleft" }, { "right", "tsright" }, { "substring", "substr" }, { "sysdatetime", "getdate" } };
+            { "isnull", "ifnull" }, { "left", "tsleft" }, { "right", "tsright" }, { "substring", "substr" } };
 
         readonly List<Tok> t;
         readonly Interp run;
