@@ -360,7 +360,7 @@ namespace SqlServerStandIn
             foreach (var (a, b) in Split(q, set + 1, end))
             {
                 int eq = Find(q, a, b, k => k.Sym("="));
-                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.");
+                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.") { Class = 15 };
                 if (eq == a + 1 && q[a].Kind == K.Var) vars.Add((q[a].L, q.GetRange(eq + 1, b - eq - 1)));
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
@@ -417,7 +417,7 @@ namespace SqlServerStandIn
                 case "spid": return 51L;
                 case "servername": return "localhost";
                 case "version": return "Microsoft SQL Server stand-in on SQLite";
-                default: throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".");
+                default: throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".") { Class = 15 };
             }
         }
 
@@ -429,7 +429,7 @@ namespace SqlServerStandIn
             if (batchParams != null && batchParams.Count > 0)
                 throw new SqlError(8178, "The parameterized query '(" + string.Join(",", batchParams.Select(p => "@" + p.Name + " " + Values.TypeOf(p.Value)))
                     + ")" + batchText + "' expects the parameter '@" + name + "', which was not supplied.");
-            throw new SqlError(137, "Must declare the scalar variable \"@" + name + "\".");
+            throw new SqlError(137, "Must declare the scalar variable \"@" + name + "\".") { Class = 15 };
         }
 
         object Eval(List<Tok> e)
@@ -481,7 +481,7 @@ namespace SqlServerStandIn
                     throw new SqlError(515, "Cannot insert the value NULL into column '" + m.Groups[2].Value + "', table '" + Cat.Name + ".dbo." + m.Groups[1].Value
                         + "'; column does not allow nulls. INSERT fails.");
                 if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success || msg == "incomplete input")
-                    throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.");
+                    throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.") { Class = 15 };
                 if ((m = Regex.Match(msg, "^cannot (?:INSERT into|UPDATE) generated column \"(.*)\"$")).Success)
                     throw new SqlError(271, "The column \"" + m.Groups[1].Value + "\" cannot be modified because it is either a computed column or is the result of a UNION operator.");
                 if ((m = Regex.Match(msg, @"^no such function: (.*)$")).Success) throw new SqlError(195, "'" + m.Groups[1].Value + "' is not a recognized built-in function name.");

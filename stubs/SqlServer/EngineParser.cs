@@ -50,7 +50,7 @@ namespace SqlServerStandIn
                     var sb = new StringBuilder();
                     for (i++; ; i++)
                     {
-                        if (i >= n) throw new SqlError(105, "Unclosed quotation mark after the character string '" + sb + "'.");
+                        if (i >= n) throw new SqlError(105, "Unclosed quotation mark after the character string '" + sb + "'.") { Class = 15 };
                         if (s[i] == '\'') { if (i + 1 < n && s[i + 1] == '\'') { sb.Append('\''); i++; continue; } i++; break; }
                         sb.Append(s[i]);
                     }
@@ -59,7 +59,7 @@ namespace SqlServerStandIn
                 else if (c == '[' || c == '"')
                 {
                     int j = s.IndexOf(c == '[' ? ']' : '"', i + 1);
-                    if (j < 0) throw new SqlError(105, "Unclosed quotation mark after the character string '" + s.Substring(i + 1) + "'.");
+                    if (j < 0) throw new SqlError(105, "Unclosed quotation mark after the character string '" + s.Substring(i + 1) + "'.") { Class = 15 };
                     r.Add(new Tok(K.Quoted, s.Substring(i + 1, j - i - 1)));
                     i = j + 1;
                 }
@@ -81,7 +81,7 @@ namespace SqlServerStandIn
                     if (c == '@') { i++; kind = K.Var; if (i < n && s[i] == '@') { i++; kind = K.Sys; } }
                     int b = i;
                     while (i < n && (WordChar(s[i]) || s[i] == '@' && kind == K.Var)) i++;
-                    if (i == st + 1 && c != '#' && !char.IsLetter(c) && c != '_') throw new SqlError(102, "Incorrect syntax near '" + c + "'.");
+                    if (i == st + 1 && c != '#' && !char.IsLetter(c) && c != '_') throw new SqlError(102, "Incorrect syntax near '" + c + "'.") { Class = 15 };
                     r.Add(new Tok(kind, s.Substring(b, i - b)));
                 }
                 else
@@ -117,7 +117,7 @@ namespace SqlServerStandIn
         bool SkipSemis() { while (p < t.Count && t[p].Sym(";")) p++; return p < t.Count; }
         Tok At(int i) => i < t.Count ? t[i] : new Tok(K.Sym, "");
         bool StartsStmt(Tok k) => k.Kind == K.Word && Starts.Contains(k.L);
-        static SqlError Near(Tok k) => new SqlError(102, "Incorrect syntax near '" + (k.Text == "" ? "end of batch" : k.Text) + "'.");
+        static SqlError Near(Tok k) => new SqlError(102, "Incorrect syntax near '" + (k.Text == "" ? "end of batch" : k.Text) + "'.") { Class = 15 };
 
         Stmt Statement(bool first)
         {

@@ -31,7 +31,7 @@ namespace SqlServerStandIn
             for (int d = 0, i = open; i < t.Count; i++)
                 if (t[i].Sym("(")) d++;
                 else if (t[i].Sym(")") && --d == 0) return i;
-            throw new SqlError(102, "Incorrect syntax near '('.");
+            throw new SqlError(102, "Incorrect syntax near '('.") { Class = 15 };
         }
 
         bool Hint(int i, int end)

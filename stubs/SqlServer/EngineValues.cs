@@ -258,7 +258,7 @@ namespace SqlServerStandIn
             Fn(c, "tsright", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Reverse().Take((int)Convert.ToInt64(a[1])).Reverse().ToArray()));
             Fn(c, "tscast", a => Conv(a[0], (string)a[1], a.Length > 2 && a[2] != null ? Convert.ToInt64(a[2]) : 0));
             Fn(c, "tsdup", a => throw new SqlError((int)(long)a[0], (string)a[1] + " The duplicate key value is ("
-                + string.Join(", ", a.Skip(2).Select(x => x == null ? "<NULL>" : Convert.ToString(x, Inv))) + ")."));
+                + string.Join(", ", a.Skip(2).Select(x => x == null ? "<NULL>" : Convert.ToString(x, Inv))) + ").") { Class = 14 });
         }
     }
 }
