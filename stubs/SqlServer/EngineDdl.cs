@@ -90,10 +90,13 @@ namespace SqlServerStandIn
             r.Cat.Tables[t.Name] = t;
             if (temp) r.Temps.Add(t.Name);
             foreach (var (number, message, keyCols) in keys) Key(r, t, number == 0 ? 2627 : number, message, keyCols);
-            var conv = t.Cols.Where(c => !c.Computed && c.Name != t.Identity && Values.Kind(c.Type, out _, out _) is var kd && kd != "text" && kd != "binary").ToList();
+            // values converted to the column's type; text longer than its column fails as on SQL Server
+            var conv = t.Cols.Where(c => !c.Computed && c.Name != t.Identity && Values.Kind(c.Type, out int p, out _) is var kd && kd != "binary" && (kd != "text" || p > 0)).ToList();
             if (conv.Count == 0) return;
             string tn = Ident(t.Name), id = "tsc" + ++r.Cat.Seq, tmp = temp ? "TEMP " : "";
-            string body = " BEGIN UPDATE " + tn + " SET " + string.Join(", ", conv.Select(c => Ident(c.Name) + " = tscast(" + Ident(c.Name) + ", " + Translator.Quote(c.Type) + ")"))
+            string body = " BEGIN UPDATE " + tn + " SET " + string.Join(", ", conv.Select(c => Ident(c.Name) + " = " + (Values.Kind(c.Type, out _, out _) == "text"
+                ? "tsfit(" + Ident(c.Name) + ", " + Translator.Quote(c.Type) + ", " + Translator.Quote(r.Cat.Name + ".dbo." + t.Name) + ", " + Translator.Quote(c.Name) + ")"
+                : "tscast(" + Ident(c.Name) + ", " + Translator.Quote(c.Type) + ")")))
                 + " WHERE rowid = NEW.rowid; END";
             r.Do("CREATE " + tmp + "TRIGGER " + id + "i AFTER INSERT ON " + tn + body);
             r.Do("CREATE " + tmp + "TRIGGER " + id + "u AFTER UPDATE OF " + string.Join(", ", conv.Select(c => Ident(c.Name))) + " ON " + tn + body);

@@ -257,6 +257,14 @@ namespace SqlServerStandIn
             Fn(c, "tsleft", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Take((int)Convert.ToInt64(a[1])).ToArray()));
             Fn(c, "tsright", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Reverse().Take((int)Convert.ToInt64(a[1])).Reverse().ToArray()));
             Fn(c, "tscast", a => Conv(a[0], (string)a[1], a.Length > 2 && a[2] != null ? Convert.ToInt64(a[2]) : 0));
+            Fn(c, "tsfit", a =>
+            {
+                string s = a[0] as string;
+                Kind((string)a[1], out int n, out _);
+                if (s == null || s.Length <= n) return a[0];
+                if (s.Substring(n).Trim(' ') == "") return s.Substring(0, n);
+                throw new SqlError(2628, "String or binary data would be truncated in table '" + a[2] + "', column '" + a[3] + "'. Truncated value: '" + s.Substring(0, n) + "'.");
+            });
             Fn(c, "tsdup", a => throw new SqlError((int)(long)a[0], (string)a[1] + " The duplicate key value is ("
                 + string.Join(", ", a.Skip(2).Select(x => x == null ? "<NULL>" : Convert.ToString(x, Inv))) + ").") { Class = 14 });
         }
