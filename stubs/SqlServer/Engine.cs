@@ -466,6 +466,7 @@ namespace SqlServerStandIn
         public T Sqlite<T>(Func<T> f)
         {
             Values.Pending = null;
+            Values.Now = DateTime.Now;
             try { return f(); }
             catch (SqliteException e)
             {

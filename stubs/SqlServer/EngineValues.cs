@@ -22,6 +22,9 @@ namespace SqlServerStandIn
         /// <summary>An error raised inside a function that SQLite called; the statement's failure reports it.</summary>
         [ThreadStatic] public static SqlError Pending;
 
+        /// <summary>GETDATE() of the running statement: one value for the whole statement, as SQL Server gives.</summary>
+        [ThreadStatic] public static DateTime Now;
+
         public static string DateText(DateTime d) => d.ToString(DateFmt, Inv);
 
         public static bool TryDate(object v, out DateTime d)
@@ -245,8 +248,8 @@ namespace SqlServerStandIn
         {
             c.CreateCollation("tstext", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), Inv, CompareOptions.IgnoreCase));
             c.CreateCollation("tsdate", CompareDates);
-            Fn(c, "getdate", a => DateText(DateTime.Now), false);
-            Fn(c, "getutcdate", a => DateText(DateTime.UtcNow), false);
+            Fn(c, "getdate", a => DateText(Now), false);
+            Fn(c, "getutcdate", a => DateText(Now.ToUniversalTime()), false);
             Fn(c, "dateadd", a => a[1] == null || a[2] == null ? null : DateText(DateAdd((string)a[0], Convert.ToInt64(a[1]), Date(a[2]))));
             Fn(c, "datediff", a => a[1] == null || a[2] == null ? null : (object)DateDiff((string)a[0], Date(a[1]), Date(a[2])));
             Fn(c, "datepart", a => a[1] == null ? null : (object)DatePart((string)a[0], Date(a[1])));
