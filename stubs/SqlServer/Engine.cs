@@ -482,7 +482,9 @@ namespace SqlServerStandIn
                     throw new SqlError(515, "Cannot insert the value NULL into column '" + m.Groups[2].Value + "', table '" + Cat.Name + ".dbo." + m.Groups[1].Value
                         + "'; column does not allow nulls. INSERT fails.");
                 if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success || msg == "incomplete input")
-                    throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.") { Class = 15 };
+                    throw Regex.IsMatch(m.Groups[1].Value, "^(?i:from|where|select|set|values|and|or|order|group|by|on|join|into|as|not|null|is|in|end|else|then|when|case|union|inner|left|outer|having|like|between)$")
+                        ? new SqlError(156, "Incorrect syntax near the keyword '" + m.Groups[1].Value + "'.") { Class = 15 }
+                        : new SqlError(102, m.Success ? "Incorrect syntax near '" + m.Groups[1].Value + "'." : "Incorrect syntax near the end of the statement.") { Class = 15 };
                 if ((m = Regex.Match(msg, "^cannot (?:INSERT into|UPDATE) generated column \"(.*)\"$")).Success)
                     throw new SqlError(271, "The column \"" + m.Groups[1].Value + "\" cannot be modified because it is either a computed column or is the result of a UNION operator.");
                 if ((m = Regex.Match(msg, @"^no such function: (.*)$")).Success) throw new SqlError(195, "'" + m.Groups[1].Value + "' is not a recognized built-in function name.");
