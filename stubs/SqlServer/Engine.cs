@@ -29,7 +29,11 @@ namespace SqlServerStandIn
             for (int i = 0; i < init.Count; i++)
             {
                 try { new Interp(c, new Session { Catalog = name }, new Execution()).Batch(init[i], new List<Parameter>()); }
-                catch (SqlError e) { throw new SqlError(e.Number, "init batch " + (i + 1) + " (" + init[i].Trim().Split('\n')[0].Trim() + "): " + e.Message); }
+                catch (SqlError e)
+                {
+                    string head = init[i].Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l != "" && !l.StartsWith("--"));
+                    throw new SqlError(e.Number, "init batch " + (i + 1) + " (" + head + "): " + e.Message);
+                }
             }
             return catalogs[name] = c;
         }
