@@ -29,7 +29,11 @@ namespace SqlServerStandIn
             for (int i = 0; i < init.Count; i++)
             {
                 try { new Interp(c, new Session { Catalog = name }, new Execution()).Batch(init[i], new List<Parameter>()); }
-                catch (SqlError e) { throw new SqlError(e.Number, "init batch " + (i + 1) + " (" + init[i].Trim().Split('\n')[0].Trim() + "): " + e.Message); }
+                catch (SqlError e)
+                {
+                    string head = init[i].Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l != "" && !l.StartsWith("--"));
+                    throw new SqlError(e.Number, "init batch " + (i + 1) + " (" + head + "): " + e.Message);
+                }
             }
             return catalogs[name] = c;
         }
@@ -134,7 +138,7 @@ namespace SqlServerStandIn
 
         public int Rpc(string name, IList<Parameter> ps)
         {
-            name = name.Split('.').Last().Trim('[', ']');
+            name = Regex.Replace(name.Trim(), @"^\[?dbo\]?\.", "", RegexOptions.IgnoreCase).Trim('[', ']');
             int r = 0;
             Guarded(() => r = Call(Proc(name), ps.Select(p => (string.IsNullOrEmpty(p.Name) ? null : p.Name.TrimStart('@').ToLowerInvariant(), Values.FromClient(p.Value))).ToList()));
             return r;
@@ -189,7 +193,7 @@ namespace SqlServerStandIn
                         case "select": Select(q.Toks); break;
                         case "insert": Insert(q.Toks); break;
                         case "update": Update(q.Toks); break;
-                        case "delete": Count(NonQuery(q.Toks, q.Toks[1].Is("from") ? 2 : 1, q.Toks.Count, "DELETE FROM ")); break;
+                        case "delete": Delete(q.Toks); break;
                         case "truncate": NonQuery(q.Toks, 2, q.Toks.Count, "DELETE FROM "); break;
                         case "set": SetOption(q.Toks); break;
                         case "drop": Drop(q.Toks); break;
@@ -294,6 +298,7 @@ namespace SqlServerStandIn
             }
             toks.RemoveAt(toks.Count - 1);
             toks.AddRange(q.Skip(from));
+            var types = items.Select(it => tr.ItemType(it.a, it.b)).ToList();
             tr = new Translator(toks, this);
             string text = tr.Sql(0, toks.Count);
             if (assign)
@@ -317,7 +322,8 @@ namespace SqlServerStandIn
                 for (int i = 0; i < r.FieldCount; i++)
                 {
                     string name = Regex.IsMatch(r.GetName(i), @"^[\p{L}_#][\p{L}\p{N}_#@$]*$") ? r.GetName(i) : "";
-                    rows.Columns.Add(Values.ColumnOf(name, decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
+                    var type = types.Count == r.FieldCount ? types[i] : null;
+                    rows.Columns.Add(Values.ColumnOf(name, type != null ? Values.Decl(type) : decl[i]) ?? Values.ColumnOf(name, rows.Values.Select(v => v[i])));
                 }
                 return 0;
             });
@@ -352,22 +358,55 @@ namespace SqlServerStandIn
         {
             int set = Find(q, 1, q.Count, k => k.Is("set"));
             int end = Find(q, set + 1, q.Count, k => k.Is("from") || k.Is("where"));
-            if (end < q.Count && q[end].Is("from")) throw new SqlError(50000, "SQL Server stand-in: UPDATE ... FROM is not supported.");
             var tr = new Translator(q, this);
             var cols = new List<string>();
             var vars = new List<(string, List<Tok>)>();
             foreach (var (a, b) in Split(q, set + 1, end))
             {
                 int eq = Find(q, a, b, k => k.Sym("="));
-                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.");
+                if (eq == a || eq == b) throw new SqlError(102, "Incorrect syntax near '" + (eq == a ? "=" : q[b - 1].Text) + "'.") { Class = 15 };
                 if (eq == a + 1 && q[a].Kind == K.Var) vars.Add((q[a].L, q.GetRange(eq + 1, b - eq - 1)));
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
             string target = tr.Sql(1, set), where = tr.Sql(end, q.Count);
+            // UPDATE alias SET ... FROM T alias JOIN ...: the row of T that the FROM names
+            string table = end < q.Count && q[end].Is("from") ? Joined(q, end, q[set - 1]) : null;
+            if (table != null)
+            {
+                int w = Find(q, end + 1, q.Count, k => k.Is("where"));
+                target = Translator.Ident(table) + " AS tsupd";
+                where = tr.Sql(end, w) + " WHERE tsupd.rowid = " + Translator.Ident(q[set - 1].Text) + ".rowid" + (w < q.Count ? " AND (" + tr.Sql(w + 1, q.Count) + ")" : "");
+            }
             string sql = cols.Count > 0 ? "UPDATE " + target + " SET " + string.Join(", ", cols) + " " + where : "SELECT count(*) FROM " + target + " " + where;
             int n = Sqlite(() => cols.Count > 0 ? Command(sql, tr.Vars).ExecuteNonQuery() : (int)(long)Command(sql, tr.Vars).ExecuteScalar());
             if (n > 0) foreach (var (v, e) in vars) Lookup(v).Value = Values.Conv(Eval(e), Lookup(v).Type);
             Count(n);
+        }
+
+        void Delete(List<Tok> q)
+        {
+            int n = Ddl.SkipName(q, q[1].Is("from") ? 2 : 1), from = Find(q, n + 1, q.Count, k => k.Is("from"));
+            // DELETE alias FROM T alias JOIN ...: the rows of T that the FROM names
+            string table = from < q.Count ? Joined(q, from, q[n]) : null;
+            var tr = new Translator(q, this);
+            string sql = table == null ? "DELETE FROM " + tr.Sql(n, q.Count)
+                : "DELETE FROM " + Translator.Ident(table) + " WHERE rowid IN (SELECT " + Translator.Ident(q[n].Text) + ".rowid " + tr.Sql(from, q.Count) + ")";
+            Count(Sqlite(() => Command(sql, tr.Vars).ExecuteNonQuery()));
+        }
+
+        /// <summary>The table that the FROM clause at 'from' names 'alias' (a table name or an alias), or null.</summary>
+        string Joined(List<Tok> q, int from, Tok alias)
+        {
+            for (int i = from + 1; i < q.Count && !q[i].Is("where"); i++)
+            {
+                if (!q[i].Name || q[i].L != alias.L || i + 1 < q.Count && q[i + 1].Sym(".")) continue;
+                if (Cat.Tables.ContainsKey(q[i].Text)) return q[i].Text;
+                int k = i - 1;
+                if (q[k].Is("as")) k--;
+                if (q[k].Sym(")")) while (!q[k--].Sym("(")) { }
+                return q[k].Text;
+            }
+            return null;
         }
 
         // ---- expressions, variables and routines ----
@@ -382,7 +421,7 @@ namespace SqlServerStandIn
                 case "spid": return 51L;
                 case "servername": return "localhost";
                 case "version": return "Microsoft SQL Server stand-in on SQLite";
-                default: throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".");
+                default: throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".") { Class = 15 };
             }
         }
 
@@ -394,7 +433,7 @@ namespace SqlServerStandIn
             if (batchParams != null && batchParams.Count > 0)
                 throw new SqlError(8178, "The parameterized query '(" + string.Join(",", batchParams.Select(p => "@" + p.Name + " " + Values.TypeOf(p.Value)))
                     + ")" + batchText + "' expects the parameter '@" + name + "', which was not supplied.");
-            throw new SqlError(137, "Must declare the scalar variable \"@" + name + "\".");
+            throw new SqlError(137, "Must declare the scalar variable \"@" + name + "\".") { Class = 15 };
         }
 
         object Eval(List<Tok> e)
@@ -431,6 +470,7 @@ namespace SqlServerStandIn
         public T Sqlite<T>(Func<T> f)
         {
             Values.Pending = null;
+            Values.Now = DateTime.Now;
             try { return f(); }
             catch (SqliteException e)
             {
@@ -446,7 +486,11 @@ namespace SqlServerStandIn
                     throw new SqlError(515, "Cannot insert the value NULL into column '" + m.Groups[2].Value + "', table '" + Cat.Name + ".dbo." + m.Groups[1].Value
                         + "'; column does not allow nulls. INSERT fails.");
                 if ((m = Regex.Match(msg, "^near \"(.*)\": syntax error$")).Success || msg == "incomplete input")
-                    throw new SqlError(102, "Incorrect syntax near '" + (m.Success ? m.Groups[1].Value : "end of statement") + "'.");
+                    throw Regex.IsMatch(m.Groups[1].Value, "^(?i:from|where|select|set|values|and|or|order|group|by|on|join|into|as|not|null|is|in|end|else|then|when|case|union|inner|left|outer|having|like|between)$")
+                        ? new SqlError(156, "Incorrect syntax near the keyword '" + m.Groups[1].Value + "'.") { Class = 15 }
+                        : new SqlError(102, m.Success ? "Incorrect syntax near '" + m.Groups[1].Value + "'." : "Incorrect syntax near the end of the statement.") { Class = 15 };
+                if ((m = Regex.Match(msg, "^cannot (?:INSERT into|UPDATE) generated column \"(.*)\"$")).Success)
+                    throw new SqlError(271, "The column \"" + m.Groups[1].Value + "\" cannot be modified because it is either a computed column or is the result of a UNION operator.");
                 if ((m = Regex.Match(msg, @"^no such function: (.*)$")).Success) throw new SqlError(195, "'" + m.Groups[1].Value + "' is not a recognized built-in function name.");
                 if (msg.Contains("values were supplied") || msg.Contains("values for")) throw new SqlError(213, "Column name or number of supplied values does not match table definition.");
                 throw new SqlError(50000, "SQL Server stand-in: " + msg);

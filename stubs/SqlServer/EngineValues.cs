@@ -22,6 +22,9 @@ namespace SqlServerStandIn
         /// <summary>An error raised inside a function that SQLite called; the statement's failure reports it.</summary>
         [ThreadStatic] public static SqlError Pending;
 
+        /// <summary>GETDATE() of the running statement: one value for the whole statement, as SQL Server gives.</summary>
+        [ThreadStatic] public static DateTime Now;
+
         public static string DateText(DateTime d) => d.ToString(DateFmt, Inv);
 
         public static bool TryDate(object v, out DateTime d)
@@ -34,6 +37,7 @@ namespace SqlServerStandIn
         }
 
         static DateTime Date(object v) => TryDate(v, out var d) ? d
+            : v is string e && e.Trim() == "" ? new DateTime(1900, 1, 1)
             : v is long || v is double || v is string s && double.TryParse(s, NumberStyles.Float, Inv, out _) ? new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(v, Inv))
             : throw new SqlError(241, "Conversion failed when converting date and/or time from character string.");
 
@@ -244,8 +248,8 @@ namespace SqlServerStandIn
         {
             c.CreateCollation("tstext", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), Inv, CompareOptions.IgnoreCase));
             c.CreateCollation("tsdate", CompareDates);
-            Fn(c, "getdate", a => DateText(DateTime.Now), false);
-            Fn(c, "getutcdate", a => DateText(DateTime.UtcNow), false);
+            Fn(c, "getdate", a => DateText(Now), false);
+            Fn(c, "getutcdate", a => DateText(Now.ToUniversalTime()), false);
             Fn(c, "dateadd", a => a[1] == null || a[2] == null ? null : DateText(DateAdd((string)a[0], Convert.ToInt64(a[1]), Date(a[2]))));
             Fn(c, "datediff", a => a[1] == null || a[2] == null ? null : (object)DateDiff((string)a[0], Date(a[1]), Date(a[2])));
             Fn(c, "datepart", a => a[1] == null ? null : (object)DatePart((string)a[0], Date(a[1])));
@@ -256,8 +260,16 @@ namespace SqlServerStandIn
             Fn(c, "tsleft", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Take((int)Convert.ToInt64(a[1])).ToArray()));
             Fn(c, "tsright", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Reverse().Take((int)Convert.ToInt64(a[1])).Reverse().ToArray()));
             Fn(c, "tscast", a => Conv(a[0], (string)a[1], a.Length > 2 && a[2] != null ? Convert.ToInt64(a[2]) : 0));
+            Fn(c, "tsfit", a =>
+            {
+                string s = a[0] as string;
+                Kind((string)a[1], out int n, out _);
+                if (s == null || s.Length <= n) return a[0];
+                if (s.Substring(n).Trim(' ') == "") return s.Substring(0, n);
+                throw new SqlError(2628, "String or binary data would be truncated in table '" + a[2] + "', column '" + a[3] + "'. Truncated value: '" + s.Substring(0, n) + "'.");
+            });
             Fn(c, "tsdup", a => throw new SqlError((int)(long)a[0], (string)a[1] + " The duplicate key value is ("
-                + string.Join(", ", a.Skip(2).Select(x => x == null ? "<NULL>" : Convert.ToString(x, Inv))) + ")."));
+                + string.Join(", ", a.Skip(2).Select(x => x == null ? "<NULL>" : Convert.ToString(x, Inv))) + ").") { Class = 14 });
         }
     }
 }
