@@ -117,7 +117,8 @@ namespace SqlServerStandIn
         bool SkipSemis() { while (p < t.Count && t[p].Sym(";")) p++; return p < t.Count; }
         Tok At(int i) => i < t.Count ? t[i] : new Tok(K.Sym, "");
         bool StartsStmt(Tok k) => k.Kind == K.Word && Starts.Contains(k.L);
-        static SqlError Near(Tok k) => new SqlError(102, "Incorrect syntax near '" + (k.Text == "" ? "end of batch" : k.Text) + "'.") { Class = 15 };
+        static SqlError Near(Tok k) => k.Kind == K.Word && Starts.Contains(k.L) ? new SqlError(156, "Incorrect syntax near the keyword '" + k.Text + "'.") { Class = 15 }
+            : new SqlError(102, k.Text == "" ? "Incorrect syntax near the end of the batch." : "Incorrect syntax near '" + k.Text + "'.") { Class = 15 };
 
         Stmt Statement(bool first)
         {
