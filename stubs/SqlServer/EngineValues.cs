@@ -259,6 +259,9 @@ namespace SqlServerStandIn
                 Math.Max(0, Math.Min(Convert.ToString(a[1], Inv).Length, a.Length > 2 ? (int)Convert.ToInt64(a[2]) - 1 : 0)), StringComparison.OrdinalIgnoreCase) + 1));
             Fn(c, "tsleft", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Take((int)Convert.ToInt64(a[1])).ToArray()));
             Fn(c, "tsright", a => a[0] == null || a[1] == null ? null : new string(((string)Conv(a[0], "varchar")).Reverse().Take((int)Convert.ToInt64(a[1])).Reverse().ToArray()));
+            Fn(c, "replicate", a => a[0] == null || a[1] == null ? null : string.Concat(Enumerable.Repeat((string)Conv(a[0], "varchar"), Math.Max(0, (int)Convert.ToInt64(a[1])))));
+            Fn(c, "space", a => a[0] == null ? null : new string(' ', Math.Max(0, (int)Convert.ToInt64(a[0]))));
+            Fn(c, "newid", a => Guid.NewGuid().ToString().ToUpperInvariant(), false);
             Fn(c, "tscast", a => Conv(a[0], (string)a[1], a.Length > 2 && a[2] != null ? Convert.ToInt64(a[2]) : 0));
             Fn(c, "tsfit", a =>
             {
