@@ -110,7 +110,7 @@ namespace SqlServerStandIn
                                 break;
                             case "db_name": case "scope_identity": case "ident_current": case "getdate": case "getutcdate": case "sysdatetime":
                                 o = k.L == "db_name" ? Quote(run.Cat.Name) : k.L == "scope_identity" ? Literal(run.Sys("identity"))
-                                    : k.L == "ident_current" ? "(SELECT seq FROM sqlite_sequence WHERE name = " + Quote(t[close - 1].Text.Split('.').Last()) + " COLLATE NOCASE)"
+                                    : k.L == "ident_current" ? "(SELECT seq FROM sqlite_sequence WHERE name = " + Quote(t[close - 1].Text.Split('.').Last().Trim('[', ']')) + " COLLATE NOCASE)"
                                     : (k.L == "getutcdate" ? "getutcdate" : "getdate") + "()";
                                 i = close;
                                 break;
