@@ -92,8 +92,6 @@ namespace SqlServerStandIn
     sealed class State
     {
         public object Identity;
-        public bool NoCount;
-        public HashSet<string> IdentityInsert = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     }
 
     sealed class Var { public string Type; public object Value; }
@@ -111,8 +109,6 @@ namespace SqlServerStandIn
         public readonly List<string> Temps;
         string batchText;
         IList<Parameter> batchParams;
-        bool noCount;
-        long lastCount;
 
         public Interp(Catalog cat, Session s, Execution x, Interp parent = null)
         {
@@ -120,7 +116,6 @@ namespace SqlServerStandIn
             session = s;
             X = x;
             st = (State)(s.State ?? (s.State = new State()));
-            noCount = parent?.noCount ?? st.NoCount;
             Temps = parent?.Temps ?? new List<string>();
         }
 
@@ -167,8 +162,7 @@ namespace SqlServerStandIn
             {
                 case Block b: foreach (var x in b.Body) Run(x); break;
                 case If i:
-                    if (i.Loop) while (Cond(i.Cond)) Run(i.Then);
-                    else if (Cond(i.Cond)) Run(i.Then);
+                    if (Cond(i.Cond)) Run(i.Then);
                     else if (i.Else != null) Run(i.Else);
                     break;
                 case Declare d:
@@ -180,12 +174,7 @@ namespace SqlServerStandIn
                         v.Value = Values.Conv(Eval(sv.Expr), v.Type);
                         break;
                     }
-                case Exec e:
-                    {
-                        var r = Call(Proc(e.Proc), e.Args.Select(a => (a.Name, a.Expr.Count == 1 && a.Expr[0].Is("default") ? (object)Default.Value : Eval(a.Expr))).ToList());
-                        if (e.Ret != null) Lookup(e.Ret).Value = (long)r;
-                        break;
-                    }
+                case Exec e: Call(Proc(e.Proc), e.Args.Select(a => ((string)null, Eval(a))).ToList()); break;
                 case Return r: throw new Ret { Value = r.Expr == null ? null : Eval(r.Expr) };
                 case Sql q:
                     switch (q.Verb)
@@ -193,9 +182,7 @@ namespace SqlServerStandIn
                         case "select": Select(q.Toks); break;
                         case "insert": Insert(q.Toks); break;
                         case "update": Update(q.Toks); break;
-                        case "delete": Delete(q.Toks); break;
-                        case "truncate": NonQuery(q.Toks, 2, q.Toks.Count, "DELETE FROM "); break;
-                        case "set": SetOption(q.Toks); break;
+                        case "delete": Count(NonQuery(q.Toks, q.Toks[1].Is("from") ? 2 : 1, q.Toks.Count, "DELETE FROM ")); break;
                         case "drop": Drop(q.Toks); break;
                         default: Ddl.Create(this, q.Toks); break;
                     }
@@ -203,37 +190,14 @@ namespace SqlServerStandIn
             }
         }
 
-        sealed class Default { public static readonly Default Value = new Default(); }
-
-        void Count(int n)
-        {
-            lastCount = n;
-            if (!noCount) X.Results.Add(new RowCount { Count = n });
-        }
-
-        void SetOption(List<Tok> q)
-        {
-            bool on = q.Last().Is("on");
-            if (q[1].Is("nocount")) { noCount = on; if (Cat.Current == this) st.NoCount = on; }
-            else if (q[1].Is("identity_insert"))
-            {
-                string t = q[q.Count - 2].Text;
-                if (on) st.IdentityInsert.Add(t); else st.IdentityInsert.Remove(t);
-            }
-        }
+        void Count(int n) => X.Results.Add(new RowCount { Count = n });
 
         void Drop(List<Tok> q)
         {
-            if (q[1].Is("proc") || q[1].Is("procedure") || q[1].Is("function")) (q[1].Is("function") ? Cat.Funcs : Cat.Procs).Remove(q.Last().Text);
-            if (!q[1].Is("table")) return;
-            bool ifExists = q[2].Is("if");
-            foreach (var (a, b) in Split(q, ifExists ? 4 : 2, q.Count))
-            {
-                string name = q[b - 1].Text;
-                Cat.Tables.Remove(name);
-                try { Do("DROP TABLE " + (ifExists ? "IF EXISTS " : "") + Translator.Ident(name)); }
-                catch (SqlError e) when (e.Number == 208) { throw new SqlError(3701, "Cannot drop the table '" + name + "', because it does not exist or you do not have permission."); }
-            }
+            string name = q.Last().Text;
+            Cat.Tables.Remove(name);
+            try { Do("DROP TABLE " + Translator.Ident(name)); }
+            catch (SqlError e) when (e.Number == 208) { throw new SqlError(3701, "Cannot drop the table '" + name + "', because it does not exist or you do not have permission."); }
         }
 
         // ---- DML ----
@@ -268,7 +232,7 @@ namespace SqlServerStandIn
 
         void Select(List<Tok> q)
         {
-            int from = Find(q, 1, q.Count, k => k.Is("from") || k.Is("where") || k.Is("union") || k.Is("order") || k.Is("group"));
+            int from = Find(q, 1, q.Count, k => k.Is("from") || k.Is("where") || k.Is("order") || k.Is("group"));
             int into = Find(q, 1, from, k => k.Is("into"));
             var tr = new Translator(q, this);
             if (into < from)
@@ -283,35 +247,27 @@ namespace SqlServerStandIn
                 Count((int)(long)Sqlite(() => Scalar("SELECT count(*) FROM " + Translator.Ident(name))));
                 return;
             }
-            int first = At(q, 1).Is("distinct") ? 2 : 1;
-            if (At(q, first).Is("top")) first = q[first + 1].Sym("(") ? tr.Match(first + 1) + 1 : first + 2;
-            // "@v = expr" items assign variables; "name = expr" items name their column
-            var items = Split(q, first, from);
-            bool assign = At(q, first).Kind == K.Var && At(q, first + 1).Sym("=");
-            var toks = q.Take(first).ToList();
-            foreach (var (a, b) in items)
+            var items = Split(q, 1, from);
+            if (At(q, 1).Kind == K.Var && At(q, 2).Sym("="))
             {
-                bool named = b > a + 2 && q[a + 1].Sym("=") && (q[a].Name || q[a].Kind == K.Str || q[a].Kind == K.Var);
-                toks.AddRange(q.Skip(named ? a + 2 : a).Take(named ? b - a - 2 : b - a));
-                if (named && !assign) toks.AddRange(new[] { new Tok(K.Word, "AS"), q[a].Kind == K.Str ? new Tok(K.Quoted, q[a].Text) : q[a] });
-                toks.Add(new Tok(K.Sym, ","));
-            }
-            toks.RemoveAt(toks.Count - 1);
-            toks.AddRange(q.Skip(from));
-            var types = items.Select(it => tr.ItemType(it.a, it.b)).ToList();
-            tr = new Translator(toks, this);
-            string text = tr.Sql(0, toks.Count);
-            if (assign)
-            {
+                // SELECT @v = expr, ...: the variables take the last row's values
+                var toks = q.Take(1).ToList();
+                foreach (var (a, b) in items) toks.AddRange(q.Skip(a + 2).Take(b - a - 2).Append(new Tok(K.Sym, ",")));
+                toks.RemoveAt(toks.Count - 1);
+                toks.AddRange(q.Skip(from));
+                var ta = new Translator(toks, this);
+                string sql = ta.Sql(0, toks.Count);
                 Sqlite(() =>
                 {
-                    using var r = Command(text, tr.Vars).ExecuteReader();
+                    using var r = Command(sql, ta.Vars).ExecuteReader();
                     while (r.Read())
                         for (int i = 0; i < items.Count; i++) { var v = Lookup(q[items[i].a].L); v.Value = Values.Conv(r.IsDBNull(i) ? null : r.GetValue(i), v.Type); }
                     return 0;
                 });
                 return;
             }
+            var types = items.Select(it => tr.ItemType(it.a, it.b)).ToList();
+            string text = tr.Sql(0, q.Count);
             var rows = new Rows();
             Sqlite(() =>
             {
@@ -329,7 +285,6 @@ namespace SqlServerStandIn
             });
             foreach (var v in rows.Values)
                 for (int i = 0; i < v.Length; i++) v[i] = Values.Clr(v[i], rows.Columns[i]);
-            lastCount = rows.Values.Count;
             X.Results.Add(rows);
         }
 
@@ -339,7 +294,7 @@ namespace SqlServerStandIn
             Cat.Tables.TryGetValue(q[n].Text, out var table);
             string cols = "";
             int rest = n + 1;
-            if (table?.Identity != null && !st.IdentityInsert.Contains(table.Name))
+            if (table?.Identity != null)
             {
                 if (At(q, rest).Sym("(") && !At(q, rest + 1).Is("select"))
                 {
@@ -357,7 +312,7 @@ namespace SqlServerStandIn
         void Update(List<Tok> q)
         {
             int set = Find(q, 1, q.Count, k => k.Is("set"));
-            int end = Find(q, set + 1, q.Count, k => k.Is("from") || k.Is("where"));
+            int end = Find(q, set + 1, q.Count, k => k.Is("where"));
             var tr = new Translator(q, this);
             var cols = new List<string>();
             var vars = new List<(string, List<Tok>)>();
@@ -369,61 +324,15 @@ namespace SqlServerStandIn
                 else cols.Add(Translator.Ident(q[eq - 1].Text) + " = " + tr.Sql(eq + 1, b));
             }
             string target = tr.Sql(1, set), where = tr.Sql(end, q.Count);
-            // UPDATE alias SET ... FROM T alias JOIN ...: the row of T that the FROM names
-            string table = end < q.Count && q[end].Is("from") ? Joined(q, end, q[set - 1]) : null;
-            if (table != null)
-            {
-                int w = Find(q, end + 1, q.Count, k => k.Is("where"));
-                target = Translator.Ident(table) + " AS tsupd";
-                where = tr.Sql(end, w) + " WHERE tsupd.rowid = " + Translator.Ident(q[set - 1].Text) + ".rowid" + (w < q.Count ? " AND (" + tr.Sql(w + 1, q.Count) + ")" : "");
-            }
             string sql = cols.Count > 0 ? "UPDATE " + target + " SET " + string.Join(", ", cols) + " " + where : "SELECT count(*) FROM " + target + " " + where;
             int n = Sqlite(() => cols.Count > 0 ? Command(sql, tr.Vars).ExecuteNonQuery() : (int)(long)Command(sql, tr.Vars).ExecuteScalar());
             if (n > 0) foreach (var (v, e) in vars) Lookup(v).Value = Values.Conv(Eval(e), Lookup(v).Type);
             Count(n);
         }
 
-        void Delete(List<Tok> q)
-        {
-            int n = Ddl.SkipName(q, q[1].Is("from") ? 2 : 1), from = Find(q, n + 1, q.Count, k => k.Is("from"));
-            // DELETE alias FROM T alias JOIN ...: the rows of T that the FROM names
-            string table = from < q.Count ? Joined(q, from, q[n]) : null;
-            var tr = new Translator(q, this);
-            string sql = table == null ? "DELETE FROM " + tr.Sql(n, q.Count)
-                : "DELETE FROM " + Translator.Ident(table) + " WHERE rowid IN (SELECT " + Translator.Ident(q[n].Text) + ".rowid " + tr.Sql(from, q.Count) + ")";
-            Count(Sqlite(() => Command(sql, tr.Vars).ExecuteNonQuery()));
-        }
-
-        /// <summary>The table that the FROM clause at 'from' names 'alias' (a table name or an alias), or null.</summary>
-        string Joined(List<Tok> q, int from, Tok alias)
-        {
-            for (int i = from + 1; i < q.Count && !q[i].Is("where"); i++)
-            {
-                if (!q[i].Name || q[i].L != alias.L || i + 1 < q.Count && q[i + 1].Sym(".")) continue;
-                if (Cat.Tables.ContainsKey(q[i].Text)) return q[i].Text;
-                int k = i - 1;
-                if (q[k].Is("as")) k--;
-                if (q[k].Sym(")")) while (!q[k--].Sym("(")) { }
-                return q[k].Text;
-            }
-            return null;
-        }
-
         // ---- expressions, variables and routines ----
 
-        public object Sys(string name)
-        {
-            switch (name)
-            {
-                case "identity": return st.Identity;
-                case "rowcount": return lastCount;
-                case "error": case "trancount": return 0L;
-                case "spid": return 51L;
-                case "servername": return "localhost";
-                case "version": return "Microsoft SQL Server stand-in on SQLite";
-                default: throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".") { Class = 15 };
-            }
-        }
+        public object Sys(string name) => name == "identity" ? st.Identity : throw new SqlError(137, "Must declare the scalar variable \"@@" + name + "\".") { Class = 15 };
 
         public bool IsText(string name) => scope.TryGetValue(name, out var v) && Values.Kind(v.Type, out _, out _) == "text";
 
@@ -510,7 +419,7 @@ namespace SqlServerStandIn
                 var (name, type, def) = p.Params[i];
                 int at = args.FindIndex(a => a.Name == name);
                 if (at < 0 && i < args.Count && args[i].Name == null) at = i;
-                object v = at < 0 || args[at].Value == Default.Value ? (def != null ? child.Eval(def)
+                object v = at < 0 ? (def != null ? child.Eval(def)
                     : throw new SqlError(201, "Procedure or function '" + p.Name + "' expects parameter '@" + name + "', which was not supplied.")) : args[at].Value;
                 child.scope[name] = new Var { Type = type, Value = Values.Conv(v, type) };
             }

@@ -1,7 +1,7 @@
-// SQL Server stand-in's engine (not SQL Server): CREATE TABLE / INDEX / PROCEDURE / FUNCTION.
+// SQL Server stand-in's engine (not SQL Server): CREATE TABLE / UNIQUE INDEX / PROCEDURE / FUNCTION.
 // Tables become SQLite tables whose column types keep the declared T-SQL types; SQLite triggers
 // convert written values as SQL Server does and raise SQL Server's duplicate key errors for
-// primary keys, unique constraints and unique indexes.
+// primary keys and unique indexes.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -40,19 +40,16 @@ namespace SqlServerStandIn
             var t = new Table { Name = q[n].Text };
             int close = tr.Match(n + 1);
             var cols = new List<(string Name, string Decl, bool NotNull, string Default)>();
-            var keys = new List<(int, string, List<string>)>();
+            var keys = new List<(string Name, List<string> Cols)>();
             foreach (var (a, b) in tr.Args(n + 1, close))
             {
                 int i = a;
-                string cname = null;
-                if (q[i].Is("constraint")) { cname = q[i + 1].Text; i += 2; }
-                if (q[i].Is("primary") || q[i].Is("unique"))
+                if (q[i].Is("constraint"))
                 {
                     int open = q.FindIndex(i, x => x.Sym("("));
-                    keys.Add(KeyOf(t, q[i].Is("primary"), cname, tr.Args(open, tr.Match(open)).Select(x => q[x.a].Text).ToList()));
+                    keys.Add((q[i + 1].Text, tr.Args(open, tr.Match(open)).Select(x => q[x.a].Text).ToList()));
                     continue;
                 }
-                if (q[i].Is("foreign") || q[i].Is("check")) continue;
                 string col = q[i++].Text;
                 if (q[i].Is("as"))
                 {
@@ -65,15 +62,12 @@ namespace SqlServerStandIn
                 while (i < b)
                 {
                     var m = q[i++];
-                    if (m.Is("identity")) { identity = true; if (i < b && q[i].Sym("(")) i = tr.Match(i) + 1; }
+                    if (m.Is("identity")) { identity = true; i = tr.Match(i) + 1; }
                     else if (m.Is("not")) { notNull = true; i++; }
-                    else if (m.Is("constraint")) cname = q[i++].Text;
-                    else if (m.Is("primary") || m.Is("unique")) keys.Add(KeyOf(t, m.Is("primary"), cname, new List<string> { col }));
-                    else if (m.Is("collate")) i++;
-                    else if (m.Is("references")) break;
+                    else if (m.Is("primary")) keys.Add((null, new List<string> { col }));
                     else if (m.Is("default"))
                     {
-                        int e = q[i].Sym("(") ? tr.Match(i) + 1 : q[i].Sym("-") ? i + 2 : i + 1 < b && q[i + 1].Sym("(") ? tr.Match(i + 1) + 1 : i + 1;
+                        int e = i + 1 < b && q[i + 1].Sym("(") ? tr.Match(i + 1) + 1 : i + 1;
                         def = "(" + tr.Sql(i, e) + ")";
                         i = e;
                     }
@@ -81,45 +75,39 @@ namespace SqlServerStandIn
                 string kind = Values.Kind(type, out _, out _);
                 if (identity) t.Identity = col;
                 t.Cols.Add((col, type, false));
-                cols.Add((col, identity ? "INTEGER PRIMARY KEY AUTOINCREMENT" : Values.Decl(type) + (kind == "text" ? " COLLATE tstext" : kind.StartsWith("date") ? " COLLATE tsdate" : ""), notNull, def));
+                cols.Add((col, identity ? "INTEGER PRIMARY KEY AUTOINCREMENT" : Values.Decl(type) + (kind == "text" ? " COLLATE tstext" : kind == "datetime" ? " COLLATE tsdate" : ""), notNull, def));
             }
-            var pk = keys.Where(x => x.Item1 == 0).SelectMany(x => x.Item3).ToList();
-            bool temp = q[n].Kind == K.Temp;
-            r.Do("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Ident(t.Name) + " (" + string.Join(", ", cols.Select(c => Ident(c.Name) + " " + c.Decl
+            var pk = keys.SelectMany(x => x.Cols).ToList();
+            r.Do("CREATE TABLE " + Ident(t.Name) + " (" + string.Join(", ", cols.Select(c => Ident(c.Name) + " " + c.Decl
                 + (c.NotNull || pk.Contains(c.Name) && !c.Decl.StartsWith("INTEGER PRIMARY") ? " NOT NULL" : "") + (c.Default != null ? " DEFAULT " + c.Default : ""))) + ")");
             r.Cat.Tables[t.Name] = t;
-            if (temp) r.Temps.Add(t.Name);
-            foreach (var (number, message, keyCols) in keys) Key(r, t, number == 0 ? 2627 : number, message, keyCols);
+            foreach (var (name, keyCols) in keys)
+                Key(r, t, 2627, "Violation of PRIMARY KEY constraint '" + (name ?? "PK__" + t.Name) + "'. Cannot insert duplicate key in object 'dbo." + t.Name + "'.", keyCols);
             // values converted to the column's type; text longer than its column fails as on SQL Server
             var conv = t.Cols.Where(c => !c.Computed && c.Name != t.Identity && Values.Kind(c.Type, out int p, out _) is var kd && kd != "binary" && (kd != "text" || p > 0)).ToList();
-            if (conv.Count == 0) return;
-            string tn = Ident(t.Name), id = "tsc" + ++r.Cat.Seq, tmp = temp ? "TEMP " : "";
+            string tn = Ident(t.Name), id = "tsc" + ++r.Cat.Seq;
             string body = " BEGIN UPDATE " + tn + " SET " + string.Join(", ", conv.Select(c => Ident(c.Name) + " = " + (Values.Kind(c.Type, out _, out _) == "text"
                 ? "tsfit(" + Ident(c.Name) + ", " + Translator.Quote(c.Type) + ", " + Translator.Quote(r.Cat.Name + ".dbo." + t.Name) + ", " + Translator.Quote(c.Name) + ")"
                 : "tscast(" + Ident(c.Name) + ", " + Translator.Quote(c.Type) + ")")))
                 + " WHERE rowid = NEW.rowid; END";
-            r.Do("CREATE " + tmp + "TRIGGER " + id + "i AFTER INSERT ON " + tn + body);
-            r.Do("CREATE " + tmp + "TRIGGER " + id + "u AFTER UPDATE OF " + string.Join(", ", conv.Select(c => Ident(c.Name))) + " ON " + tn + body);
+            if (conv.Count == 0) return;
+            r.Do("CREATE TRIGGER " + id + "i AFTER INSERT ON " + tn + body);
+            r.Do("CREATE TRIGGER " + id + "u AFTER UPDATE OF " + string.Join(", ", conv.Select(c => Ident(c.Name))) + " ON " + tn + body);
         }
-
-        /// <summary>A primary key (number 0 marks it) or unique constraint with SQL Server's message.</summary>
-        static (int, string, List<string>) KeyOf(Table t, bool primary, string name, List<string> cols) =>
-            (primary ? 0 : 2627, "Violation of " + (primary ? "PRIMARY KEY" : "UNIQUE KEY") + " constraint '" + (name ?? (primary ? "PK__" : "UQ__") + t.Name.TrimStart('#'))
-                + "'. Cannot insert duplicate key in object 'dbo." + t.Name + "'.", cols);
 
         static void Key(Interp r, Table t, int number, string message, List<string> cols)
         {
-            string tn = Ident(t.Name), id = "tsk" + ++r.Cat.Seq, tmp = t.Name.StartsWith("#") ? "TEMP " : "", list = string.Join(", ", cols.Select(Ident));
+            string tn = Ident(t.Name), id = "tsk" + ++r.Cat.Seq, list = string.Join(", ", cols.Select(Ident));
             string match = string.Join(" AND ", cols.Select(c => Ident(c) + " IS NEW." + Ident(c)));
             string call = " BEGIN SELECT tsdup(" + number + ", " + Translator.Quote(message) + string.Concat(cols.Select(c => ", NEW." + Ident(c))) + "); END";
-            r.Do("CREATE " + tmp + "TRIGGER " + id + "i BEFORE INSERT ON " + tn + " WHEN EXISTS (SELECT 1 FROM " + tn + " WHERE " + match + ")" + call);
-            r.Do("CREATE " + tmp + "TRIGGER " + id + "u BEFORE UPDATE OF " + list + " ON " + tn + " WHEN EXISTS (SELECT 1 FROM " + tn + " WHERE rowid <> NEW.rowid AND " + match + ")" + call);
-            if (tmp == "") r.Do("CREATE INDEX " + id + " ON " + tn + " (" + list + ")");
+            r.Do("CREATE TRIGGER " + id + "i BEFORE INSERT ON " + tn + " WHEN EXISTS (SELECT 1 FROM " + tn + " WHERE " + match + ")" + call);
+            r.Do("CREATE TRIGGER " + id + "u BEFORE UPDATE OF " + list + " ON " + tn + " WHEN EXISTS (SELECT 1 FROM " + tn + " WHERE rowid <> NEW.rowid AND " + match + ")" + call);
+            r.Do("CREATE INDEX " + id + " ON " + tn + " (" + list + ")");
         }
 
+        /// <summary>CREATE UNIQUE INDEX name ON table (columns).</summary>
         static void Index(Interp r, List<Tok> q, int k)
         {
-            if (!q.Take(k).Any(x => x.Is("unique"))) return;
             string name = q[k + 1].Text;
             int n = SkipName(q, k + 3), open = n + 1;
             if (!r.Cat.Tables.TryGetValue(q[n].Text, out var t))
@@ -137,18 +125,15 @@ namespace SqlServerStandIn
             while (q[i].Kind == K.Var)
             {
                 string name = q[i++].L;
-                if (q[i].Is("as")) i++;
                 string type = TypeAt(q, ref i);
                 List<Tok> def = null;
-                if (q[i].Is("varying")) i++;
-                if (q[i].Sym("=")) { int len = q[i + 1].Sym("-") ? 2 : 1; def = q.GetRange(i + 1, len); i += len + 1; }
-                while (q[i].Is("output") || q[i].Is("out") || q[i].Is("readonly")) i++;
+                if (q[i].Sym("=")) { def = q.GetRange(i + 1, 1); i += 2; }
                 rt.Params.Add((name, type, def));
                 if (q[i].Sym(",")) i++;
             }
             if (q[i].Sym(")")) i++;
             if (q[i].Is("returns")) { i++; rt.Returns = TypeAt(q, ref i); }
-            while (!q[i].Is("as")) i++;
+            if (!q[i].Is("as")) throw new SqlError(102, "Incorrect syntax near '" + q[i].Text + "'.") { Class = 15 };
             rt.Body = Parser.Parse(q.GetRange(i + 1, q.Count - i - 1));
             if (!function) { r.Cat.Procs[rt.Name] = rt; return; }
             r.Cat.Funcs[rt.Name] = rt;

@@ -1,5 +1,5 @@
 // SQL Server stand-in's engine (not SQL Server): splits T-SQL text into tokens and a batch into
-// statements (IF/ELSE, BEGIN/END, DECLARE, SET, EXEC, RETURN and the SQL statements that SQLite
+// statements (IF/ELSE, BEGIN/END, DECLARE, SET @v, EXEC, RETURN and the SQL statements that SQLite
 // runs after translation), for batches written with or without ';'.
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Text;
 
 namespace SqlServerStandIn
 {
-    enum K { Word, Quoted, Var, Sys, Str, Num, Sym, Temp, Bin }
+    enum K { Word, Var, Sys, Str, Num, Sym, Temp }
 
     sealed class Tok
     {
@@ -17,21 +17,21 @@ namespace SqlServerStandIn
         public Tok(K kind, string text) { Kind = kind; Text = text; L = text.ToLowerInvariant(); }
         public bool Is(string word) => Kind == K.Word && L == word;
         public bool Sym(string s) => Kind == K.Sym && Text == s;
-        public bool Name => Kind == K.Word || Kind == K.Quoted || Kind == K.Temp;
+        public bool Name => Kind == K.Word || Kind == K.Temp;
     }
 
     abstract class Stmt { }
     sealed class Block : Stmt { public List<Stmt> Body = new List<Stmt>(); }
-    sealed class If : Stmt { public List<Tok> Cond; public Stmt Then, Else; public bool Loop; }
+    sealed class If : Stmt { public List<Tok> Cond; public Stmt Then, Else; }
     sealed class Declare : Stmt { public List<(string Name, string Type, List<Tok> Init)> Vars = new List<(string, string, List<Tok>)>(); }
     sealed class SetVar : Stmt { public string Name; public List<Tok> Expr; }
     sealed class Sql : Stmt { public string Verb; public List<Tok> Toks; }
-    sealed class Exec : Stmt { public string Proc, Ret; public List<(string Name, List<Tok> Expr)> Args = new List<(string, List<Tok>)>(); }
+    sealed class Exec : Stmt { public string Proc; public List<List<Tok>> Args = new List<List<Tok>>(); }
     sealed class Return : Stmt { public List<Tok> Expr; }
 
     static class Lexer
     {
-        static bool WordChar(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '$' || c == '#';
+        static bool WordChar(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '#';
 
         public static List<Tok> Lex(string s)
         {
@@ -43,8 +43,6 @@ namespace SqlServerStandIn
                 int st = i;
                 if (char.IsWhiteSpace(c)) { i++; continue; }
                 if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; continue; }
-                if (c == '/' && i + 1 < n && s[i + 1] == '*') { int j = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = j < 0 ? n : j + 2; continue; }
-                if ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\'') { i++; c = '\''; }
                 if (c == '\'')
                 {
                     var sb = new StringBuilder();
@@ -56,23 +54,9 @@ namespace SqlServerStandIn
                     }
                     r.Add(new Tok(K.Str, sb.ToString()));
                 }
-                else if (c == '[' || c == '"')
-                {
-                    int j = s.IndexOf(c == '[' ? ']' : '"', i + 1);
-                    if (j < 0) throw new SqlError(105, "Unclosed quotation mark after the character string '" + s.Substring(i + 1) + "'.") { Class = 15 };
-                    r.Add(new Tok(K.Quoted, s.Substring(i + 1, j - i - 1)));
-                    i = j + 1;
-                }
-                else if (c == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X'))
-                {
-                    for (i += 2; i < n && Uri.IsHexDigit(s[i]); i++) { }
-                    r.Add(new Tok(K.Bin, s.Substring(st + 2, i - st - 2)));
-                }
-                else if (char.IsDigit(c) || c == '.' && i + 1 < n && char.IsDigit(s[i + 1]))
+                else if (char.IsDigit(c))
                 {
                     while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
-                    if (i + 1 < n && (s[i] == 'e' || s[i] == 'E') && (char.IsDigit(s[i + 1]) || (s[i + 1] == '-' || s[i + 1] == '+') && i + 2 < n && char.IsDigit(s[i + 2])))
-                        for (i += 2; i < n && char.IsDigit(s[i]); i++) { }
                     r.Add(new Tok(K.Num, s.Substring(st, i - st)));
                 }
                 else if (c == '@' || c == '#' || char.IsLetter(c) || c == '_')
@@ -80,16 +64,16 @@ namespace SqlServerStandIn
                     var kind = c == '#' ? K.Temp : K.Word;
                     if (c == '@') { i++; kind = K.Var; if (i < n && s[i] == '@') { i++; kind = K.Sys; } }
                     int b = i;
-                    while (i < n && (WordChar(s[i]) || s[i] == '@' && kind == K.Var)) i++;
+                    while (i < n && WordChar(s[i])) i++;
                     if (i == st + 1 && c != '#' && !char.IsLetter(c) && c != '_') throw new SqlError(102, "Incorrect syntax near '" + c + "'.") { Class = 15 };
                     r.Add(new Tok(kind, s.Substring(b, i - b)));
                 }
                 else
                 {
                     string two = i + 1 < n ? s.Substring(i, 2) : "";
-                    string op = two == "<=" || two == ">=" || two == "<>" || two == "!=" || two == "+=" || two == "-=" || two == "!<" || two == "!>" ? two : c.ToString();
+                    string op = two == "<=" || two == ">=" || two == "<>" || two == "!=" ? two : c.ToString();
                     i += op.Length;
-                    r.Add(new Tok(K.Sym, op == "!<" ? ">=" : op == "!>" ? "<=" : op));
+                    r.Add(new Tok(K.Sym, op));
                 }
             }
             return r;
@@ -100,8 +84,8 @@ namespace SqlServerStandIn
     sealed class Parser
     {
         static readonly HashSet<string> Starts = new HashSet<string> {
-            "select", "insert", "update", "delete", "if", "else", "begin", "end", "declare", "set", "exec", "execute",
-            "create", "alter", "drop", "return", "truncate", "print", "while", "use", "go", "commit", "rollback" };
+            "select", "insert", "update", "delete", "if", "else", "begin", "end", "declare", "set", "exec",
+            "create", "drop", "return" };
         readonly List<Tok> t;
         int p;
         Parser(List<Tok> toks) { t = toks; }
@@ -123,37 +107,29 @@ namespace SqlServerStandIn
         Stmt Statement(bool first)
         {
             var k = t[p];
-            if (k.Kind != K.Word && k.Kind != K.Quoted) throw Near(k);
-            switch (k.Kind == K.Word ? k.L : "")
+            if (k.Kind != K.Word) throw Near(k);
+            switch (k.L)
             {
                 case "if":
-                case "while":
                     {
                         p++;
-                        var s = new If { Loop = k.L == "while", Cond = Scan(null) };
+                        var s = new If { Cond = Scan(null) };
                         if (s.Cond.Count == 0 || !SkipSemis()) throw Near(At(p));
                         s.Then = Statement(false);
                         int save = p;
-                        if (!s.Loop && SkipSemis() && t[p].Is("else")) { p++; SkipSemis(); s.Else = Statement(false); }
+                        if (SkipSemis() && t[p].Is("else")) { p++; SkipSemis(); s.Else = Statement(false); }
                         else p = save;
                         return s;
                     }
                 case "begin":
                     {
                         p++;
-                        if (At(p).Is("tran") || At(p).Is("transaction")) { p++; if (At(p).Name && !StartsStmt(At(p))) p++; return new Block(); }
                         var b = new Block();
                         while (SkipSemis() && !t[p].Is("end")) b.Body.Add(Statement(false));
                         if (p >= t.Count) throw Near(At(p));
                         p++;
                         return b;
                     }
-                case "commit":
-                case "rollback":
-                    p++;
-                    if (At(p).Is("tran") || At(p).Is("transaction")) p++;
-                    if (At(p).Name && !StartsStmt(At(p))) p++;
-                    return new Block();
                 case "declare":
                     {
                         p++;
@@ -162,7 +138,6 @@ namespace SqlServerStandIn
                         {
                             if (At(p).Kind != K.Var) throw Near(At(p));
                             string name = t[p++].L;
-                            if (At(p).Is("as")) p++;
                             string type = TypeName();
                             List<Tok> init = null;
                             if (At(p).Sym("=")) { p++; init = Scan(","); }
@@ -173,32 +148,16 @@ namespace SqlServerStandIn
                         return d;
                     }
                 case "set":
-                    if (At(p + 1).Kind == K.Var)
-                    {
-                        var s = new SetVar { Name = t[p + 1].L };
-                        var op = At(p + 2);
-                        p += 3;
-                        s.Expr = Scan(null);
-                        if (op.Text == "+=" || op.Text == "-=")
-                            s.Expr = new[] { new Tok(K.Var, s.Name), new Tok(K.Sym, op.Text.Substring(0, 1)), new Tok(K.Sym, "(") }.Concat(s.Expr).Append(new Tok(K.Sym, ")")).ToList();
-                        else if (op.Text != "=") throw Near(op);
-                        return s;
-                    }
-                    else
-                    {
-                        int st = p++;
-                        while (p < t.Count && !t[p].Sym(";") && !StartsStmt(t[p])) { bool last = t[p].Is("on") || t[p].Is("off"); p++; if (last) break; }
-                        return new Sql { Verb = "set", Toks = t.GetRange(st, p - st) };
-                    }
+                    if (At(p + 1).Kind != K.Var || !At(p + 2).Sym("=")) throw Near(At(p + 1));
+                    p += 3;
+                    return new SetVar { Name = t[p - 2].L, Expr = Scan(null) };
                 case "exec":
-                case "execute":
                     p++;
                     return ExecStmt();
                 case "return":
                     p++;
                     return new Return { Expr = p < t.Count && !t[p].Sym(";") && !StartsStmt(t[p]) ? Scan(null) : null };
                 case "create":
-                case "alter":
                     if (At(p + 1).Is("proc") || At(p + 1).Is("procedure") || At(p + 1).Is("function"))
                     {
                         var all = t.GetRange(p, t.Count - p);
@@ -206,20 +165,11 @@ namespace SqlServerStandIn
                         return new Sql { Verb = "create", Toks = all };
                     }
                     return ScanSql();
-                case "print":
-                    p++;
-                    Scan(null);
-                    return new Block();
-                case "use":
-                case "go":
-                    p += k.L == "use" ? 2 : 1;
-                    return new Block();
                 case "select":
                 case "insert":
                 case "update":
                 case "delete":
                 case "drop":
-                case "truncate":
                     return ScanSql();
                 default:
                     if (StartsStmt(k) || !first) throw Near(k);
@@ -268,8 +218,6 @@ namespace SqlServerStandIn
                 else if (depth == 0 && verb == "insert" && k.Is("values")) seen = true;
                 else if (depth == 0 && cases == 0 && StartsStmt(k))
                 {
-                    var prev = t[p - 1];
-                    if (k.L == "select" && (prev.Is("union") || prev.Is("all") || prev.Is("except") || prev.Is("intersect"))) continue;
                     if (k.L == "select" && verb == "insert" && !seen || k.L == "set" && verb == "update" && !seen) { seen = true; continue; }
                     break;
                 }
@@ -280,19 +228,15 @@ namespace SqlServerStandIn
         Exec ExecStmt()
         {
             var e = new Exec();
-            if (At(p).Kind == K.Var && At(p + 1).Sym("=")) { e.Ret = t[p].L; p += 2; }
             if (!At(p).Name) throw Near(At(p));
             e.Proc = t[p++].Text;
             while (At(p).Sym(".") && At(p + 1).Name) { e.Proc = t[p + 1].Text; p += 2; }
             if (p >= t.Count || t[p].Sym(";") || StartsStmt(t[p])) return e;
             while (true)
             {
-                string name = null;
-                if (At(p).Kind == K.Var && At(p + 1).Sym("=")) { name = t[p].L; p += 2; }
                 var x = Scan(",");
-                if (x.Count > 0 && (x[x.Count - 1].Is("output") || x[x.Count - 1].Is("out"))) x.RemoveAt(x.Count - 1);
                 if (x.Count == 0) throw Near(At(p));
-                e.Args.Add((name, x));
+                e.Args.Add(x);
                 if (!At(p).Sym(",")) return e;
                 p++;
             }

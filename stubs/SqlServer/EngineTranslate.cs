@@ -1,7 +1,7 @@
 // SQL Server stand-in's engine (not SQL Server): rewrites the tokens of one T-SQL expression or
-// statement as SQLite SQL: drops table hints and dbo., turns TOP into LIMIT, T-SQL functions into
-// SQLite's or the ones registered in EngineValues.cs, '+' between texts into '||', variables into
-// SQLite parameters.
+// statement as SQLite SQL: drops (nolock) hints and dbo., turns TOP n into LIMIT, T-SQL functions
+// into SQLite's or the ones registered in EngineValues.cs, '+' between texts into '||', variables
+// into SQLite parameters.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -10,13 +10,6 @@ namespace SqlServerStandIn
 {
     sealed class Translator
     {
-        static readonly HashSet<string> Hints = new HashSet<string> { "nolock", "readuncommitted", "readpast", "rowlock", "updlock", "holdlock",
-            "tablock", "tablockx", "paglock", "xlock", "nowait", "readcommitted", "serializable", "repeatableread" };
-        static readonly HashSet<string> TextFunctions = new HashSet<string> { "ltrim", "rtrim", "upper", "lower", "substring", "replace", "left",
-            "right", "str", "space", "replicate", "char", "nchar", "db_name", "concat" };
-        static readonly Dictionary<string, string> Renamed = new Dictionary<string, string> {
-            { "isnull", "ifnull" }, { "left", "tsleft" }, { "right", "tsright" }, { "substring", "substr" } };
-
         readonly List<Tok> t;
         readonly Interp run;
         public readonly HashSet<string> Vars = new HashSet<string>();
@@ -34,15 +27,7 @@ namespace SqlServerStandIn
             throw new SqlError(102, "Incorrect syntax near '('.") { Class = 15 };
         }
 
-        bool Hint(int i, int end)
-        {
-            if (!t[i].Sym("(")) return false;
-            for (i++; i + 1 < end && t[i].Kind == K.Word && Hints.Contains(t[i].L); i += 2)
-                if (!t[i + 1].Sym(",")) return t[i + 1].Sym(")");
-            return false;
-        }
-
-        static string Literal(object v) => v == null ? "NULL" : v is string s ? Quote(s) : System.Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
+        static string Literal(object v) => v == null ? "NULL" : System.Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>The SQLite text of tokens [a, b).</summary>
         public string Sql(int a, int b)
@@ -56,14 +41,13 @@ namespace SqlServerStandIn
                 var next = i + 1 < b ? t[i + 1] : new Tok(K.Sym, "");
                 string o = null;
                 if (k.Name && k.L == "dbo" && next.Sym(".")) { i++; continue; }
-                if (k.Is("with") && i + 1 < b && Hint(i + 1, b) || Hint(i, b)) { while (!t[i].Sym(")")) i++; continue; }
+                if (k.Sym("(") && next.Is("nolock") && i + 2 < b && t[i + 2].Sym(")")) { i += 2; continue; }
                 switch (k.Kind)
                 {
                     case K.Var: Vars.Add(k.L); o = "@" + k.L; break;
                     case K.Sys: o = Literal(run.Sys(k.L)); break;
                     case K.Str: o = Quote(k.Text); break;
-                    case K.Bin: o = "X'" + (k.Text.Length % 2 == 1 ? "0" : "") + k.Text + "'"; break;
-                    case K.Quoted: case K.Temp: o = Ident(k.Text); break;
+                    case K.Temp: o = Ident(k.Text); break;
                     case K.Num: o = k.Text; break;
                     case K.Sym:
                         if (k.Sym("(")) depth++;
@@ -75,15 +59,7 @@ namespace SqlServerStandIn
                         o = k.Sym("+") && (TextAt(i - 1, a, true) || TextAt(i + 1, b, false)) ? "||" : k.Sym(";") ? "" : k.Text;
                         break;
                     default:
-                        if (k.L == "top")
-                        {
-                            int e = next.Sym("(") ? Match(i + 1) : i + 1;
-                            limits[depth] = Sql(i + 1, e + 1);
-                            i = e;
-                            if (i + 1 < b && t[i + 1].Is("percent")) i++;
-                            continue;
-                        }
-                        if (k.L == "current_timestamp") { o = "getdate()"; break; }
+                        if (k.L == "top") { limits[depth] = next.Text; i++; continue; }
                         if (!next.Sym("(")) { o = k.Text; break; }
                         int close = Match(i + 1);
                         switch (k.L)
@@ -95,27 +71,19 @@ namespace SqlServerStandIn
                                     i = close;
                                     break;
                                 }
-                            case "convert":
-                                {
-                                    var args = Args(i + 1, close);
-                                    o = "tscast(" + Sql(args[1].a, args[1].b) + ", " + Quote(string.Concat(t.Skip(args[0].a).Take(args[0].b - args[0].a).Select(x => x.Text)))
-                                        + (args.Count > 2 ? ", " + Sql(args[2].a, args[2].b) : "") + ")";
-                                    i = close;
-                                    break;
-                                }
-                            case "dateadd": case "datediff": case "datepart":
+                            case "dateadd":
                                 o = k.L + "(" + Quote(t[i + 2].Text);
                                 i += 2;
                                 depth++;
                                 break;
-                            case "db_name": case "scope_identity": case "ident_current": case "getdate": case "getutcdate": case "sysdatetime":
+                            case "db_name": case "scope_identity": case "ident_current": case "getdate":
                                 o = k.L == "db_name" ? Quote(run.Cat.Name) : k.L == "scope_identity" ? Literal(run.Sys("identity"))
-                                    : k.L == "ident_current" ? "(SELECT seq FROM sqlite_sequence WHERE name = " + Quote(t[close - 1].Text.Split('.').Last().Trim('[', ']')) + " COLLATE NOCASE)"
-                                    : (k.L == "getutcdate" ? "getutcdate" : "getdate") + "()";
+                                    : k.L == "ident_current" ? "(SELECT seq FROM sqlite_sequence WHERE name = " + Quote(t[close - 1].Text.Split('.').Last()) + " COLLATE NOCASE)"
+                                    : "getdate()";
                                 i = close;
                                 break;
                             default:
-                                o = Renamed.TryGetValue(k.L, out var r) ? r : k.Text;
+                                o = k.L == "isnull" ? "ifnull" : k.Text;
                                 break;
                         }
                         break;
@@ -165,29 +133,23 @@ namespace SqlServerStandIn
             .SelectMany(tb => tb.Cols.Where(c => !c.Computed && c.Name.ToLowerInvariant() == column)).Select(c => c.Type).ToList();
 
         /// <summary>The type SQL Server gives a select item [a, b) that SQLite computes: the identity
-        /// functions, and MIN / MAX / SUM of a column; null for the others.</summary>
+        /// functions, and MAX of a column; null for the others.</summary>
         public string ItemType(int a, int b)
         {
-            if (b > a + 2 && t[a + 1].Sym("=")) a += 2;
             int e = t[a].Kind == K.Sys ? a + 1 : a + 1 < b && t[a + 1].Sym("(") ? Match(a + 1) + 1 : b + 1;
             if (e > b || !(e == b || t[e].Is("as") || e + 1 == b && t[e].Name)) return null;
             string f = t[a].L;
             if (f == "identity" || f == "scope_identity" || f == "ident_current") return "decimal(38,0)";
-            var types = (f == "max" || f == "min" || f == "sum") && t[e - 2].Name && (e - 2 == a + 2 || e - 4 == a + 2 && t[e - 3].Sym(".")) ? ColumnTypes(t[e - 2].L) : null;
-            if (types == null || types.Distinct().Count() != 1) return null;
-            string kind = Values.Kind(types[0], out _, out int s);
-            return f != "sum" ? types[0] : kind == "decimal" ? "decimal(38," + s + ")" : kind == "bigint" || kind == "float" ? kind : kind.EndsWith("int") ? "int" : null;
+            var types = f == "max" && t[e - 2].Name && (e - 2 == a + 2 || e - 4 == a + 2 && t[e - 3].Sym(".")) ? ColumnTypes(t[e - 2].L) : null;
+            return types != null && types.Distinct().Count() == 1 ? types[0] : null;
         }
 
+        /// <summary>Whether CAST(.. AS varchar) or ISNULL(text, ..) at f gives text.</summary>
         bool TextCall(int f)
         {
-            string name = t[f].L;
             int close = Match(f + 1);
             var inner = t.Skip(f + 2).Take(close - f - 2).ToList();
-            if (TextFunctions.Contains(name)) return true;
-            if (name == "cast" || name == "convert") return inner.Any(x => x.L.Contains("char") || x.L.Contains("text"));
-            if (name == "isnull" || name == "coalesce" || name == "nullif") return inner.Any(x => x.Kind == K.Str) || TextAt(f + 2, close, false);
-            return run.Cat.Funcs.TryGetValue(name, out var fn) && Values.Kind(fn.Returns, out _, out _) == "text";
+            return t[f].L == "cast" ? inner.Any(x => x.L.Contains("char")) : t[f].L == "isnull" && (inner.Any(x => x.Kind == K.Str) || TextAt(f + 2, close, false));
         }
     }
 }
