@@ -133,7 +133,6 @@ namespace SqlServerStandIn
 
         public int Rpc(string name, IList<Parameter> ps)
         {
-            name = Regex.Replace(name.Trim(), @"^\[?dbo\]?\.", "", RegexOptions.IgnoreCase).Trim('[', ']');
             int r = 0;
             Guarded(() => r = Call(Proc(name), ps.Select(p => (string.IsNullOrEmpty(p.Name) ? null : p.Name.TrimStart('@').ToLowerInvariant(), Values.FromClient(p.Value))).ToList()));
             return r;

@@ -27,7 +27,7 @@ namespace SqlServerStandIn
 
         public static void Create(Interp r, List<Tok> q)
         {
-            int k = q.FindIndex(x => x.Is("table") || x.Is("index") || x.Is("proc") || x.Is("procedure") || x.Is("function"));
+            int k = q.FindIndex(x => x.Is("table") || x.Is("index") || x.Is("procedure") || x.Is("function"));
             if (k < 0) throw new SqlError(343, "Unknown object type '" + (q.Count > 1 ? q[1].Text : "") + "' used in a CREATE, DROP, or ALTER statement.");
             if (q[k].Is("table")) Table(r, q, SkipName(q, k + 1));
             else if (q[k].Is("index")) Index(r, q, k);

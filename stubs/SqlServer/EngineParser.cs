@@ -158,7 +158,7 @@ namespace SqlServerStandIn
                     p++;
                     return new Return { Expr = p < t.Count && !t[p].Sym(";") && !StartsStmt(t[p]) ? Scan(null) : null };
                 case "create":
-                    if (At(p + 1).Is("proc") || At(p + 1).Is("procedure") || At(p + 1).Is("function"))
+                    if (At(p + 1).Is("procedure") || At(p + 1).Is("function"))
                     {
                         var all = t.GetRange(p, t.Count - p);
                         p = t.Count;
@@ -230,7 +230,6 @@ namespace SqlServerStandIn
             var e = new Exec();
             if (!At(p).Name) throw Near(At(p));
             e.Proc = t[p++].Text;
-            while (At(p).Sym(".") && At(p + 1).Name) { e.Proc = t[p + 1].Text; p += 2; }
             if (p >= t.Count || t[p].Sym(";") || StartsStmt(t[p])) return e;
             while (true)
             {
