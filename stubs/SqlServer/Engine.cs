@@ -123,7 +123,7 @@ namespace SqlServerStandIn
         {
             batchText = sql;
             batchParams = ps;
-            foreach (var p in ps) scope[p.Name.TrimStart('@').ToLowerInvariant()] = new Var { Type = Values.TypeOf(p.Value), Value = Values.FromClient(p.Value) };
+            foreach (var p in ps) scope[p.Name.ToLowerInvariant()] = new Var { Type = Values.TypeOf(p.Value), Value = Values.FromClient(p.Value) };
             Guarded(() =>
             {
                 try { foreach (var s in Parser.Parse(Lexer.Lex(sql))) Run(s); }
@@ -134,7 +134,7 @@ namespace SqlServerStandIn
         public int Rpc(string name, IList<Parameter> ps)
         {
             int r = 0;
-            Guarded(() => r = Call(Proc(name), ps.Select(p => (string.IsNullOrEmpty(p.Name) ? null : p.Name.TrimStart('@').ToLowerInvariant(), Values.FromClient(p.Value))).ToList()));
+            Guarded(() => r = Call(Proc(name), ps.Select(p => (p.Name.ToLowerInvariant(), Values.FromClient(p.Value))).ToList()));
             return r;
         }
 

@@ -1,9 +1,7 @@
 // SQL Server stand-in's engine (not SQL Server): splits T-SQL text into tokens and a batch into
 // statements (IF/ELSE, BEGIN/END, DECLARE, SET @v, EXEC, RETURN and the SQL statements that SQLite
 // runs after translation), for batches written with or without ';'.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace SqlServerStandIn
