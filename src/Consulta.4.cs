@@ -205,9 +205,7 @@ namespace ClasseBiblioteca
                                 {
                                     retorno.codigoMacroOpen = int.Parse(dr["cdMacro"].ToString());
                                 }
-                                // Both description fields take dsMascara in this path. dsMacroCli
-                                // is read by the query but not used.
-                                retorno.descricaoMacroCliente = dr["dsMascara"].ToString();
+                                retorno.descricaoMacroCliente = dr["dsMacroCli"].ToString();
                                 retorno.descricaoMascara = dr["dsMascara"].ToString();
                                 retorno.numeroGrupoDasMacros = dr["nrContaEmpRastr"].ToString();
                             }
@@ -264,7 +262,7 @@ namespace ClasseBiblioteca
                                     {
                                         retorno.codigoMacroOpen = int.Parse(dr["cdMacro"].ToString());
                                     }
-                                    retorno.descricaoMacroCliente = dr["dsMascara"].ToString();
+                                    retorno.descricaoMacroCliente = dr["dsMacroCli"].ToString();
                                     retorno.descricaoMascara = dr["dsMascara"].ToString();
                                     retorno.numeroGrupoDasMacros = dr["nrContaEmpRastr"].ToString();
                                 }
@@ -353,7 +351,7 @@ namespace ClasseBiblioteca
                                 {
                                     retorno.codigoMacroOpen = int.Parse(dr["cdMacro"].ToString());
                                 }
-                                retorno.descricaoMacroCliente = dr["dsMascara"].ToString();
+                                retorno.descricaoMacroCliente = dr["dsMacroCli"].ToString();
                                 retorno.descricaoMascara = dr["dsMascara"].ToString();
                                 retorno.numeroGrupoDasMacros = dr["nrContaEmpRastr"].ToString();
                             }

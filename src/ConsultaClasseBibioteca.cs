@@ -195,6 +195,7 @@ namespace ClasseBiblioteca
                     {
                         ss.Read();
                         int pcodigoCliente = int.Parse(ss["cdCli"].ToString());
+                        ss.Close();
                         // Only the first matching row is read. If a client has duplicate rows for
                         // the same macro, the result depends on the order the database returns
                         // them.
@@ -207,6 +208,7 @@ namespace ClasseBiblioteca
                         }
                         else 
                         {
+                            i.Close();
 
                             // The global fallback is used only when the client has no specific
                             // rule. A client rule always wins.
@@ -277,6 +279,7 @@ namespace ClasseBiblioteca
                     {
                         ss.Read();
                         int pcodigoCliente = int.Parse(ss["cdCli"].ToString());
+                        ss.Close();
                         SqlDataReader i = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli= " + pcodigoCliente.ToString() + " and cdMacro = '" + pcodigoMacro.ToString() + "'");
                         if (i.HasRows) 
                         {
@@ -286,6 +289,7 @@ namespace ClasseBiblioteca
                         }
                         else 
                         {
+                            i.Close();
                             SqlDataReader o = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli is null and cdMacro = '" + pcodigoMacro.ToString() + "'");
                             if (o.HasRows) 
                             {

@@ -43,7 +43,7 @@ namespace ClasseBiblioteca
 
     public static double pResultCoord = 0;
     public static int pResultHexDec = 0;
-    public static int pNrCnpjCli = 0;
+    public static long pNrCnpjCli = 0;
 
     public static int codigoEmpRastreamento = 0;
     public static string _caminhoLog;//Caminho do path de log
@@ -271,11 +271,12 @@ namespace ClasseBiblioteca
           {
             dr.Read();
             if (dr["nrCgcCpf_v"].ToString() != "")
-              pNrCnpjCli = int.Parse(dr["nrCgcCpf_v"].ToString());
+              pNrCnpjCli = long.Parse(dr["nrCgcCpf_v"].ToString());
             else
-              pNrCnpjCli = int.Parse(dr["nrCgcCpf_m"].ToString());
+              pNrCnpjCli = long.Parse(dr["nrCgcCpf_m"].ToString());
 
           }
+          dr.Close();
 
           #region Procura Macro pelo Retrator e CNPJ do Cliente
 
@@ -299,6 +300,7 @@ namespace ClasseBiblioteca
           else
           {
             dr.Read();
+            dr.Close();
             #region Procura Macro com base no Retrator
             banco.Comando.Parameters.Clear();
             banco.Comando.Parameters.AddWithValue("@EmpRastrea", pcodigoEmpRastrea);

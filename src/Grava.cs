@@ -825,7 +825,7 @@ namespace ClasseBiblioteca
                             gravadoSucesso = true;
                             // The sender comes from the remetenteDoEmail app setting; when it is
                             // missing, null is passed.
-                            Email.AtualizacaoLayoutMacros("desenvolvimento@empresa.example", System.Configuration.ConfigurationManager.AppSettings["remetenteDoEmail"],
+                            Email.AtualizacaoLayoutMacros(System.Configuration.ConfigurationManager.AppSettings["remetenteDoEmail"], "desenvolvimento@empresa.example",
                                       "", "Integração - Layout de Macros", "Para conhecimento e providência, um novo Layout de Macros foi cadastrado pelo sistema." +
                                       "\nLayout:" + pcodigoLayout.ToString() + " - " + pnomeLayout + "| Tipo: " + pTipoLayout +
                                       " \nFavor verificar as configuração das mascaras do Layout no módulo de tabelas básicas", "Kernel");
