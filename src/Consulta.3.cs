@@ -166,8 +166,8 @@ namespace ClasseBiblioteca
                     reqResult = BD.selectDataReader(
                                 string.Format("select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)", 0) +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
-                                string.Format(" and (({0}=1) or (TpMsg IN ({1})) ", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
-                                string.Format(" and (({0}=1) or (idMsg = @idMsg)))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
+                                string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
+                                string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
                                 );
 
                     if (reqResult.HasRows)
@@ -221,8 +221,8 @@ namespace ClasseBiblioteca
                     reqResult = BD.selectDataReader(
                                 string.Format("select idMsg from TipoMensagem (nolock)", 0) +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
-                                string.Format(" and (({0}=1) or (TpMsg IN ({1})) ", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
-                                string.Format(" and (({0}=1) or (idMsg = @idMsg)))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
+                                string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
+                                string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
                                 );
 
                     if (reqResult.HasRows)

@@ -949,16 +949,13 @@ namespace ClasseBiblioteca
 
                         Dr = Escolta.selectDataReader(" SELECT flViagIniciada FROM AlertasViolacaoCli (NOLOCK)\r\n" +
                                                                     "                            WHERE cdCli = @cdCli and cdGerRiscoCli is null and cdTpNConf = @cdTpNConf");
-                    }
 
-                    // After the first branch this repeats the check on the reader that was already
-                    // read. Because HasRows is still true, it calls Read again; with a single row
-                    // that fails and leaves cdAlerta unchanged.
-                    if (Dr.HasRows)
-                    {
-                        Dr.Read();
+                        if (Dr.HasRows)
+                        {
+                            Dr.Read();
 
-                        cdAlerta = (Dr["flViagIniciada"].ToString() == "" ? -1 : int.Parse(Dr["flViagIniciada"].ToString()));
+                            cdAlerta = (Dr["flViagIniciada"].ToString() == "" ? -1 : int.Parse(Dr["flViagIniciada"].ToString()));
+                        }
                     }
 
                     if (!Dr.IsClosed)

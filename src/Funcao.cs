@@ -1505,12 +1505,14 @@ namespace ClasseBiblioteca
 
             if (dr["cdViag"].ToString() == "")
             {
+              dr.Close();
               SqlDataReader dr2 = banco.selectDataReader(" SELECT cdTpNConf FROM NConfNgerarSemAe  (nolock)  WHERE cdCli = " + codigoCliente.ToString() + " AND cdTpNConf = " + pcdTpNConf.ToString());
 
               acessoNaoPermitido = dr2.HasRows || dr2.Read() ? false : true;
               dr2.Close();
               return acessoNaoPermitido;
             }
+            dr.Close();
             SqlDataReader dr3 = banco.selectDataReader(@" SELECT  GR.dsNaoGerarAlertas DSNGERARALERTAS ,
 														                                    GR.dsNaoGerarAlertaARisco DSNGERARALERTASFORAAR
 												                                    FROM    GerRiscoCli GR ( NOLOCK )
@@ -1647,6 +1649,8 @@ namespace ClasseBiblioteca
           }
           else
           {
+            if (!dr.IsClosed) dr.Close();
+
             banco.Comando.Parameters.Clear();
             dr = banco.selectDataReader(" SELECT  C.flLerAutoMacrosSemViag" +
                                               " FROM    Monitoracao M ( NOLOCK )" +

@@ -571,6 +571,8 @@ namespace ClasseBiblioteca
                     // The product is always sent as an empty string.
                     oCon.Comando.Parameters.AddWithValue("DSPRODUTO", "");
                     oCon.Comando.Parameters.AddWithValue("DSALERTA", pdescricaoAlerta);
+                    // The load control number is not looked up, so it is sent as an empty string.
+                    oCon.Comando.Parameters.AddWithValue("NRCONTROLECARGA", "");
                     oCon.Comando.Parameters.AddWithValue("CDTPNCONF", pcodigoTpNConf);
                     
                     // Arguments are positional. Their order must follow the procedure's parameter

@@ -193,8 +193,8 @@ namespace ClasseBiblioteca
         }
 
         /// <summary>
-        /// Inserts a message type with flSituacao "0". The result comes from HasRows on the reader
-        /// returned by the INSERT.
+        /// Inserts a message type with flSituacao "0". The result tells whether the row was
+        /// inserted.
         /// </summary>
         public static bool AtualizaTipoMensagen(int codigoEmpRastrea, string codigo, string tipo, string descricao)
         {
@@ -208,12 +208,11 @@ namespace ClasseBiblioteca
                 _banco.Comando.Parameters.AddWithValue("@TpMsg", tipo);
                 _banco.Comando.Parameters.AddWithValue("@dsMsgOrig", descricao);
                 _banco.Comando.Parameters.AddWithValue("@flSituacao", "0");
-                SqlDataReader _dr = _banco.executaSQLDataReader(@" INSERT INTO TipoMensagem (idMsg,TpMsg,dsMsgOrig,flSituacao,CdEmpRastrea)
+                retorno = _banco.executaSQL(@" INSERT INTO TipoMensagem (idMsg,TpMsg,dsMsgOrig,flSituacao,CdEmpRastrea)
                             VALUES(@idMsg,@TpMsg,@dsMsgOrig,@flSituacao,@CdEmpRastrea)", 1);
-                retorno = _dr.HasRows;
             }
             // The connection is closed whether or not it opened. No try block is present here, so
-            // database errors reach the caller.
+            // connection errors reach the caller.
             _banco.FechaConexao();
             return retorno;
         }
