@@ -64,8 +64,15 @@ namespace ClasseBiblioteca.Tests
         static void TipoNConf(int tipo, int prioridade) =>
             Sql("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = @p0) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (@p0, @p1)", tipo, prioridade);
 
+        /// <summary>Comando do veículo (CMDVeic, chave identity) na monitoração; devolve o cdCmdVeic.</summary>
+        static int Comando(int monit, int cdComando, int flTipoCmd) =>
+            Convert.ToInt32(Valor("INSERT INTO CMDVeic (CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, @p3) SELECT SCOPE_IDENTITY()", Emp, monit, cdComando, flTipoCmd));
+
         static DataTable Alertas(int monit) =>
             Linhas("SELECT N.cdTpNConf, N.mmNConf, N.vlPrioridade, N.flSituacao, M.flSituacao AS flSituacaoMonit FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 ORDER BY N.cdNConf", monit);
+
+        /// <summary>Erros registrados até agora (Grava.LogDecorrencias).</summary>
+        static int Logs() => Convert.ToInt32(Valor("SELECT COUNT(*) FROM LogIntegracao"));
 
         static object Nivel(int monit) => Valor("SELECT vlNivelAlerta FROM Monitoracao WHERE cdMonit = @p0", monit);
 
@@ -80,6 +87,7 @@ namespace ClasseBiblioteca.Tests
             Insere("INSERT INTO EventoAlerta (cdTpNConf, cdEvento) VALUES (@p0, @p1)", tipo, evento);
             // Evento da tecnologia ligado ao alerta e com motivo de supervisor: escala a monitoração.
             Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, TpMsg, dsMsg, dsMsgOrig, FlSituacao, cdAlerta, cdMotSuper) VALUES (@p0, @p1, 0, 'Painel', 'PAINEL', 1, @p2, 7)", Emp, evento.ToString(), tipo);
+            int logs = Logs();
 
             Assert.True(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
 
@@ -102,6 +110,7 @@ namespace ClasseBiblioteca.Tests
             Sql("UPDATE MonitNConf SET dtUltPos = @p1 WHERE cdMonit = @p0", n, dtPos);
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
             Assert.Equal(1, Linhas("SELECT cdMsg FROM Mensagens WHERE cdMonit = @p0", n).Rows.Count);
+            Assert.Equal(logs, Logs());
         }
 
         [Fact]
@@ -147,17 +156,16 @@ namespace ClasseBiblioteca.Tests
             Monitoracao(n);
             TipoNConf(37, 3);
             TipoNConf(908, 3);
-            // Comando 1: pendente (gera alerta); comando 2: enviado (só checkpoint).
-            Insere("INSERT INTO CMDVeic (cdCmdVeic, CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, 1, 1)", n + 1, Emp, n);
-            Insere("INSERT INTO CMDVeic (cdCmdVeic, CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, 1, 2)", n + 2, Emp, n);
+            // Pendente: gera alerta; enviado: só checkpoint.
+            int pendente = Comando(n, 1, 1), enviado = Comando(n, 1, 2);
             var data = new DateTime(2026, 3, 4, 5, 6, 7);
 
-            Assert.True(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, n + 1, 908, "Bloqueio", "Sem sinal", data));
-            Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, n + 1, 908, "Bloqueio", "Sem sinal", data));
-            Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, n + 2, 908, "Bloqueio", "Enviado", data));
-            Assert.True(Grava.AlertaComandoNaoEnviadoBaixado(Emp, "R" + n, n + 1, 37, "Sirene", "Sem sinal", data));
-            Assert.True(Grava.ComandoNaoEnviado(n + 1, "Trava", "Sem sinal", data));
-            Assert.True(Grava.VeiculoSemSensor(n + 1, "Sensor", "Ausente", data));
+            Assert.True(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, pendente, 908, "Bloqueio", "Sem sinal", data));
+            Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, pendente, 908, "Bloqueio", "Sem sinal", data));
+            Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, enviado, 908, "Bloqueio", "Enviado", data));
+            Assert.True(Grava.AlertaComandoNaoEnviadoBaixado(Emp, "R" + n, pendente, 37, "Sirene", "Sem sinal", data));
+            Assert.True(Grava.ComandoNaoEnviado(pendente, "Trava", "Sem sinal", data));
+            Assert.True(Grava.VeiculoSemSensor(pendente, "Sensor", "Ausente", data));
             Assert.False(Grava.ComandoNaoEnviado(10000499, "Trava", "Comando inexistente", data));
 
             DataTable alertas = Alertas(n);
@@ -233,6 +241,7 @@ namespace ClasseBiblioteca.Tests
             Sql("UPDATE Monitoracao SET DSNAOGERARALERTAS = '5| 10000806 |', DSNAOGERARALERTASALVO = '10000807' WHERE cdMonit = @p0", n);
             Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 1)", n, tipo);
             Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, NULL, @p1, 0)", n, tipo);
+            int logs = Logs();
 
             Assert.Equal(6, Consulta.PrioridadeDeCores(tipo));
             Assert.Equal(0, Consulta.PrioridadeDeCores(10000899));
@@ -251,6 +260,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(1, Consulta.AlertasDaViagem(n, n, tipo));
             Assert.Equal(0, Consulta.AlertasDaViagem(n, 10000899, tipo));
             Assert.Equal(-1, Consulta.AlertasDaViagem(n, n, 10000899));
+            Assert.Equal(logs, Logs());
         }
 
         [Fact]
@@ -265,15 +275,13 @@ namespace ClasseBiblioteca.Tests
             Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000903', 1, 10000904, NULL, 0)", Emp);
             // Comandos: pendente (permite), apagado (não), recuperado de comando que não gera alerta (não).
             Insere("INSERT INTO CMD (cdComando, flNaoGerarAlerta) VALUES (10000905, 1)");
-            Insere("INSERT INTO CMDVeic (cdCmdVeic, CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (10000906, @p0, @p1, 10000905, 1)", Emp, sim);
-            Insere("INSERT INTO CMDVeic (cdCmdVeic, CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (10000907, @p0, @p1, 10000905, 0)", Emp, sim);
-            Insere("INSERT INTO CMDVeic (cdCmdVeic, CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (10000908, @p0, @p1, 10000905, 3)", Emp, sim);
+            int pendente = Comando(sim, 10000905, 1), apagado = Comando(sim, 10000905, 0), recuperado = Comando(sim, 10000905, 3);
 
             Assert.Equal(new[] { true, true, true, true }, new[] { Consulta.PermiteAlertaPerdaDeBateriaSemAE(sim), Consulta.PermiteAlertaDeParadaNaoProgamada(sim), Consulta.PermiteRespostaAutomaticaSemAE(sim).PermiteRAsemAE == 1, Consulta.ClientePermiteEnvioSuper(sim) });
             Assert.Equal(new[] { false, false, false, false }, new[] { Consulta.PermiteAlertaPerdaDeBateriaSemAE(nao), Consulta.PermiteAlertaDeParadaNaoProgamada(nao), Consulta.PermiteRespostaAutomaticaSemAE(nao).PermiteRAsemAE == 1, Consulta.ClientePermiteEnvioSuper(nao) });
             Assert.Equal(new[] { true, false }, new[] { Consulta.EnviarParaSupervisor(Emp, 10000902), Consulta.EnviarParaSupervisor(Emp, 10000904) });
             Assert.Equal(new[] { true, false }, new[] { Consulta.GerarAlarmeBaixado(Emp, "10000901"), Consulta.GerarAlarmeBaixado(Emp, "10000903") });
-            Assert.Equal(new[] { true, false, false, true }, new[] { Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000906), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000907), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000908), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000999) });
+            Assert.Equal(new[] { true, false, false, true }, new[] { Consulta.PermiteAlertaCmdNaoEnviado(Emp, pendente), Consulta.PermiteAlertaCmdNaoEnviado(Emp, apagado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, recuperado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000999) });
 
             Sql("DELETE PARAM");
             Insere("INSERT INTO PARAM (FLVIROUCHAVEIDEXTERNO) VALUES (1)");
