@@ -114,16 +114,23 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void AlertaMonitoracao_NaoGravaTipoBloqueadoPeloClienteNemSemMonitoracao()
+        public void AlertaMonitoracao_NaoGravaTipoBloqueadoViagemAIniciarNemSemMonitoracao()
         {
             const int n = 10000200, tipo = 10000201;
             Monitoracao(n);
             TipoNConf(tipo, 2);
             Insere("INSERT INTO NConfNgerarSemAe (cdCli, cdTpNConf) VALUES (@p0, @p1)", n, tipo);
 
+            // Viagem ainda a iniciar e o cliente só quer o alerta com a viagem iniciada.
+            Monitoracao(n + 10, true);
+            Sql("UPDATE Viagem SET flSituacao = 0 WHERE cdViag = @p0", n + 10);
+            Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 0)", n + 10, tipo);
+
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "x", 0, DateTime.Now, 0));
+            Assert.False(Grava.AlertaMonitoracao(Emp, "R" + (n + 10), tipo, "x", 0, DateTime.Now, 0));
             Assert.False(Grava.AlertaMonitoracao(Emp, "R10000299", tipo, "x", 0, DateTime.Now, 0));
             Assert.Empty(Alertas(n).Rows);
+            Assert.Empty(Alertas(n + 10).Rows);
         }
 
         [Fact]
@@ -335,8 +342,9 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.EmailDeNaoConformidade(3, n, n, 10001101, 10001102, "Painel violado"));
             Assert.False(Grava.EmailDeNaoConformidade(3, 10001199, n, 10001101, 10001102, "Viagem inexistente"));
-            DataTable emails = Linhas("SELECT * FROM EnvioEmail WHERE dsAssunto LIKE '%AAA9999%'");
-            Assert.Single(emails.Rows);
+            DataRow email = Assert.Single(Linhas("SELECT dsPara, dsTexto FROM EnvioEmail WHERE dsAssunto = 'COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: AAA9999[Transp Z]'").Rows.Cast<DataRow>());
+            Assert.Equal("a@x.com;a@x.com;b@x.com", email["dsPara"]);
+            Assert.Contains("Motorista: Motorista Y", email["dsTexto"].ToString());
         }
     }
 }
