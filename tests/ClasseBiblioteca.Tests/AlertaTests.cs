@@ -146,6 +146,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.AlarmeMonitoracao(Emp, "R" + n, "10000302", "Porta", "PORTA", dtPos));
             Assert.True(Grava.AlarmeMonitoracaoBaixado(Emp, "R" + n, 10000303, "Baú", "BAU", dtPos));
             Assert.False(Grava.AlarmeMonitoracao(Emp, "R10000399", "10000301", "x", "x", dtPos));
+            Assert.False(Grava.AlarmeMonitoracaoBaixado(Emp, "R10000399", 10000303, "x", "x", dtPos));
 
             DataTable msgs = Linhas("SELECT dsMsg, dsMsgOrig, dtLeitura, dtCriacao, dtPos FROM Mensagens WHERE cdMonit = @p0 ORDER BY cdMsg", n);
             Assert.Equal(3, msgs.Rows.Count);
@@ -171,9 +172,11 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, pendente, 908, "Bloqueio", "Sem sinal", data));
             Assert.False(Grava.AlertaComandoNaoEnviado(Emp, "R" + n, enviado, 908, "Bloqueio", "Enviado", data));
             Assert.True(Grava.AlertaComandoNaoEnviadoBaixado(Emp, "R" + n, pendente, 37, "Sirene", "Sem sinal", data));
+            Assert.False(Grava.AlertaComandoNaoEnviadoBaixado(Emp, "R" + n, enviado, 37, "Sirene", "Enviado", data));
             Assert.True(Grava.ComandoNaoEnviado(pendente, "Trava", "Sem sinal", data));
             Assert.True(Grava.VeiculoSemSensor(pendente, "Sensor", "Ausente", data));
             Assert.False(Grava.ComandoNaoEnviado(10000499, "Trava", "Comando inexistente", data));
+            Assert.False(Grava.VeiculoSemSensor(10000499, "Sensor", "Comando inexistente", data));
 
             DataTable alertas = Alertas(n);
             Assert.Equal(4, alertas.Rows.Count);
@@ -198,6 +201,9 @@ namespace ClasseBiblioteca.Tests
             Sql("UPDATE MonitNConf SET flSituacao = 10 WHERE cdMonit = @p0", n);
             Funcao.ExecutaSP.AjustaNivelAlertaMonitoracao(n);
             Assert.Equal(0, Convert.ToInt32(Nivel(n)));
+
+            Funcao.ExecutaSP.AjustaNivelAlertaMonitoracao(10000599);
+            Assert.Equal(1, Funcao.ExecutaSP.Erro);
         }
 
         [Fact]
