@@ -18,12 +18,18 @@ namespace ClasseBiblioteca.Tests
     {
         const int Emp = 10000001;
 
-        static bool Sql(string sql, params object[] valores)
+        static BDTransaction Banco(object[] valores)
         {
             var bd = new BDTransaction();
             bd.AbreConexao();
             for (int i = 0; i < valores.Length; i++)
                 bd.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
+            return bd;
+        }
+
+        static bool Sql(string sql, params object[] valores)
+        {
+            var bd = Banco(valores);
             bool ok = bd.executaSQL(sql);
             bd.FechaConexao();
             return ok;
@@ -33,10 +39,7 @@ namespace ClasseBiblioteca.Tests
 
         static DataTable Linhas(string sql, params object[] valores)
         {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < valores.Length; i++)
-                bd.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
+            var bd = Banco(valores);
             DataTable dt = bd.selectDataTable(sql);
             bd.FechaConexao();
             return dt;
@@ -69,7 +72,7 @@ namespace ClasseBiblioteca.Tests
             Convert.ToInt32(Valor("INSERT INTO CMDVeic (CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, @p3) SELECT SCOPE_IDENTITY()", Emp, monit, cdComando, flTipoCmd));
 
         static DataTable Alertas(int monit) =>
-            Linhas("SELECT N.cdTpNConf, N.mmNConf, N.vlPrioridade, N.flSituacao, M.flSituacao AS flSituacaoMonit FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 ORDER BY N.cdNConf", monit);
+            Linhas("SELECT N.cdTpNConf, N.mmNConf, N.vlPrioridade, N.flSituacao FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 ORDER BY N.cdNConf", monit);
 
         /// <summary>Erros registrados até agora (Grava.LogDecorrencias).</summary>
         static int Logs() => Convert.ToInt32(Valor("SELECT COUNT(*) FROM LogIntegracao"));
