@@ -1469,7 +1469,7 @@ namespace ClasseBiblioteca
           banco.Comando.CommandText = " Insert into EnvioEmail (cdEmail, dsDe, dsPara, dsCopia, dsAssunto,dsTexto, dsArqAnexos, dsModulo, dtIncl,CdOp, flFormato, flsituacao) " +
 										                              "	 Values (@pCdEmail, @pDsDe, @pDsPara, @pDsCopia, @pDsAssunto, @pDstexto, @pDsArqAnexos, @pDsModulo, @pDtIncl, @pCdOp, @pFlFormato, @pflsituacao)";
           
-           banco.Comando.ExecuteNonQuery();
+           retorno = banco.Comando.ExecuteNonQuery() > 0;
 
           banco.Comando.Dispose();
 
@@ -1945,7 +1945,7 @@ namespace ClasseBiblioteca
 
                           auxDsNome = EliminaCaracterEspecial(auxDsNome, @"(?i)[^0-9a-záéíóúàèìòùâêîôûãõç\s*]");
                           if (auxDsNome.Length > 50) 
-                            auxDsNome = auxDsNome.Substring(1, 50);
+                            auxDsNome = auxDsNome.Substring(0, 50);
 
                           //seta todos os dados e grava no embarcado.
                           if (Grava.AlvoEmbarcado(0 /*Codigo do alvo SEMPRE 0, por enquanto*/, null /*Eixo nessa rotina SEMPRE null*/,
