@@ -218,7 +218,7 @@ namespace ClasseBiblioteca
                         // calculo de validação do campo 
                         if (statusAntigo == Maskara.TipoStatuSensorAtuador.Ativado)
                         {
-                            if (Funcao.CalculaTempo(DateTime.Now, dataDeAlteracao, Maskara.TipoCalculoCalandario.HORAS.ToString()) > 60)
+                            if (Funcao.CalculaTempo(DateTime.Now, dataDeAlteracao, Maskara.TipoCalculoCalandario.MINUTOS.ToString()) > 60)
                             {
                                 string mensagemDeAlerta = "Alerta: Status de acionamento \\n Motivo: A mensagen de Status " + pdescricaoEvento + " \n esta ocorrendo a ( 60 ) minutos";
                                 AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, 329, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);

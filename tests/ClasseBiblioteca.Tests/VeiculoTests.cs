@@ -254,6 +254,24 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Grava.AtualizaStatusEventoVeiculo(Emp, 6999999, "R6999999", descricao, 1));
         }
 
+        // A status Ativado for more than 60 minutes raises alert 329 on the monitoring.
+        [Theory]
+        [InlineData(61, true)]
+        [InlineData(30, false)]
+        public void AtualizaStatusEventoVeiculo_AtivadoHaMaisDe60MinutosGeraAlerta329(int minutos, bool alerta)
+        {
+            Deleta.StatusEventoVeiculo(Emp, 6000185);
+            Grava.VeiculoComStatusDeEventos(Emp, 6000185, "R6000185");
+            Sql("UPDATE StatusEventoVeiculo SET flSensorPanico = 1, dtAltPanico = @p1 WHERE cdVeic = @p0", 6000185, DateTime.Now.AddMinutes(-minutos));
+            Sql("DELETE FROM Monitoracao WHERE cdMonit = @p0", 6000285);
+            Sql("DELETE FROM MonitNConf WHERE cdMonit = @p0", 6000285);
+            Sql("INSERT INTO Monitoracao (cdMonit, cdEmpRastrea, cdEndRastr, flSituacao, flSupervisor) VALUES (@p0, @p1, 'R6000185', 0, 0)", 6000285, Emp);
+            Sql("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = 329) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (329, 1)");
+
+            Grava.AtualizaStatusEventoVeiculo(Emp, 6000185, "R6000185", "Botão de Pânico", 0);
+            Assert.Equal(alerta, Sql("SELECT N.mmNConf FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 AND N.cdTpNConf = 329", 6000285).Rows.Count == 1);
+        }
+
         // Positions 0.0001 degree apart in a minute are "at the coordinates" (1) unless the
         // reported speed is above 0; 0.01 degree is in transit (2); a movement macro since the
         // event gives 3; an open maintenance for cause 17 gives 5.
