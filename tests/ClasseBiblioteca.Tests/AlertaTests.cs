@@ -18,38 +18,7 @@ namespace ClasseBiblioteca.Tests
     {
         const int Emp = 10000001;
 
-        static BDTransaction Banco(object[] valores)
-        {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < valores.Length; i++)
-                bd.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
-            return bd;
-        }
-
-        static bool Sql(string sql, params object[] valores)
-        {
-            var bd = Banco(valores);
-            bool ok = bd.executaSQL(sql);
-            bd.FechaConexao();
-            return ok;
-        }
-
-        static void Insere(string sql, params object[] valores) => Assert.True(Sql(sql, valores), sql);
-
-        static DataTable Linhas(string sql, params object[] valores)
-        {
-            var bd = Banco(valores);
-            DataTable dt = bd.selectDataTable(sql);
-            bd.FechaConexao();
-            return dt;
-        }
-
-        static object Valor(string sql, params object[] valores)
-        {
-            DataTable dt = Linhas(sql, valores);
-            return dt.Rows.Count > 0 ? dt.Rows[0][0] : null;
-        }
+        static void Insere(string sql, params object[] valores) => Assert.True(Banco.Executa(sql, valores), sql);
 
         /// <summary>Cliente n, monitoração n do rastreador "R"+n e, se pedida, viagem n com o gerenciador de risco n.</summary>
         static void Monitoracao(int n, bool comViagem = false)
@@ -65,19 +34,19 @@ namespace ClasseBiblioteca.Tests
         }
 
         static void TipoNConf(int tipo, int prioridade) =>
-            Sql("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = @p0) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (@p0, @p1)", tipo, prioridade);
+            Banco.Executa("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = @p0) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (@p0, @p1)", tipo, prioridade);
 
         /// <summary>Comando do veículo (CMDVeic, chave identity) na monitoração; devolve o cdCmdVeic.</summary>
         static int Comando(int monit, int cdComando, int flTipoCmd) =>
-            Convert.ToInt32(Valor("INSERT INTO CMDVeic (CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, @p3) SELECT SCOPE_IDENTITY()", Emp, monit, cdComando, flTipoCmd));
+            Convert.ToInt32(Banco.Valor("INSERT INTO CMDVeic (CdEmpRastrea, cdMonit, cdComando, flTipoCmd) VALUES (@p0, @p1, @p2, @p3) SELECT SCOPE_IDENTITY()", Emp, monit, cdComando, flTipoCmd));
 
         static DataTable Alertas(int monit) =>
-            Linhas("SELECT N.cdTpNConf, N.mmNConf, N.vlPrioridade, N.flSituacao FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 ORDER BY N.cdNConf", monit);
+            Banco.Tabela("SELECT N.cdTpNConf, N.mmNConf, N.vlPrioridade, N.flSituacao FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 ORDER BY N.cdNConf", monit);
 
         /// <summary>Erros registrados até agora (Grava.LogDecorrencias).</summary>
-        static int Logs() => Convert.ToInt32(Valor("SELECT COUNT(*) FROM LogIntegracao"));
+        static int Logs() => Convert.ToInt32(Banco.Valor("SELECT COUNT(*) FROM LogIntegracao"));
 
-        static object Nivel(int monit) => Valor("SELECT vlNivelAlerta FROM Monitoracao WHERE cdMonit = @p0", monit);
+        static object Nivel(int monit) => Banco.Valor("SELECT vlNivelAlerta FROM Monitoracao WHERE cdMonit = @p0", monit);
 
         [Fact]
         public void AlertaMonitoracao_GravaAlertaSobeNivelEscalaSupervisorEDepoisViraAlarme()
@@ -99,20 +68,20 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal("Painel violado", alertas.Rows[0]["mmNConf"]);
             Assert.Equal(4, Convert.ToInt32(alertas.Rows[0]["vlPrioridade"]));
             Assert.Equal(4, Convert.ToInt32(Nivel(n)));
-            Assert.Equal(evento, Convert.ToInt32(Valor("SELECT cdEvento FROM MonitEvento WHERE cdMonit = @p0", n)));
-            Assert.Equal(1, Convert.ToInt32(Valor("SELECT flSupervisor FROM Monitoracao WHERE cdMonit = @p0", n)));
-            Assert.Equal(7, Convert.ToInt32(Valor("SELECT flMotivoSuper FROM MonitHistSuper WHERE cdMonit = @p0", n)));
-            Assert.Contains("Enviado ao SUPERVISOR", Valor("SELECT dsDesc FROM MonitCheckPoint WHERE cdMonit = @p0", n).ToString());
+            Assert.Equal(evento, Convert.ToInt32(Banco.Valor("SELECT cdEvento FROM MonitEvento WHERE cdMonit = @p0", n)));
+            Assert.Equal(1, Convert.ToInt32(Banco.Valor("SELECT flSupervisor FROM Monitoracao WHERE cdMonit = @p0", n)));
+            Assert.Equal(7, Convert.ToInt32(Banco.Valor("SELECT flMotivoSuper FROM MonitHistSuper WHERE cdMonit = @p0", n)));
+            Assert.Contains("Enviado ao SUPERVISOR", Banco.Valor("SELECT dsDesc FROM MonitCheckPoint WHERE cdMonit = @p0", n).ToString());
 
             // O mesmo tipo ainda aberto: vira alarme (mensagem), sem novo alerta.
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
             Assert.Single(Alertas(n).Rows);
-            Assert.Equal("Painel", Valor("SELECT dsMsg FROM Mensagens WHERE cdMonit = @p0", n));
+            Assert.Equal("Painel", Banco.Valor("SELECT dsMsg FROM Mensagens WHERE cdMonit = @p0", n));
 
             // Já gerado para a mesma posição: nada mais é gravado.
-            Sql("UPDATE MonitNConf SET dtUltPos = @p1 WHERE cdMonit = @p0", n, dtPos);
+            Banco.Executa("UPDATE MonitNConf SET dtUltPos = @p1 WHERE cdMonit = @p0", n, dtPos);
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
-            Assert.Equal(1, Linhas("SELECT cdMsg FROM Mensagens WHERE cdMonit = @p0", n).Rows.Count);
+            Assert.Equal(1, Banco.Tabela("SELECT cdMsg FROM Mensagens WHERE cdMonit = @p0", n).Rows.Count);
             Assert.Equal(logs, Logs());
         }
 
@@ -126,7 +95,7 @@ namespace ClasseBiblioteca.Tests
 
             // Viagem ainda a iniciar e o cliente só quer o alerta com a viagem iniciada.
             Monitoracao(n + 10, true);
-            Sql("UPDATE Viagem SET flSituacao = 0 WHERE cdViag = @p0", n + 10);
+            Banco.Executa("UPDATE Viagem SET flSituacao = 0 WHERE cdViag = @p0", n + 10);
             Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 0)", n + 10, tipo);
 
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "x", 0, DateTime.Now, 0));
@@ -151,7 +120,7 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Grava.AlarmeMonitoracao(Emp, "R10000399", "10000301", "x", "x", dtPos));
             Assert.False(Grava.AlarmeMonitoracaoBaixado(Emp, "R10000399", 10000303, "x", "x", dtPos));
 
-            DataTable msgs = Linhas("SELECT dsMsg, dsMsgOrig, dtLeitura, dtCriacao, dtPos FROM Mensagens WHERE cdMonit = @p0 ORDER BY cdMsg", n);
+            DataTable msgs = Banco.Tabela("SELECT dsMsg, dsMsgOrig, dtLeitura, dtCriacao, dtPos FROM Mensagens WHERE cdMonit = @p0 ORDER BY cdMsg", n);
             Assert.Equal(3, msgs.Rows.Count);
             Assert.Equal(DBNull.Value, msgs.Rows[0]["dtLeitura"]);
             Assert.NotEqual(DBNull.Value, msgs.Rows[1]["dtLeitura"]);
@@ -186,7 +155,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(new[] { "908/0", "37/10", "37/0", "301/10" }, new[] { 0, 1, 2, 3 }.Select(i => alertas.Rows[i]["cdTpNConf"] + "/" + alertas.Rows[i]["flSituacao"]));
             Assert.Contains("Motivo: Sem sinal", alertas.Rows[0]["mmNConf"].ToString());
             Assert.Equal(3, Convert.ToInt32(Nivel(n)));
-            Assert.Contains("Motivo: Enviado", Valor("SELECT dsDesc FROM MonitCheckPoint WHERE cdMonit = @p0", n).ToString());
+            Assert.Contains("Motivo: Enviado", Banco.Valor("SELECT dsDesc FROM MonitCheckPoint WHERE cdMonit = @p0", n).ToString());
         }
 
         [Fact]
@@ -201,7 +170,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(5, Convert.ToInt32(Nivel(n)));
             Assert.Equal(0, Funcao.ExecutaSP.Erro);
 
-            Sql("UPDATE MonitNConf SET flSituacao = 10 WHERE cdMonit = @p0", n);
+            Banco.Executa("UPDATE MonitNConf SET flSituacao = 10 WHERE cdMonit = @p0", n);
             Funcao.ExecutaSP.AjustaNivelAlertaMonitoracao(n);
             Assert.Equal(0, Convert.ToInt32(Nivel(n)));
 
@@ -216,7 +185,7 @@ namespace ClasseBiblioteca.Tests
             Monitoracao(semViag);
             Monitoracao(comViag, true);
             Insere("INSERT INTO NConfNgerarSemAe (cdCli, cdTpNConf) VALUES (@p0, 10000601)", semViag);
-            Sql("UPDATE GerRiscoCli SET dsNaoGerarAlertas = '1|10000611', dsNaoGerarAlertaARisco = '10000612' WHERE cdGerRiscoCli = @p0", comViag);
+            Banco.Executa("UPDATE GerRiscoCli SET dsNaoGerarAlertas = '1|10000611', dsNaoGerarAlertaARisco = '10000612' WHERE cdGerRiscoCli = @p0", comViag);
 
             var casos = new[] { (semViag, 10000601, false), (semViag, 10000602, true), (comViag, 10000611, false), (comViag, 10000612, false), (comViag, 10000613, true) };
             foreach (var (monit, tipo, permite) in casos)
@@ -232,8 +201,8 @@ namespace ClasseBiblioteca.Tests
             const int semViag = 10000700, comViag = 10000710;
             Monitoracao(semViag);
             Monitoracao(comViag, true);
-            Sql("UPDATE Cliente SET flLerAutoAlarmesSemViag = 1, flLerAutoMacrosSemViag = 0 WHERE CdCli = @p0", semViag);
-            Sql("UPDATE GerRiscoCli SET flLerAutoAlarmes = 0, flLerAutoMacros = 1 WHERE cdGerRiscoCli = @p0", comViag);
+            Banco.Executa("UPDATE Cliente SET flLerAutoAlarmesSemViag = 1, flLerAutoMacrosSemViag = 0 WHERE CdCli = @p0", semViag);
+            Banco.Executa("UPDATE GerRiscoCli SET flLerAutoAlarmes = 0, flLerAutoMacros = 1 WHERE cdGerRiscoCli = @p0", comViag);
 
             var casos = new[] { (semViag, 'A', true), (semViag, 'M', false), (comViag, 'A', false), (comViag, 'M', true) };
             foreach (var (monit, tipo, le) in casos)
@@ -254,7 +223,7 @@ namespace ClasseBiblioteca.Tests
             Insere("INSERT INTO EventoAlerta (cdTpNConf, cdEvento) VALUES (@p0, 10000802)", tipo);
             Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf, dtUltPos) VALUES (10000803, @p0, 0, 6, @p1, @p2)", n, tipo, dtPos);
             Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf) VALUES (10000804, @p0, 0, 10, 10000805)", n);
-            Sql("UPDATE Monitoracao SET DSNAOGERARALERTAS = '5| 10000806 |', DSNAOGERARALERTASALVO = '10000807' WHERE cdMonit = @p0", n);
+            Banco.Executa("UPDATE Monitoracao SET DSNAOGERARALERTAS = '5| 10000806 |', DSNAOGERARALERTASALVO = '10000807' WHERE cdMonit = @p0", n);
             Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 1)", n, tipo);
             Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, NULL, @p1, 0)", n, tipo);
             int logs = Logs();
@@ -285,8 +254,8 @@ namespace ClasseBiblioteca.Tests
             const int sim = 10000900, nao = 10000910;
             Monitoracao(sim);
             Monitoracao(nao);
-            Sql("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 1, flGeraParadaNProg = 1, flPermiteRAsemAE = 1, FLNAOENVIASUPER = 0 WHERE CdCli = @p0", sim);
-            Sql("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 0, flGeraParadaNProg = 0, flPermiteRAsemAE = 0, FLNAOENVIASUPER = 1 WHERE CdCli = @p0", nao);
+            Banco.Executa("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 1, flGeraParadaNProg = 1, flPermiteRAsemAE = 1, FLNAOENVIASUPER = 0 WHERE CdCli = @p0", sim);
+            Banco.Executa("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 0, flGeraParadaNProg = 0, flPermiteRAsemAE = 0, FLNAOENVIASUPER = 1 WHERE CdCli = @p0", nao);
             Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000901', 1, 10000902, 0, 1)", Emp);
             Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000903', 1, 10000904, NULL, 0)", Emp);
             // Comandos: pendente (permite), apagado (não), recuperado de comando que não gera alerta (não).
@@ -299,10 +268,10 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(new[] { true, false }, new[] { Consulta.GerarAlarmeBaixado(Emp, "10000901"), Consulta.GerarAlarmeBaixado(Emp, "10000903") });
             Assert.Equal(new[] { true, false, false, true }, new[] { Consulta.PermiteAlertaCmdNaoEnviado(Emp, pendente), Consulta.PermiteAlertaCmdNaoEnviado(Emp, apagado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, recuperado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000999) });
 
-            Sql("DELETE PARAM");
+            Banco.Executa("DELETE PARAM");
             Insere("INSERT INTO PARAM (FLVIROUCHAVEIDEXTERNO) VALUES (1)");
             Assert.True(Funcao.VirouChaveIdExterno());
-            Sql("UPDATE PARAM SET FLVIROUCHAVEIDEXTERNO = 0");
+            Banco.Executa("UPDATE PARAM SET FLVIROUCHAVEIDEXTERNO = 0");
             Assert.False(Funcao.VirouChaveIdExterno());
         }
 
@@ -312,7 +281,7 @@ namespace ClasseBiblioteca.Tests
             const int emp = 10001000;
             Assert.True(Grava.AtualizaTipoMensagen(emp, "10001001", "2", "Sensor de porta"));
             Assert.True(Grava.AtualizaTipoMensagen(emp, "10001002", "0", "Ignição"));
-            Assert.Equal(0, Convert.ToInt32(Valor("SELECT flSituacao FROM TipoMensagem WHERE CdEmpRastrea = @p0 AND idMsg = '10001001'", emp)));
+            Assert.Equal(0, Convert.ToInt32(Banco.Valor("SELECT flSituacao FROM TipoMensagem WHERE CdEmpRastrea = @p0 AND idMsg = '10001001'", emp)));
 
             Assert.Equal(2, Consulta.BuscaEventosTecnologia(emp).Count);
             var porId = Consulta.BuscaEventosTecnologia(emp, null, "10001001");
@@ -323,7 +292,7 @@ namespace ClasseBiblioteca.Tests
 
             // Inativos (flSituacao 0) não são achados; ativados, sim, cada um no seu tipo.
             Assert.Null(Consulta.DadosDoEventoDaTecnologia(emp, "10001001", Maskara.TiposEvento.Sensor).codigoEventoTecnologia);
-            Sql("UPDATE TipoMensagem SET flSituacao = 1, cdAlerta = 10001003 WHERE CdEmpRastrea = @p0", emp);
+            Banco.Executa("UPDATE TipoMensagem SET flSituacao = 1, cdAlerta = 10001003 WHERE CdEmpRastrea = @p0", emp);
             var sensor = Consulta.DadosDoEventoDaTecnologia(emp, "10001001", Maskara.TiposEvento.Sensor);
             Assert.Equal(new object[] { "10001001", "2", 10001003, "0" }, new object[] { sensor.codigoEventoTecnologia, sensor.tpMsg, sensor.codigoAlerta, sensor.flAlarme });
             Assert.Equal("10001002", Consulta.DadosDoEventoDaTecnologia(emp, "10001002").codigoEventoTecnologia);
@@ -351,7 +320,7 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.EmailDeNaoConformidade(3, n, n, 10001101, 10001102, "Painel violado"));
             Assert.False(Grava.EmailDeNaoConformidade(3, 10001199, n, 10001101, 10001102, "Viagem inexistente"));
-            DataRow email = Assert.Single(Linhas("SELECT dsPara, dsTexto FROM EnvioEmail WHERE dsAssunto = 'COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: AAA9999[Transp Z]'").Rows.Cast<DataRow>());
+            DataRow email = Assert.Single(Banco.Tabela("SELECT dsPara, dsTexto FROM EnvioEmail WHERE dsAssunto = 'COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: AAA9999[Transp Z]'").Rows.Cast<DataRow>());
             Assert.Equal("a@x.com;a@x.com;b@x.com", email["dsPara"]);
             Assert.Contains("Motorista: Motorista Y", email["dsTexto"].ToString());
         }

@@ -28,36 +28,25 @@ namespace ClasseBiblioteca.Tests
                 "DELETE CMDComposto WHERE cdCMD BETWEEN 9000000 AND 9999999",
                 "DELETE CMDEmpRastr WHERE cdComando BETWEEN 9000000 AND 9999999",
                 "DELETE EventoComando WHERE cdCli BETWEEN 9000000 AND 9999999" })
-                Exec(sql);
+                Banco.Executa(sql);
             foreach (var tabela in new[] { "Monitoracao", "MONITCHECKPOINT", "MonitEvento", "MonitHistPos", "Mensagens" })
-                Exec("DELETE " + tabela + " WHERE cdMonit BETWEEN 9000000 AND 9999999");
+                Banco.Executa("DELETE " + tabela + " WHERE cdMonit BETWEEN 9000000 AND 9999999");
         }
 
-        // SQL parametrizado (@p0, @p1, ...) pela própria BDTransaction da biblioteca.
-        static T Banco<T>(Func<BDTransaction, T> f, object[] valores)
-        {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < valores.Length; i++)
-                bd.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
-            try { return f(bd); } finally { bd.FechaConexao(); }
-        }
-        static bool Exec(string sql, params object[] v) => Banco(bd => bd.executaSQL(sql), v);
-        static DataTable Ler(string sql, params object[] v) => Banco(bd => bd.selectDataTable(sql), v);
 
         static void Veiculo(int emp, int veic, string servidor, string nivel) =>
-            Exec("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, dsServidor, nrNivelSeg, nrContaEmpRastr, flSitManut) VALUES (@p0,@p1,@p2,@p3,@p4,'C9',0)",
+            Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, dsServidor, nrNivelSeg, nrContaEmpRastr, flSitManut) VALUES (@p0,@p1,@p2,@p3,@p4,'C9',0)",
                  veic, emp, "R" + veic, servidor, nivel);
 
         // Comando com todos os atuadores em 1; flagEmZero (se dada) fica 0.
         static void Cmd(int cd, string ds, int composto, string flagEmZero = null)
         {
-            Exec("INSERT INTO CMD (cdComando, dsCmd, flVisualizaCMDComposto, flSitBau, flSitBloqueio, flSitDesengate, flSitSireneLed, flSit5Roda, flAlerta) VALUES (@p0,@p1,@p2,1,1,1,1,1,1)", cd, ds, composto);
-            if (flagEmZero != null) Exec("UPDATE CMD SET " + flagEmZero + " = 0 WHERE cdComando = @p0", cd);
+            Banco.Executa("INSERT INTO CMD (cdComando, dsCmd, flVisualizaCMDComposto, flSitBau, flSitBloqueio, flSitDesengate, flSitSireneLed, flSit5Roda, flAlerta) VALUES (@p0,@p1,@p2,1,1,1,1,1,1)", cd, ds, composto);
+            if (flagEmZero != null) Banco.Executa("UPDATE CMD SET " + flagEmZero + " = 0 WHERE cdComando = @p0", cd);
         }
 
         static void CmdEmpRastr(int emp, int cd, string nivel, string tecnologia, string bin) =>
-            Exec("INSERT INTO CMDEmpRastr (CdEmpRastrea, cdComando, nrNivelOBC, cdCmdEmpRastr, dsCmdBin, flExpirarAposMinutos, vlExpirarAposMinutos) VALUES (@p0,@p1,@p2,@p3,@p4,1,15)",
+            Banco.Executa("INSERT INTO CMDEmpRastr (CdEmpRastrea, cdComando, nrNivelOBC, cdCmdEmpRastr, dsCmdBin, flExpirarAposMinutos, vlExpirarAposMinutos) VALUES (@p0,@p1,@p2,@p3,@p4,1,15)",
                  emp, cd, nivel, tecnologia, bin);
 
         // Enfileira pelo escritor da biblioteca e devolve o cdCmdVeic gravado.
@@ -69,30 +58,30 @@ namespace ClasseBiblioteca.Tests
                 numeroPlaca = "P" + veic, codigoComando = cmd, descricaoComando = "Cmd " + cmd, descricaoComandoBIN = "BINC",
                 IdExterno = cmd, codigoUsuario = 9
             }));
-            return Convert.ToInt32(Ler("SELECT MAX(cdCmdVeic) FROM CMDVEIC WHERE cdVeic = @p0", veic).Rows[0][0]);
+            return Convert.ToInt32(Banco.Tabela("SELECT MAX(cdCmdVeic) FROM CMDVEIC WHERE cdVeic = @p0", veic).Rows[0][0]);
         }
 
         [Fact]
         public void EnviaComandosEnfileiraOComandoSimplesEBloqueiaAMonitoracao()
         {
             Cmd(9000011, "Bloquear", 0, "flSitBloqueio");
-            Exec("INSERT INTO Monitoracao (cdMonit, cdCli, cdVeic) VALUES (@p0,@p1,@p2)", Monit, 9000301, 9000101);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdCli, cdVeic) VALUES (@p0,@p1,@p2)", Monit, 9000301, 9000101);
 
             Assert.True(Funcao.EnviaComandos(Emp, Monit, 0, 9000101, "R9000101", "P9000101", 9000011, "Bloquear", "FF01", "", 9, 0));
 
-            var c = Ler("SELECT cdComando, dsComando, dsComandoBin, flSituacao, IdExterno FROM CMDVEIC WHERE cdVeic = 9000101").Rows.Cast<DataRow>().Single();
+            var c = Banco.Tabela("SELECT cdComando, dsComando, dsComandoBin, flSituacao, IdExterno FROM CMDVEIC WHERE cdVeic = 9000101").Rows.Cast<DataRow>().Single();
             Assert.Equal("9000011 Bloquear FF01 0", $"{c["cdComando"]} {c["dsComando"]} {c["dsComandoBin"]} {c["flSituacao"]}");
             Assert.True(Convert.ToInt32(c["IdExterno"]) > 0);
-            var m = Ler("SELECT FLBLOQUEADO, dtbloqueio, flTravaBau FROM Monitoracao WHERE cdMonit = @p0", Monit).Rows[0];
+            var m = Banco.Tabela("SELECT FLBLOQUEADO, dtbloqueio, flTravaBau FROM Monitoracao WHERE cdMonit = @p0", Monit).Rows[0];
             Assert.Equal("1", m["FLBLOQUEADO"].ToString());
             Assert.NotEqual(DBNull.Value, m["dtbloqueio"]);
             Assert.Equal(DBNull.Value, m["flTravaBau"]);
-            Assert.Single(Ler("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc = 'Bloquear'", Monit).Rows);
-            Assert.Single(Ler("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc LIKE 'Veículo Bloqueado as %'", Monit).Rows);
+            Assert.Single(Banco.Tabela("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc = 'Bloquear'", Monit).Rows);
+            Assert.Single(Banco.Tabela("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc LIKE 'Veículo Bloqueado as %'", Monit).Rows);
 
             // Sem monitoração nada é enfileirado.
             Assert.False(Funcao.EnviaComandos(Emp, 0, 0, 9000102, "R9000102", "P9000102", 9000011, "Bloquear", "FF01", "", 9, 0));
-            Assert.Empty(Ler("SELECT 1 FROM CMDVEIC WHERE cdVeic = 9000102").Rows);
+            Assert.Empty(Banco.Tabela("SELECT 1 FROM CMDVEIC WHERE cdVeic = 9000102").Rows);
         }
 
         [Fact]
@@ -101,7 +90,7 @@ namespace ClasseBiblioteca.Tests
             Cmd(9000021, "Composto", 1); Cmd(9000022, "Simples A", 0); Cmd(9000023, "Simples B", 0);
             foreach (var (simples, nivel) in new[] { (9000022, "H"), (9000023, "H"), (9000022, "L") })
             {
-                Exec("INSERT INTO CMDComposto (cdCMD, cdCmdSimples, CdEmpRastrea, nrNivelOBC) VALUES (@p0,@p1,@p2,@p3)", 9000021, simples, Emp, nivel);
+                Banco.Executa("INSERT INTO CMDComposto (cdCMD, cdCmdSimples, CdEmpRastrea, nrNivelOBC) VALUES (@p0,@p1,@p2,@p3)", 9000021, simples, Emp, nivel);
                 CmdEmpRastr(Emp, simples, nivel, "T" + simples, "B" + nivel + simples);
             }
             Assert.True(Consulta.ComandoComposto(9000021));
@@ -110,10 +99,10 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(3, Consulta.ComandoSimpleXComandoComposto(Emp, 9000021, "").Rows.Count);
             Assert.Single(Consulta.ComandoSimpleXComandoComposto(Emp, 9000021, "L").Rows);
 
-            Exec("INSERT INTO Monitoracao (cdMonit, cdVeic) VALUES (@p0,@p1)", Monit, 9000103);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdVeic) VALUES (@p0,@p1)", Monit, 9000103);
             Assert.True(Funcao.EnviaComandos(Emp, Monit, 0, 9000103, "R9000103", "P9000103", 9000021, "Composto", "", "H", 9, 0));
 
-            var gravados = Ler("SELECT cdComando, dsComando, dsComandoBin FROM CMDVEIC WHERE cdVeic = 9000103 ORDER BY cdComando").Rows.Cast<DataRow>();
+            var gravados = Banco.Tabela("SELECT cdComando, dsComando, dsComandoBin FROM CMDVEIC WHERE cdVeic = 9000103 ORDER BY cdComando").Rows.Cast<DataRow>();
             Assert.Equal(new[] { "9000022 Simples A BH9000022", "9000023 Simples B BH9000023" },
                          gravados.Select(r => $"{r[0]} {r[1]} {r[2]}"));
         }
@@ -132,11 +121,11 @@ namespace ClasseBiblioteca.Tests
             CmdEmpRastr(emp, 9000031, "H", "T", "BT");
             Enfileira(emp, 9000111, 9000031);
             Enfileira(emp, 9000112, 9000031);
-            Exec("UPDATE CMDVEIC SET idEnvio = cdVeic WHERE cdVeic IN (9000111, 9000112)");
+            Banco.Executa("UPDATE CMDVEIC SET idEnvio = cdVeic WHERE cdVeic IN (9000111, 9000112)");
 
             var tabela = Consulta.AguardandoEnvio(emp, "SRV9").Rows.Cast<DataRow>().Where(r => r["cdVeic"].ToString().StartsWith("900011"));
             Assert.Equal(qtdTabela, tabela.Count());
-            Assert.Equal(2, Ler("SELECT 1 FROM CMDVEIC WHERE cdVeic IN (9000111, 9000112) AND flSituacao = 101").Rows.Count);
+            Assert.Equal(2, Banco.Tabela("SELECT 1 FROM CMDVEIC WHERE cdVeic IN (9000111, 9000112) AND flSituacao = 101").Rows.Count);
 
             var lista = Consulta.AguardandoEnvioComando(emp, "SRV9", top).Where(c => c.codigoVeiculo / 10 == 900011).ToList();
             Assert.Equal(qtdLista, lista.Count);
@@ -171,7 +160,7 @@ namespace ClasseBiblioteca.Tests
 
             // Confirmado, sai da espera com a data de confirmação.
             Assert.True(Grava.SituacaoDoComando(Emp, a, 3, 0, new DateTime(2026, 1, 2, 3, 4, 5), 0));
-            var linha = Ler("SELECT flSituacao, dtConf FROM CMDVEIC WHERE cdCmdVeic = @p0", a).Rows[0];
+            var linha = Banco.Tabela("SELECT flSituacao, dtConf FROM CMDVEIC WHERE cdCmdVeic = @p0", a).Rows[0];
             Assert.Equal("3 2026-01-02 03:04:05", $"{linha[0]} {Convert.ToDateTime(linha[1]):yyyy-MM-dd HH:mm:ss}");
             Assert.Equal(b, Assert.Single(Consulta.AguardandoConfirmacaoComando(Emp, "SRV9")).idComandoVeiculo);
         }
@@ -193,9 +182,9 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void EventosDoComandoRegistraOEventoDoClienteNaMonitoracao()
         {
-            Exec("INSERT INTO EventoComando (cdCli, cdComando, cdEvento) VALUES (@p0,@p1,@p2)", 9000301, 9000071, 9000401);
+            Banco.Executa("INSERT INTO EventoComando (cdCli, cdComando, cdEvento) VALUES (@p0,@p1,@p2)", 9000301, 9000071, 9000401);
             Assert.Equal(9000401, Consulta.EventosDoComando(Emp, Monit, 9000701, 9000301, 9000071, 9));
-            Assert.Equal("9000401 9000701", Ler("SELECT cdEvento, cdViag FROM MonitEvento WHERE cdMonit = @p0", Monit).Rows.Cast<DataRow>().Select(r => $"{r[0]} {r[1]}").Single());
+            Assert.Equal("9000401 9000701", Banco.Tabela("SELECT cdEvento, cdViag FROM MonitEvento WHERE cdMonit = @p0", Monit).Rows.Cast<DataRow>().Select(r => $"{r[0]} {r[1]}").Single());
             Assert.Equal(-1, Consulta.EventosDoComando(Emp, Monit, 0, 9000301, 9000079, 9));
             Assert.Equal(-1, Consulta.EventosDoComando(Emp, Monit, 0, 0, 9000071, 9));
         }
@@ -215,12 +204,12 @@ namespace ClasseBiblioteca.Tests
             var desconhecido = Consulta.SituacaoDosSensoresEAtuadoresDoComando(9000069);
             Assert.All(campos, f => Assert.Equal(-1, f.GetValue(desconhecido)));
 
-            Exec("INSERT INTO Monitoracao (cdMonit, cdVeic, FLBLOQUEADO, flTravaBau, flProibeDesEngate, flSitSireneLed, flAlerta) VALUES (@p0,@p1,1,1,1,1,1)", Monit, 9000141);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdVeic, FLBLOQUEADO, flTravaBau, flProibeDesEngate, flSitSireneLed, flAlerta) VALUES (@p0,@p1,1,1,1,1,1)", Monit, 9000141);
             Enfileira(Emp, 9000141, 9000061);
-            var m = Ler("SELECT FLBLOQUEADO, flTravaBau, flProibeDesEngate, flSitSireneLed, flAlerta FROM Monitoracao WHERE cdMonit = @p0", Monit).Rows[0];
+            var m = Banco.Tabela("SELECT FLBLOQUEADO, flTravaBau, flProibeDesEngate, flSitSireneLed, flAlerta FROM Monitoracao WHERE cdMonit = @p0", Monit).Rows[0];
             Assert.All(m.Table.Columns.Cast<DataColumn>(), col =>
                 Assert.Equal(string.Equals(col.ColumnName, campoDaMonitoracao, StringComparison.OrdinalIgnoreCase) ? "1" : "", m[col].ToString()));
-            Assert.Single(Ler("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc LIKE @p1", Monit, checkpoint + "%").Rows);
+            Assert.Single(Banco.Tabela("SELECT 1 FROM MONITCHECKPOINT WHERE cdMonit = @p0 AND dsDesc LIKE @p1", Monit, checkpoint + "%").Rows);
         }
 
         [Theory]
@@ -234,16 +223,16 @@ namespace ClasseBiblioteca.Tests
         {
             var agora = new DateTime(2026, 5, 1, 10, 0, 0);
             Veiculo(Emp, 9000151, "SRV9", "H");
-            Exec("INSERT INTO Monitoracao (cdMonit, cdVeic, vlUltPosLat, vlUltPosLong, vlPosAntLat, vlPosAntLong, dtUltPos, dtPosAnt) VALUES (@p0,@p1,-23.5,-46.6,-23.5,-46.6,@p2,@p3)",
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdVeic, vlUltPosLat, vlUltPosLong, vlPosAntLat, vlPosAntLong, dtUltPos, dtPosAnt) VALUES (@p0,@p1,-23.5,-46.6,-23.5,-46.6,@p2,@p3)",
                  Monit, 9000151, agora, agora.AddMinutes(-5));
-            Exec("INSERT INTO MonitHistPos (cdMonit, dtPos, vlVelocidade) VALUES (@p0,@p1,@p2)", Monit, agora, velocidade);
+            Banco.Executa("INSERT INTO MonitHistPos (cdMonit, dtPos, vlVelocidade) VALUES (@p0,@p1,@p2)", Monit, agora, velocidade);
             if (causaManutencao != null)
-                Exec("INSERT INTO HistManutVeic (cdVeic, dsCausaManut, dtIncl) VALUES (@p0,@p1,@p2)", 9000151, causaManutencao, agora);
+                Banco.Executa("INSERT INTO HistManutVeic (cdVeic, dsCausaManut, dtIncl) VALUES (@p0,@p1,@p2)", 9000151, causaManutencao, agora);
             if (macroDeReinicio)
-                Exec("INSERT INTO Mensagens (cdMsg, cdMonit, cdMacro, dtCriacao) VALUES (@p0,@p0,1,@p1)", Monit, agora);
+                Banco.Executa("INSERT INTO Mensagens (cdMsg, cdMonit, cdMacro, dtCriacao) VALUES (@p0,@p0,1,@p1)", Monit, agora);
 
             Assert.Equal(esperado, Funcao.VerificaVeiculoParado(Emp, monit, agora.AddMinutes(-1), situacaoViagem, "Desbloquear"));
-            var textos = Ler("SELECT dsDesc FROM MONITCHECKPOINT WHERE cdMonit = @p0", Monit).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
+            var textos = Banco.Tabela("SELECT dsDesc FROM MONITCHECKPOINT WHERE cdMonit = @p0", Monit).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
             if (checkpoint == null) Assert.Empty(textos);
             else Assert.Contains(checkpoint, Assert.Single(textos));
         }

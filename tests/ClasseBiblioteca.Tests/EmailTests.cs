@@ -12,18 +12,8 @@ namespace ClasseBiblioteca.Tests
     [Collection("Banco")]
     public class EmailTests
     {
-        /// <summary>Runs sql with the values as @p0, @p1...: a SELECT gives its rows, anything else must change a row.</summary>
-        static DataTable Sql(string sql, params object[] valores)
-        {
-            var banco = new BDTransaction();
-            Assert.True(banco.AbreConexao());
-            for (int i = 0; i < valores.Length; i++) banco.Comando.Parameters.AddWithValue("@p" + i, valores[i]);
-            DataTable linhas = new DataTable();
-            if (sql.StartsWith("SELECT")) linhas = banco.selectDataTable(sql);
-            else Assert.True(banco.executaSQL(sql, 1));
-            banco.FechaConexao();
-            return linhas;
-        }
+        /// <summary>Runs a statement with the values as @p0, @p1...: it must change a row.</summary>
+        static void Altera(string sql, params object[] valores) => Assert.True(Banco.Executa(sql, valores));
 
         [Fact]
         public void EmailsVaoParaAFilaEmEnvioEmail()
@@ -31,7 +21,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Email.AtualizacaoLayoutMacros("de@x.com", "para@x.com", "cc@x.com", "Layout 12000001", "texto", "Macros"));
             Assert.True(Funcao.EnviaEmail("de@x.com", "para@x.com", "", "Aviso 12000002", "corpo", "a.txt;b.txt", "Processo"));
 
-            DataTable linhas = Sql("SELECT cdEmail, dsPara, dsArqAnexos, dsModulo, flsituacao FROM EnvioEmail WHERE dsAssunto IN (@p0, @p1) ORDER BY dsAssunto", "Aviso 12000002", "Layout 12000001");
+            DataTable linhas = Banco.Tabela("SELECT cdEmail, dsPara, dsArqAnexos, dsModulo, flsituacao FROM EnvioEmail WHERE dsAssunto IN (@p0, @p1) ORDER BY dsAssunto", "Aviso 12000002", "Layout 12000001");
             Assert.Equal(2, linhas.Rows.Count);
             Assert.NotEqual(linhas.Rows[0]["cdEmail"], linhas.Rows[1]["cdEmail"]);
             Assert.Equal("a.txt;b.txt", linhas.Rows[0]["dsArqAnexos"]);
@@ -45,7 +35,7 @@ namespace ClasseBiblioteca.Tests
         {
             Assert.False(Email.AtualizacaoLayoutMacros("de@x.com", "para@x.com", "", "Layout 12000003", null, "Macros"));
             Assert.False(Funcao.EnviaEmail("de@x.com", "para@x.com", "", "Aviso 12000004", null, "", "Processo"));
-            Assert.Empty(Sql("SELECT cdEmail FROM EnvioEmail WHERE dsAssunto IN (@p0, @p1)", "Layout 12000003", "Aviso 12000004").Rows);
+            Assert.Empty(Banco.Tabela("SELECT cdEmail FROM EnvioEmail WHERE dsAssunto IN (@p0, @p1)", "Layout 12000003", "Aviso 12000004").Rows);
         }
 
         [Fact]
@@ -54,7 +44,7 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Consulta.EmailListaNegra("bloqueado12000005@x.com"));
             Assert.True(Grava.EmailNaListaNegra("bloqueado12000005@x.com"));
             Assert.True(Consulta.EmailListaNegra("bloqueado12000005@x.com"));
-            Assert.IsType<DateTime>(Sql("SELECT dtIncl FROM EmailListaNegra WHERE dsEmail = @p0", "bloqueado12000005@x.com").Rows[0]["dtIncl"]);
+            Assert.IsType<DateTime>(Banco.Tabela("SELECT dtIncl FROM EmailListaNegra WHERE dsEmail = @p0", "bloqueado12000005@x.com").Rows[0]["dtIncl"]);
         }
 
         [Fact]
@@ -68,11 +58,11 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = "um.txt", Dados = Encoding.UTF8.GetBytes("um") }, id));
             Assert.True(Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = "dois.txt", Dados = new byte[] { 0, 255, 7 } }, id));
 
-            DataTable recebido = Sql("SELECT e.dsAssunto, e.dtRecebimento FROM EmailRecebido e JOIN EmailRecebidoCliente c ON c.cdEmailRecebido = e.cdEmailRecebido WHERE c.cdCliente = @p0", cliente);
+            DataTable recebido = Banco.Tabela("SELECT e.dsAssunto, e.dtRecebimento FROM EmailRecebido e JOIN EmailRecebidoCliente c ON c.cdEmailRecebido = e.cdEmailRecebido WHERE c.cdCliente = @p0", cliente);
             Assert.Equal("Recebido 12000010", recebido.Rows[0]["dsAssunto"]);
             Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0), recebido.Rows[0]["dtRecebimento"]);
             Assert.Empty(Consulta.BuscaArquivoAnexo(cliente));
-            Sql("INSERT INTO ParamIntegracaoClientes (cdCli, cdParametro, vlParametro) VALUES (@p0, 'cdUltimoEmailProcessado', '0')", cliente);
+            Altera("INSERT INTO ParamIntegracaoClientes (cdCli, cdParametro, vlParametro) VALUES (@p0, 'cdUltimoEmailProcessado', '0')", cliente);
             var anexos = Consulta.BuscaArquivoAnexo(cliente).OrderBy(a => a.Id).ToList();
             Assert.Equal(new[] { "um.txt", "dois.txt" }, anexos.Select(a => a.DsNomeArquivo));
             Assert.Equal(new byte[] { 0, 255, 7 }, anexos[1].Dados);
@@ -83,15 +73,15 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.SalvaEmailRecebidoCliente(id, 12000012));
             Assert.True(Grava.SalvaEmailAnexo(id, 12000013));
-            Assert.Equal(id, Sql("SELECT cdEmailRecebido FROM EmailRecebidoCliente WHERE cdCliente = 12000012").Rows[0][0]);
-            Assert.Equal(id, Sql("SELECT cdEmailRecebido FROM EmailAnexo WHERE cdArquivo = 12000013").Rows[0][0]);
+            Assert.Equal(id, Banco.Tabela("SELECT cdEmailRecebido FROM EmailRecebidoCliente WHERE cdCliente = 12000012").Rows[0][0]);
+            Assert.Equal(id, Banco.Tabela("SELECT cdEmailRecebido FROM EmailAnexo WHERE cdArquivo = 12000013").Rows[0][0]);
         }
 
         [Fact]
         public void EmailRecebidoSemDadosOuSemParametroDaZeroOuFalso()
         {
             Assert.Equal(0, Grava.SalvaEmailRecebido(null, 12000011));
-            Assert.NotEmpty(Sql("SELECT dsExcecao FROM LogIntegracao WHERE dsRotina = 'Salvar emails processados'").Rows);
+            Assert.NotEmpty(Banco.Tabela("SELECT dsExcecao FROM LogIntegracao WHERE dsRotina = 'Salvar emails processados'").Rows);
             Assert.False(Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = "nulo.txt", Dados = null }, 12000011));
             Assert.False(Grava.AtualizaUltimoEmailProcessado(12000011, 5));
         }
@@ -99,8 +89,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void EmailAutotracSoEProcessadoComSituacao1()
         {
-            Sql("INSERT INTO LogEmailAutotrac (MessageID, flSituacao) VALUES (@p0, 1)", "msg12000020");
-            Sql("INSERT INTO LogEmailAutotrac (MessageID, flSituacao) VALUES (@p0, 0)", "msg12000021");
+            Altera("INSERT INTO LogEmailAutotrac (MessageID, flSituacao) VALUES (@p0, 1)", "msg12000020");
+            Altera("INSERT INTO LogEmailAutotrac (MessageID, flSituacao) VALUES (@p0, 0)", "msg12000021");
             Assert.True(Consulta.LogEmailAutotracProcessado("msg12000020"));
             Assert.False(Consulta.LogEmailAutotracProcessado("msg12000021"));
         }
@@ -109,17 +99,17 @@ namespace ClasseBiblioteca.Tests
         public void CadastrosDaIntegracaoSaoEncontradosPorClienteEDescricao()
         {
             const int cliente = 12000040;
-            Sql("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000030, '12000030000130', 'Transportes Doze', 12000031)");
-            Sql("INSERT INTO Transp (cdtransp) VALUES (12000030)");
-            Sql("INSERT INTO CliDestinatario (CdCli, CdCliDest) VALUES (@p0, 12000030)", cliente);
-            Sql("INSERT INTO SilPseudoTransp (CdCli, CdTransp, dsPseudonimo) VALUES (@p0, 12000030, 'Doze')", cliente);
-            Sql("INSERT INTO TipoVeic (cdTpVeic, dsTpVeic) VALUES (12000032, 'Truck 12')");
-            Sql("INSERT INTO TipoCarroceria (cdTipoCar, dsTipoCar) VALUES (12000033, 'Bau 12')");
-            Sql("INSERT INTO ProdutosIntegracao (cdCli, dsProdCli, CdProdOpen) VALUES (@p0, 'Soja', 12000034)", cliente);
-            Sql("INSERT INTO SilTipoCarga (cdCli, cdTipoCarga, dsTipoCarga) VALUES (@p0, 12000035, 'Granel')", cliente);
-            Sql("INSERT INTO SilTipoServico (cdCli, cdTipoServico, dsTipoServico) VALUES (@p0, 12000036, 'Coleta')", cliente);
-            Sql("INSERT INTO SilTipoProgramacao (cdCli, cdTipoProgramacao, dsTipoProgramacao) VALUES (@p0, 12000037, 'Semanal')", cliente);
-            Sql("INSERT INTO SilProgramacao (cdCli, nrProgramacao, dtIncl) VALUES (@p0, 'P12000038', @p1)", cliente, new DateTime(2024, 3, 5, 14, 30, 0));
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000030, '12000030000130', 'Transportes Doze', 12000031)");
+            Altera("INSERT INTO Transp (cdtransp) VALUES (12000030)");
+            Altera("INSERT INTO CliDestinatario (CdCli, CdCliDest) VALUES (@p0, 12000030)", cliente);
+            Altera("INSERT INTO SilPseudoTransp (CdCli, CdTransp, dsPseudonimo) VALUES (@p0, 12000030, 'Doze')", cliente);
+            Altera("INSERT INTO TipoVeic (cdTpVeic, dsTpVeic) VALUES (12000032, 'Truck 12')");
+            Altera("INSERT INTO TipoCarroceria (cdTipoCar, dsTipoCar) VALUES (12000033, 'Bau 12')");
+            Altera("INSERT INTO ProdutosIntegracao (cdCli, dsProdCli, CdProdOpen) VALUES (@p0, 'Soja', 12000034)", cliente);
+            Altera("INSERT INTO SilTipoCarga (cdCli, cdTipoCarga, dsTipoCarga) VALUES (@p0, 12000035, 'Granel')", cliente);
+            Altera("INSERT INTO SilTipoServico (cdCli, cdTipoServico, dsTipoServico) VALUES (@p0, 12000036, 'Coleta')", cliente);
+            Altera("INSERT INTO SilTipoProgramacao (cdCli, cdTipoProgramacao, dsTipoProgramacao) VALUES (@p0, 12000037, 'Semanal')", cliente);
+            Altera("INSERT INTO SilProgramacao (cdCli, nrProgramacao, dtIncl) VALUES (@p0, 'P12000038', @p1)", cliente, new DateTime(2024, 3, 5, 14, 30, 0));
 
             Assert.True(Consulta.ExisteCadrastroPFJ("12000030000130"));
             Assert.True(Consulta.ExisteCadrastroPFJComJoin("12000030000130", "Transp", "cdtransp"));
@@ -143,7 +133,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void CadastroNaoRegistradoDaOValorPadrao()
         {
-            Sql("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000050, '12000050000150', 'Sem Vinculo', 1)");
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000050, '12000050000150', 'Sem Vinculo', 1)");
             Assert.False(Consulta.ExisteCadrastroPFJ("99912000050"));
             Assert.False(Consulta.ExisteCadrastroPFJComJoin("12000050000150", "Transp", "cdtransp"));
             Assert.Null(Consulta.BuscaDetalhesDestnatario(12000051, "12000050000150"));
@@ -160,8 +150,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void LogDoSilEControlesDaViagemSaoGravados()
         {
-            Sql("INSERT INTO Viagem (cdViag) VALUES (12000060)");
-            Sql("INSERT INTO DocsCliente (CdViag, nrDoc) VALUES (12000060, 'NF1')");
+            Altera("INSERT INTO Viagem (cdViag) VALUES (12000060)");
+            Altera("INSERT INTO DocsCliente (CdViag, nrDoc) VALUES (12000060, 'NF1')");
 
             Assert.True(Grava.GeraLogSil(12000061, 3, "Erro 12000061"));
             Assert.True(Grava.AtualizaControleViag1("controle", 12000060));
@@ -169,9 +159,9 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Grava.AtualizaObsDocsCliente("outra", 12000060, "NF2"));
             Assert.False(Grava.AtualizaControleViag1("controle", 12000062));
 
-            Assert.Equal(3, Sql("SELECT cdTipo FROM ErroIntegracaoCli WHERE cdCli = 12000061 AND DSERRO = @p0", "Erro 12000061").Rows[0]["cdTipo"]);
-            Assert.Equal("controle", Sql("SELECT dsControleViag1 FROM Viagem WHERE cdViag = 12000060").Rows[0][0]);
-            Assert.Equal("observacao", Sql("SELECT dsObs FROM DocsCliente WHERE CdViag = 12000060").Rows[0][0]);
+            Assert.Equal(3, Banco.Tabela("SELECT cdTipo FROM ErroIntegracaoCli WHERE cdCli = 12000061 AND DSERRO = @p0", "Erro 12000061").Rows[0]["cdTipo"]);
+            Assert.Equal("controle", Banco.Tabela("SELECT dsControleViag1 FROM Viagem WHERE cdViag = 12000060").Rows[0][0]);
+            Assert.Equal("observacao", Banco.Tabela("SELECT dsObs FROM DocsCliente WHERE CdViag = 12000060").Rows[0][0]);
         }
     }
 }

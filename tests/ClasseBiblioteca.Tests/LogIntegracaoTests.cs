@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -73,7 +71,7 @@ namespace ClasseBiblioteca.Tests
             tipo.CreateType();
             assembly.SetEntryPoint(main);
             assembly.Save("Teste_Sascar_940.exe");
-            Executa("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel) VALUES (164048, 'Kernel_Sascar.exe')");
+            Assert.True(Banco.Executa("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel) VALUES (164048, 'Kernel_Sascar.exe')"));
             var dominio = AppDomain.CreateDomain("Sascar", null, new AppDomainSetup
             {
                 ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
@@ -88,17 +86,7 @@ namespace ClasseBiblioteca.Tests
             {
                 AppDomain.Unload(dominio);
                 Directory.Delete(pasta, true);
-                Executa("DELETE ParamEmpRastrea WHERE dsExecutavel = 'Kernel_Sascar.exe'");
-            }
-        }
-
-        static void Executa(string sql)
-        {
-            using (var conexao = new SqlConnection(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString))
-            using (var comando = new SqlCommand(sql, conexao))
-            {
-                conexao.Open();
-                comando.ExecuteNonQuery();
+                Banco.Executa("DELETE ParamEmpRastrea WHERE dsExecutavel = 'Kernel_Sascar.exe'");
             }
         }
 

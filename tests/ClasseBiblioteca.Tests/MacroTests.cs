@@ -10,28 +10,15 @@ namespace ClasseBiblioteca.Tests
     [Collection("Banco")]
     public class MacroTests
     {
-        /// <summary>Runs parameterized SQL (@p0, @p1, ...) and returns the rows it selects.</summary>
-        static DataTable Sql(string sql, params object[] valores)
-        {
-            var banco = new BDTransaction();
-            banco.AbreConexao();
-            for (int i = 0; i < valores.Length; i++) banco.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
-            banco.Comando.CommandText = sql;
-            var tabela = new DataTable();
-            using (var leitor = banco.Comando.ExecuteReader()) if (leitor.FieldCount > 0) tabela.Load(leitor);
-            banco.FechaConexao();
-            return tabela;
-        }
-
         static void MacroCli(int codigo, int empresa, string conta, int numero, int cdMacro, string descricao, string mascara, string tipo = "R", int cliente = 0)
-            => Sql("INSERT INTO MacroCli (cdMacroCli, cdEmpRastrea, nrContaEmpRastr, nrMacro, cdMacro, dsMacroCli, dsMascara, flTipoMacro, CdCli) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+            => Banco.Executa("INSERT INTO MacroCli (cdMacroCli, cdEmpRastrea, nrContaEmpRastr, nrMacro, cdMacro, dsMacroCli, dsMascara, flTipoMacro, CdCli) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
                    codigo, empresa, conta, numero, cdMacro, descricao, mascara, tipo, cliente);
 
         static void Veiculo(int codigo, int empresa, string rastreador, string conta)
-            => Sql("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, nrContaEmpRastr) VALUES (@p0, @p1, @p2, @p3)", codigo, empresa, rastreador, conta);
+            => Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, nrContaEmpRastr) VALUES (@p0, @p1, @p2, @p3)", codigo, empresa, rastreador, conta);
 
         static void Viagem(int codigo, int cliente, int veiculo, int situacao, DateTime? fim)
-            => Sql("INSERT INTO Viagem (cdViag, CdCli, cdVeic, flSituacao, dtFim) VALUES (@p0, @p1, @p2, @p3, @p4)", codigo, cliente, veiculo, situacao, fim);
+            => Banco.Executa("INSERT INTO Viagem (cdViag, CdCli, cdVeic, flSituacao, dtFim) VALUES (@p0, @p1, @p2, @p3, @p4)", codigo, cliente, veiculo, situacao, fim);
 
         static bool criado;
 
@@ -40,18 +27,18 @@ namespace ClasseBiblioteca.Tests
         static void Cenario()
         {
             if (criado) return;
-            Sql("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF) VALUES (8000051, '12345678000199'), (8000052, '98765432100'), (8000053, '55555555000155')");
+            Banco.Executa("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF) VALUES (8000051, '12345678000199'), (8000052, '98765432100'), (8000053, '55555555000155')");
             Viagem(8000051, 8000052, 0, 1, null);
             Viagem(8000061, 8000061, 0, 1, null);
             Viagem(8000062, 8000062, 0, 1, null);
-            Sql("INSERT INTO Monitoracao (cdMonit, cdViag, CdCli) VALUES (8000051, NULL, 8000051), (8000052, 8000051, 8000051), (8000053, NULL, 8000053)");
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdViag, CdCli) VALUES (8000051, NULL, 8000051), (8000052, 8000051, 8000051), (8000053, NULL, 8000053)");
             Veiculo(8000051, 8000005, "R8051", "8051");
             MacroCli(8000051, 8000005, "8051", 7, 71, "Veiculo", "MV");
             MacroCli(8000052, 8000005, "12345678000199", 7, 72, "Monitoracao", "MM");
             MacroCli(8000053, 8000005, "98765432100", 7, 73, "Viagem", "MT");
             MacroCli(8000054, 8000005, null, 7, 74, "Compartilhada", "MC");
             // 17803: MacroOmnilink sequence -> MacroCli by its account, else by the trip's client.
-            Sql("INSERT INTO MacroOmnilink (nrSeqMacro, cdEmpRastrea, nrContaEmpRastr, nrMacro, dsMsgLayout) VALUES (8000171, 17803, '8171', 3, 'L1|L2'), (8000172, 17803, '8172', 4, 'sem barra')");
+            Banco.Executa("INSERT INTO MacroOmnilink (nrSeqMacro, cdEmpRastrea, nrContaEmpRastr, nrMacro, dsMsgLayout) VALUES (8000171, 17803, '8171', 3, 'L1|L2'), (8000172, 17803, '8172', 4, 'sem barra')");
             MacroCli(8000171, 17803, "8171", 3, 1701, "Omni", "M3");
             MacroCli(8000172, 17803, "8173", 4, 1702, "Cliente", "M4", cliente: 8000052);
             // 696234: the vehicle's account only.
@@ -63,7 +50,7 @@ namespace ClasseBiblioteca.Tests
             MacroCli(8001091, 1093381, "8109", 8, 1091, "Spot", "S8");
             MacroCli(8001092, 1093381, "12345678000199", 9, 1092, "Documento", "D9");
             // Events of macro 8061: one rule of client 8000061, one for every client.
-            Sql("INSERT INTO EventoMacro (cdCli, cdMacro, cdEvento) VALUES (8000061, 8061, 601), (NULL, 8061, 602)");
+            Banco.Executa("INSERT INTO EventoMacro (cdCli, cdMacro, cdEvento) VALUES (8000061, 8061, 601), (NULL, 8061, 602)");
             criado = true;
         }
 
@@ -84,7 +71,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(0, Consulta.DetalheDaMacroOmnilink(8000002, "8000101").Rows.Count);
             Assert.True(Consulta.TemCadastroNaTabelaMacroOmnilink("8000102"));
             Assert.False(Consulta.TemCadastroNaTabelaMacroOmnilink("8999999"));
-            Assert.Equal(1, Sql("SELECT nrSeqMacro FROM MacroOmnilink WHERE cdEmpRastrea = 8000001 AND nrMacro = 12").Rows.Count);
+            Assert.Equal(1, Banco.Tabela("SELECT nrSeqMacro FROM MacroOmnilink WHERE cdEmpRastrea = 8000001 AND nrMacro = 12").Rows.Count);
         }
 
         [Fact]
@@ -112,7 +99,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.CadastraMacroCli(8000003, "8401", "32", "Parada", "P", "R", 1));
             Assert.False(Grava.CadastraMacroCli(8000003, "8401", "31", "Outra", "O", "R", 2));
             Assert.True(Grava.CadastraMacroCli(8000003, "8402", "33", "Pernoite", "N", "R", 1));
-            Sql("UPDATE MacroCli SET cdMacro = 131 WHERE cdEmpRastrea = 8000003 AND nrMacro = 31");
+            Banco.Executa("UPDATE MacroCli SET cdMacro = 131 WHERE cdEmpRastrea = 8000003 AND nrMacro = 31");
             MacroCli(8000301, 8000003, null, 31, 300, "Geral", "G");
 
             Funcao.RecuperaMacro macro = Funcao.RecuperaMacros("8000003", "8401", "31", "R");
@@ -122,15 +109,15 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal((300, "Geral"), (macro.codigoMacroOpen, macro.descricaoMacroCliente));
             Assert.Equal(0, Funcao.RecuperaMacroUnica("8000003", "8401", "32", "R").codigoMacroOpen);
 
-            Sql("INSERT INTO MacroOmnilink (nrSeqMacro, cdEmpRastrea, nrContaEmpRastr, nrMacro) VALUES (8000401, 8000003, '8401', 31), (8000402, 8000003, '8402', 33)");
-            Sql("INSERT INTO LayoutDeMacros (cdEmpRastrea, cdLayout) VALUES (8000003, 8402)");
+            Banco.Executa("INSERT INTO MacroOmnilink (nrSeqMacro, cdEmpRastrea, nrContaEmpRastr, nrMacro) VALUES (8000401, 8000003, '8401', 31), (8000402, 8000003, '8402', 33)");
+            Banco.Executa("INSERT INTO LayoutDeMacros (cdEmpRastrea, cdLayout) VALUES (8000003, 8402)");
             Assert.True(Deleta.MacrosDoCliente(8000003, 8401));
             Assert.False(Deleta.MacrosDoCliente(8000003, 8401));
             Assert.True(Deleta.MacrosCadastradas(8000003, 8402, "R"));
             Assert.False(Deleta.MacrosCadastradas(8000003, 8402, "R"));
-            Assert.Equal("Geral", Sql("SELECT dsMacroCli FROM MacroCli WHERE cdEmpRastrea = 8000003").Rows[0][0]);
-            Assert.Equal(0, Sql("SELECT nrSeqMacro FROM MacroOmnilink WHERE cdEmpRastrea = 8000003").Rows.Count);
-            Assert.Equal(0, Sql("SELECT cdLayout FROM LayoutDeMacros WHERE cdEmpRastrea = 8000003").Rows.Count);
+            Assert.Equal("Geral", Banco.Tabela("SELECT dsMacroCli FROM MacroCli WHERE cdEmpRastrea = 8000003").Rows[0][0]);
+            Assert.Equal(0, Banco.Tabela("SELECT nrSeqMacro FROM MacroOmnilink WHERE cdEmpRastrea = 8000003").Rows.Count);
+            Assert.Equal(0, Banco.Tabela("SELECT cdLayout FROM LayoutDeMacros WHERE cdEmpRastrea = 8000003").Rows.Count);
         }
 
         [Fact]
@@ -139,7 +126,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.GravaLayoutsDeMacro(8000004, 8501, "Layout 8000004 A", 1, "M"));
             Assert.True(Grava.GravaLayoutsDeMacro(8000004, 8502, "Layout 8000004 B", 2, "M"));
             Assert.False(Grava.GravaLayoutsDeMacro(8000004, 8501, "Layout 8000004 A", 1, "M"));
-            DataTable emails = Sql("SELECT dsDe, dsPara FROM EnvioEmail WHERE dsTexto LIKE @p0", "%Layout 8000004 A%");
+            DataTable emails = Banco.Tabela("SELECT dsDe, dsPara FROM EnvioEmail WHERE dsTexto LIKE @p0", "%Layout 8000004 A%");
             Assert.Equal(1, emails.Rows.Count);
             Assert.Equal(("integracao@example.com", "desenvolvimento@empresa.example"), (emails.Rows[0]["dsDe"], emails.Rows[0]["dsPara"]));
 
@@ -153,7 +140,7 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.LayoutAcaoEmbarcada(8000004, 8503, "Acao", null));
             Assert.False(Grava.LayoutAcaoEmbarcada(8000004, 8503, "Acao", "T"));
-            DataTable acao = Sql("SELECT dsLayout, tpLayout FROM LayoutDeAcaoEmbarcada WHERE cdEmpRastrea = 8000004");
+            DataTable acao = Banco.Tabela("SELECT dsLayout, tpLayout FROM LayoutDeAcaoEmbarcada WHERE cdEmpRastrea = 8000004");
             Assert.Equal((1, "Acao", DBNull.Value), (acao.Rows.Count, acao.Rows[0]["dsLayout"], acao.Rows[0]["tpLayout"]));
 
             Veiculo(8000041, 8000004, "R8504", "8504");
@@ -223,7 +210,7 @@ namespace ClasseBiblioteca.Tests
         public void MacrosDeMovimentoRecebidasDesdeAData()
         {
             DateTime agora = DateTime.Now;
-            Sql("INSERT INTO Mensagens (cdMsg, cdMonit, cdMacro, dtCriacao) VALUES (8000071, 8000071, 6, @p0), (8000072, 8000071, 9, @p0), (8000073, 8000072, 5, @p0)", agora.AddHours(-1));
+            Banco.Executa("INSERT INTO Mensagens (cdMsg, cdMonit, cdMacro, dtCriacao) VALUES (8000071, 8000071, 6, @p0), (8000072, 8000071, 9, @p0), (8000073, 8000072, 5, @p0)", agora.AddHours(-1));
             Assert.Equal(3, Consulta.MacrosDeMovimentoRecebidas(8000007, 8000071, agora.AddHours(-2)));
             Assert.Equal(-1, Consulta.MacrosDeMovimentoRecebidas(8000007, 8000071, agora));
             Assert.Equal(-1, Consulta.MacrosDeMovimentoRecebidas(8000007, 8000072, agora.AddHours(-2)));
@@ -241,16 +228,16 @@ namespace ClasseBiblioteca.Tests
             Viagem(8000083, 0, 8000082, 1, null);
             Viagem(8000084, 0, 8000083, 2, agora.AddDays(-3));    // ended before the date
             Assert.True(Funcao.LimpaGruposDeMacrosViagensFinalizadas(8000008, agora.AddDays(-1).ToString("yyyy-MM-dd HH:mm")));
-            DataTable grupos = Sql("SELECT nrContaEmpRastr FROM Veiculo WHERE cdEmpRastrea = 8000008 ORDER BY cdVeic");
+            DataTable grupos = Banco.Tabela("SELECT nrContaEmpRastr FROM Veiculo WHERE cdEmpRastrea = 8000008 ORDER BY cdVeic");
             Assert.Equal(("", "8802", "8803"), (grupos.Rows[0][0], grupos.Rows[1][0], grupos.Rows[2][0]));
 
             // The technology's job starts from its last request date and moves it on.
-            Sql("INSERT INTO ParamEmpRastrea (CdEmpRastrea, DTULTPOS) VALUES (3164462, @p0)", agora.AddDays(-1));
+            Banco.Executa("INSERT INTO ParamEmpRastrea (CdEmpRastrea, DTULTPOS) VALUES (3164462, @p0)", agora.AddDays(-1));
             Veiculo(8000084, 3164462, "R8084", "8804");
             Viagem(8000085, 0, 8000084, 2, agora.AddHours(-1));
             Assert.True(Funcao.LimparGrupoMacroVeiculosTecnologia(3164462, "POSICAO", out string erro));
-            Assert.Equal("", Sql("SELECT nrContaEmpRastr FROM Veiculo WHERE cdVeic = 8000084").Rows[0][0]);
-            Assert.True((DateTime)Sql("SELECT DTULTPOS FROM ParamEmpRastrea WHERE CdEmpRastrea = 3164462").Rows[0][0] > agora.AddMinutes(-1));
+            Assert.Equal("", Banco.Tabela("SELECT nrContaEmpRastr FROM Veiculo WHERE cdVeic = 8000084").Rows[0][0]);
+            Assert.True((DateTime)Banco.Tabela("SELECT DTULTPOS FROM ParamEmpRastrea WHERE CdEmpRastrea = 3164462").Rows[0][0] > agora.AddMinutes(-1));
             Assert.False(Funcao.LimparGrupoMacroVeiculosTecnologia(8000008, "POSICAO", out erro));
             Assert.Equal("Última requisição não encontrada!", erro);
         }

@@ -15,34 +15,24 @@ namespace ClasseBiblioteca.Tests
         const string Rastr = "7000001";
         static readonly DateTime Dt = new DateTime(2026, 12, 14, 10, 0, 0);
 
-        /// <summary>SQL com parâmetros @p0, @p1... pela própria BDTransaction da biblioteca.</summary>
-        static DataTable Sql(string sql, params object[] valores)
-        {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < valores.Length; i++) bd.Comando.Parameters.AddWithValue("@p" + i, valores[i] ?? DBNull.Value);
-            var t = bd.selectDataTable(sql);
-            bd.FechaConexao();
-            return t;
-        }
-
-        static object Valor(string sql, params object[] valores) => Sql(sql, valores).Rows[0][0];
+        // Primeira célula; sem linha, falha.
+        static object Valor(string sql, params object[] valores) => Banco.Tabela(sql, valores).Rows[0][0];
 
         /// <summary>Linha nova (e só ela) de ParamEmpRastrea destes testes; devolve o id.</summary>
         static int NovaLinhaParam(int empresa, DateTime? dtUltPos = null)
         {
-            Sql("DELETE FROM ParamEmpRastrea WHERE dsExecutavel = 'RecepcaoTests'");
+            Banco.Executa("DELETE FROM ParamEmpRastrea WHERE dsExecutavel = 'RecepcaoTests'");
             return Convert.ToInt32(Valor("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel, DTULTPOS) VALUES (@p0, 'RecepcaoTests', @p1) SELECT @@IDENTITY AS id", empresa, dtUltPos));
         }
 
         [Fact]
         public void GravaPosicaoUmaAUmaEEmLista()
         {
-            Sql("DELETE FROM POSICAO_TMP WHERE CDEMPRASTREA = @p0", Emp);
+            Banco.Executa("DELETE FROM POSICAO_TMP WHERE CDEMPRASTREA = @p0", Emp);
             Assert.True(Grava.Posicao(Emp, Rastr, -23.5m, -46.6m, 80m, 1, Dt, 2));
             Assert.True(Grava.ListaPosicao($"{Emp},'R2',-23.6,-46.7,getdate(),'2026-12-14 10:01:00',getdate(),0,0,0,2),"
                                          + $"({Emp},'R3',-23.7,-46.8,getdate(),'2026-12-14 10:02:00',getdate(),0,1,60,2", Emp));
-            var t = Sql("SELECT CDENDERRASTR, VLLAT, DTPOS, VLVELOCIDADE FROM POSICAO_TMP WHERE CDEMPRASTREA = @p0 ORDER BY DTPOS", Emp);
+            var t = Banco.Tabela("SELECT CDENDERRASTR, VLLAT, DTPOS, VLVELOCIDADE FROM POSICAO_TMP WHERE CDEMPRASTREA = @p0 ORDER BY DTPOS", Emp);
             Assert.Equal(new[] { Rastr, "R2", "R3" }, t.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
             Assert.Equal(-23.5m, Convert.ToDecimal(t.Rows[0]["VLLAT"]));
             Assert.Equal(Dt, t.Rows[0]["DTPOS"]);
@@ -55,23 +45,23 @@ namespace ClasseBiblioteca.Tests
         [InlineData("7000099", 0, true)]    // rastreador sem posição guardada
         public void TempoMinimoDesdeAUltimaPosicao(string rastreador, int segundos, bool esperado)
         {
-            Sql("DELETE FROM VEICULOPOSICAO WHERE cdEmpRastrea = @p0", Emp);
-            Sql("INSERT INTO VEICULOPOSICAO (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2)", Emp, Rastr, Dt);
+            Banco.Executa("DELETE FROM VEICULOPOSICAO WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("INSERT INTO VEICULOPOSICAO (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2)", Emp, Rastr, Dt);
             Assert.Equal(esperado, Consulta.TempoMinimoUltimaPosicaoVeiculo(Emp, rastreador, Dt.AddSeconds(segundos)));
         }
 
         [Fact]
         public void GravaMensagemLivreEMacroRecebida()
         {
-            Sql("DELETE FROM MENSAGENS WHERE cdEmpRastrea = @p0", Emp);
-            Sql("DELETE FROM Monitoracao WHERE cdMonit = @p0", Monit);
-            Sql("INSERT INTO Monitoracao (cdMonit, CdEmpRastrea, CdEndRastr, flSituacao) VALUES (@p0, @p1, @p2, 0)", Monit, Emp, Rastr);
+            Banco.Executa("DELETE FROM MENSAGENS WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdMonit = @p0", Monit);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, CdEmpRastrea, CdEndRastr, flSituacao) VALUES (@p0, @p1, @p2, 0)", Monit, Emp, Rastr);
 
             Assert.True(Grava.Mensagens(Emp, Rastr, Dt, Dt, "TEXTO ORIGINAL", "texto"));
             Assert.False(Grava.Mensagens(Emp, "7000099", Dt, Dt, "x", "x"));   // rastreador sem monitoração
             Assert.True(Grava.Macros(Emp, Rastr, Monit, 0, Dt, Dt, "12", "MACRO ORIGINAL", 0, "macro", 0m, 0m, "7000001"));
 
-            var t = Sql("SELECT flTipoMsg, dsMsgOrig, dsMsg, nrMacro, cdMonit, dtPos FROM MENSAGENS WHERE cdEmpRastrea = @p0 ORDER BY flTipoMsg", Emp);
+            var t = Banco.Tabela("SELECT flTipoMsg, dsMsgOrig, dsMsg, nrMacro, cdMonit, dtPos FROM MENSAGENS WHERE cdEmpRastrea = @p0 ORDER BY flTipoMsg", Emp);
             Assert.Equal(2, t.Rows.Count);
             Assert.Equal(new object[] { 0, "TEXTO ORIGINAL", "texto", Monit, Dt }, new[] { t.Rows[0][0], t.Rows[0][1], t.Rows[0][2], t.Rows[0][4], t.Rows[0][5] });
             Assert.Equal(new object[] { 1, "MACRO ORIGINAL", "macro", "12" }, new[] { t.Rows[1][0], t.Rows[1][1], t.Rows[1][2], t.Rows[1][3].ToString() });
@@ -80,8 +70,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void LeAsPosicoesEMensagensDoMobileDepoisDoUltimoId()
         {
-            Sql("DELETE FROM MobPosicao WHERE cdEmpRastrea = @p0", Emp);
-            Sql("DELETE FROM MobMensagem WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM MobPosicao WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM MobMensagem WHERE cdEmpRastrea = @p0", Emp);
             int[] pos = new int[3], msg = new int[3];
             for (int i = 0; i < 3; i++)
             {
@@ -98,17 +88,17 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void GravaEventoEHistoricoDaMonitoracao()
         {
-            Sql("DELETE FROM MonitEvento WHERE cdMonit = @p0", Monit);
-            Sql("DELETE FROM MONITHIST WHERE CDMONIT = @p0", Monit);
+            Banco.Executa("DELETE FROM MonitEvento WHERE cdMonit = @p0", Monit);
+            Banco.Executa("DELETE FROM MONITHIST WHERE CDMONIT = @p0", Monit);
 
             Assert.True(Grava.EventoMonitoracao(Monit, 0, 5, 0, Dt.ToString(), "dados", 0, 0, 0));
             Assert.False(Grava.EventoMonitoracao(Monit, 0, 0, 0, Dt.ToString(), "sem evento", 0, 0, 0));
             Assert.True(Grava.HistoricoMonitoracao(Monit, "histórico", 3));
             Assert.False(Grava.HistoricoMonitoracao(0, "sem monitoração", 3));
 
-            var e = Sql("SELECT cdEvento, dtPos, dsDados FROM MonitEvento WHERE cdMonit = @p0", Monit);
+            var e = Banco.Tabela("SELECT cdEvento, dtPos, dsDados FROM MonitEvento WHERE cdMonit = @p0", Monit);
             Assert.Equal(new object[] { 5, Dt, "dados" }, e.Rows.Cast<DataRow>().Single().ItemArray);
-            var h = Sql("SELECT FLTIPOHIST, DSHIST FROM MONITHIST WHERE CDMONIT = @p0", Monit);
+            var h = Banco.Tabela("SELECT FLTIPOHIST, DSHIST FROM MONITHIST WHERE CDMONIT = @p0", Monit);
             Assert.Equal(new object[] { 3, "histórico" }, h.Rows.Cast<DataRow>().Single().ItemArray);
         }
 
@@ -196,13 +186,13 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void DatasDoProcessoSoAvancam()
         {
-            Sql("DELETE FROM ProcMonit WHERE cdProc = @p0", Proc);
-            Sql("INSERT INTO ProcMonit (cdProc, dtinicio, dtultexec, dtultreceb, dtultgrava, flAlarme) VALUES (@p0, @p1, @p1, @p1, @p1, 1)", Proc, Dt);
+            Banco.Executa("DELETE FROM ProcMonit WHERE cdProc = @p0", Proc);
+            Banco.Executa("INSERT INTO ProcMonit (cdProc, dtinicio, dtultexec, dtultreceb, dtultgrava, flAlarme) VALUES (@p0, @p1, @p1, @p1, @p1, 1)", Proc, Dt);
 
             // recebimento depois do guardado avança; gravação antes do guardado não volta
             Assert.True(Grava.AtualizaProcessosMonitoracao(Proc, Dt.AddHours(1), Dt.AddHours(2), Dt.AddHours(3), Dt.AddHours(-1)));
             Assert.Equal(new object[] { Dt.AddHours(1), Dt.AddHours(2), Dt.AddHours(3), Dt },
-                Sql("SELECT dtinicio, dtultexec, dtultreceb, dtultgrava FROM ProcMonit WHERE cdProc = @p0", Proc).Rows[0].ItemArray);
+                Banco.Tabela("SELECT dtinicio, dtultexec, dtultreceb, dtultgrava FROM ProcMonit WHERE cdProc = @p0", Proc).Rows[0].ItemArray);
 
             // AtuProcMonit.Inserir grava as quatro datas como vieram
             Assert.True(new AtuProcMonit(Proc, Dt, Dt, Dt, Dt).Inserir());
@@ -215,12 +205,12 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void SuspendeENormalizaOAlarmeDoProcesso()
         {
-            Sql("DELETE FROM ProcMonit WHERE cdProc = @p0", Proc);
-            Sql("INSERT INTO ProcMonit (cdProc, dtinicio, dtultexec, dtultreceb, dtultgrava, flAlarme) VALUES (@p0, @p1, @p1, @p1, @p1, 1)", Proc, Dt);
+            Banco.Executa("DELETE FROM ProcMonit WHERE cdProc = @p0", Proc);
+            Banco.Executa("INSERT INTO ProcMonit (cdProc, dtinicio, dtultexec, dtultreceb, dtultgrava, flAlarme) VALUES (@p0, @p1, @p1, @p1, @p1, 1)", Proc, Dt);
 
             Assert.True(Grava.AjustaMonitoracaoProcessos(Proc, false));
             Assert.Equal(new object[] { 2, "Suspenso Temporariamente (Eq. Integração)" },
-                Sql("SELECT flAlarme, dsLembrete FROM ProcMonit WHERE cdProc = @p0", Proc).Rows[0].ItemArray);
+                Banco.Tabela("SELECT flAlarme, dsLembrete FROM ProcMonit WHERE cdProc = @p0", Proc).Rows[0].ItemArray);
             Assert.False(Consulta.MonitoracaoDeProcessos(Proc));
 
             Assert.True(Grava.AjustaMonitoracaoProcessos(Proc, true));
@@ -234,15 +224,15 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void GravaTempoDoBancoEControleDoMonitor()
         {
-            Sql("DELETE FROM TempoBanco WHERE cdProcesso = @p0", Proc);
+            Banco.Executa("DELETE FROM TempoBanco WHERE cdProcesso = @p0", Proc);
             Assert.True(Grava.TempoBanco(Proc, 2, 3, Dt, Dt.AddSeconds(5)));
             Assert.Equal(new object[] { 2, 3, Dt, Dt.AddSeconds(5) },
-                Sql("SELECT cdCiclo, cdRotina, dtIni, dtFim FROM TempoBanco WHERE cdProcesso = @p0", Proc).Rows[0].ItemArray);
+                Banco.Tabela("SELECT cdCiclo, cdRotina, dtIni, dtFim FROM TempoBanco WHERE cdProcesso = @p0", Proc).Rows[0].ItemArray);
 
-            Sql("DELETE FROM ControleMonitor WHERE cdProcesso = @p0", Proc);
+            Banco.Executa("DELETE FROM ControleMonitor WHERE cdProcesso = @p0", Proc);
             Assert.True(Grava.AtualizaControleMonitor(Proc, 2, 3, "OK", "FIM"));
             Assert.Equal(new object[] { 2, 3, "OK", "FIM" },
-                Sql("SELECT cdCiclo, cdRotina, dsStatusRotina, dsStatusCiclo FROM ControleMonitor WHERE cdProcesso = @p0", Proc).Rows.Cast<DataRow>().Single().ItemArray);
+                Banco.Tabela("SELECT cdCiclo, cdRotina, dsStatusRotina, dsStatusCiclo FROM ControleMonitor WHERE cdProcesso = @p0", Proc).Rows.Cast<DataRow>().Single().ItemArray);
         }
     }
 }

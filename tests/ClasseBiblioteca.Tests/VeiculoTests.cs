@@ -15,27 +15,14 @@ namespace ClasseBiblioteca.Tests
     {
         const int Emp = 6000001;
 
-        // Runs one statement with parameters @p0, @p1, ... on the main database; a SELECT comes
-        // back as a table.
-        static DataTable Sql(string sql, params object[] v)
-        {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < v.Length; i++) bd.Comando.Parameters.AddWithValue("@p" + i, v[i] ?? DBNull.Value);
-            var t = sql.StartsWith("SELECT") ? bd.selectDataTable(sql) : new DataTable();
-            if (!sql.StartsWith("SELECT")) bd.executaSQL(sql, 1);
-            bd.FechaConexao();
-            return t;
-        }
-
         static object Campo(string tabela, string coluna, string chave, object valor) =>
-            Sql("SELECT " + coluna + " FROM " + tabela + " WHERE " + chave + " = @p0", valor).Rows[0][0];
+            Banco.Tabela("SELECT " + coluna + " FROM " + tabela + " WHERE " + chave + " = @p0", valor).Rows[0][0];
 
         // A vehicle of company emp, replacing any earlier row with its code.
         static void Veiculo(int cdVeic, string rastr, string placa, string rastr2 = null, int emp = Emp, int? cdTipoCar = null)
         {
-            Sql("DELETE FROM Veiculo WHERE cdVeic = @p0", cdVeic);
-            Sql("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, nrPlaca, cdEnderRastr2, cdTipoCar, nrNivelSeg, nrContaEmpRastr2, flSitManut) " +
+            Banco.Executa("DELETE FROM Veiculo WHERE cdVeic = @p0", cdVeic);
+            Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr, nrPlaca, cdEnderRastr2, cdTipoCar, nrNivelSeg, nrContaEmpRastr2, flSitManut) " +
                 "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, '1', 'C2', 0)", cdVeic, emp, rastr, placa, rastr2, cdTipoCar);
         }
 
@@ -73,12 +60,12 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void VeiculosEmMonitoracao_SoAsAtivas()
         {
-            Sql("DELETE FROM Monitoracao WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdEmpRastrea = @p0", Emp);
             // cdMonit, cdVeic, viagem, situação: 203 has no trip, 204 is closed.
             foreach (var m in new[] { (6000201, 6000121, 61, 1), (6000202, 6000122, 62, 1), (6000203, 6000123, 0, 1), (6000204, 6000124, 64, 0) })
             {
                 Veiculo(m.Item2, "R" + m.Item2, "PLA" + m.Item2);
-                Sql("INSERT INTO Monitoracao (cdMonit, cdVeic, cdEmpRastrea, cdEndRastr, cdViag, nrPlacaVeic, flSituacao) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdVeic, cdEmpRastrea, cdEndRastr, cdViag, nrPlacaVeic, flSituacao) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
                     m.Item1, m.Item2, Emp, "R" + m.Item2, m.Item3, "PLA" + m.Item2, m.Item4);
             }
 
@@ -96,8 +83,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void DadosDaEmpresaDeRastreamento_LeInteligenciaEmbarcada()
         {
-            Sql("DELETE FROM EmpRastreamento WHERE cdEmpRastrea = @p0", Emp);
-            Sql("INSERT INTO EmpRastreamento (cdEmpRastrea, vlInteligenciaEmb) VALUES (@p0, 3)", Emp);
+            Banco.Executa("DELETE FROM EmpRastreamento WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("INSERT INTO EmpRastreamento (cdEmpRastrea, vlInteligenciaEmb) VALUES (@p0, 3)", Emp);
 
             Assert.Equal(3, Consulta.DadosDaEmpresaDeRastreamento(Emp));
             Assert.Equal(0, Consulta.DadosDaEmpresaDeRastreamento(6999999));
@@ -127,11 +114,11 @@ namespace ClasseBiblioteca.Tests
         public void AtualizaDadosDoVeiculo_SoOQueMudou()
         {
             Veiculo(6000141, "R6000141", "PLA6141");
-            Sql("DELETE FROM ModeloEquip WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM ModeloEquip WHERE cdEmpRastrea = @p0", Emp);
 
             // "" clears nrContaEmpRastr2; -1 leaves a flag alone; null leaves a text alone.
             Assert.True(Grava.AtualizaDadosDoVeiculo(Emp, "R6000141", "CONTA", "", "3", null, "SRV", 1, 1, -1, -1, -1, -1, -1, 1, "MOD6", "Modelo 6"));
-            var linha = Sql("SELECT nrContaEmpRastr, nrContaEmpRastr2, nrNivelSeg, nrVersaoFirmware, dsServidor, flIniciouViagem, flTpRastGPRS, flTpRastSatelital, flPossuiTelemetria, cdModeloEquip FROM Veiculo WHERE cdVeic = @p0", 6000141).Rows[0];
+            var linha = Banco.Tabela("SELECT nrContaEmpRastr, nrContaEmpRastr2, nrNivelSeg, nrVersaoFirmware, dsServidor, flIniciouViagem, flTpRastGPRS, flTpRastSatelital, flPossuiTelemetria, cdModeloEquip FROM Veiculo WHERE cdVeic = @p0", 6000141).Rows[0];
             Assert.Equal(new object[] { "CONTA", DBNull.Value, "3", DBNull.Value, "SRV", 1, 1, DBNull.Value, 1, "MOD6" }, linha.ItemArray);
             Assert.Equal("Modelo 6", Campo("ModeloEquip", "dsModeloEquip", "cdModeloEquip", "MOD6"));
 
@@ -165,8 +152,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void Acessorios_DaTecnologiaEDoVeiculo()
         {
-            Sql("DELETE FROM AcessorioTecnologia WHERE cdEmpRastrea = @p0", Emp);
-            Sql("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000161);
+            Banco.Executa("DELETE FROM AcessorioTecnologia WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000161);
             Veiculo(6000161, "R6000161", "PLA6161");
 
             Assert.True(Grava.ListaAcessorios(Emp, 61, "Trava"));
@@ -174,7 +161,7 @@ namespace ClasseBiblioteca.Tests
             Assert.False(Grava.ListaAcessorios(Emp, 61, "Trava"));
             Assert.Equal("Sirene", Campo("AcessorioTecnologia", "dsTpAcess", "cdEmpRastrea = " + Emp + " AND nrTpAcessTecn", 62));
             // Nobody writes the accessory-type mapping: 61 maps to 23, 62 stays unmapped.
-            Sql("UPDATE AcessorioTecnologia SET nrTpAcessOpen = 23, cdAcess = 6000161 WHERE cdEmpRastrea = @p0 AND nrTpAcessTecn = 61", Emp);
+            Banco.Executa("UPDATE AcessorioTecnologia SET nrTpAcessOpen = 23, cdAcess = 6000161 WHERE cdEmpRastrea = @p0 AND nrTpAcessTecn = 61", Emp);
 
             var trava = Consulta.AcessoriosTecnologia(Emp, 61);
             Assert.Equal((61, 23), (trava.tipoAcessorioTecnologia, trava.tipoAcessorioElvilor));
@@ -198,8 +185,8 @@ namespace ClasseBiblioteca.Tests
         [InlineData(1, true)]
         public void AcessoriosDoVeiculo_LiberaComandoSoComOAcessorio(int comando, bool liberado)
         {
-            Sql("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000162);
-            Sql("INSERT INTO AcessVeic (cdVeic, cdTpAcess) VALUES (@p0, 23)", 6000162);
+            Banco.Executa("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000162);
+            Banco.Executa("INSERT INTO AcessVeic (cdVeic, cdTpAcess) VALUES (@p0, 23)", 6000162);
 
             Assert.Equal(liberado, Consulta.AcessoriosDoVeiculo(Emp, 6000162, comando));
         }
@@ -210,9 +197,9 @@ namespace ClasseBiblioteca.Tests
         [InlineData(1, false)]
         public void AcessorioDeTemperatura_SoEmCarroceriaQueRecebe(int flRecebe, bool recebe)
         {
-            Sql("DELETE FROM TipoCarroceria WHERE cdTipoCar = @p0", 6000171);
-            Sql("INSERT INTO TipoCarroceria (cdTipoCar, flRecebeSensorTemperatura) VALUES (@p0, @p1)", 6000171, flRecebe);
-            Sql("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000171);
+            Banco.Executa("DELETE FROM TipoCarroceria WHERE cdTipoCar = @p0", 6000171);
+            Banco.Executa("INSERT INTO TipoCarroceria (cdTipoCar, flRecebeSensorTemperatura) VALUES (@p0, @p1)", 6000171, flRecebe);
+            Banco.Executa("DELETE FROM AcessVeic WHERE cdVeic = @p0", 6000171);
             Veiculo(6000171, "R6000171", "PLA6171", cdTipoCar: 6000171);
 
             Assert.Equal(recebe, Consulta.CarroceriaPossueSensorTemperatura(6000171));
@@ -249,7 +236,7 @@ namespace ClasseBiblioteca.Tests
             Grava.VeiculoComStatusDeEventos(Emp, 6000182, "R6000182");
 
             Assert.Equal(coluna != null, Grava.AtualizaStatusEventoVeiculo(Emp, 6000182, "R6000182", descricao, 1));
-            var linha = Sql("SELECT flAtuadorBau, flAtuadorBauLateral, flAtuadorBauTraseiro, flSensorBauLateral, flSensorPanico FROM StatusEventoVeiculo WHERE cdVeic = @p0", 6000182);
+            var linha = Banco.Tabela("SELECT flAtuadorBau, flAtuadorBauLateral, flAtuadorBauTraseiro, flSensorBauLateral, flSensorPanico FROM StatusEventoVeiculo WHERE cdVeic = @p0", 6000182);
             Assert.Equal(coluna, linha.Columns.Cast<DataColumn>().SingleOrDefault(c => linha.Rows[0][c] is int v && v == 1)?.ColumnName);
             Assert.False(Grava.AtualizaStatusEventoVeiculo(Emp, 6999999, "R6999999", descricao, 1));
         }
@@ -262,14 +249,14 @@ namespace ClasseBiblioteca.Tests
         {
             Deleta.StatusEventoVeiculo(Emp, 6000185);
             Grava.VeiculoComStatusDeEventos(Emp, 6000185, "R6000185");
-            Sql("UPDATE StatusEventoVeiculo SET flSensorPanico = 1, dtAltPanico = @p1 WHERE cdVeic = @p0", 6000185, DateTime.Now.AddMinutes(-minutos));
-            Sql("DELETE FROM Monitoracao WHERE cdMonit = @p0", 6000285);
-            Sql("DELETE FROM MonitNConf WHERE cdMonit = @p0", 6000285);
-            Sql("INSERT INTO Monitoracao (cdMonit, cdEmpRastrea, cdEndRastr, flSituacao, flSupervisor) VALUES (@p0, @p1, 'R6000185', 0, 0)", 6000285, Emp);
-            Sql("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = 329) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (329, 1)");
+            Banco.Executa("UPDATE StatusEventoVeiculo SET flSensorPanico = 1, dtAltPanico = @p1 WHERE cdVeic = @p0", 6000185, DateTime.Now.AddMinutes(-minutos));
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdMonit = @p0", 6000285);
+            Banco.Executa("DELETE FROM MonitNConf WHERE cdMonit = @p0", 6000285);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdEmpRastrea, cdEndRastr, flSituacao, flSupervisor) VALUES (@p0, @p1, 'R6000185', 0, 0)", 6000285, Emp);
+            Banco.Executa("IF NOT EXISTS (SELECT 1 FROM TipoNConf WHERE cdTpNConf = 329) INSERT INTO TipoNConf (cdTpNConf, vlPrioridade) VALUES (329, 1)");
 
             Grava.AtualizaStatusEventoVeiculo(Emp, 6000185, "R6000185", "Botão de Pânico", 0);
-            Assert.Equal(alerta, Sql("SELECT N.mmNConf FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 AND N.cdTpNConf = 329", 6000285).Rows.Count == 1);
+            Assert.Equal(alerta, Banco.Tabela("SELECT N.mmNConf FROM MonitNConf M INNER JOIN NCONF N ON N.cdNConf = M.cdNConf WHERE M.cdMonit = @p0 AND N.cdTpNConf = 329", 6000285).Rows.Count == 1);
         }
 
         // Positions 0.0001 degree apart in a minute are "at the coordinates" (1) unless the
@@ -285,15 +272,15 @@ namespace ClasseBiblioteca.Tests
         {
             DateTime agora = new DateTime(2026, 12, 14, 10, 0, 0);
             Veiculo(6000191, "R6000191", "PLA6191");
-            Sql("DELETE FROM Monitoracao WHERE cdMonit = @p0", 6000291);
-            Sql("DELETE FROM MonitHistPos WHERE cdMonit = @p0", 6000291);
-            Sql("DELETE FROM Mensagens WHERE cdMonit = @p0", 6000291);
-            Sql("DELETE FROM HistManutVeic WHERE cdVeic = @p0", 6000191);
-            Sql("INSERT INTO Monitoracao (cdMonit, cdVeic, cdEmpRastrea, flSituacao, vlUltPosLat, vlUltPosLong, vlPosAntLat, vlPosAntLong, dtUltPos, dtPosAnt) VALUES (@p0, @p1, @p2, 1, -23.5, -46.6, @p3, -46.6, @p4, @p5)",
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdMonit = @p0", 6000291);
+            Banco.Executa("DELETE FROM MonitHistPos WHERE cdMonit = @p0", 6000291);
+            Banco.Executa("DELETE FROM Mensagens WHERE cdMonit = @p0", 6000291);
+            Banco.Executa("DELETE FROM HistManutVeic WHERE cdVeic = @p0", 6000191);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdVeic, cdEmpRastrea, flSituacao, vlUltPosLat, vlUltPosLong, vlPosAntLat, vlPosAntLong, dtUltPos, dtPosAnt) VALUES (@p0, @p1, @p2, 1, -23.5, -46.6, @p3, -46.6, @p4, @p5)",
                 6000291, 6000191, Emp, -23.5 + desvio, agora, agora.AddMinutes(-1));
-            Sql("INSERT INTO MonitHistPos (cdMonit, dtPos, vlVelocidade) VALUES (@p0, @p1, @p2)", 6000291, agora, velocidade);
-            if (macro > 0) Sql("INSERT INTO Mensagens (cdMsg, cdMonit, dtCriacao, cdMacro) VALUES (@p0, @p0, @p1, @p2)", 6000291, agora, macro);
-            if (causa != null) Sql("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dtIncl, dsCausaManut, flSituacao) VALUES (@p0, @p1, @p1, @p2, 0)", 6000191, agora, causa);
+            Banco.Executa("INSERT INTO MonitHistPos (cdMonit, dtPos, vlVelocidade) VALUES (@p0, @p1, @p2)", 6000291, agora, velocidade);
+            if (macro > 0) Banco.Executa("INSERT INTO Mensagens (cdMsg, cdMonit, dtCriacao, cdMacro) VALUES (@p0, @p0, @p1, @p2)", 6000291, agora, macro);
+            if (causa != null) Banco.Executa("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dtIncl, dsCausaManut, flSituacao) VALUES (@p0, @p1, @p1, @p2, 0)", 6000191, agora, causa);
 
             Assert.Equal(situacao, Consulta.SituacaoDoVeiculoEmTransito(Emp, 6000291, agora.AddHours(-1)));
             Assert.Equal(-1, Consulta.SituacaoDoVeiculoEmTransito(Emp, 6999999, agora));
@@ -313,15 +300,15 @@ namespace ClasseBiblioteca.Tests
         {
             foreach (int causa in new[] { 5, 13, 48 })
             {
-                Sql("DELETE FROM TpAcessMotivoManut WHERE cdMotivoManutencao = @p0", causa);
-                Sql("INSERT INTO TpAcessMotivoManut (cdMotivoManutencao) VALUES (@p0)", causa);
+                Banco.Executa("DELETE FROM TpAcessMotivoManut WHERE cdMotivoManutencao = @p0", causa);
+                Banco.Executa("INSERT INTO TpAcessMotivoManut (cdMotivoManutencao) VALUES (@p0)", causa);
             }
             Veiculo(6000192, "R6000192", "PLA6192");
             Veiculo(6000193, "R6000193", "PLA6193");
-            Sql("DELETE FROM HistManutVeic WHERE cdVeic IN (6000192, 6000193)");
+            Banco.Executa("DELETE FROM HistManutVeic WHERE cdVeic IN (6000192, 6000193)");
             // An older request with another situation is ignored.
-            Sql("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dsCausaManut, flSituacao) VALUES (@p0, @p1, '5|13|48', 1)", 6000192, new DateTime(2026, 1, 1));
-            Sql("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dsCausaManut, flSituacao) VALUES (@p0, @p1, @p2, @p3)", carreta > 0 ? carreta : 6000192, new DateTime(2026, 2, 1), causas, situacao);
+            Banco.Executa("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dsCausaManut, flSituacao) VALUES (@p0, @p1, '5|13|48', 1)", 6000192, new DateTime(2026, 1, 1));
+            Banco.Executa("INSERT INTO HistManutVeic (cdVeic, dtSolicita, dsCausaManut, flSituacao) VALUES (@p0, @p1, @p2, @p3)", carreta > 0 ? carreta : 6000192, new DateTime(2026, 2, 1), causas, situacao);
 
             Assert.Equal(coberto, Consulta.VeiculoEmManutencao(Emp, "R6000192", alerta, carreta));
             Assert.True(Consulta.ConsultaCausaDaManutencao(48));

@@ -19,40 +19,27 @@ namespace ClasseBiblioteca.Tests
         const int Emp = 11000001, Cli = 11000301;
         static readonly DateTime Inicio = new DateTime(2026, 1, 1, 8, 0, 0);
 
-        // Runs one statement with parameters @p0, @p1, ... on the main database; a SELECT comes
-        // back as a table.
-        static DataTable Sql(string sql, params object[] v)
-        {
-            var bd = new BDTransaction();
-            bd.AbreConexao();
-            for (int i = 0; i < v.Length; i++) bd.Comando.Parameters.AddWithValue("@p" + i, v[i] ?? DBNull.Value);
-            var t = sql.StartsWith("SELECT") ? bd.selectDataTable(sql) : new DataTable();
-            if (!sql.StartsWith("SELECT")) bd.executaSQL(sql, 1);
-            bd.FechaConexao();
-            return t;
-        }
-
         // First column of every row the SELECT returns.
-        static object[] Coluna(string sql, params object[] v) => Sql(sql, v).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
+        static object[] Coluna(string sql, params object[] v) => Banco.Tabela(sql, v).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
 
         static void Viagem(int cdViag, int situacao, int cli = Cli, int? rota = null, string cpf1 = null, string cpf2 = null, int? risco = null)
         {
-            Sql("DELETE FROM Viagem WHERE cdViag = @p0", cdViag);
-            Sql("INSERT INTO Viagem (cdViag, cdmonitviag, CdCli, cdEndRastr, nrPlacaCavalo, cdVeic, cdEmpRastrea, cdRota, nrCPFMot1, nrCPFMot2, flSituacao, dtPrevIni, cdGerRiscoCli) " +
+            Banco.Executa("DELETE FROM Viagem WHERE cdViag = @p0", cdViag);
+            Banco.Executa("INSERT INTO Viagem (cdViag, cdmonitviag, CdCli, cdEndRastr, nrPlacaCavalo, cdVeic, cdEmpRastrea, cdRota, nrCPFMot1, nrCPFMot2, flSituacao, dtPrevIni, cdGerRiscoCli) " +
                 "VALUES (@p0, @p0, @p1, @p2, 'PLA1101', @p0, @p3, @p4, @p5, @p6, @p7, @p8, @p9)", cdViag, cli, "R" + cdViag, Emp, rota, cpf1, cpf2, situacao, Inicio, risco);
         }
 
         static void Monit(int cdMonit, string rastr, int situacao, int? viag, int? cli, int dias = 30, int emp = Emp, DateTime? encerra = null)
         {
-            Sql("DELETE FROM Monitoracao WHERE cdMonit = @p0", cdMonit);
-            Sql("INSERT INTO Monitoracao (cdMonit, cdViag, CdCli, CdEmpRastrea, CdEndRastr, flSituacao, dtIniMonit, dtFimMonit, dtEncerraMonit) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdMonit = @p0", cdMonit);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdViag, CdCli, CdEmpRastrea, CdEndRastr, flSituacao, dtIniMonit, dtFimMonit, dtEncerraMonit) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
                 cdMonit, viag, cli, emp, rastr, situacao, Inicio, Inicio.AddDays(dias), encerra);
         }
 
         static void Cliente(int cdCli, int flTpEmbarque, int flNaoVerificaDistancia = 0)
         {
-            Sql("DELETE FROM Cliente WHERE CdCli = @p0", cdCli);
-            Sql("INSERT INTO Cliente (CdCli, flTpEmbarqueMotorista, flNaoVerificaDistanciaEntrega) VALUES (@p0, @p1, @p2)", cdCli, flTpEmbarque, flNaoVerificaDistancia);
+            Banco.Executa("DELETE FROM Cliente WHERE CdCli = @p0", cdCli);
+            Banco.Executa("INSERT INTO Cliente (CdCli, flTpEmbarqueMotorista, flNaoVerificaDistanciaEntrega) VALUES (@p0, @p1, @p2)", cdCli, flTpEmbarque, flNaoVerificaDistancia);
         }
 
         // A target of the trip through the library's writer (situation 0, city 11000001).
@@ -62,7 +49,7 @@ namespace ClasseBiblioteca.Tests
 
         static void Ponto(int viag, int seq, int flOrigem, int codigo, string nome, string lat, int tipo)
         {
-            Sql("INSERT INTO PontoViagem (cdViag, nrSeq, flOrigem, cdApoio, cdDoc, dsNome, vlLat, vlLong, dsRua, nrRua, dsBairro, cdCID, cdTpAlvo) " +
+            Banco.Executa("INSERT INTO PontoViagem (cdViag, nrSeq, flOrigem, cdApoio, cdDoc, dsNome, vlLat, vlLong, dsRua, nrRua, dsBairro, cdCID, cdTpAlvo) " +
                 "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p6, 'Rua B', '20', 'Bairro', 11000001, @p7)",
                 viag, seq, flOrigem, flOrigem == 1 ? (object)codigo : null, flOrigem == 2 ? (object)codigo : null, nome, lat, tipo);
         }
@@ -85,9 +72,9 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void Viagem_DetalhesDadosSituacaoERegraDeRisco()
         {
-            Sql("DELETE FROM GerRiscoCli WHERE cdGerRiscoCli IN (11000901, 11000902)");
-            Sql("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000901, 7)");
-            Sql("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000902, NULL)");
+            Banco.Executa("DELETE FROM GerRiscoCli WHERE cdGerRiscoCli IN (11000901, 11000902)");
+            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000901, 7)");
+            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000902, NULL)");
             Viagem(11000101, 1, rota: 11000401, cpf1: "12345678901", risco: 11000901);
             Viagem(11000102, 0);
 
@@ -106,13 +93,13 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void ComplementoDaViagem_LidoEAtualizado()
         {
-            Sql("DELETE FROM ViagemCompl WHERE cdViag = 11000111");
-            Sql("INSERT INTO ViagemCompl (cdViag, FLPROCTEMP, DTINCLPROCTEMP, DTULTPROCTEMP, cdPAS) VALUES (11000111, 1, @p0, @p0, 5)", Inicio);
+            Banco.Executa("DELETE FROM ViagemCompl WHERE cdViag = 11000111");
+            Banco.Executa("INSERT INTO ViagemCompl (cdViag, FLPROCTEMP, DTINCLPROCTEMP, DTULTPROCTEMP, cdPAS) VALUES (11000111, 1, @p0, @p0, 5)", Inicio);
 
             var c = Consulta.complementoDaViagem(11000111);
             Assert.Equal((11000111, 1, Inicio, 5), (c.codigoViagem, c.processaTemperatura, c.dataInclusao, c.codigoPas));
             Assert.True(Grava.AtualizaComplementoDaViagem(11000111, 2));
-            Assert.Equal(2, Sql("SELECT FLPROCTEMP FROM ViagemCompl WHERE cdViag = 11000111").Rows[0][0]);
+            Assert.Equal(2, Banco.Tabela("SELECT FLPROCTEMP FROM ViagemCompl WHERE cdViag = 11000111").Rows[0][0]);
             Assert.Equal(0, Consulta.complementoDaViagem(11000111).codigoViagem);
             Assert.False(Grava.AtualizaComplementoDaViagem(11999999, 2));
         }
@@ -123,10 +110,10 @@ namespace ClasseBiblioteca.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             const int viag = 11000121;
             string longo = "Centro de Distribuicao Regional Sudeste Paulista Norte";
-            Sql("DELETE FROM EmpRastreamento WHERE CDEMPRASTREA = @p0", Emp);
-            Sql("INSERT INTO EmpRastreamento (CDEMPRASTREA, VLINTELIGENCIAEMB) VALUES (@p0, 10)", Emp);
+            Banco.Executa("DELETE FROM EmpRastreamento WHERE CDEMPRASTREA = @p0", Emp);
+            Banco.Executa("INSERT INTO EmpRastreamento (CDEMPRASTREA, VLINTELIGENCIAEMB) VALUES (@p0, 10)", Emp);
             Viagem(viag, 0, rota: 11000401);
-            Sql("DELETE FROM PontoViagem WHERE cdViag = @p0", viag);
+            Banco.Executa("DELETE FROM PontoViagem WHERE cdViag = @p0", viag);
             Ponto(viag, 1, 1, 77, longo, "-23.5", 1);
             Ponto(viag, 2, 2, 88, "Cliente B", "-22.9", 2);
             Ponto(viag, 3, 1, 99, "Sem coordenada", null, 1);
@@ -137,7 +124,7 @@ namespace ClasseBiblioteca.Tests
             for (int vez = 0; vez < 2; vez++)
             {
                 Assert.Equal(new[] { 2 }, Funcao.AssociaAlvos(Emp, viag).Keys);
-                var alvos = Sql("SELECT dsNome, cdTpAlvo, flSituacao FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag).Rows.Cast<DataRow>()
+                var alvos = Banco.Tabela("SELECT dsNome, cdTpAlvo, flSituacao FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag).Rows.Cast<DataRow>()
                     .Select(r => (r[0], r[1], r[2]));
                 Assert.Equal(new (object, object, object)[] { (("77  " + longo).Substring(0, 50), 5, 0), ("88  Cliente B", 4, 0) }, alvos);
             }
@@ -152,14 +139,14 @@ namespace ClasseBiblioteca.Tests
         public void AssociaAlvos_RecusaSemEmbarcar(int viag, int situacao, int pontos, int maximo, string motivo)
         {
             const int emp = 11000002;
-            Sql("DELETE FROM EmpRastreamento WHERE CDEMPRASTREA = @p0", emp);
-            Sql("INSERT INTO EmpRastreamento (CDEMPRASTREA, VLINTELIGENCIAEMB) VALUES (@p0, @p1)", emp, maximo);
+            Banco.Executa("DELETE FROM EmpRastreamento WHERE CDEMPRASTREA = @p0", emp);
+            Banco.Executa("INSERT INTO EmpRastreamento (CDEMPRASTREA, VLINTELIGENCIAEMB) VALUES (@p0, @p1)", emp, maximo);
             Viagem(viag, situacao);
-            Sql("DELETE FROM PontoViagem WHERE cdViag = @p0", viag);
+            Banco.Executa("DELETE FROM PontoViagem WHERE cdViag = @p0", viag);
             for (int i = 1; i <= pontos; i++) Ponto(viag, i, 2, i, "Ponto " + i, "-23.5", 2);
 
             Assert.Equal(motivo, Funcao.AssociaAlvos(emp, viag)[5]);
-            Assert.Empty(Sql("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0", viag).Rows);
+            Assert.Empty(Banco.Tabela("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0", viag).Rows);
         }
 
         [Fact]
@@ -169,10 +156,10 @@ namespace ClasseBiblioteca.Tests
             const int viag = 11000125;
             Viagem(viag, 1);
             Deleta.AlvosEmbarcado(viag);
-            Sql("DELETE FROM Cidade WHERE CdCid = 11000001");
-            Sql("DELETE FROM Estado WHERE cdUF = 11000001");
-            Sql("INSERT INTO Estado (cdUF, dsSiglaUF) VALUES (11000001, 'SP')");
-            Sql("INSERT INTO Cidade (CdCid, dsNomeCid, cdUF) VALUES (11000001, 'Sao Paulo', 11000001)");
+            Banco.Executa("DELETE FROM Cidade WHERE CdCid = 11000001");
+            Banco.Executa("DELETE FROM Estado WHERE cdUF = 11000001");
+            Banco.Executa("INSERT INTO Estado (cdUF, dsSiglaUF) VALUES (11000001, 'SP')");
+            Banco.Executa("INSERT INTO Cidade (CdCid, dsNomeCid, cdUF) VALUES (11000001, 'Sao Paulo', 11000001)");
 
             Assert.False(Consulta.AlvosCadastrados(viag));
             Assert.True(Alvo(viag, 1, 77, 0, 5, "Apoio"));
@@ -206,15 +193,15 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.AtualizaSituacaoDoAlvo(Emp, viag, 1, null, "Todos"));
             Assert.Equal("|1|", Consulta.SituacaoDosAlvos(viag));
 
-            int cdAlvoEmb = (int)Sql("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0 AND nrSeq = 2", viag).Rows[0][0];
+            int cdAlvoEmb = (int)Banco.Tabela("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0 AND nrSeq = 2", viag).Rows[0][0];
             Assert.True(Grava.AjustaTipoAlvoParaEmbarque(viag, cdAlvoEmb, 9));
             Assert.False(Grava.AjustaTipoAlvoParaEmbarque(11999999, cdAlvoEmb, 9));
             Assert.Equal(new object[] { 5, 9 }, Coluna("SELECT cdTpAlvo FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag));
 
             Assert.True(Grava.AtualizaSituacaoDoAlvoNaViagem(viag, 3));
-            Assert.Equal(3, Sql("SELECT flAlvos FROM Viagem WHERE cdViag = @p0", viag).Rows[0][0]);
+            Assert.Equal(3, Banco.Tabela("SELECT flAlvos FROM Viagem WHERE cdViag = @p0", viag).Rows[0][0]);
             Assert.True(Grava.AtualizaSituacaoDoAlvoNaViagem(viag, 0));
-            Assert.Equal(DBNull.Value, Sql("SELECT flAlvos FROM Viagem WHERE cdViag = @p0", viag).Rows[0][0]);
+            Assert.Equal(DBNull.Value, Banco.Tabela("SELECT flAlvos FROM Viagem WHERE cdViag = @p0", viag).Rows[0][0]);
             Assert.False(Grava.AtualizaSituacaoDoAlvoNaViagem(11999999, 3));
 
             Assert.True(Deleta.AlvosEmbarcado(viag));
@@ -244,7 +231,7 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void ListaDePerfilalvo_GravaUmaVezPorServidor()
         {
-            Sql("DELETE FROM AlvoPerfil WHERE idPerfil = 11000001");
+            Banco.Executa("DELETE FROM AlvoPerfil WHERE idPerfil = 11000001");
             Assert.True(Grava.ListaDePerfilalvo(Emp, "srv1", 11000001, "Perfil"));
             Assert.False(Grava.ListaDePerfilalvo(Emp, "srv1", 11000001, "Perfil"));
             Assert.True(Grava.ListaDePerfilalvo(Emp, "srv2", 11000001, "Perfil"));
@@ -254,8 +241,8 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void ExisteRota_SoQuandoARotaMudou()
         {
-            Sql("DELETE FROM Rota WHERE cdRota = 11000401");
-            Sql("INSERT INTO Rota (cdRota, dsRota, cdCli) VALUES (11000401, 'Rota SP-RJ', @p0)", Cli);
+            Banco.Executa("DELETE FROM Rota WHERE cdRota = 11000401");
+            Banco.Executa("INSERT INTO Rota (cdRota, dsRota, cdCli) VALUES (11000401, 'Rota SP-RJ', @p0)", Cli);
             Viagem(11000103, 1, rota: 11000401);
 
             var rota = Consulta.ExisteRota(11000103, Cli, 0);
@@ -267,12 +254,12 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void Motoristas_GravadosEBuscadosPorCpfOuPlaca()
         {
-            Sql("DELETE FROM IntegraMotorista WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM IntegraMotorista WHERE cdEmpRastrea = @p0", Emp);
             Assert.Equal(0, Consulta.BuscaUltimoMototistaIntegrado(Emp));
             Assert.True(Grava.Motorista(Emp, 11000701, "PLA1101", "00", "12345678901", "login", "senha"));
             Assert.False(Grava.Motorista(Emp, 11000701, "Outro", "00", "1", "login", "senha"));
             Assert.True(Grava.Motorista(Emp, 11000702, "Joao", "00", "10987654321", "joao", "senha"));
-            Assert.Equal("PLA1101", Sql("SELECT dsNome FROM IntegraMotorista WHERE cdMotorista = 11000701").Rows[0][0]);
+            Assert.Equal("PLA1101", Banco.Tabela("SELECT dsNome FROM IntegraMotorista WHERE cdMotorista = 11000701").Rows[0][0]);
 
             Assert.Equal(11000702, Consulta.BuscaUltimoMototistaIntegrado(Emp));
             Assert.Equal(11000702, Consulta.MotoristaNaTecnologia(Emp, "CPF", "10987654321"));
@@ -286,7 +273,7 @@ namespace ClasseBiblioteca.Tests
         public void EmbarcaEDesembarcaMotorista_PorCpfOuPorPlaca(int flTpEmbarque, string tipo, int motorista1, int motorista2)
         {
             int cli = 11000310 + flTpEmbarque, embarque = 11000131 + flTpEmbarque, desembarque = 11000133 + flTpEmbarque;
-            Sql("DELETE FROM IntegraMotorista WHERE cdEmpRastrea = @p0", Emp);
+            Banco.Executa("DELETE FROM IntegraMotorista WHERE cdEmpRastrea = @p0", Emp);
             Grava.Motorista(Emp, 11000701, "PLA1101", "00", "12345678901", "login", "senha");
             Grava.Motorista(Emp, 11000702, "Joao", "00", "10987654321", "joao", "senha");
             Cliente(cli, flTpEmbarque);
@@ -309,19 +296,19 @@ namespace ClasseBiblioteca.Tests
         {
             const int emp = 1515658, veic = 11000501;
             DateTime data = Inicio.AddDays(1);
-            Sql("DELETE FROM Veiculo WHERE cdVeic = @p0", veic);
-            Sql("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (@p0, @p1, 'R11000501')", veic, emp);
-            Sql("DELETE FROM VeiculoTemperatura WHERE cdVeic = @p0", veic);
-            Sql("DELETE FROM AcessVeic WHERE cdVeic = @p0", veic);
-            Sql("DELETE FROM MonitHistTemp WHERE cdMonit = 11000251");
+            Banco.Executa("DELETE FROM Veiculo WHERE cdVeic = @p0", veic);
+            Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (@p0, @p1, 'R11000501')", veic, emp);
+            Banco.Executa("DELETE FROM VeiculoTemperatura WHERE cdVeic = @p0", veic);
+            Banco.Executa("DELETE FROM AcessVeic WHERE cdVeic = @p0", veic);
+            Banco.Executa("DELETE FROM MonitHistTemp WHERE cdMonit = 11000251");
             Monit(11000251, "R11000501", 1, 11000141, Cli, emp: emp);
 
             Assert.True(Grava.Temperatura(emp, "R11000501", 5.5, 30, -60, data));
             Assert.False(Grava.Temperatura(emp, "R11000501", 29, 30, -60, data));
 
-            var hist = Assert.Single(Sql("SELECT vlTemp1, vlTemp2, vlTemp3, cdViag, dtTemp FROM MonitHistTemp WHERE cdMonit = 11000251").Rows.Cast<DataRow>());
+            var hist = Assert.Single(Banco.Tabela("SELECT vlTemp1, vlTemp2, vlTemp3, cdViag, dtTemp FROM MonitHistTemp WHERE cdMonit = 11000251").Rows.Cast<DataRow>());
             Assert.Equal(new object[] { 5500, DBNull.Value, DBNull.Value, 11000141, data }, hist.ItemArray);
-            var disp = Sql("SELECT vlTemp1, vlTemp2, dtUltTemp FROM VeiculoTemperatura WHERE cdVeic = @p0", veic).Rows[0];
+            var disp = Banco.Tabela("SELECT vlTemp1, vlTemp2, dtUltTemp FROM VeiculoTemperatura WHERE cdVeic = @p0", veic).Rows[0];
             Assert.Equal(new object[] { 5500, DBNull.Value, data }, disp.ItemArray);
             Assert.Equal(new object[] { 29 }, Coluna("SELECT cdTpAcess FROM AcessVeic WHERE cdVeic = @p0", veic));
         }
@@ -335,11 +322,11 @@ namespace ClasseBiblioteca.Tests
         [InlineData(37206, Cli, 2, null, 5, false)]
         public void Temperatura_FaixaPorEmpresaEClienteEMonitoracaoDaData(int emp, int cli, int situacao, int? diasAteEncerrar, double temperatura, bool grava)
         {
-            Sql("DELETE FROM MonitHistTemp WHERE cdMonit = 11000252");
+            Banco.Executa("DELETE FROM MonitHistTemp WHERE cdMonit = 11000252");
             Monit(11000252, "R11000502", situacao, 11000142, cli, emp: emp, encerra: diasAteEncerrar.HasValue ? Inicio.AddDays(diasAteEncerrar.Value) : (DateTime?)null);
 
             Assert.Equal(grava, Grava.Temperatura(emp, "R11000502", temperatura, 1000, 1000, Inicio.AddDays(1)));
-            Assert.Equal(grava ? 1 : 0, Sql("SELECT vlTemp1 FROM MonitHistTemp WHERE cdMonit = 11000252").Rows.Count);
+            Assert.Equal(grava ? 1 : 0, Banco.Tabela("SELECT vlTemp1 FROM MonitHistTemp WHERE cdMonit = 11000252").Rows.Count);
         }
 
         // The vehicle's device keeps -40..28 for 164048 and 17803, -50..80 for other companies.
@@ -349,9 +336,9 @@ namespace ClasseBiblioteca.Tests
         [InlineData(164048, 20.5, 20500)]
         public void DispositivoDeTemperatura_FaixaDaEmpresa(int emp, double temperatura, int? gravado)
         {
-            Sql("DELETE FROM Veiculo WHERE cdVeic = 11000502");
-            Sql("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (11000502, @p0, 'R11000503')", emp);
-            Sql("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
+            Banco.Executa("DELETE FROM Veiculo WHERE cdVeic = 11000502");
+            Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (11000502, @p0, 'R11000503')", emp);
+            Banco.Executa("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
 
             Consulta.DispositivoDeTemperaturaDoVeiculo(emp, "R11000503", temperatura, -999, -999, Inicio, -999, -999, -999);
             Assert.Equal(gravado.HasValue ? new object[] { gravado.Value } : new object[0], Coluna("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
@@ -367,9 +354,9 @@ namespace ClasseBiblioteca.Tests
         public void TesteDeTemperatura_GravaDetalheDoTesteDoRastreador(int emp, double temperatura, int? gravado)
         {
             const int teste = 11000601;
-            Sql("DELETE FROM SilTesteTemp WHERE cdTesteTemp = @p0", teste);
-            Sql("DELETE FROM SilTesteTempDetalhes WHERE cdTesteTemp = @p0", teste);
-            Sql("INSERT INTO SilTesteTemp (cdTesteTemp, cdEmpRastrea, nrRastreador, flSituacao) VALUES (@p0, @p1, 'R11000601', 0)", teste, emp);
+            Banco.Executa("DELETE FROM SilTesteTemp WHERE cdTesteTemp = @p0", teste);
+            Banco.Executa("DELETE FROM SilTesteTempDetalhes WHERE cdTesteTemp = @p0", teste);
+            Banco.Executa("INSERT INTO SilTesteTemp (cdTesteTemp, cdEmpRastrea, nrRastreador, flSituacao) VALUES (@p0, @p1, 'R11000601', 0)", teste, emp);
 
             Assert.Equal(gravado.HasValue, Grava.TesteDeTemperatura(emp, "R11000601", temperatura, 99000, 99000, 99000, 99000, 99000, Inicio));
             Assert.Equal(gravado.HasValue ? new object[] { gravado.Value } : new object[0], Coluna("SELECT vlTemp1 FROM SilTesteTempDetalhes WHERE cdTesteTemp = @p0", teste));
@@ -379,11 +366,11 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void VeiculoEmTesteDeTemperatura_PoeOTesteEmAndamento()
         {
-            Sql("DELETE FROM SilTesteTemp WHERE cdTesteTemp = 11000602");
-            Sql("INSERT INTO SilTesteTemp (cdTesteTemp, cdEmpRastrea, nrRastreador, flSituacao) VALUES (11000602, @p0, 'R11000602', 0)", Emp);
+            Banco.Executa("DELETE FROM SilTesteTemp WHERE cdTesteTemp = 11000602");
+            Banco.Executa("INSERT INTO SilTesteTemp (cdTesteTemp, cdEmpRastrea, nrRastreador, flSituacao) VALUES (11000602, @p0, 'R11000602', 0)", Emp);
 
             Assert.Equal(11000602, Consulta.VeiculoEmTesteDeTemperatura(Emp, "R11000602"));
-            Assert.Equal(1, Sql("SELECT flSituacao FROM SilTesteTemp WHERE cdTesteTemp = 11000602").Rows[0][0]);
+            Assert.Equal(1, Banco.Tabela("SELECT flSituacao FROM SilTesteTemp WHERE cdTesteTemp = 11000602").Rows[0][0]);
             Assert.Equal(0, Consulta.VeiculoEmTesteDeTemperatura(Emp, "R11999999"));
         }
     }
