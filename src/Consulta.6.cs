@@ -478,10 +478,8 @@ namespace ClasseBiblioteca
                         if (!string.IsNullOrEmpty(DrVeic["cdEmpRastrea"].ToString()))
                             Veic.codigoEmpRastrea = int.Parse(DrVeic["cdEmpRastrea"].ToString());
 
-                        // When the second tracking-company column has a value, it replaces the
-                        // first one in codigoEmpRastrea.
                         if (!string.IsNullOrEmpty(DrVeic["cdEmpRastrea2"].ToString()))
-                            Veic.codigoEmpRastrea = int.Parse(DrVeic["cdEmpRastrea2"].ToString());
+                            Veic.codigoEmpRastrea2 = int.Parse(DrVeic["cdEmpRastrea2"].ToString());
 
                         Veic.codigoRastreador = DrVeic["cdEnderRastr"].ToString();
                         Veic.codigoRastreador2 = DrVeic["cdEnderRastr2"].ToString();

@@ -1089,7 +1089,7 @@ namespace ClasseBiblioteca
             string maskaraSemBarra = pdescricaoMaskara;
 
             string[] maskaraFormatada = maskaraSemBarra.Replace(inverterBarra, pularLinhaEmCelular).Split('_');
-            string[] descrMacroFormatada = retorna.msgMacro.Split('_');
+            string[] descrMacroFormatada = pdescricaoOriginal.Split('_');
 
             string descrMacroFinal = null;
 
@@ -1572,6 +1572,7 @@ namespace ClasseBiblioteca
     }
     public static bool VerificarConfigRegraAlarme(int cdMonit, char tipoAlerta)
     {
+      bool retorno = false;
       int vdCodigoViagem = 0;
       BDTransaction banco = new BDTransaction();
       SqlDataReader dr;
@@ -1601,7 +1602,7 @@ namespace ClasseBiblioteca
             {
               dr.Read();
               if (dr["flLerAutoAlarmes"].ToString() == "1")
-                return true;
+                retorno = true;
             }
           }
           else
@@ -1618,7 +1619,7 @@ namespace ClasseBiblioteca
             {
               dr.Read();
               if (dr["flLerAutoAlarmesSemViag"].ToString() == "1")
-                return true;
+                retorno = true;
             }
           }
           if (!dr.IsClosed) dr.Close();
@@ -1647,7 +1648,7 @@ namespace ClasseBiblioteca
             {
               dr.Read();
               if (dr["flLerAutoMacros"].ToString() == "1")
-                return true;
+                retorno = true;
             }
           }
           else
@@ -1664,14 +1665,16 @@ namespace ClasseBiblioteca
             {
               dr.Read();
               if (dr["flLerAutoMacrosSemViag"].ToString() == "1")
-                return true;
+                retorno = true;
             }
           }
           if (!dr.IsClosed) dr.Close();
         }
+
+        banco.FechaConexao();
       }
 
-      return false;
+      return retorno;
     }
     public static string EliminaCaracterEspecial(string pdescricaoConteudo, string ptipo = null)
     {

@@ -232,10 +232,11 @@ namespace ClasseBiblioteca
                                                                 lbd.Comando.Parameters.AddWithValue("@cdNConf", codigoAlerta);
                                                                 lbd.Comando.Parameters.AddWithValue("@cdTpNConf", pcodigoAlerta);
                                                                 lbd.Comando.Parameters.AddWithValue("@flSituacao", psituacaoAlerta);
+                                                                lbd.Comando.Parameters.AddWithValue("@dtUltPos", pdataPosicao);
 
                                                                 if (lbd.executaSQL(
-                                                                    " INSERT into MonitNConf(cdNConf, cdMonit, CdOp, flSituacao, cdTpnConf)" +
-                                                                    "									values(@cdNConf, @cdMonit, 0, @flSituacao, @cdTpNConf)"
+                                                                    " INSERT into MonitNConf(cdNConf, cdMonit, CdOp, flSituacao, cdTpnConf, dtUltPos)" +
+                                                                    "									values(@cdNConf, @cdMonit, 0, @flSituacao, @cdTpNConf, @dtUltPos)"
                                                                     , 1)) {
                                                                     alertaGravado = true;
                                                                     // The alert level is only recalculated once the link

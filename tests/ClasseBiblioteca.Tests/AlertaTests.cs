@@ -73,14 +73,16 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(7, Convert.ToInt32(Banco.Valor("SELECT flMotivoSuper FROM MonitHistSuper WHERE cdMonit = @p0", n)));
             Assert.Contains("Enviado ao SUPERVISOR", Banco.Valor("SELECT dsDesc FROM MonitCheckPoint WHERE cdMonit = @p0", n).ToString());
 
-            // O mesmo tipo ainda aberto: vira alarme (mensagem), sem novo alerta.
-            Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
+            // O mesmo tipo ainda aberto, noutra posição: vira alarme (mensagem), sem novo alerta.
+            Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos.AddMinutes(1), 0));
             Assert.Single(Alertas(n).Rows);
             Assert.Equal("Painel", Banco.Valor("SELECT dsMsg FROM Mensagens WHERE cdMonit = @p0", n));
 
-            // Já gerado para a mesma posição: nada mais é gravado.
-            Banco.Executa("UPDATE MonitNConf SET dtUltPos = @p1 WHERE cdMonit = @p0", n, dtPos);
+            // Já gerado para a mesma posição, mesmo depois de fechado: nada mais é gravado.
+            Banco.Executa("UPDATE MonitNConf SET flSituacao = 10 WHERE cdMonit = @p0", n);
+            Assert.True(Consulta.MesmoTipoAlertaGerado(n, tipo, dtPos, Emp));
             Assert.False(Grava.AlertaMonitoracao(Emp, "R" + n, tipo, "Painel violado", 7, dtPos, 0));
+            Assert.Single(Alertas(n).Rows);
             Assert.Equal(1, Banco.Tabela("SELECT cdMsg FROM Mensagens WHERE cdMonit = @p0", n).Rows.Count);
             Assert.Equal(logs, Logs());
         }
@@ -210,6 +212,9 @@ namespace ClasseBiblioteca.Tests
                 Assert.Equal(le, Consulta.RegraPermiteGerarAlarme(monit, tipo));
                 Assert.Equal(le, Funcao.VerificarConfigRegraAlarme(monit, tipo));
             }
+            // Mais chamadas que o pool de conexões (100): cada uma devolve a sua conexão.
+            for (int i = 0; i < 200; i++)
+                Assert.True(Funcao.VerificarConfigRegraAlarme(semViag, 'A'));
         }
 
         [Fact]

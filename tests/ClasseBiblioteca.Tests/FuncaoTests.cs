@@ -149,6 +149,7 @@ namespace ClasseBiblioteca.Tests
         [InlineData(75657, "[ABC1234][500]", "Placa c1# Peso c2#", null, "#", "Placa #ABC1234] Peso #500", "|ABC1234|500|")]
         [InlineData(1093381, "ABC1234_500", "Placa:# Peso:#", null, null, "Placa:ABC1234 Peso:500", "| ABC1234| 500|")]
         [InlineData(2132281, "ABC1234_500", "Placa c1# Peso c2#", null, null, "Placa ABC1234 Peso 500", "|ABC1234|500|")]
+        [InlineData(0, "_ABC1234_500", "00001Placa: _00002 Peso: _", null, null, "Macro 5Versão 1  Placa: ABC1234 Peso: 500", "_ABC1234_500")]
         [InlineData(999, "ABC1234_500", "Placa c1# Peso c2#", null, null, "", "ABC1234_500")]
         public void FormataMacroPorEmpresa(int empresa, string original, string mascara, string layout, string marcador, string msg, string msgOriginal)
         {

@@ -31,11 +31,13 @@ namespace ClasseBiblioteca.Tests
         {
             Veiculo(6000101, "R6000101", "PLA6101");
             Veiculo(6000102, "R6000102", "PLA6102", "R6000192");
+            Banco.Executa("UPDATE Veiculo SET cdEmpRastrea2 = @p1 WHERE cdVeic = @p0", 6000102, Emp + 1);
 
             var um = Consulta.DadosDoVeiculo(Emp, "R6000101");
             Assert.Equal((6000101, Emp, "R6000101", "", "PLA6101"), (um.codigoVeiculo, um.codigoEmpRastrea, um.codigoRastreador, um.codigoRastreador2, um.numeroPlaca));
             var dois = Consulta.DadosDoVeiculo(Emp, "R6000102");
             Assert.Equal(("R6000102", "R6000192"), (dois.codigoRastreador, dois.codigoRastreador2));
+            Assert.Equal((Emp, Emp + 1), (dois.codigoEmpRastrea, dois.codigoEmpRastrea2));
             Assert.Equal(0, Consulta.DadosDoVeiculo(Emp, "R6999999").codigoVeiculo);
 
             var tabela = Consulta.DadosDoVeiculo(Emp, "R6000102", "qualquer");
