@@ -9,10 +9,7 @@ namespace PostSharp.Aspects
     public enum FlowBehavior
     {
         Default,
-        Continue,
-        RethrowException,
-        Return,
-        ThrowException
+        Continue
     }
 
     public class MethodExecutionArgs
@@ -24,7 +21,7 @@ namespace PostSharp.Aspects
         }
 
         public IList<object> Arguments { get; private set; }
-        public MethodBase Method { get; set; }
+        public MethodBase Method { get; private set; }
         public Exception Exception { get; set; }
         public FlowBehavior FlowBehavior { get; set; }
     }

@@ -9,7 +9,7 @@ using Xunit;
 namespace ClasseBiblioteca.Tests
 {
     /// <summary>
-    /// Alertas, alarmes, suas regras, eventos da tecnologia e e-mail de não conformidade (issue 10).
+    /// Alertas, alarmes, suas regras, eventos da tecnologia e e-mail de não conformidade.
     /// Chaves próprias: 10000000-10999999 (monitoração, cliente, viagem e rastreador "R" + n de
     /// cada teste).
     /// </summary>
@@ -218,61 +218,175 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void AlertasPendentesDuplicadosEConfiguracaoDoTipo()
+        public void PrioridadeDeCores_DoTipoOuZero()
+        {
+            TipoNConf(10000801, 6);
+            int logs = Logs();
+            Assert.Equal(6, Consulta.PrioridadeDeCores(10000801));
+            Assert.Equal(0, Consulta.PrioridadeDeCores(10000899));
+            Assert.Equal(logs, Logs());
+        }
+
+        [Fact]
+        public void EventosDeAlerta_DoTipo()
+        {
+            Insere("INSERT INTO EventoAlerta (cdTpNConf, cdEvento) VALUES (10000811, 10000812)");
+            Assert.Equal(10000812, Consulta.EventosDeAlerta(10000811));
+        }
+
+        /// <summary>Monitoração n com um alerta aberto (situação 6) do tipo n+1 na posição dtPos e um fechado (10) do tipo n+5.</summary>
+        static void AlertaAbertoEFechado(int n, DateTime dtPos)
+        {
+            Monitoracao(n);
+            Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf, dtUltPos) VALUES (@p0, @p1, 0, 6, @p2, @p3)", n + 3, n, n + 1, dtPos);
+            Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf) VALUES (@p0, @p1, 0, 10, @p2)", n + 4, n, n + 5);
+        }
+
+        [Fact]
+        public void ExisteAlertaPendente_SoDoTipoAberto()
+        {
+            const int n = 10000820;
+            AlertaAbertoEFechado(n, DateTime.Now);
+            int logs = Logs();
+            Assert.True(Consulta.ExisteAlertaPendente(n, n + 1));
+            Assert.False(Consulta.ExisteAlertaPendente(n, n + 5));
+            Assert.Equal(logs, Logs());
+        }
+
+        [Fact]
+        public void AlarmesPendente_SoDoTipoAberto()
+        {
+            const int n = 10000830;
+            AlertaAbertoEFechado(n, DateTime.Now);
+            int logs = Logs();
+            Assert.True(Consulta.AlarmesPendente(n, n + 1));
+            Assert.False(Consulta.AlarmesPendente(n, n + 5));
+            Assert.Equal(logs, Logs());
+        }
+
+        [Fact]
+        public void MesmoTipoAlertaGerado_NaMesmaPosicao()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            const int n = 10000800, tipo = 10000801;
+            const int n = 10000840;
             var dtPos = new DateTime(2026, 4, 5, 6, 7, 8);
-            Monitoracao(n);
-            TipoNConf(tipo, 6);
-            Insere("INSERT INTO EventoAlerta (cdTpNConf, cdEvento) VALUES (@p0, 10000802)", tipo);
-            Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf, dtUltPos) VALUES (10000803, @p0, 0, 6, @p1, @p2)", n, tipo, dtPos);
-            Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf) VALUES (10000804, @p0, 0, 10, 10000805)", n);
-            Banco.Executa("UPDATE Monitoracao SET DSNAOGERARALERTAS = '5| 10000806 |', DSNAOGERARALERTASALVO = '10000807' WHERE cdMonit = @p0", n);
-            Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 1)", n, tipo);
-            Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, NULL, @p1, 0)", n, tipo);
+            AlertaAbertoEFechado(n, dtPos);
             int logs = Logs();
+            Assert.True(Consulta.MesmoTipoAlertaGerado(n, n + 1, dtPos, Emp));
+            Assert.False(Consulta.MesmoTipoAlertaGerado(n, n + 1, dtPos.AddSeconds(1), Emp));
+            Assert.Equal(logs, Logs());
+        }
 
-            Assert.Equal(6, Consulta.PrioridadeDeCores(tipo));
-            Assert.Equal(0, Consulta.PrioridadeDeCores(10000899));
-            Assert.Equal(10000802, Consulta.EventosDeAlerta(tipo));
-            Assert.True(Consulta.ExisteAlertaPendente(n, tipo));
-            Assert.False(Consulta.ExisteAlertaPendente(n, 10000805));
-            Assert.True(Consulta.AlarmesPendente(n, tipo));
-            Assert.False(Consulta.AlarmesPendente(n, 10000805));
-            Assert.True(Consulta.MesmoTipoAlertaGerado(n, tipo, dtPos, Emp));
-            Assert.False(Consulta.MesmoTipoAlertaGerado(n, tipo, dtPos.AddSeconds(1), Emp));
-            Assert.True(Consulta.MesmoTipoAlertaConvAlarme(n, tipo, dtPos, Emp));
-            Assert.False(Consulta.MesmoTipoAlertaConvAlarme(n, 10000805, dtPos, Emp));
+        [Fact]
+        public void MesmoTipoAlertaConvAlarme_SoDoTipoAberto()
+        {
+            const int n = 10000850;
+            AlertaAbertoEFechado(n, DateTime.Now);
+            int logs = Logs();
+            Assert.True(Consulta.MesmoTipoAlertaConvAlarme(n, n + 1, DateTime.Now, Emp));
+            Assert.False(Consulta.MesmoTipoAlertaConvAlarme(n, n + 5, DateTime.Now, Emp));
+            Assert.Equal(logs, Logs());
+        }
+
+        [Fact]
+        public void AlertasDaRegraDeContigencia_BloqueiaOsTiposDaMonitoracao()
+        {
+            const int n = 10000860;
+            Monitoracao(n);
+            Banco.Executa("UPDATE Monitoracao SET DSNAOGERARALERTAS = '5| 10000806 |', DSNAOGERARALERTASALVO = '10000807' WHERE cdMonit = @p0", n);
+            int logs = Logs();
             Assert.False(Consulta.AlertasDaRegraDeContigencia(n, 10000806));
             Assert.False(Consulta.AlertasDaRegraDeContigencia(n, 10000807));
             Assert.True(Consulta.AlertasDaRegraDeContigencia(n, 5000));
+            Assert.Equal(logs, Logs());
+        }
+
+        [Fact]
+        public void AlertasDaViagem_DoGerenciadorDeRiscoOuDoCliente()
+        {
+            const int n = 10000870, tipo = 10000871;
+            Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, @p0, @p1, 1)", n, tipo);
+            Insere("INSERT INTO AlertasViolacaoCli (cdCli, cdGerRiscoCli, cdTpNConf, flViagIniciada) VALUES (@p0, NULL, @p1, 0)", n, tipo);
+            int logs = Logs();
             Assert.Equal(1, Consulta.AlertasDaViagem(n, n, tipo));
             Assert.Equal(0, Consulta.AlertasDaViagem(n, 10000899, tipo));
             Assert.Equal(-1, Consulta.AlertasDaViagem(n, n, 10000899));
             Assert.Equal(logs, Logs());
         }
 
-        [Fact]
-        public void PermissoesDoClienteEDaEmpresa()
+        /// <summary>Cliente (e monitoração) sim, que permite tudo, e nao, que não permite nada.</summary>
+        static void ClientesSimENao(int sim, int nao)
         {
-            const int sim = 10000900, nao = 10000910;
             Monitoracao(sim);
             Monitoracao(nao);
             Banco.Executa("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 1, flGeraParadaNProg = 1, flPermiteRAsemAE = 1, FLNAOENVIASUPER = 0 WHERE CdCli = @p0", sim);
             Banco.Executa("UPDATE Cliente SET flGeraAlertaPerdaBateriaSemAE = 0, flGeraParadaNProg = 0, flPermiteRAsemAE = 0, FLNAOENVIASUPER = 1 WHERE CdCli = @p0", nao);
-            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000901', 1, 10000902, 0, 1)", Emp);
-            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000903', 1, 10000904, NULL, 0)", Emp);
+        }
+
+        [Fact]
+        public void PermiteAlertaPerdaDeBateriaSemAE_PeloCliente()
+        {
+            ClientesSimENao(10000900, 10000901);
+            Assert.True(Consulta.PermiteAlertaPerdaDeBateriaSemAE(10000900));
+            Assert.False(Consulta.PermiteAlertaPerdaDeBateriaSemAE(10000901));
+        }
+
+        [Fact]
+        public void PermiteAlertaDeParadaNaoProgamada_PeloCliente()
+        {
+            ClientesSimENao(10000910, 10000911);
+            Assert.True(Consulta.PermiteAlertaDeParadaNaoProgamada(10000910));
+            Assert.False(Consulta.PermiteAlertaDeParadaNaoProgamada(10000911));
+        }
+
+        [Fact]
+        public void PermiteRespostaAutomaticaSemAE_PeloCliente()
+        {
+            ClientesSimENao(10000920, 10000921);
+            Assert.Equal(1, Consulta.PermiteRespostaAutomaticaSemAE(10000920).PermiteRAsemAE);
+            Assert.NotEqual(1, Consulta.PermiteRespostaAutomaticaSemAE(10000921).PermiteRAsemAE);
+        }
+
+        [Fact]
+        public void ClientePermiteEnvioSuper_PeloCliente()
+        {
+            ClientesSimENao(10000930, 10000931);
+            Assert.True(Consulta.ClientePermiteEnvioSuper(10000930));
+            Assert.False(Consulta.ClientePermiteEnvioSuper(10000931));
+        }
+
+        [Fact]
+        public void EnviarParaSupervisor_SoComMotivoDeSupervisor()
+        {
+            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000941', 1, 10000942, 0, 1)", Emp);
+            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000943', 1, 10000944, NULL, 0)", Emp);
+            Assert.True(Consulta.EnviarParaSupervisor(Emp, 10000942));
+            Assert.False(Consulta.EnviarParaSupervisor(Emp, 10000944));
+        }
+
+        [Fact]
+        public void GerarAlarmeBaixado_PeloEventoDaEmpresa()
+        {
+            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000951', 1, 10000952, 0, 1)", Emp);
+            Insere("INSERT INTO TipoMensagem (CdEmpRastrea, idMsg, FlSituacao, cdAlerta, cdMotSuper, flGeraBaixado) VALUES (@p0, '10000953', 1, 10000954, NULL, 0)", Emp);
+            Assert.True(Consulta.GerarAlarmeBaixado(Emp, "10000951"));
+            Assert.False(Consulta.GerarAlarmeBaixado(Emp, "10000953"));
+        }
+
+        [Fact]
+        public void PermiteAlertaCmdNaoEnviado_SoDoComandoPendente()
+        {
+            const int n = 10000960;
+            Monitoracao(n);
             // Comandos: pendente (permite), apagado (não), recuperado de comando que não gera alerta (não).
-            Insere("INSERT INTO CMD (cdComando, flNaoGerarAlerta) VALUES (10000905, 1)");
-            int pendente = Comando(sim, 10000905, 1), apagado = Comando(sim, 10000905, 0), recuperado = Comando(sim, 10000905, 3);
-
-            Assert.Equal(new[] { true, true, true, true }, new[] { Consulta.PermiteAlertaPerdaDeBateriaSemAE(sim), Consulta.PermiteAlertaDeParadaNaoProgamada(sim), Consulta.PermiteRespostaAutomaticaSemAE(sim).PermiteRAsemAE == 1, Consulta.ClientePermiteEnvioSuper(sim) });
-            Assert.Equal(new[] { false, false, false, false }, new[] { Consulta.PermiteAlertaPerdaDeBateriaSemAE(nao), Consulta.PermiteAlertaDeParadaNaoProgamada(nao), Consulta.PermiteRespostaAutomaticaSemAE(nao).PermiteRAsemAE == 1, Consulta.ClientePermiteEnvioSuper(nao) });
-            Assert.Equal(new[] { true, false }, new[] { Consulta.EnviarParaSupervisor(Emp, 10000902), Consulta.EnviarParaSupervisor(Emp, 10000904) });
-            Assert.Equal(new[] { true, false }, new[] { Consulta.GerarAlarmeBaixado(Emp, "10000901"), Consulta.GerarAlarmeBaixado(Emp, "10000903") });
+            Insere("INSERT INTO CMD (cdComando, flNaoGerarAlerta) VALUES (10000965, 1)");
+            int pendente = Comando(n, 10000965, 1), apagado = Comando(n, 10000965, 0), recuperado = Comando(n, 10000965, 3);
             Assert.Equal(new[] { true, false, false, true }, new[] { Consulta.PermiteAlertaCmdNaoEnviado(Emp, pendente), Consulta.PermiteAlertaCmdNaoEnviado(Emp, apagado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, recuperado), Consulta.PermiteAlertaCmdNaoEnviado(Emp, 10000999) });
+        }
 
+        [Fact]
+        public void VirouChaveIdExterno_PeloParametro()
+        {
             Banco.Executa("DELETE PARAM");
             Insere("INSERT INTO PARAM (FLVIROUCHAVEIDEXTERNO) VALUES (1)");
             Assert.True(Funcao.VirouChaveIdExterno());

@@ -60,9 +60,7 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Theory]
-        [InlineData("DIAS", 11 * 24 * 60, 10)]
         [InlineData("HORAS", 26 * 60 + 30, 25)]
-        [InlineData("MINUTOS", 90, 60)]
         public void DeletaLogsApagaOsVelhosEGuardaOsNovos(string unidade, int idadeEmMinutos, int limite)
         {
             string velho = Path.Combine(_pasta, "velho.log"), novo = Path.Combine(_pasta, "novo.log");

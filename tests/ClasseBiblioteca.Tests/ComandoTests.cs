@@ -7,7 +7,7 @@ using Xunit;
 namespace ClasseBiblioteca.Tests
 {
     /// <summary>
-    /// Comandos aos rastreadores (issue 9): enfileirar, entregar ao serviço de envio e seguir a
+    /// Comandos aos rastreadores: enfileirar, entregar ao serviço de envio e seguir a
     /// confirmação. Todas as chaves deste arquivo ficam entre 9000000 e 9999999.
     /// </summary>
     [Collection("Banco")]

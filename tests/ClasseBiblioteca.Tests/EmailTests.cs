@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ClasseBiblioteca.Tests
 {
-    /// <summary>E-mail queue, received e-mails and the integration registry lookups (issue 12); keys 12xxxxxx.</summary>
+    /// <summary>E-mail queue, received e-mails and the integration registry lookups; keys 12xxxxxx.</summary>
     [Collection("Banco")]
     public class EmailTests
     {

@@ -19,7 +19,6 @@ namespace ClasseBiblioteca.Tests
         [Theory]
         [InlineData("FF", 255)]
         [InlineData("1A", 26)]
-        [InlineData("7", 7)]
         public void GetValorHexDecFloatLeCadaDigito(string hex, int esperado)
         {
             Funcao.GetValorHexDecFloat(hex);

@@ -10,7 +10,7 @@ using Xunit;
 namespace ClasseBiblioteca.Tests
 {
     /// <summary>The error log, the tracking company of the running program, the named counters and
-    /// the database name (issue 4). Company codes 9400xx belong to this file.</summary>
+    /// the database name. Company codes 9400xx belong to this file.</summary>
     [Collection("Banco")]
     public class LogIntegracaoTests
     {

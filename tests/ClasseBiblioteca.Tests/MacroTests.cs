@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ClasseBiblioteca.Tests
 {
-    /// <summary>Macro catalogue, layouts and macro lookup (issue 8). Keys 8000000-8999999; the
+    /// <summary>Macro catalogue, layouts and macro lookup. Keys 8000000-8999999; the
     /// provider codes with their own paths (17803, 37206, 696234, 1093381, 3164462) use such keys too.</summary>
     [Collection("Banco")]
     public class MacroTests

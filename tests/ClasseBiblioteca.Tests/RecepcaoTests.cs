@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ClasseBiblioteca.Tests
 {
-    /// <summary>Recepção dos rastreadores, pontos de retomada dos provedores e monitoração de processos (issue 7).</summary>
+    /// <summary>Recepção dos rastreadores, pontos de retomada dos provedores e monitoração de processos.</summary>
     [Collection("Banco")]
     public class RecepcaoTests
     {
@@ -15,14 +15,11 @@ namespace ClasseBiblioteca.Tests
         const string Rastr = "7000001";
         static readonly DateTime Dt = new DateTime(2026, 12, 14, 10, 0, 0);
 
-        // Primeira célula; sem linha, falha.
-        static object Valor(string sql, params object[] valores) => Banco.Tabela(sql, valores).Rows[0][0];
-
         /// <summary>Linha nova (e só ela) de ParamEmpRastrea destes testes; devolve o id.</summary>
         static int NovaLinhaParam(int empresa, DateTime? dtUltPos = null)
         {
             Banco.Executa("DELETE FROM ParamEmpRastrea WHERE dsExecutavel = 'RecepcaoTests'");
-            return Convert.ToInt32(Valor("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel, DTULTPOS) VALUES (@p0, 'RecepcaoTests', @p1) SELECT @@IDENTITY AS id", empresa, dtUltPos));
+            return Convert.ToInt32(Banco.Valor("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel, DTULTPOS) VALUES (@p0, 'RecepcaoTests', @p1) SELECT @@IDENTITY AS id", empresa, dtUltPos));
         }
 
         [Fact]
@@ -75,8 +72,8 @@ namespace ClasseBiblioteca.Tests
             int[] pos = new int[3], msg = new int[3];
             for (int i = 0; i < 3; i++)
             {
-                pos[i] = Convert.ToInt32(Valor("INSERT INTO MobPosicao (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, Dt));
-                msg[i] = Convert.ToInt32(Valor("INSERT INTO MobMensagem (cdEmpRastrea, cdEnderRastr, dsMsg) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, "msg " + i));
+                pos[i] = Convert.ToInt32(Banco.Valor("INSERT INTO MobPosicao (cdEmpRastrea, cdEnderRastr, dtPos) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, Dt));
+                msg[i] = Convert.ToInt32(Banco.Valor("INSERT INTO MobMensagem (cdEmpRastrea, cdEnderRastr, dsMsg) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY AS id", Emp, "M" + i, "msg " + i));
             }
 
             var p = Consulta.PosicoesMobile(pos[0]).Rows.Cast<DataRow>().Where(r => r["cdEmpRastrea"].Equals(Emp));
@@ -133,7 +130,7 @@ namespace ClasseBiblioteca.Tests
             string lido = Consulta.BuscaUltimaSequenciaDaRequisicao(empresa, tipo, id);
 
             if (coluna == null) { Assert.Equal("", lido); return; }
-            object gravado = Valor("SELECT " + coluna + " FROM ParamEmpRastrea WHERE id = @p0", id);
+            object gravado = Banco.Valor("SELECT " + coluna + " FROM ParamEmpRastrea WHERE id = @p0", id);
             if (coluna.StartsWith("DT"))
             {
                 Assert.Equal(DateTime.Parse(valor, CultureInfo.InvariantCulture), gravado);
@@ -165,7 +162,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(new DateTime(2026, 12, 1, 1, 0, 0), Convert.ToDateTime(d.dataSeqPosicao));
             Assert.Equal(new DateTime(2026, 12, 8, 8, 0, 0), Convert.ToDateTime(d.dataSeqLayoutMacro));
             Assert.Equal("", d.dataSeqMacro);
-            Assert.Equal(10, Convert.ToInt32(Valor("SELECT CDULTIMPORT FROM ParamEmpRastrea WHERE id = @p0", id)));
+            Assert.Equal(10, Convert.ToInt32(Banco.Valor("SELECT CDULTIMPORT FROM ParamEmpRastrea WHERE id = @p0", id)));
         }
 
         [Fact]
@@ -178,7 +175,7 @@ namespace ClasseBiblioteca.Tests
 
             Assert.Equal(Dt, datas.Item1);
             Assert.InRange(datas.Item2, DateTime.Now.AddMinutes(-1), DateTime.Now);
-            var gravada = (DateTime)Valor("SELECT DTULTPOS FROM ParamEmpRastrea WHERE cdEmpRastrea = @p0", empresa);
+            var gravada = (DateTime)Banco.Valor("SELECT DTULTPOS FROM ParamEmpRastrea WHERE cdEmpRastrea = @p0", empresa);
             Assert.Equal(datas.Item2.AddTicks(-(datas.Item2.Ticks % TimeSpan.TicksPerSecond)), gravada);
             Assert.Null(Grava.BuscaEAtualizaUltimaDataRequisicao(7000399));   // empresa sem parâmetros
         }
@@ -196,7 +193,7 @@ namespace ClasseBiblioteca.Tests
 
             // AtuProcMonit.Inserir grava as quatro datas como vieram
             Assert.True(new AtuProcMonit(Proc, Dt, Dt, Dt, Dt).Inserir());
-            Assert.Equal(Dt, Valor("SELECT dtultreceb FROM ProcMonit WHERE cdProc = @p0", Proc));
+            Assert.Equal(Dt, Banco.Valor("SELECT dtultreceb FROM ProcMonit WHERE cdProc = @p0", Proc));
 
             Assert.False(Grava.AtualizaProcessosMonitoracao(7000099, Dt, Dt, Dt, Dt));   // processo desconhecido
             Assert.False(new AtuProcMonit(7000099, Dt, Dt, Dt, Dt).Inserir());
@@ -215,7 +212,7 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.AjustaMonitoracaoProcessos(Proc, true));
             Assert.True(Consulta.MonitoracaoDeProcessos(Proc));
-            Assert.Equal("", Valor("SELECT dsLembrete FROM ProcMonit WHERE cdProc = @p0", Proc));
+            Assert.Equal("", Banco.Valor("SELECT dsLembrete FROM ProcMonit WHERE cdProc = @p0", Proc));
 
             Assert.False(Grava.AjustaMonitoracaoProcessos(7000099, true));   // processo desconhecido
             Assert.False(Consulta.MonitoracaoDeProcessos(7000099));

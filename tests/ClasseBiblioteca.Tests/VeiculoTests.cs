@@ -7,16 +7,13 @@ using Xunit;
 namespace ClasseBiblioteca.Tests
 {
     /// <summary>
-    /// Vehicles, trackers, accessories, sensor status and maintenance (issue 6). Rows of this file
+    /// Vehicles, trackers, accessories, sensor status and maintenance. Rows of this file
     /// use keys 6000000-6999999: company 6000001, vehicles 60001xx, monitorings 60002xx.
     /// </summary>
     [Collection("Banco")]
     public class VeiculoTests
     {
         const int Emp = 6000001;
-
-        static object Campo(string tabela, string coluna, string chave, object valor) =>
-            Banco.Tabela("SELECT " + coluna + " FROM " + tabela + " WHERE " + chave + " = @p0", valor).Rows[0][0];
 
         // A vehicle of company emp, replacing any earlier row with its code.
         static void Veiculo(int cdVeic, string rastr, string placa, string rastr2 = null, int emp = Emp, int? cdTipoCar = null)
@@ -122,7 +119,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.AtualizaDadosDoVeiculo(Emp, "R6000141", "CONTA", "", "3", null, "SRV", 1, 1, -1, -1, -1, -1, -1, 1, "MOD6", "Modelo 6"));
             var linha = Banco.Tabela("SELECT nrContaEmpRastr, nrContaEmpRastr2, nrNivelSeg, nrVersaoFirmware, dsServidor, flIniciouViagem, flTpRastGPRS, flTpRastSatelital, flPossuiTelemetria, cdModeloEquip FROM Veiculo WHERE cdVeic = @p0", 6000141).Rows[0];
             Assert.Equal(new object[] { "CONTA", DBNull.Value, "3", DBNull.Value, "SRV", 1, 1, DBNull.Value, 1, "MOD6" }, linha.ItemArray);
-            Assert.Equal("Modelo 6", Campo("ModeloEquip", "dsModeloEquip", "cdModeloEquip", "MOD6"));
+            Assert.Equal("Modelo 6", Banco.Valor("SELECT dsModeloEquip FROM ModeloEquip WHERE cdModeloEquip = @p0", "MOD6"));
 
             // Nothing differs any more, so no UPDATE is sent.
             Assert.False(Grava.AtualizaDadosDoVeiculo(Emp, "R6000141", "CONTA", null, "3", null, "SRV", null, 1, -1, -1, -1, -1, -1, 1));
@@ -137,7 +134,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.AtualizaNiveSeguranca(Emp, "R6000151", "5"));
             Assert.False(Grava.AtualizaNiveSeguranca(Emp, "R6000151", "5"));
             Assert.False(Grava.AtualizaNiveSeguranca(Emp, "R6999999", "5"));
-            Assert.Equal("5", Campo("Veiculo", "nrNivelSeg", "cdVeic", 6000151));
+            Assert.Equal("5", Banco.Valor("SELECT nrNivelSeg FROM Veiculo WHERE cdVeic = @p0", 6000151));
 
             Assert.True(Grava.AtualizaSensorDoVeiculo(Emp, "R6000151", "porta", "bau", "", "trava"));
             // Case alone is no change.
@@ -148,7 +145,7 @@ namespace ClasseBiblioteca.Tests
 
             Assert.True(Grava.AtualizaLayoutDoVeiculo(Emp, 6000151, 7));
             Assert.False(Grava.AtualizaLayoutDoVeiculo(Emp, 6999999, 7));
-            Assert.Equal("7", Campo("Veiculo", "nrContaEmpRastr", "cdVeic", 6000151));
+            Assert.Equal("7", Banco.Valor("SELECT nrContaEmpRastr FROM Veiculo WHERE cdVeic = @p0", 6000151));
         }
 
         [Fact]
@@ -161,7 +158,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.ListaAcessorios(Emp, 61, "Trava"));
             Assert.True(Grava.ListaAcessorios(Emp, 62, "Sirene"));
             Assert.False(Grava.ListaAcessorios(Emp, 61, "Trava"));
-            Assert.Equal("Sirene", Campo("AcessorioTecnologia", "dsTpAcess", "cdEmpRastrea = " + Emp + " AND nrTpAcessTecn", 62));
+            Assert.Equal("Sirene", Banco.Valor("SELECT dsTpAcess FROM AcessorioTecnologia WHERE cdEmpRastrea = @p0 AND nrTpAcessTecn = @p1", Emp, 62));
             // Nobody writes the accessory-type mapping: 61 maps to 23, 62 stays unmapped.
             Banco.Executa("UPDATE AcessorioTecnologia SET nrTpAcessOpen = 23, cdAcess = 6000161 WHERE cdEmpRastrea = @p0 AND nrTpAcessTecn = 61", Emp);
 
@@ -215,7 +212,7 @@ namespace ClasseBiblioteca.Tests
             Deleta.StatusEventoVeiculo(Emp, 6000181);
 
             Assert.True(Grava.VeiculoComStatusDeEventos(Emp, 6000181, "R6000181"));
-            Assert.Equal("R6000181", Campo("StatusEventoVeiculo", "cdEnderRastr", "cdVeic", 6000181));
+            Assert.Equal("R6000181", Banco.Valor("SELECT cdEnderRastr FROM StatusEventoVeiculo WHERE cdVeic = @p0", 6000181));
             var status = Consulta.VeiculoPossueStatusDeEventos(Emp, 6000181);
             Assert.Equal((6000181, 0), (status.cdVeic, status.flAtuadorBau));
             Assert.Equal(0, Consulta.VeiculoPossueStatusDeEventos(Emp, 6999999).cdVeic);

@@ -8,7 +8,7 @@ using Xunit;
 namespace ClasseBiblioteca.Tests
 {
     /// <summary>
-    /// Trips, monitorings, targets, routes, drivers and temperature (issue 11). Rows of this file
+    /// Trips, monitorings, targets, routes, drivers and temperature. Rows of this file
     /// use keys 11000000-11999999: company 11000001, trips 110001xx, monitorings 110002xx,
     /// clients 110003xx, routes 110004xx, vehicles 110005xx, temperature tests 110006xx, drivers
     /// 110007xx.
@@ -18,9 +18,6 @@ namespace ClasseBiblioteca.Tests
     {
         const int Emp = 11000001, Cli = 11000301;
         static readonly DateTime Inicio = new DateTime(2026, 1, 1, 8, 0, 0);
-
-        // First column of every row the SELECT returns.
-        static object[] Coluna(string sql, params object[] v) => Banco.Tabela(sql, v).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
 
         static void Viagem(int cdViag, int situacao, int cli = Cli, int? rota = null, string cpf1 = null, string cpf2 = null, int? risco = null)
         {
@@ -196,7 +193,7 @@ namespace ClasseBiblioteca.Tests
             int cdAlvoEmb = (int)Banco.Tabela("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0 AND nrSeq = 2", viag).Rows[0][0];
             Assert.True(Grava.AjustaTipoAlvoParaEmbarque(viag, cdAlvoEmb, 9));
             Assert.False(Grava.AjustaTipoAlvoParaEmbarque(11999999, cdAlvoEmb, 9));
-            Assert.Equal(new object[] { 5, 9 }, Coluna("SELECT cdTpAlvo FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag));
+            Assert.Equal(new object[] { 5, 9 }, Banco.Tabela("SELECT cdTpAlvo FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag).Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
 
             Assert.True(Grava.AtualizaSituacaoDoAlvoNaViagem(viag, 3));
             Assert.Equal(3, Banco.Tabela("SELECT flAlvos FROM Viagem WHERE cdViag = @p0", viag).Rows[0][0]);
@@ -217,7 +214,7 @@ namespace ClasseBiblioteca.Tests
             Deleta.AlvosEmbarcado(viag);
             Alvo(viag, 1, 77, 0, 5, "Apoio", "-23.5", "-46.6");
             Alvo(viag, 2, 0, 88, 4, "Documento", "-22.9", "-43.2");
-            var codigos = Coluna("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag);
+            var codigos = Banco.Tabela("SELECT cdAlvoEmb FROM AlvoEmbarcado WHERE cdViag = @p0 ORDER BY nrSeq", viag).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
             Cliente(11000302, 0);
             Cliente(11000303, 0, 1);
 
@@ -235,7 +232,7 @@ namespace ClasseBiblioteca.Tests
             Assert.True(Grava.ListaDePerfilalvo(Emp, "srv1", 11000001, "Perfil"));
             Assert.False(Grava.ListaDePerfilalvo(Emp, "srv1", 11000001, "Perfil"));
             Assert.True(Grava.ListaDePerfilalvo(Emp, "srv2", 11000001, "Perfil"));
-            Assert.Equal(new object[] { "srv1", "srv2" }, Coluna("SELECT dsServidor FROM AlvoPerfil WHERE idPerfil = 11000001 ORDER BY dsServidor"));
+            Assert.Equal(new object[] { "srv1", "srv2" }, Banco.Tabela("SELECT dsServidor FROM AlvoPerfil WHERE idPerfil = 11000001 ORDER BY dsServidor").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
         }
 
         [Fact]
@@ -258,7 +255,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(0, Consulta.BuscaUltimoMototistaIntegrado(Emp));
             Assert.True(Grava.Motorista(Emp, 11000701, "PLA1101", "00", "12345678901", "login", "senha"));
             Assert.False(Grava.Motorista(Emp, 11000701, "Outro", "00", "1", "login", "senha"));
-            Assert.True(Grava.Motorista(Emp, 11000702, "Joao", "00", "10987654321", "joao", "senha"));
+            Assert.True(Grava.Motorista(Emp, 11000702, "PLA1102", "00", "10987654321", "login2", "senha"));
             Assert.Equal("PLA1101", Banco.Tabela("SELECT dsNome FROM IntegraMotorista WHERE cdMotorista = 11000701").Rows[0][0]);
 
             Assert.Equal(11000702, Consulta.BuscaUltimoMototistaIntegrado(Emp));
@@ -275,7 +272,7 @@ namespace ClasseBiblioteca.Tests
             int cli = 11000310 + flTpEmbarque, embarque = 11000131 + flTpEmbarque, desembarque = 11000133 + flTpEmbarque;
             Banco.Executa("DELETE FROM IntegraMotorista WHERE cdEmpRastrea = @p0", Emp);
             Grava.Motorista(Emp, 11000701, "PLA1101", "00", "12345678901", "login", "senha");
-            Grava.Motorista(Emp, 11000702, "Joao", "00", "10987654321", "joao", "senha");
+            Grava.Motorista(Emp, 11000702, "PLA1102", "00", "10987654321", "login2", "senha");
             Cliente(cli, flTpEmbarque);
             Viagem(embarque, 0, cli, cpf1: "12345678901", cpf2: "10987654321");
             Viagem(desembarque, 2, cli, cpf1: "12345678901", cpf2: "10987654321");
@@ -310,7 +307,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(new object[] { 5500, DBNull.Value, DBNull.Value, 11000141, data }, hist.ItemArray);
             var disp = Banco.Tabela("SELECT vlTemp1, vlTemp2, dtUltTemp FROM VeiculoTemperatura WHERE cdVeic = @p0", veic).Rows[0];
             Assert.Equal(new object[] { 5500, DBNull.Value, data }, disp.ItemArray);
-            Assert.Equal(new object[] { 29 }, Coluna("SELECT cdTpAcess FROM AcessVeic WHERE cdVeic = @p0", veic));
+            Assert.Equal(29, Assert.Single(Banco.Tabela("SELECT cdTpAcess FROM AcessVeic WHERE cdVeic = @p0", veic).Rows.Cast<DataRow>())[0]);
         }
 
         // The range is the client's (418: -40..35, others -40..28), only for the listed companies;
@@ -341,7 +338,7 @@ namespace ClasseBiblioteca.Tests
             Banco.Executa("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
 
             Consulta.DispositivoDeTemperaturaDoVeiculo(emp, "R11000503", temperatura, -999, -999, Inicio, -999, -999, -999);
-            Assert.Equal(gravado.HasValue ? new object[] { gravado.Value } : new object[0], Coluna("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
+            Assert.Equal((object)gravado, Banco.Valor("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
         }
 
         // 164048 gives its readings in thousandths, 37206 in degrees (stored x1000), 696234 as
@@ -359,7 +356,7 @@ namespace ClasseBiblioteca.Tests
             Banco.Executa("INSERT INTO SilTesteTemp (cdTesteTemp, cdEmpRastrea, nrRastreador, flSituacao) VALUES (@p0, @p1, 'R11000601', 0)", teste, emp);
 
             Assert.Equal(gravado.HasValue, Grava.TesteDeTemperatura(emp, "R11000601", temperatura, 99000, 99000, 99000, 99000, 99000, Inicio));
-            Assert.Equal(gravado.HasValue ? new object[] { gravado.Value } : new object[0], Coluna("SELECT vlTemp1 FROM SilTesteTempDetalhes WHERE cdTesteTemp = @p0", teste));
+            Assert.Equal((object)gravado, Banco.Valor("SELECT vlTemp1 FROM SilTesteTempDetalhes WHERE cdTesteTemp = @p0", teste));
             Assert.False(Grava.TesteDeTemperatura(emp, "R11000699", temperatura, 99000, 99000, 99000, 99000, 99000, Inicio));
         }
 
