@@ -12,6 +12,9 @@ namespace ClasseBiblioteca.Tests
     [Collection("Banco")]
     public class EmailTests
     {
+        /// <summary>Client of the registry lookups.</summary>
+        const int Cliente = 12000040;
+
         /// <summary>Runs a statement with the values as @p0, @p1...: it must change a row.</summary>
         static void Altera(string sql, params object[] valores) => Assert.True(Banco.Executa(sql, valores));
 
@@ -96,54 +99,101 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void CadastrosDaIntegracaoSaoEncontradosPorClienteEDescricao()
+        public void ExisteCadrastroPFJ_PeloDocumento()
         {
-            const int cliente = 12000040;
-            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000030, '12000030000130', 'Transportes Doze', 12000031)");
-            Altera("INSERT INTO Transp (cdtransp) VALUES (12000030)");
-            Altera("INSERT INTO CliDestinatario (CdCli, CdCliDest) VALUES (@p0, 12000030)", cliente);
-            Altera("INSERT INTO SilPseudoTransp (CdCli, CdTransp, dsPseudonimo) VALUES (@p0, 12000030, 'Doze')", cliente);
-            Altera("INSERT INTO TipoVeic (cdTpVeic, dsTpVeic) VALUES (12000032, 'Truck 12')");
-            Altera("INSERT INTO TipoCarroceria (cdTipoCar, dsTipoCar) VALUES (12000033, 'Bau 12')");
-            Altera("INSERT INTO ProdutosIntegracao (cdCli, dsProdCli, CdProdOpen) VALUES (@p0, 'Soja', 12000034)", cliente);
-            Altera("INSERT INTO SilTipoCarga (cdCli, cdTipoCarga, dsTipoCarga) VALUES (@p0, 12000035, 'Granel')", cliente);
-            Altera("INSERT INTO SilTipoServico (cdCli, cdTipoServico, dsTipoServico) VALUES (@p0, 12000036, 'Coleta')", cliente);
-            Altera("INSERT INTO SilTipoProgramacao (cdCli, cdTipoProgramacao, dsTipoProgramacao) VALUES (@p0, 12000037, 'Semanal')", cliente);
-            Altera("INSERT INTO SilProgramacao (cdCli, nrProgramacao, dtIncl) VALUES (@p0, 'P12000038', @p1)", cliente, new DateTime(2024, 3, 5, 14, 30, 0));
-
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000030, '12000030000130', 'Transportes Doze', 1)");
             Assert.True(Consulta.ExisteCadrastroPFJ("12000030000130"));
-            Assert.True(Consulta.ExisteCadrastroPFJComJoin("12000030000130", "Transp", "cdtransp"));
-            Assert.Equal(Tuple.Create("Transportes Doze", 12000031), Consulta.BuscaDetalhesDestnatario(cliente, "12000030000130"));
+            Assert.False(Consulta.ExisteCadrastroPFJ("99912000050"));
+        }
+
+        [Fact]
+        public void ExisteCadrastroPFJComJoin_SoComATabelaRelacionada()
+        {
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000031, '12000031000131', 'Transportes Doze', 1)");
+            Altera("INSERT INTO Transp (cdtransp) VALUES (12000031)");
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000050, '12000050000150', 'Sem Vinculo', 1)");
+            Assert.True(Consulta.ExisteCadrastroPFJComJoin("12000031000131", "Transp", "cdtransp"));
+            Assert.False(Consulta.ExisteCadrastroPFJComJoin("12000050000150", "Transp", "cdtransp"));
+        }
+
+        [Fact]
+        public void BuscaDetalhesDestnatario_DoCliente()
+        {
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000032, '12000032000132', 'Transportes Doze', 12000031)");
+            Altera("INSERT INTO CliDestinatario (CdCli, CdCliDest) VALUES (@p0, 12000032)", Cliente);
+            Assert.Equal(Tuple.Create("Transportes Doze", 12000031), Consulta.BuscaDetalhesDestnatario(Cliente, "12000032000132"));
+            Assert.Null(Consulta.BuscaDetalhesDestnatario(12000051, "12000032000132"));
+        }
+
+        [Fact]
+        public void BuscanrCGCCPFTransp_PeloPseudonimo()
+        {
+            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000033, '12000033000133', 'Transportes Doze', 1)");
+            Altera("INSERT INTO Transp (cdtransp) VALUES (12000033)");
+            Altera("INSERT INTO SilPseudoTransp (CdCli, CdTransp, dsPseudonimo) VALUES (@p0, 12000033, 'Doze')", Cliente);
+            Assert.Equal("12000033000133", Consulta.BuscanrCGCCPFTransp(Cliente, "Doze"));
+            Assert.Equal("", Consulta.BuscanrCGCCPFTransp(12000051, "Sem pseudonimo"));
+        }
+
+        [Fact]
+        public void BuscaCdTpVeic_PelaDescricao()
+        {
+            Altera("INSERT INTO TipoVeic (cdTpVeic, dsTpVeic) VALUES (12000032, 'Truck 12')");
             Assert.Equal(12000032, Consulta.BuscaCdTpVeic("Truck 12"));
+            Assert.Equal(-1, Consulta.BuscaCdTpVeic("Sem tipo 12000050"));
+        }
+
+        [Fact]
+        public void BuscaCdTpCarroceria_PelaDescricao()
+        {
+            Altera("INSERT INTO TipoCarroceria (cdTipoCar, dsTipoCar) VALUES (12000033, 'Bau 12')");
             Assert.Equal(12000033, Consulta.BuscaCdTpCarroceria("Bau 12"));
-            Assert.Equal("12000030000130", Consulta.BuscanrCGCCPFTransp(cliente, "Doze"));
-            Assert.Equal(12000034, Consulta.BuscaCdProdOpen(cliente, "Soja"));
-            Assert.Equal(12000035, Consulta.BuscaCdTipoCarga(cliente, "Granel"));
-            Assert.Equal(12000036, Consulta.BuscaCdTipoServico(cliente, "Coleta"));
-            Assert.Equal(12000037, Consulta.BuscaCdTipoProgramacao(cliente, "Semanal"));
+            Assert.Equal(-1, Consulta.BuscaCdTpCarroceria("Sem tipo 12000050"));
+        }
+
+        [Fact]
+        public void BuscaCdProdOpen_DoCliente()
+        {
+            Altera("INSERT INTO ProdutosIntegracao (cdCli, dsProdCli, CdProdOpen) VALUES (@p0, 'Soja', 12000034)", Cliente);
+            Assert.Equal(12000034, Consulta.BuscaCdProdOpen(Cliente, "Soja"));
+            Assert.Equal(-1, Consulta.BuscaCdProdOpen(12000051, "Soja"));
+        }
+
+        [Fact]
+        public void BuscaCdTipoCarga_DoCliente()
+        {
+            Altera("INSERT INTO SilTipoCarga (cdCli, cdTipoCarga, dsTipoCarga) VALUES (@p0, 12000035, 'Granel')", Cliente);
+            Assert.Equal(12000035, Consulta.BuscaCdTipoCarga(Cliente, "Granel"));
+            Assert.Equal(-1, Consulta.BuscaCdTipoCarga(12000051, "Granel"));
+        }
+
+        [Fact]
+        public void BuscaCdTipoServico_DoCliente()
+        {
+            Altera("INSERT INTO SilTipoServico (cdCli, cdTipoServico, dsTipoServico) VALUES (@p0, 12000036, 'Coleta')", Cliente);
+            Assert.Equal(12000036, Consulta.BuscaCdTipoServico(Cliente, "Coleta"));
+            Assert.Equal(-1, Consulta.BuscaCdTipoServico(12000051, "Coleta"));
+        }
+
+        [Fact]
+        public void BuscaCdTipoProgramacao_DoCliente()
+        {
+            Altera("INSERT INTO SilTipoProgramacao (cdCli, cdTipoProgramacao, dsTipoProgramacao) VALUES (@p0, 12000037, 'Semanal')", Cliente);
+            Assert.Equal(12000037, Consulta.BuscaCdTipoProgramacao(Cliente, "Semanal"));
+            Assert.Equal(-1, Consulta.BuscaCdTipoProgramacao(12000051, "Semanal"));
+        }
+
+        [Fact]
+        public void BuscaDataProgramacaoExistente_DoCliente()
+        {
+            Altera("INSERT INTO SilProgramacao (cdCli, nrProgramacao, dtIncl) VALUES (@p0, 'P12000038', @p1)", Cliente, new DateTime(2024, 3, 5, 14, 30, 0));
             CultureInfo cultura = CultureInfo.CurrentCulture;
             try
             {
                 CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
-                Assert.Equal("05/03/2024 14:30:00", Consulta.BuscaDataProgramacaoExistente(cliente, "P12000038"));
+                Assert.Equal("05/03/2024 14:30:00", Consulta.BuscaDataProgramacaoExistente(Cliente, "P12000038"));
             }
             finally { CultureInfo.CurrentCulture = cultura; }
-        }
-
-        [Fact]
-        public void CadastroNaoRegistradoDaOValorPadrao()
-        {
-            Altera("INSERT INTO CadastroPFJ (CdPFJ, nrCGCCPF, dsNome, CdCid) VALUES (12000050, '12000050000150', 'Sem Vinculo', 1)");
-            Assert.False(Consulta.ExisteCadrastroPFJ("99912000050"));
-            Assert.False(Consulta.ExisteCadrastroPFJComJoin("12000050000150", "Transp", "cdtransp"));
-            Assert.Null(Consulta.BuscaDetalhesDestnatario(12000051, "12000050000150"));
-            Assert.Equal(-1, Consulta.BuscaCdTpVeic("Sem tipo 12000050"));
-            Assert.Equal(-1, Consulta.BuscaCdTpCarroceria("Sem tipo 12000050"));
-            Assert.Equal("", Consulta.BuscanrCGCCPFTransp(12000051, "Sem pseudonimo"));
-            Assert.Equal(-1, Consulta.BuscaCdProdOpen(12000051, "Soja"));
-            Assert.Equal(-1, Consulta.BuscaCdTipoCarga(12000051, "Granel"));
-            Assert.Equal(-1, Consulta.BuscaCdTipoServico(12000051, "Coleta"));
-            Assert.Equal(-1, Consulta.BuscaCdTipoProgramacao(12000051, "Semanal"));
             Assert.Equal("", Consulta.BuscaDataProgramacaoExistente(12000051, "P12000038"));
         }
 
