@@ -80,13 +80,26 @@ namespace ClasseBiblioteca.Tests
             banco.FechaConexao();
         }
 
-        [Fact]
-        public void BancoTecnologiaGravaELeComAConexaoAbertaAteFechar()
+        /// <summary>Creates the table through BancoTecnologia (DDL, mode 2) with one row (1, 'um').</summary>
+        static string TabelaTecnologia(string tabela)
         {
-            Assert.True(new BancoTecnologia().executaSQL("CREATE TABLE TesteTecnologia (id int, nome varchar(50))", 2));
-            Assert.True(new BancoTecnologia().InsertSQL("TesteTecnologia", "id,nome", new object[] { 1, "um" }));
-            Assert.True(new BancoTecnologia().UpdateSQL("TesteTecnologia", "nome", new object[] { "dois" }, "where id = 1"));
-            string sql = "SELECT id, nome FROM TesteTecnologia";
+            Assert.True(new BancoTecnologia().executaSQL("CREATE TABLE " + tabela + " (id int, nome varchar(50))", 2));
+            Assert.True(new BancoTecnologia().InsertSQL(tabela, "id,nome", new object[] { 1, "um" }));
+            return "SELECT id, nome FROM " + tabela;
+        }
+
+        [Fact]
+        public void BancoTecnologiaCriaInsereEAtualiza()
+        {
+            string sql = TabelaTecnologia("TesteTecnologiaGrava");
+            Assert.True(new BancoTecnologia().UpdateSQL("TesteTecnologiaGrava", "nome", new object[] { "dois" }, "where id = 1"));
+            Assert.Equal("dois", new BancoTecnologia().selectDataTable(sql).Rows[0]["nome"]);
+        }
+
+        [Fact]
+        public void BancoTecnologiaLeComAConexaoAbertaAteFechar()
+        {
+            string sql = TabelaTecnologia("TesteTecnologiaLe");
 
             var banco = new BancoTecnologia();
             Assert.True(banco.selectSQL(sql));
@@ -95,19 +108,28 @@ namespace ClasseBiblioteca.Tests
             using (var leitor = banco.selectDataReader(sql))
             {
                 Assert.True(leitor.Read());
-                Assert.Equal("dois", leitor["nome"]);
+                Assert.Equal("um", leitor["nome"]);
             }
             banco.fecharConexao();
             Assert.True(banco.executaSQL(sql, 1));
             Assert.True(banco.Reader.Read());
             banco.fecharConexao();
             Assert.Equal(1, banco.selectDataTable(sql).Rows.Count);
-            Assert.Equal("dois", banco.selectDataSet(sql).Tables[0].Rows[0]["nome"]);
+            Assert.Equal("um", banco.selectDataSet(sql).Tables[0].Rows[0]["nome"]);
+        }
 
+        [Fact]
+        public void BancoTecnologiaPreencheODataset()
+        {
+            string sql = TabelaTecnologia("TesteTecnologiaDataset");
             var cheio = new BancoTecnologia(true);
             Assert.True(cheio.selectSQL(sql, CommandType.Text));
             Assert.Equal(1, cheio.Dataset.Tables[0].Rows.Count);
+        }
 
+        [Fact]
+        public void BancoTecnologiaExecutaProcedure()
+        {
             var procedure = new BancoTecnologia();
             procedure.Comando.Parameters.AddWithValue("@Campo", "cdTesteTecnologia");
             Assert.True(procedure.executaSQL("BuscaId", 4));
