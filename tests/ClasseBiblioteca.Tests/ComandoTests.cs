@@ -132,37 +132,59 @@ namespace ClasseBiblioteca.Tests
             Assert.All(lista, c => Assert.Equal($"{c.codigoVeiculo} {tecnologia} {bin} 101", $"{c.IdEnvio} {c.codigoComandoTecnologia} {c.descricaoComandoBIN} {c.situacaoComando}"));
         }
 
-        [Fact]
-        public void ConfirmacaoDoComandoEnviado()
+        // Dois comandos do veículo 9000121 entregues ao serviço (situação 2) com os ids de envio 9000501 e 9000502.
+        static (int a, int b) Enviados()
         {
             Veiculo(Emp, 9000121, "SRV9", "H");
             int a = Enfileira(Emp, 9000121, 9000041), b = Enfileira(Emp, 9000121, 10000);
             Assert.True(Grava.SituacaoDoComando(Emp, a, 2, 0, DateTime.Now, 9000501));
             Assert.True(Grava.SituacaoDoComando(Emp, b, 2, 0, DateTime.Now, 9000502));
+            return (a, b);
+        }
+
+        [Fact]
+        public void SituacaoDoComando_EnviadoEDepoisConfirmado()
+        {
+            var (a, b) = Enviados();
             Assert.False(Grava.SituacaoDoComando(Emp, 0, 2, 0, DateTime.Now, 9000509));
-
-            Assert.Equal(2, Consulta.AguardandoConfirmacao(Emp, "SRV9").Rows.Count);
-            var lista = Consulta.AguardandoConfirmacaoComando(Emp, "SRV9");
-            Assert.Equal(new[] { $"{a} 9000501", $"{b} 9000502" }, lista.Select(c => $"{c.idComandoVeiculo} {c.IdEnvio}").OrderBy(s => s));
-            Assert.Equal(b, Assert.Single(Consulta.AguardandoConfirmacaoDosAlvos(Emp, "SRV9")).idComandoVeiculo);
-
-            Assert.Equal(a.ToString(), Consulta.ComandoEnviadoPeloIdEnvio(Emp, 9000501).Rows[0]["cdCmdVeic"].ToString());
-            Assert.Empty(Consulta.ComandoEnviadoPeloIdEnvio(Emp, 9000599).Rows);
-            var detalhe = Consulta.DetalheDoComandoEnviado(Emp, a);
-            Assert.Equal($"{Monit} 9000041 9000501 2", $"{detalhe.codigoMonitoracao} {detalhe.codigoComando} {detalhe.idEnvio} {detalhe.statusComando}");
-            Assert.Equal(Monit, Consulta.MonitoracaoDoComandoEnviado(a));
-            Assert.Equal(-1, Consulta.MonitoracaoDoComandoEnviado(0));
-
-            // O id devolvido pelo serviço fica em idExterno e acha o comando.
-            Assert.True(Grava.IdEnvioRecebido(a, "9000601"));
-            Assert.Equal(a, Consulta.IdDoComandoDoVeiculo(Emp, "SRV9", 9000601));
-            Assert.Equal(-1, Consulta.IdDoComandoDoVeiculo(Emp, "SRV9", 9000699));
 
             // Confirmado, sai da espera com a data de confirmação.
             Assert.True(Grava.SituacaoDoComando(Emp, a, 3, 0, new DateTime(2026, 1, 2, 3, 4, 5), 0));
             var linha = Banco.Tabela("SELECT flSituacao, dtConf FROM CMDVEIC WHERE cdCmdVeic = @p0", a).Rows[0];
             Assert.Equal("3 2026-01-02 03:04:05", $"{linha[0]} {Convert.ToDateTime(linha[1]):yyyy-MM-dd HH:mm:ss}");
             Assert.Equal(b, Assert.Single(Consulta.AguardandoConfirmacaoComando(Emp, "SRV9")).idComandoVeiculo);
+        }
+
+        [Fact]
+        public void AguardandoConfirmacao_OsEnviadosDoServidor()
+        {
+            var (a, b) = Enviados();
+            Assert.Equal(2, Consulta.AguardandoConfirmacao(Emp, "SRV9").Rows.Count);
+            var lista = Consulta.AguardandoConfirmacaoComando(Emp, "SRV9");
+            Assert.Equal(new[] { $"{a} 9000501", $"{b} 9000502" }, lista.Select(c => $"{c.idComandoVeiculo} {c.IdEnvio}").OrderBy(s => s));
+            Assert.Equal(b, Assert.Single(Consulta.AguardandoConfirmacaoDosAlvos(Emp, "SRV9")).idComandoVeiculo);
+        }
+
+        [Fact]
+        public void ComandoEnviado_PeloIdDeEnvioEPeloCodigo()
+        {
+            var (a, _) = Enviados();
+            Assert.Equal(a.ToString(), Consulta.ComandoEnviadoPeloIdEnvio(Emp, 9000501).Rows[0]["cdCmdVeic"].ToString());
+            Assert.Empty(Consulta.ComandoEnviadoPeloIdEnvio(Emp, 9000599).Rows);
+            var detalhe = Consulta.DetalheDoComandoEnviado(Emp, a);
+            Assert.Equal($"{Monit} 9000041 9000501 2", $"{detalhe.codigoMonitoracao} {detalhe.codigoComando} {detalhe.idEnvio} {detalhe.statusComando}");
+            Assert.Equal(Monit, Consulta.MonitoracaoDoComandoEnviado(a));
+            Assert.Equal(-1, Consulta.MonitoracaoDoComandoEnviado(0));
+        }
+
+        [Fact]
+        public void IdEnvioRecebido_AchaOComando()
+        {
+            // O id devolvido pelo serviço fica em idExterno e acha o comando.
+            var (a, _) = Enviados();
+            Assert.True(Grava.IdEnvioRecebido(a, "9000601"));
+            Assert.Equal(a, Consulta.IdDoComandoDoVeiculo(Emp, "SRV9", 9000601));
+            Assert.Equal(-1, Consulta.IdDoComandoDoVeiculo(Emp, "SRV9", 9000699));
         }
 
         [Fact]
