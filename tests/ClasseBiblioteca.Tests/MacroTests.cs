@@ -55,23 +55,47 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void CadastraAtualizaEConsultaMacrosDoProvedor()
+        public void CadastraMacro_RecusaONumeroJaCadastrado()
         {
             Assert.True(Grava.CadastraMacro(8000001, "8101", "8000101", "12", "Inicio", "A|B", 2, "R"));
             Assert.True(Grava.CadastraMacro(8000001, "8101", "8000102", "13", "Fim", "C", 1, "R"));
             Assert.False(Grava.CadastraMacro(8000001, "8101", "8000103", "12", "Repetida", "D", 1, "R"));
-            Assert.True(Grava.AtualizaMacro(8000001, "8101", "8000101", "Inicio da viagem", "A|B|C", "R", 3));
-            Assert.False(Grava.AtualizaMacro(8000001, "8101", "8999999", "Nenhuma", "", "R", 0));
-
-            Maskara.Macros macro = Consulta.MacrosDeLayouts(8000001, "8101", "8000101", "R");
-            Assert.Equal(("8000101", "12", "Inicio da viagem"), (macro.numeroSequencia, macro.numeroMacro, macro.descricaoMacro));
-            Assert.Null(Consulta.MacrosDeLayouts(8000001, "8101", "8999999", "R").numeroSequencia);
-            DataTable detalhe = Consulta.DetalheDaMacroOmnilink(8000001, "8000101");
-            Assert.Equal("A|B|C", detalhe.Rows[0]["dsMsgLayout"]);
-            Assert.Equal(0, Consulta.DetalheDaMacroOmnilink(8000002, "8000101").Rows.Count);
-            Assert.True(Consulta.TemCadastroNaTabelaMacroOmnilink("8000102"));
-            Assert.False(Consulta.TemCadastroNaTabelaMacroOmnilink("8999999"));
             Assert.Equal(1, Banco.Tabela("SELECT nrSeqMacro FROM MacroOmnilink WHERE cdEmpRastrea = 8000001 AND nrMacro = 12").Rows.Count);
+        }
+
+        [Fact]
+        public void AtualizaMacro_SoASequenciaCadastrada()
+        {
+            Assert.True(Grava.CadastraMacro(8000011, "8111", "8000111", "12", "Inicio", "A|B", 2, "R"));
+            Assert.True(Grava.AtualizaMacro(8000011, "8111", "8000111", "Inicio da viagem", "A|B|C", "R", 3));
+            Assert.False(Grava.AtualizaMacro(8000011, "8111", "8999999", "Nenhuma", "", "R", 0));
+            DataRow linha = Banco.Tabela("SELECT dsMacro, dsMsgLayout FROM MacroOmnilink WHERE nrSeqMacro = 8000111").Rows[0];
+            Assert.Equal(("Inicio da viagem", "A|B|C"), (linha["dsMacro"], linha["dsMsgLayout"]));
+        }
+
+        [Fact]
+        public void MacrosDeLayouts_PelaSequencia()
+        {
+            Assert.True(Grava.CadastraMacro(8000021, "8121", "8000121", "12", "Inicio", "A|B", 2, "R"));
+            Maskara.Macros macro = Consulta.MacrosDeLayouts(8000021, "8121", "8000121", "R");
+            Assert.Equal(("8000121", "12", "Inicio"), (macro.numeroSequencia, macro.numeroMacro, macro.descricaoMacro));
+            Assert.Null(Consulta.MacrosDeLayouts(8000021, "8121", "8999999", "R").numeroSequencia);
+        }
+
+        [Fact]
+        public void DetalheDaMacroOmnilink_DaEmpresa()
+        {
+            Assert.True(Grava.CadastraMacro(8000031, "8131", "8000131", "12", "Inicio", "A|B", 2, "R"));
+            Assert.Equal("A|B", Consulta.DetalheDaMacroOmnilink(8000031, "8000131").Rows[0]["dsMsgLayout"]);
+            Assert.Equal(0, Consulta.DetalheDaMacroOmnilink(8000032, "8000131").Rows.Count);
+        }
+
+        [Fact]
+        public void TemCadastroNaTabelaMacroOmnilink_PelaSequencia()
+        {
+            Assert.True(Grava.CadastraMacro(8000041, "8141", "8000141", "12", "Inicio", "A|B", 2, "R"));
+            Assert.True(Consulta.TemCadastroNaTabelaMacroOmnilink("8000141"));
+            Assert.False(Consulta.TemCadastroNaTabelaMacroOmnilink("8999999"));
         }
 
         [Fact]
@@ -121,7 +145,7 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void GravaConsultaEAtualizaLayouts()
+        public void GravaLayoutsDeMacro_UmaVezEAvisaPorEmail()
         {
             Assert.True(Grava.GravaLayoutsDeMacro(8000004, 8501, "Layout 8000004 A", 1, "M"));
             Assert.True(Grava.GravaLayoutsDeMacro(8000004, 8502, "Layout 8000004 B", 2, "M"));
@@ -129,20 +153,40 @@ namespace ClasseBiblioteca.Tests
             DataTable emails = Banco.Tabela("SELECT dsDe, dsPara FROM EnvioEmail WHERE dsTexto LIKE @p0", "%Layout 8000004 A%");
             Assert.Equal(1, emails.Rows.Count);
             Assert.Equal(("integracao@example.com", "desenvolvimento@empresa.example"), (emails.Rows[0]["dsDe"], emails.Rows[0]["dsPara"]));
+        }
 
-            Assert.Equal(2, Consulta.VerificaLayouts(8000004).Rows.Count);
-            Assert.True(Grava.AtualizaSituacaoLayout(8000004, 8501));
-            Assert.False(Grava.AtualizaSituacaoLayout(8000004, 8599));
-            DataTable pendentes = Consulta.VerificaLayouts(8000004);
-            Assert.Equal((1, 8502, "M"), (pendentes.Rows.Count, pendentes.Rows[0]["cdLayout"], pendentes.Rows[0]["tpLayout"]));
-            Assert.True(Consulta.LayoutsCadastrado(8000004, "M", 8501));
-            Assert.False(Consulta.LayoutsCadastrado(8000004, "X", 8501));
+        [Fact]
+        public void VerificaLayouts_OsPendentesAteAtualizar()
+        {
+            Assert.True(Grava.GravaLayoutsDeMacro(8000014, 8511, "Layout 8000014 A", 1, "M"));
+            Assert.True(Grava.GravaLayoutsDeMacro(8000014, 8512, "Layout 8000014 B", 2, "M"));
+            Assert.Equal(2, Consulta.VerificaLayouts(8000014).Rows.Count);
+            Assert.True(Grava.AtualizaSituacaoLayout(8000014, 8511));
+            Assert.False(Grava.AtualizaSituacaoLayout(8000014, 8599));
+            DataTable pendentes = Consulta.VerificaLayouts(8000014);
+            Assert.Equal((1, 8512, "M"), (pendentes.Rows.Count, pendentes.Rows[0]["cdLayout"], pendentes.Rows[0]["tpLayout"]));
+        }
 
+        [Fact]
+        public void LayoutsCadastrado_DoTipo()
+        {
+            Assert.True(Grava.GravaLayoutsDeMacro(8000024, 8521, "Layout 8000024 A", 1, "M"));
+            Assert.True(Consulta.LayoutsCadastrado(8000024, "M", 8521));
+            Assert.False(Consulta.LayoutsCadastrado(8000024, "X", 8521));
+        }
+
+        [Fact]
+        public void LayoutAcaoEmbarcada_UmaVez()
+        {
             Assert.True(Grava.LayoutAcaoEmbarcada(8000004, 8503, "Acao", null));
             Assert.False(Grava.LayoutAcaoEmbarcada(8000004, 8503, "Acao", "T"));
             DataTable acao = Banco.Tabela("SELECT dsLayout, tpLayout FROM LayoutDeAcaoEmbarcada WHERE cdEmpRastrea = 8000004");
             Assert.Equal((1, "Acao", DBNull.Value), (acao.Rows.Count, acao.Rows[0]["dsLayout"], acao.Rows[0]["tpLayout"]));
+        }
 
+        [Fact]
+        public void LayoutMacrosEmbarcado_OsVeiculosDoRastreador()
+        {
             Veiculo(8000041, 8000004, "R8504", "8504");
             Veiculo(8000042, 8000004, "R8504", "8505");
             DataTable veiculos = Consulta.LayoutMacrosEmbarcado(8000004, "R8504");

@@ -67,23 +67,52 @@ namespace ClasseBiblioteca.Tests
         }
 
         [Fact]
-        public void Viagem_DetalhesDadosSituacaoERegraDeRisco()
+        public void ClienteDaViagem_PeloCodigo()
         {
-            Banco.Executa("DELETE FROM GerRiscoCli WHERE cdGerRiscoCli IN (11000901, 11000902)");
-            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000901, 7)");
-            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000902, NULL)");
-            Viagem(11000101, 1, rota: 11000401, cpf1: "12345678901", risco: 11000901);
-            Viagem(11000102, 0);
-
+            Viagem(11000101, 1);
             Assert.Equal(new[] { Cli, -1 }, new[] { 11000101, 11999999 }.Select(Consulta.ClienteDaViagem));
+        }
+
+        [Fact]
+        public void DetalhesDaViagem_PeloCodigo()
+        {
+            Viagem(11000101, 1, rota: 11000401, cpf1: "12345678901", risco: 11000901);
             var v = Consulta.DetalhesDaViagem(11000101);
             Assert.Equal((11000101, 11000101, Cli, "R11000101", 11000401, "12345678901", 1, Inicio, 11000901),
                 (v.codigoViagem, v.codigoMonitoracao, v.codigoCliente, v.numeroRastreador, v.codigoRota, v.numeroCPFMotorista1, v.situacao, v.dataPrevisaoInicio, v.codigoGerRiscoCli));
             Assert.Equal(0, Consulta.DetalhesDaViagem(11999999).codigoViagem);
+        }
+
+        [Fact]
+        public void DadosDaViagem_PeloCodigo()
+        {
+            Viagem(11000101, 1, rota: 11000401);
             Assert.Equal(11000401, Consulta.DadosDaViagem(11000101).Rows[0]["cdRota"]);
             Assert.Empty(Consulta.DadosDaViagem(11999999).Rows);
+        }
+
+        [Fact]
+        public void SituacaoDaViagem_SoEmAndamento()
+        {
+            Viagem(11000101, 1);
+            Viagem(11000102, 0);
             Assert.Equal(new[] { 1, -1 }, new[] { 11000101, 11000102 }.Select(Consulta.SituacaoDaViagem));
+        }
+
+        [Fact]
+        public void RegraDeRiscoDaViagem_PeloCodigo()
+        {
+            Viagem(11000101, 1, risco: 11000901);
+            Viagem(11000102, 0);
             Assert.Equal(new[] { 11000901, 0, -1 }, new[] { 11000101, 11000102, 11999999 }.Select(Consulta.RegraDeRiscoDaViagem));
+        }
+
+        [Fact]
+        public void OperacaoDaRegraDeRisco_PeloCodigo()
+        {
+            Banco.Executa("DELETE FROM GerRiscoCli WHERE cdGerRiscoCli IN (11000901, 11000902)");
+            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000901, 7)");
+            Banco.Executa("INSERT INTO GerRiscoCli (cdGerRiscoCli, cdOpRastr) VALUES (11000902, NULL)");
             Assert.Equal(new[] { 7, 0, -1 }, new[] { 11000901, 11000902, 11999999 }.Select(Consulta.OperacaoDaRegraDeReisco));
         }
 
