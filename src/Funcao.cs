@@ -1513,6 +1513,7 @@ namespace ClasseBiblioteca
 
               acessoNaoPermitido = dr2.HasRows || dr2.Read() ? false : true;
               dr2.Close();
+              banco.FechaConexao();
               return acessoNaoPermitido;
             }
             dr.Close();

@@ -224,6 +224,7 @@ namespace ClasseBiblioteca
                                 AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, 329, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);
                             }
                         }
+                        oDataAccess.FechaConexao();
                     }
                 }
 

@@ -135,6 +135,7 @@ namespace ClasseBiblioteca
 										@dsRua, @nrRua, @dsBairro, @nrCEP, @nrFone1, @nrFone2, getdate(), @CdOp, 
 										@CdCid, @cdApoio, @cdDoc, @cdViag, @cdTpAlvo, @dsNome)", 1);
 					#endregion
+					transaction.FechaConexao();
 				}
 			}
 			catch (Exception e)

@@ -299,6 +299,7 @@ namespace ClasseBiblioteca
                     if (oConT.executaSQL(" UPDATE dbo.Monitoracao SET " + pcampo + "	= @valorCampo " + camposDataAlteracao +
                         " WHERE Monitoracao.cdMonit	= @cdMonit",1))
                         Grava.CheckPoint(pcodigoMonitoracao, (ptextoChecPoint + " " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")));
+                    oConT.FechaConexao();
                 }
             }
             catch (Exception err)
@@ -358,6 +359,7 @@ namespace ClasseBiblioteca
                         AtualizaControlesDaMonitoracao(pcodigoMonitoracao, "flAlerta", 1, null, "Pisca Alerta Ligado as ");
                     else
                         AtualizaControlesDaMonitoracao(pcodigoMonitoracao, "flAlerta", -1, null, "Pisca Alerta Desligado as ");
+                    oConT.FechaConexao();
                 }
             }
             catch (Exception err)
@@ -517,6 +519,7 @@ namespace ClasseBiblioteca
                     {
                         CheckPoint(objComandos.codigoMonitoracao, "Não foi possivel enviar o comando. -" + objComandos.descricaoComando);
                     }
+                    oCon.FechaConexao();
                 }
                 catch (Exception err)
                 {
@@ -677,6 +680,7 @@ namespace ClasseBiblioteca
                     oCon.Comando.Parameters.AddWithValue("@idEnvioRecebido", pidEnvioRecebido);
 
                     retorno = oCon.executaSQL(@" UPDATE CmdVeic SET idExterno = @idEnvioRecebido WHERE cdCmdVeic = @cdCmdVeic", 1);
+                    oCon.FechaConexao();
                 }
             }
             catch (Exception err)
@@ -706,6 +710,7 @@ namespace ClasseBiblioteca
                     oCon.Comando.Parameters.AddWithValue("@idEnvio", pidEnvio);
 
                     retorno = oCon.executaSQL(@" UPDATE CmdVeic SET idEnvio = @idEnvio WHERE cdCmdVeic = @cdCmdVeic", 1);
+                    oCon.FechaConexao();
                 }
             }
             catch (Exception err)

@@ -129,6 +129,7 @@ namespace ClasseBiblioteca
                         _banco.Comando.Parameters.AddWithValue("@CDULTIMPORT", objParamEmpRastrea.idSeqImportacao);
                         _banco.executaSQL(" UPDATE PARAMEMPRASTREA SET CDULTIMPORT = @CDULTIMPORT WHERE CDEMPRASTREA = CDEMPRASTREA AND id = @id", 1);
                     }
+                    _banco.FechaConexao();
                 }
 
             }

@@ -300,6 +300,7 @@ namespace ClasseBiblioteca
                                                                       "\t\t\t     \t\t\t\t\t\t\t         values(@cdveic,@cdtpAcess,Null,getdate(),0,getdate(),getdate()) ", 1);
                         }
                     }
+                    bdTransaction.FechaConexao();
                 }
             }
             catch (Exception pExcecao)
@@ -691,11 +692,11 @@ namespace ClasseBiblioteca
                 BDTransaction bdTransaction = new BDTransaction();
                 if (bdTransaction.AbreConexao())
                 {
-                    // Unlike the other methods, this one never calls FechaConexao.
                     bdTransaction.Comando.Parameters.AddWithValue("@cdVeic", pcodigoVeiculo.ToString());
                     // The layout number is stored in the nrContaEmpRastr column.
                     bdTransaction.Comando.Parameters.AddWithValue("@nrContaEmpRastr", pNumeroLayout.ToString());
                     gravadoSucesso = bdTransaction.executaSQL(" UPDATE Veiculo set nrContaEmpRastr = @nrContaEmpRastr WHERE cdVeic = @cdVeic", 1);
+                    bdTransaction.FechaConexao();
                 }
             }
             catch (Exception pExcecao)

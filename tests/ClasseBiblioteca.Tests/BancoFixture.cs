@@ -22,6 +22,10 @@ namespace ClasseBiblioteca.Tests
         /// is written under this code.</summary>
         public const int CodigoEmpRastrea = 900100;
 
+        /// <summary>Port of elvilorConnectionString, where the stand-in listens.</summary>
+        public static readonly int Porta =
+            int.Parse(new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString).DataSource.Split(',')[1]);
+
         readonly Process servidor;
 
         public BancoFixture()
@@ -33,11 +37,8 @@ namespace ClasseBiblioteca.Tests
 
             string configuracao = pasta.Contains(Path.DirectorySeparatorChar + "Release" + Path.DirectorySeparatorChar) ? "Release" : "Debug";
             string dll = Path.Combine(raiz, "stubs", "SqlServer", "bin", configuracao, "net10.0", "SqlServer.dll");
-            string fonte = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["elvilorConnectionString"].ConnectionString).DataSource;
-            string porta = fonte.Substring(fonte.IndexOf(',') + 1).Trim();
-
             var inicio = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                "\"" + dll + "\" --port " + porta + " --init \"" + Path.Combine(raiz, "db", "schema.sql") + "\" --parent " + Process.GetCurrentProcess().Id)
+                "\"" + dll + "\" --port " + Porta + " --init \"" + Path.Combine(raiz, "db", "schema.sql") + "\" --parent " + Process.GetCurrentProcess().Id)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -59,7 +60,7 @@ namespace ClasseBiblioteca.Tests
                 if (!terminou && limite.Elapsed < TimeSpan.FromSeconds(60)) continue;
                 if (terminou) servidor.WaitForExit(); else servidor.Kill();
                 lock (erros)
-                    throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + porta
+                    throw new InvalidOperationException("The SQL Server stand-in (" + dll + ") did not start listening on port " + Porta
                         + (terminou ? " (exit code " + servidor.ExitCode + ")" : " within 60 s") + ":\n" + erros);
             }
 

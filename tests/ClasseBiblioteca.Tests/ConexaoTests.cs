@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Net.NetworkInformation;
 using ClasseBiblioteca;
 using Xunit;
 
@@ -137,6 +139,41 @@ namespace ClasseBiblioteca.Tests
             Assert.True(procedure.Reader.Read());
             Assert.Equal(2, procedure.Reader["NovoCod"]);
             procedure.fecharConexao();
+        }
+
+        /// <summary>Connections this process holds open to the stand-in: the pool's size.</summary>
+        static int ConexoesAoBanco() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+            .Count(c => c.RemoteEndPoint.Port == BancoFixture.Porta && c.State == TcpState.Established);
+
+        /// <summary>Each writer called more times than the pool holds (100): every call gives its
+        /// connection back, so the pool keeps the size it had after the first round.</summary>
+        [Fact]
+        public void EscritoresDevolvemAConexaoAoPool()
+        {
+            const int n = 13000000;
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdCli) VALUES (@p0, @p0)", n);
+            Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea) VALUES (@p0, @p0)", n);
+            Assert.True(Grava.VeiculoComStatusDeEventos(n, n, "R" + n));
+            int cmdVeic = Convert.ToInt32(Banco.Valor("INSERT INTO CMDVeic (CdEmpRastrea, cdVeic) VALUES (@p0, @p0) SELECT SCOPE_IDENTITY()", n));
+            int id = Convert.ToInt32(Banco.Valor("INSERT INTO ParamEmpRastrea (CdEmpRastrea, dsExecutavel) VALUES (@p0, 'ConexaoTests') SELECT @@IDENTITY AS id", n));
+
+            int conexoes = 0;
+            for (int i = 1; i <= 101; i++)
+            {
+                Assert.True(Funcao.VerificarConfigRegraAlerta(n, n));
+                Assert.True(Grava.ComandosParaEnvio(new Maskara.Comandos { codigoEmpRastrea = n, codigoMonitoracao = n, codigoVeiculo = n, codigoRastreador = "R" + n,
+                    numeroPlaca = "P" + n, codigoComando = n, descricaoComando = "Cmd", descricaoComandoBIN = "BIN", IdExterno = i }));
+                Assert.True(Grava.IdEnvioRecebido(cmdVeic, i.ToString()));
+                Assert.True(Grava.AtualizaUltimoIdEnvioDoComando(cmdVeic, i));
+                Assert.True(Grava.AtualizaStatusEventoVeiculo(n, n, "R" + n, "Sirene", i % 2));
+                Assert.True(Grava.AlvoEmbarcado(0, null, i, "2", "-23", "-46", "Rua", "1", "Centro", "01000000", "", "", 1, 0, 0, n, 0, "Alvo", n));
+                Assert.True(Grava.AcessoriosNoVeiculo(n, n, 100 + i));
+                Assert.True(Grava.AtualizaLayoutDoVeiculo(n, n, i));
+                Grava.AtualizaParamEmpRastrea(new Maskara.ParamEmpRastrea { Id = id, codigoEmpRastrea = n, idSeqPosicao = i });
+                Assert.Equal(i, Convert.ToInt32(Banco.Valor("SELECT CDULTPOS FROM ParamEmpRastrea WHERE id = @p0", id)));
+                if (i == 1) conexoes = ConexoesAoBanco();
+            }
+            Assert.InRange(ConexoesAoBanco(), 1, conexoes);
         }
     }
 }
