@@ -224,6 +224,8 @@ namespace SqlServerStandIn
                     var values = new List<Parameter>();
                     for (int i = 2; i < parameters.Count; i++)
                     {
+                        if (values.Exists(v => string.Equals(v.Name, parameters[i].Name, StringComparison.OrdinalIgnoreCase)))
+                            throw new SqlError(134, "The variable name '@" + parameters[i].Name + "' has already been declared. Variable names must be unique within a query batch or stored procedure.") { Class = 15 };
                         if ((parameters[i].Status & 0x02) != 0)             // sent as "default": the caller's null
                             throw new SqlError(8178, "The parameterized query '(" + declaration + ")" + sql + "' expects the parameter '@" + parameters[i].Name + "', which was not supplied.") { State = 1 };
                         values.Add(new Parameter { Name = parameters[i].Name, Value = parameters[i].Value });
