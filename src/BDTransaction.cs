@@ -143,7 +143,7 @@ namespace ClasseBiblioteca
 
         /*Este método é responsavel por realizar a execução dos scripts inseridos na variavel pela página em questão
         * tendo como parametro uma string contendo o script que deverá ser executado e a tipagem da execução
-        * (1 = comando SQL em texto).*/
+        * (1 = comando SQL em texto; outro valor mantém o CommandType do Comando).*/
         public bool executaSQL(string strSQL, int intTpExec = 1){
             bool ret = false;
 
@@ -153,15 +153,13 @@ namespace ClasseBiblioteca
                 this.comando.CommandText = strSQL; //Select enviando a partir da ConsultaSQL
                 this.comando.Connection = this.conexao; //De acordo com a conexão declarada e aberta - AbreConexao()
 
-                // Only intTpExec 1 runs anything. Any other value returns false without touching
-                // the database.
+                // intTpExec 1 runs strSQL as text. Any other value keeps the CommandType set on
+                // Comando, for example StoredProcedure, as executaSQLDataReader does.
                 if (intTpExec == 1)
-                {
                     this.comando.CommandType = System.Data.CommandType.Text;
-                    // True only when at least one row was affected, so an UPDATE that matches no
-                    // row returns false, just as an error does.
-                    ret = this.comando.ExecuteNonQuery() > 0 ? true : false;
-                }
+                // True only when at least one row was affected, so an UPDATE that matches no
+                // row returns false, just as an error does.
+                ret = this.comando.ExecuteNonQuery() > 0 ? true : false;
             }
             catch (Exception ex)
             {
@@ -303,10 +301,12 @@ namespace ClasseBiblioteca
 
                 this.comando.Connection = conexao;
                 this.comando.CommandText = comandoCompleto.Trim();
+                this.comando.CommandType = System.Data.CommandType.Text;
+                this.comando.Parameters.Clear();
 
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    this.comando.Parameters.AddWithValue("Param" + i, valores[i]);
+                    this.comando.Parameters.AddWithValue("Param" + i, valores[i] ?? DBNull.Value);
                 }
 
                 // On failure comandoCompleto goes to the log and the method returns false.
@@ -376,10 +376,12 @@ namespace ClasseBiblioteca
                 comandoCompleto = "update " + tabela + " set " + sqlCampos + " " + chave;
                 this.comando.Connection = conexao;
                 this.comando.CommandText = comandoCompleto.Trim();
+                this.comando.CommandType = System.Data.CommandType.Text;
+                this.comando.Parameters.Clear();
                 // One value per field, in campos order.
                 for (int cont = 0; cont < valores.Length; cont++)
                 {
-                    this.comando.Parameters.AddWithValue("Param" + cont, valores[cont]);
+                    this.comando.Parameters.AddWithValue("Param" + cont, valores[cont] ?? DBNull.Value);
                 }
 
                 this.comando.ExecuteNonQuery();

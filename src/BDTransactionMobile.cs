@@ -77,7 +77,7 @@ namespace ClasseBiblioteca
         {
             if (conexao.State == ConnectionState.Open)
             {
-                comando.Connection.Close();
+                if (comando.Connection != null) comando.Connection.Close();
                 comando.Dispose();
                 conexao.Dispose();
             }
@@ -112,11 +112,10 @@ namespace ClasseBiblioteca
             Boolean bRetorno = false;
             comando.CommandText = strSQL;
             comando.Connection = conexao;
+            // 1 runs strSQL as text; any other value keeps the CommandType set on Comando.
             if (intTpExec == 1)
-            {
                 comando.CommandType = CommandType.Text;
-                bRetorno = comando.ExecuteNonQuery() > 0;
-            }
+            bRetorno = comando.ExecuteNonQuery() > 0;
 
             return bRetorno;
         }
@@ -213,11 +212,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa insert
@@ -287,11 +288,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa update

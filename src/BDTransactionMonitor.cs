@@ -77,7 +77,7 @@ namespace ClasseBiblioteca
         {
             if (conexao.State == ConnectionState.Open)
             {
-                comando.Connection.Close();
+                if (comando.Connection != null) comando.Connection.Close();
                 comando.Dispose();
                 conexao.Dispose();
             }
@@ -108,11 +108,10 @@ namespace ClasseBiblioteca
             Boolean bRetorno = false;
             comando.CommandText = strSQL;
             comando.Connection = conexao;
+            // 1 runs strSQL as text; any other value keeps the CommandType set on Comando.
             if (intTpExec == 1)
-            {
                 comando.CommandType = CommandType.Text;
-                bRetorno = comando.ExecuteNonQuery() > 0;
-            }
+            bRetorno = comando.ExecuteNonQuery() > 0;
 
             return bRetorno;
         }
@@ -209,11 +208,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa insert
@@ -283,11 +284,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa update

@@ -77,7 +77,7 @@ namespace ClasseBiblioteca
         {
             if (conexao.State == ConnectionState.Open)
             {
-                comando.Connection.Close();
+                if (comando.Connection != null) comando.Connection.Close();
                 comando.Dispose();
                 conexao.Dispose();
             }
@@ -126,11 +126,10 @@ namespace ClasseBiblioteca
                 comando.CommandTimeout = 30000;
                 comando.CommandText = strSQL;
                 comando.Connection = conexao;
+                // 1 runs strSQL as text; any other value keeps the CommandType set on Comando.
                 if (intTpExec == 1)
-                {
                     comando.CommandType = CommandType.Text;
-                    bRetorno = comando.ExecuteNonQuery() > 0;
-                }
+                bRetorno = comando.ExecuteNonQuery() > 0;
             }
             catch (Exception ex)
             {
@@ -289,11 +288,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa insert
@@ -369,11 +370,13 @@ namespace ClasseBiblioteca
                 // Informando parametros do comando
                 comando.Connection = conexao;
                 comando.CommandText = SQL.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // Montando parametros do SQL
                 for (int i = 0; i < valores.Length; i++)
                 {
-                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i.ToString(), valores[i] ?? DBNull.Value);
                 }
 
                 // Executa update

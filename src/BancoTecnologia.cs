@@ -201,6 +201,7 @@ namespace ClasseBiblioteca
             catch (Exception ex)
             {
                 this._msgErro = ex.Message;
+                this.fecharConexao();
             }
 
             return ret;
@@ -364,11 +365,13 @@ namespace ClasseBiblioteca
 
                 comando.Connection = conexao;
                 comando.CommandText = textoComando.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 for (int i = 0; i < valores.Length; i++)
                 {
                     // Each name matches the @ParamN placeholder at the same index.
-                    comando.Parameters.AddWithValue("Param" + i, valores[i]);
+                    comando.Parameters.AddWithValue("Param" + i, valores[i] ?? DBNull.Value);
                 }
 
                 comando.ExecuteNonQuery();
@@ -444,11 +447,13 @@ namespace ClasseBiblioteca
 
                 comando.Connection = conexao;
                 comando.CommandText = textoComando.Trim();
+                comando.CommandType = CommandType.Text;
+                comando.Parameters.Clear();
 
                 // valores must hold one value per field, in campos order.
                 for (int cont = 0; cont < valores.Length; cont++)
                 {
-                    comando.Parameters.AddWithValue("Param" + cont, valores[cont]);
+                    comando.Parameters.AddWithValue("Param" + cont, valores[cont] ?? DBNull.Value);
                 }
 
                 comando.ExecuteNonQuery();
@@ -459,6 +464,10 @@ namespace ClasseBiblioteca
             catch (Exception err)
             {
                 throw err;
+            }
+            finally
+            {
+                conexao.Close();
             }
 
             return retorno;
@@ -473,7 +482,7 @@ namespace ClasseBiblioteca
             // and the connection.
             if (this.conexao.State == ConnectionState.Open)
             {
-                this.comando.Connection.Close();
+                if (this.comando.Connection != null) this.comando.Connection.Close();
                 this.comando.Dispose();
                 this.conexao.Dispose();
             }

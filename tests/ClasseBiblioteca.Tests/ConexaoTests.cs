@@ -36,6 +36,25 @@ namespace ClasseBiblioteca.Tests
             Assert.False(banco.selectSQL("SELECT id FROM " + tabela + " WHERE id = 2"));
             Assert.True(banco.executaSQL("UPDATE " + tabela + " SET nome = 'dois' WHERE id = 1", 1));
             Assert.False(banco.executaSQL("UPDATE " + tabela + " SET nome = 'tres' WHERE id = 2", 1));
+            banco.Comando.CommandType = CommandType.StoredProcedure;
+            banco.Comando.Parameters.AddWithValue("@Campo", "cd" + tabela);
+            Assert.True(banco.executaSQL("BuscaId", 2));
+            Assert.Equal(1, Convert.ToInt32(Banco.Valor("SELECT vlUltimo FROM Sequencia WHERE dsCampo = @p0", "cd" + tabela)));
+            Assert.True(banco.InsertSQL(tabela, "id,nome", new object[] { 2, "dois" }));
+            banco.FechaConexao();
+        }
+
+        [Theory]
+        [InlineData(typeof(BDTransaction))]
+        [InlineData(typeof(BDTransactionMobile))]
+        [InlineData(typeof(BDTransactionMonitor))]
+        [InlineData(typeof(BDTransactionTecnologia))]
+        public void FechaSemComandoFechaAConexao(Type tipo)
+        {
+            dynamic banco = Activator.CreateInstance(tipo);
+            Assert.True(banco.AbreConexao());
+            banco.FechaConexao();
+            Assert.True(banco.AbreConexao());
             banco.FechaConexao();
         }
 
@@ -74,11 +93,12 @@ namespace ClasseBiblioteca.Tests
             string tabela = "TesteGravacao" + tipo.Name;
             dynamic banco = Abre(tipo, tabela);
 
-            Assert.True(banco.InsertSQL(tabela, "id,nome", new object[] { 2, "dois" }));
-            banco.Comando.Parameters.Clear();
+            Assert.True(banco.InsertSQL(tabela, "id,nome", new object[] { 2, null }));
             Assert.True(banco.UpdateSQL(tabela, "id,nome", new object[] { 3, "tres" }, "where id = 2"));
-            DataTable linhas = banco.selectDataTable("SELECT nome FROM " + tabela + " WHERE id = 3");
-            Assert.Equal("tres", linhas.Rows[0]["nome"]);
+            Assert.True(banco.InsertSQL(tabela, "id,nome", new object[] { 4, "quatro" }));
+            Assert.True(banco.UpdateSQL(tabela, "nome", new object[] { null }, "where id = 1"));
+            DataTable linhas = banco.selectDataTable("SELECT id, nome FROM " + tabela + " ORDER BY id");
+            Assert.Equal(new object[] { 1, DBNull.Value, 3, "tres", 4, "quatro" }, linhas.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
             banco.FechaConexao();
         }
 
@@ -96,6 +116,17 @@ namespace ClasseBiblioteca.Tests
             string sql = TabelaTecnologia("TesteTecnologiaGrava");
             Assert.True(new BancoTecnologia().UpdateSQL("TesteTecnologiaGrava", "nome", new object[] { "dois" }, "where id = 1"));
             Assert.Equal("dois", new BancoTecnologia().selectDataTable(sql).Rows[0]["nome"]);
+
+            var banco = new BancoTecnologia();
+            Assert.True(banco.InsertSQL("TesteTecnologiaGrava", "id,nome", new object[] { 2, "dois" }));
+            Assert.True(banco.InsertSQL("TesteTecnologiaGrava", "id,nome", new object[] { 3, null }));
+            Assert.True(banco.UpdateSQL("TesteTecnologiaGrava", "nome", new object[] { null }, "where id = 1"));
+            Assert.True(banco.UpdateSQL("TesteTecnologiaGrava", "id,nome", new object[] { 4, "quatro" }, "where id = 2"));
+            Assert.Equal(new object[] { 1, DBNull.Value, 3, DBNull.Value, 4, "quatro" },
+                banco.selectDataTable(sql + " ORDER BY id").Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+            Assert.ThrowsAny<SqlException>(() => banco.UpdateSQL("TesteTecnologiaNaoHa", "nome", new object[] { "x" }, "where id = 1"));
+            Assert.True(banco.AbreConexao());
+            banco.fecharConexao();
         }
 
         [Fact]
@@ -104,6 +135,9 @@ namespace ClasseBiblioteca.Tests
             string sql = TabelaTecnologia("TesteTecnologiaLe");
 
             var banco = new BancoTecnologia();
+            Assert.True(banco.AbreConexao());
+            banco.fecharConexao();
+            Assert.False(banco.selectSQL("SELECT id FROM TesteTecnologiaNaoHa"));
             Assert.True(banco.selectSQL(sql));
             Assert.True(banco.Reader.Read());
             banco.fecharConexao();
@@ -139,6 +173,9 @@ namespace ClasseBiblioteca.Tests
             Assert.True(procedure.Reader.Read());
             Assert.Equal(2, procedure.Reader["NovoCod"]);
             procedure.fecharConexao();
+            string sql = TabelaTecnologia("TesteTecnologiaProcedure");
+            Assert.True(procedure.InsertSQL("TesteTecnologiaProcedure", "id,nome", new object[] { 2, "dois" }));
+            Assert.Equal(2, new BancoTecnologia().selectDataTable(sql).Rows.Count);
         }
 
         /// <summary>Connections this process holds open to the stand-in: the pool's size.</summary>
