@@ -18,10 +18,9 @@ namespace ClasseBiblioteca
             bool temperaturaEValida4 = false;
             bool temperaturaEValida5 = false;
             bool temperaturaEValida6 = false;
+            BDTransaction bdTransaction = new BDTransaction();
             try
             {
-                BDTransaction bdTransaction = new BDTransaction();
-
                 if (bdTransaction.AbreConexao())
                 {
                     //RASTREADOR NAO TEM SENSOR, GERA A ACESSVEIC DE DISPOSITIVO DE TEMP
@@ -75,7 +74,7 @@ namespace ClasseBiblioteca
                     {
                         bdTransaction.Comando.Parameters.Clear();
                         bdTransaction.Comando.Parameters.AddWithValue("@cdEnderRastr", pcodigoRastreador);
-                        bdTransaction.Comando.Parameters.AddWithValue("@dtTemp"      , pdataTemperatura);
+                        bdTransaction.Comando.Parameters.AddWithValue("@dtTemp"      , (object)pdataTemperatura ?? DBNull.Value);
                         bdTransaction.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
                                 
                         // Valid readings are stored scaled by 1000 into int columns. For example,
@@ -142,13 +141,14 @@ namespace ClasseBiblioteca
                                                            "   END" +
                                                            " END", 1);
                     }
-                    // The connection is closed only on the success path. After an exception the
-                    // error is logged and false or the earlier result is returned.
                     bdTransaction.FechaConexao();
                 }
             }
             catch (Exception ex)
             {
+                // After an exception the connection is closed, the error is logged and false or
+                // the earlier result is returned.
+                bdTransaction.FechaConexao();
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Consulta dispositivo de Temperatura do veiculo", "Ao Realizar consulta Rastreador :" + pcodigoRastreador, "Erro: " + ex.Message, "Informar equipe Integração.");
             }
             return retorno;

@@ -355,7 +355,8 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(grava ? 1 : 0, Banco.Tabela("SELECT vlTemp1 FROM MonitHistTemp WHERE cdMonit = 11000252").Rows.Count);
         }
 
-        // The vehicle's device keeps -40..28 for 164048 and 17803, -50..80 for other companies.
+        // The vehicle's device keeps -40..28 for 164048 and 17803, -50..80 for other companies,
+        // with or without the reading's date.
         [Theory]
         [InlineData(17803, -45, null)]
         [InlineData(1515658, 30, 30000)]
@@ -364,10 +365,12 @@ namespace ClasseBiblioteca.Tests
         {
             Banco.Executa("DELETE FROM Veiculo WHERE cdVeic = 11000502");
             Banco.Executa("INSERT INTO Veiculo (cdVeic, cdEmpRastrea, cdEnderRastr) VALUES (11000502, @p0, 'R11000503')", emp);
-            Banco.Executa("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
-
-            Consulta.DispositivoDeTemperaturaDoVeiculo(emp, "R11000503", temperatura, -999, -999, Inicio, -999, -999, -999);
-            Assert.Equal((object)gravado, Banco.Valor("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
+            foreach (DateTime? data in new DateTime?[] { Inicio, null })
+            {
+                Banco.Executa("DELETE FROM VeiculoTemperatura WHERE cdVeic = 11000502");
+                Consulta.DispositivoDeTemperaturaDoVeiculo(emp, "R11000503", temperatura, -999, -999, data, -999, -999, -999);
+                Assert.Equal((object)gravado, Banco.Valor("SELECT vlTemp1 FROM VeiculoTemperatura WHERE cdVeic = 11000502"));
+            }
         }
 
         // 164048 gives its readings in thousandths, 37206 in degrees (stored x1000), 696234 as
