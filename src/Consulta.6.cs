@@ -134,9 +134,9 @@ namespace ClasseBiblioteca
             // Possible results are -1 for no row or an error, 1 for at the coordinates, 2 for in
             // transit, 3 when a movement macro was received, and 5 for under maintenance.
             int situacaoEmTransito = -1;
+            BDTransaction Escolta = new BDTransaction();
             try
             {
-                BDTransaction Escolta = new BDTransaction();
                 if (Escolta.AbreConexao())
                 {
                     Escolta.Comando.Parameters.Clear();
@@ -181,7 +181,7 @@ namespace ClasseBiblioteca
                         DateTime dtARastreador = Convert.ToDateTime(DrPosicao["dtUltPos"]);
                         DateTime dtNRastreador = Convert.ToDateTime(DrPosicao["dtPosAnt"]);
                         // int.Parse throws on a decimal or empty speed value, which also ends in
-                        // the catch block with -1.
+                        // the catch block with -1, where the connection is closed.
                         int flVelArt = int.Parse(DrPosicao["vlVelocidade"].ToString());
                         string caumaManut = DrPosicao["ManutVeic"].ToString();
 
@@ -239,6 +239,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception exception)
             {
+                Escolta.FechaConexao();
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Consulta situação do veiculo em transito", "Ao realizar a consulta para monitoração: " + pcodigoMonitoracao.ToString(), "Erro: " + exception.Message, "Informar equipe Integração.");
             }
 
@@ -300,11 +301,10 @@ namespace ClasseBiblioteca
         public static DadosParaEnvioDeEmail DadosParaEnvioEmail(int pcodigoViagem, int pcodigoCliente, int ptipoEmail)
         {
             DadosParaEnvioDeEmail dadosEmail = new DadosParaEnvioDeEmail();
+            BDTransaction Escolta = new BDTransaction();
 
             try
             {
-                BDTransaction Escolta = new BDTransaction();
-
                 if (Escolta.AbreConexao())
                 {
                     #region ::. Consulta os dados da viagem e do cliente para mandar pro email Caso for uma viagem::.
@@ -341,21 +341,21 @@ namespace ClasseBiblioteca
 
                             dadosEmail.nomeEmpRastrea = DrDados["EMPRESARASTREA"].ToString();
                             dadosEmail.codigoRastreador = DrDados["CDENDRASTR"].ToString();
-                            // int.Parse throws if any of these columns is NULL. That aborts the
-                            // whole method, so the e-mail list is not filled either.
+                            // The inner joins make the vehicle, driver and carrier codes non-NULL;
+                            // a NULL route or non-conformity flag is read as 0.
                             dadosEmail.codigoVeiculo = int.Parse(DrDados["CDVEIC"].ToString());
                             dadosEmail.numeroPlacaCavalo = DrDados["NRPLACAVEIC"].ToString();
                             dadosEmail.numeroPlacaCarreta = DrDados["NRPLACACARRETA"].ToString();
                             dadosEmail.numeroFrota = DrDados["NRFROTA"].ToString();
                             dadosEmail.codigoMotorista1 = int.Parse(DrDados["CDMOT1"].ToString());
                             dadosEmail.nomeMotorista = DrDados["MOTORISTA"].ToString();
-                            dadosEmail.codigoRota = int.Parse(DrDados["CDROTA"].ToString());
+                            dadosEmail.codigoRota = (DrDados["CDROTA"].ToString() == "" ? 0 : int.Parse(DrDados["CDROTA"].ToString()));
                             dadosEmail.codigoTransportadora = int.Parse(DrDados["CDTRANSP"].ToString());
                             dadosEmail.nomeTrasportadora = DrDados["TRANSPORTADORA"].ToString();
                             dadosEmail.nomeCliente = DrDados["CLIENTE"].ToString();
                             dadosEmail.nomeCidadeOrigem = DrDados["CIDADEORIG"].ToString();
                             dadosEmail.nomeCidadeDestino = DrDados["CIDADEDEST"].ToString();
-                            dadosEmail.enviaNaoConformidade = int.Parse(DrDados["FLENVIANCONFVIAG"].ToString());
+                            dadosEmail.enviaNaoConformidade = (DrDados["FLENVIANCONFVIAG"].ToString() == "" ? 0 : int.Parse(DrDados["FLENVIANCONFVIAG"].ToString()));
                             dadosEmail.emailNaoConformidade = DrDados["DSEMAILNCONF"].ToString();
                         }
 
@@ -440,6 +440,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception exception)
             {
+                Escolta.FechaConexao();
                 Grava.LogDecorrencias(true, Funcao.RecuperaCodigoEmpresaRastreamento(""), "Consulta dados da Viagem para envio de email", "Ao realizar a consulta", "Erro: " + exception.Message, "Informar equipe Integração.");
             }
 
@@ -667,8 +668,8 @@ namespace ClasseBiblioteca
         /// <returns></returns>
         public static bool CarroceriaPossueSensorTemperatura(int pcodigoVeiculo)
         {
-            // Defaults to true, and an error also leaves it true. It becomes false only when the
-            // body type's flag equals 1, so the returned value is the inverse of that flag.
+            // Defaults to true, and an error also leaves it true. Once the body type is found, it
+            // is true only when the body type's flag equals 1.
             bool possuiRefrigeracao = true;
 
             BDTransaction Escolta = new BDTransaction();
@@ -707,8 +708,7 @@ namespace ClasseBiblioteca
 
                         int flPossuiRefrigrecao = (Dr["flRecebeSensorTemperatura"].ToString() == "" ? 0 : int.Parse(Dr["flRecebeSensorTemperatura"].ToString()));
 
-                        if (flPossuiRefrigrecao == 1)
-                            possuiRefrigeracao = false;
+                        possuiRefrigeracao = flPossuiRefrigrecao == 1;
                     }
 
                     if (!Dr.IsClosed)

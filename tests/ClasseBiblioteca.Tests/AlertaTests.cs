@@ -442,6 +442,11 @@ namespace ClasseBiblioteca.Tests
             DataRow email = Assert.Single(Banco.Tabela("SELECT dsPara, dsTexto FROM EnvioEmail WHERE dsAssunto = 'COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: AAA9999[Transp Z]'").Rows.Cast<DataRow>());
             Assert.Equal("a@x.com;a@x.com;b@x.com", email["dsPara"]);
             Assert.Contains("Motorista: Motorista Y", email["dsTexto"].ToString());
+
+            // A trip with no route still gives its data and the e-mail list.
+            Banco.Executa("UPDATE Viagem SET cdRota = NULL WHERE cdViag = @p0", n);
+            var semRota = Consulta.DadosParaEnvioEmail(n, n, 3);
+            Assert.Equal(("Cliente X", 0, "a@x.com;a@x.com;b@x.com"), (semRota.nomeCliente, semRota.codigoRota, semRota.email));
         }
     }
 }

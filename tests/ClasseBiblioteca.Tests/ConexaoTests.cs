@@ -142,7 +142,7 @@ namespace ClasseBiblioteca.Tests
         }
 
         /// <summary>Connections this process holds open to the stand-in: the pool's size.</summary>
-        static int ConexoesAoBanco() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+        internal static int ConexoesAoBanco() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
             .Count(c => c.RemoteEndPoint.Port == BancoFixture.Porta && c.State == TcpState.Established);
 
         /// <summary>Each writer called more times than the pool holds (100): every call gives its

@@ -190,10 +190,10 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(liberado, Consulta.AcessoriosDoVeiculo(Emp, 6000162, comando));
         }
 
-        // Accessory 29 (temperature) goes only onto a body whose flag is not 1.
+        // Accessory 29 (temperature) goes only onto a body whose flag is 1.
         [Theory]
-        [InlineData(0, true)]
-        [InlineData(1, false)]
+        [InlineData(0, false)]
+        [InlineData(1, true)]
         public void AcessorioDeTemperatura_SoEmCarroceriaQueRecebe(int flRecebe, bool recebe)
         {
             Banco.Executa("DELETE FROM TipoCarroceria WHERE cdTipoCar = @p0", 6000171);
@@ -260,14 +260,16 @@ namespace ClasseBiblioteca.Tests
 
         // Positions 0.0001 degree apart in a minute are "at the coordinates" (1) unless the
         // reported speed is above 0; 0.01 degree is in transit (2); a movement macro since the
-        // event gives 3; an open maintenance for cause 17 gives 5.
+        // event gives 3; an open maintenance for cause 17 gives 5; no speed gives -1, each call
+        // giving its connection back (more calls than the pool holds).
         [Theory]
+        [InlineData(0.0001, null, 0, null, -1)]
         [InlineData(0.0001, 0, 0, null, 1)]
         [InlineData(0.0001, 40, 0, null, 2)]
         [InlineData(0.01, 0, 0, null, 2)]
         [InlineData(0.0001, 0, 9, null, 3)]
         [InlineData(0.0001, 0, 0, "|17|", 5)]
-        public void SituacaoDoVeiculoEmTransito(double desvio, int velocidade, int macro, string causa, int situacao)
+        public void SituacaoDoVeiculoEmTransito(double desvio, int? velocidade, int macro, string causa, int situacao)
         {
             DateTime agora = new DateTime(2026, 12, 14, 10, 0, 0);
             Veiculo(6000191, "R6000191", "PLA6191");
@@ -283,6 +285,10 @@ namespace ClasseBiblioteca.Tests
 
             Assert.Equal(situacao, Consulta.SituacaoDoVeiculoEmTransito(Emp, 6000291, agora.AddHours(-1)));
             Assert.Equal(-1, Consulta.SituacaoDoVeiculoEmTransito(Emp, 6999999, agora));
+            int conexoes = ConexaoTests.ConexoesAoBanco();
+            for (int i = 0; velocidade == null && i < 101; i++)
+                Assert.Equal(-1, Consulta.SituacaoDoVeiculoEmTransito(Emp, 6000291, agora));
+            Assert.InRange(ConexaoTests.ConexoesAoBanco(), 1, conexoes);
         }
 
         // The latest request of the vehicle (or of the trailer) counts when its situation is 0
