@@ -127,9 +127,9 @@ namespace ClasseBiblioteca
         public static bool EmailListaNegra(string pEmail)
         {
             bool vTupla = false;
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.Clear();
@@ -147,6 +147,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception ex)
             {
+                vBD.FechaConexao();
                 Grava.LogDecorrencias(true, Funcao.codigoEmpRastreamento, "Consulta Email lista Negra", "Ao Realizar consulta", "Erro: " + ex.Message, "Informar equipe Integração.");
             }
 
@@ -165,9 +166,9 @@ namespace ClasseBiblioteca
             // A new object is always returned, even when no row matches or the query fails.
             // Callers get default field values (0 and null) rather than null.
             Maskara.ParamEmpRastrea vDados = new Maskara.ParamEmpRastrea();
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.Clear();
@@ -185,8 +186,8 @@ namespace ClasseBiblioteca
                         vDados.codigoEmpRastrea = Int32.Parse(vReader["CDEMPRASTREA"].ToString());
                         // A NULL column turns into empty text through ToString and maps to 0. For
                         // example, CDULTPOS NULL gives idSeqPosicao 0, and "1523" gives 1523. A
-                        // non-numeric or out-of-int value throws into the catch, and the fields
-                        // after it keep their defaults.
+                        // non-numeric or out-of-int value throws into the catch, which closes the
+                        // connection, and the fields after it keep their defaults.
                         vDados.idSeqPosicao = vReader["CDULTPOS"].ToString() == "" ? 0 : Int32.Parse(vReader["CDULTPOS"].ToString());
                         vDados.idSeqTemperatura = vReader["CDULTTEMP"].ToString() == "" ? 0 : Int32.Parse(vReader["CDULTTEMP"].ToString());
                         vDados.idSeqEvento = vReader["CDULTEVENTO"].ToString() == "" ? 0 : Int32.Parse(vReader["CDULTEVENTO"].ToString());
@@ -218,6 +219,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception ex)
             {
+                vBD.FechaConexao();
                 Grava.LogDecorrencias(true, Funcao.codigoEmpRastreamento, "Consulta ParamEmpRastrea", "Ao Realizar consulta", "Erro: " + ex.Message, "Informar equipe Integração.");
             }
 
