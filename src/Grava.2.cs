@@ -31,17 +31,16 @@ namespace ClasseBiblioteca
                 BDTransaction bdcadastromacro = new BDTransaction();
                 if (bdcadastromacro.AbreConexao())
                 {
-                    // Company 37206 finds duplicates by sequence number alone, across all
-                    // companies and accounts, and reads a count instead of rows. It also stores
-                    // trimmed values and the field count, but no macro type.
+                    // Company 37206 finds duplicates by its own sequence number, across all
+                    // accounts, and reads a count instead of rows. It also stores trimmed values
+                    // and the field count, but no macro type.
                     if (pcodigoEmpRastrea == 37206)
                     {
                         bdcadastromacro.Comando.Parameters.Clear();
                         bdcadastromacro.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
                         bdcadastromacro.Comando.Parameters.AddWithValue("@nrSeqMacro", pnumeroSequenciaMacro);
-                        // @cdEmpRastrea is added but the query does not filter on it.
                         SqlDataReader dltabelamacro = bdcadastromacro.selectDataReader(@" select count(*) as qtde from macroomnilink (nolock)
-					                                                            Where nrSeqMacro = @nrSeqMacro");
+					                                                            Where cdEmpRastrea = @cdEmpRastrea and nrSeqMacro = @nrSeqMacro");
 
                         if (dltabelamacro.HasRows)
                         {
@@ -193,6 +192,7 @@ namespace ClasseBiblioteca
                         pnumeroSequenciaMacro = pnumeroSequenciaMacro.Trim();
 
                         bddatualizacaomacro.Comando.Parameters.Clear();
+                        bddatualizacaomacro.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
                         bddatualizacaomacro.Comando.Parameters.AddWithValue("@nrSeqMacro", pnumeroSequenciaMacro);
                         bddatualizacaomacro.Comando.Parameters.AddWithValue("@nrMacro", msubcadeiadsmacro);
                         bddatualizacaomacro.Comando.Parameters.AddWithValue("@dsMacro", pdescricaoMacro);
@@ -200,14 +200,12 @@ namespace ClasseBiblioteca
                         bddatualizacaomacro.Comando.Parameters.AddWithValue("@vlQtdeCampos", pquantidadeCampo);
                         bddatualizacaomacro.Comando.Parameters.AddWithValue("@dtAlter", DateTime.Now);
 
-                        // This update matches on sequence number only, so every row with that
-                        // sequence number is changed, whatever its company.
                         retorno = bddatualizacaomacro.executaSQL(@" Update MacroOmnilink Set dsMacro = @dsMacro
 							,nrMacro	= @nrMacro
 							,vlQtdeCampos	= @vlQtdeCampos
 							,dsMsgLayout	= @dsMsgLayout
 							,dtAlter	= @dtAlter
-						  Where nrSeqMacro	= @nrSeqMacro");
+						  Where cdEmpRastrea = @cdEmpRastrea and nrSeqMacro	= @nrSeqMacro");
                         bddatualizacaomacro.FechaConexao();
 
                     }

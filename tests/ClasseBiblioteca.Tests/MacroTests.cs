@@ -101,14 +101,18 @@ namespace ClasseBiblioteca.Tests
         [Fact]
         public void CadastraEAtualizaMacroPelasRegrasDaEmpresa()
         {
-            // 37206: a sequence number already used by any company is a duplicate; values are trimmed
-            // and the update takes the macro number from the description's first two characters.
+            // 37206: a sequence number it already has is a duplicate, one of another company is not;
+            // values are trimmed and the update takes the macro number from the description's first
+            // two characters, leaving the other company's row with that sequence number as it was.
             Assert.True(Grava.CadastraMacro(37206, null, "8000201", " 21 ", " Coleta ", " L ", 1, "R"));
+            Assert.False(Grava.CadastraMacro(37206, null, "8000201", "21", "Coleta", "L", 1, "R"));
             Assert.True(Grava.CadastraMacro(8000002, "8201", "8000202", "22", "Outra", "L", 1, "R"));
-            Assert.False(Grava.CadastraMacro(37206, null, "8000202", "22", "Outra", "L", 1, "R"));
+            Assert.True(Grava.CadastraMacro(37206, null, "8000202", "22", "Outra", "L", 1, "R"));
             Assert.True(Grava.AtualizaMacro(37206, null, " 8000201 ", "25 Coleta", "L2", null, 2));
+            Assert.True(Grava.AtualizaMacro(37206, null, "8000202", "26 Nova", "L3", null, 1));
             DataRow linha = Consulta.DetalheDaMacroOmnilink(37206, "8000201").Rows[0];
             Assert.Equal(("25", "25 Coleta", "L2"), (linha["nrMacro"].ToString(), linha["dsMacro"], linha["dsMsgLayout"]));
+            Assert.Equal("Outra", Consulta.DetalheDaMacroOmnilink(8000002, "8000202").Rows[0]["dsMacro"]);
 
             // 17803: duplicates by account and sequence number, whatever the macro number.
             Assert.True(Grava.CadastraMacro(17803, "8301", "8000301", "5", "X", "L", 0, "R"));
