@@ -32,7 +32,9 @@ namespace ClasseBiblioteca
                         oDataReader.Read();
                         ultimaDataConsultaExcel = Convert.ToDateTime(oDataReader["DTULTPOS"].ToString());
                         oDataReader.Close();
-                        if (oDataAccess.executaSQL(String.Format(CultureInfo.InvariantCulture, "UPDATE ParamEmpRastrea SET DTULTPOS = '{0}' ", dataConsultaAtualExcel)
+                        oDataAccess.Comando.Parameters.Clear();
+                        oDataAccess.Comando.Parameters.AddWithValue("@DTULTPOS", dataConsultaAtualExcel);
+                        if (oDataAccess.executaSQL("UPDATE ParamEmpRastrea SET DTULTPOS = @DTULTPOS "
                                                 + String.Format(CultureInfo.InvariantCulture, " WHERE (CDEMPRASTREA = {0})", pcodigoEmpresaRastreamento), 1))
                             return Tuple.Create(ultimaDataConsultaExcel, dataConsultaAtualExcel);
                     }
@@ -266,9 +268,9 @@ namespace ClasseBiblioteca
                         oDataAccess.Comando.Parameters.AddWithValue("@cdMonit", oMonitoracao.codigoMonitoracao);
                         oDataAccess.Comando.Parameters.AddWithValue("@dsMsgOrig", (object)pdescricaoMesnagemOriginal ?? DBNull.Value);
                         oDataAccess.Comando.Parameters.AddWithValue("@dsMsg", pdescricaoMesnagem);
-                        oDataAccess.Comando.Parameters.AddWithValue("@dtCriacao", pdataCriacao);
+                        oDataAccess.Comando.Parameters.AddWithValue("@dtCriacao", (object)pdataCriacao ?? DBNull.Value);
                         oDataAccess.Comando.Parameters.AddWithValue("@dtIncl", DateTime.Now);
-                        oDataAccess.Comando.Parameters.AddWithValue("@dtPos", pdataPosicao);
+                        oDataAccess.Comando.Parameters.AddWithValue("@dtPos", (object)pdataPosicao ?? DBNull.Value);
                         oDataAccess.Comando.Parameters.AddWithValue("@dtReceb", DateTime.Now);
                         oDataAccess.Comando.Parameters.AddWithValue("@cdOp", "0");
                         oDataAccess.Comando.Parameters.AddWithValue("@TpPos", "2");
@@ -334,7 +336,7 @@ namespace ClasseBiblioteca
                     oDataAccess.Comando.Parameters.AddWithValue("cdEndRastr", pcodigoRastreador);
                     oDataAccess.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
                     oDataAccess.Comando.Parameters.AddWithValue("nrMacro", pnumeroMacro);
-                    oDataAccess.Comando.Parameters.AddWithValue("dtCriacao", pdataCriacao);
+                    oDataAccess.Comando.Parameters.AddWithValue("dtCriacao", (object)pdataCriacao ?? DBNull.Value);
                     oDataAccess.Comando.Parameters.AddWithValue("dtIncl", DateTime.Now);
                     oDataAccess.Comando.Parameters.AddWithValue("dtPos", pdataPosicao);
                     oDataAccess.Comando.Parameters.AddWithValue("dtReceb", DateTime.Now);
@@ -588,10 +590,9 @@ namespace ClasseBiblioteca
                     oDataAccess.Comando.Parameters.AddWithValue("@cdMonit", pcodigoMonitoracao);
                     oDataAccess.Comando.Parameters.AddWithValue("@flTipoHist", ptipoHistorico);
                     oDataAccess.Comando.Parameters.AddWithValue("@dsHist", pdescricaoHistorico);
-                    oDataAccess.Comando.Parameters.AddWithValue("@cdViag", pcodigoMonitoracao);
                     oDataAccess.Comando.Parameters.AddWithValue("@cdOp", Maskara.TipoUsuario.Sistema);
                     registrou = oDataAccess.executaSQL("Insert into MONITHIST(CDMONIT,DTHIST,FLTIPOHIST,DSHIST,CDVIAG,DTALTER,DTINCL,CDOP)\r\n"
-                                                     + "\t\t\t     \t\t\t\t\tvalues(@cdMonit,GetDate(),@flTipoHist,@dsHist,@cdViag,getdate(),getdate(),@cdOp)", 1);
+                                                     + "\t\t\t     \t\t\t\t\tvalues(@cdMonit,GetDate(),@flTipoHist,@dsHist,(select cdViag from Monitoracao (nolock) where cdMonit = @cdMonit),getdate(),getdate(),@cdOp)", 1);
                     oDataAccess.FechaConexao();
                 }
             }

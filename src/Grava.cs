@@ -376,7 +376,7 @@ namespace ClasseBiblioteca
         /// que ocorrem de 30 em 30 minutos dentro do log
         /// /// </summary>
         public static bool AtualizaDadosDoVeiculo(int pcodigoEmpRastrea, string pcodigoRastreador, string pnumeroContaEmpRastrea,
-            string pnumeroContaEmpRastrea2, string pnumeroNivelSeguraca, string pnumeroVersaoFirmware, string pdescricaoServidor, int? pveiculoIniciouViagem, int pRastreadorGprs, int pRastreadorSatelite, int ppossuiIE, int ppermiteIE, int ppermiteEnvioDeComandos, int pcdContaTecCli = 0, int pPossuiTelemetria = 0, string pcodigoModeloEquip = null, string pdescricaoModeloEquip = null)
+            string pnumeroContaEmpRastrea2, string pnumeroNivelSeguraca, string pnumeroVersaoFirmware, string pdescricaoServidor, int? pveiculoIniciouViagem, int pRastreadorGprs, int pRastreadorSatelite, int ppossuiIE, int ppermiteIE, int ppermiteEnvioDeComandos, int pcdContaTecCli = -1, int pPossuiTelemetria = -1, string pcodigoModeloEquip = null, string pdescricaoModeloEquip = null)
         {
             bool gravadoSucesso = false;
 
@@ -486,8 +486,7 @@ namespace ClasseBiblioteca
                             }
 
                             // This column has no comparison with the stored value, so any value
-                            // other than -1 is always written, and the default of 0 is written
-                            // even when the caller leaves it out.
+                            // other than -1 is always written; the default of -1 leaves it alone.
                             if (pcdContaTecCli != -1)
                             {
                                 AtualizaStringBuilderSQL(ref sbSQL, pcdContaTecCli, "cdContaTecCli");
@@ -735,11 +734,9 @@ namespace ClasseBiblioteca
                     // UPDATE then touches no row.
                     if (dtbProc.Rows.Count > 0)
                     {
-                        // Going through ToString means a NULL column becomes an empty string,
-                        // which Convert.ToDateTime does not accept; the exception ends in the
-                        // catch below.
-                        DateTime DtmUltimoRecebimento = Convert.ToDateTime(dtbProc.Rows[0]["dtultreceb"].ToString());
-                        DateTime DtmUltimaGravacao = Convert.ToDateTime(dtbProc.Rows[0]["dtultgrava"].ToString());
+                        // A NULL column has no stored date to keep, so the given one is used.
+                        DateTime DtmUltimoRecebimento = dtbProc.Rows[0]["dtultreceb"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(dtbProc.Rows[0]["dtultreceb"].ToString());
+                        DateTime DtmUltimaGravacao = dtbProc.Rows[0]["dtultgrava"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(dtbProc.Rows[0]["dtultgrava"].ToString());
 
                         // Dates only move forward: an incoming receive or write time that is not
                         // later than the stored one is replaced by the stored value, so a late or

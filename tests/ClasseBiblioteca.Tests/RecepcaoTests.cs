@@ -62,6 +62,11 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(2, t.Rows.Count);
             Assert.Equal(new object[] { 0, "TEXTO ORIGINAL", "texto", Monit, Dt }, new[] { t.Rows[0][0], t.Rows[0][1], t.Rows[0][2], t.Rows[0][4], t.Rows[0][5] });
             Assert.Equal(new object[] { 1, "MACRO ORIGINAL", "macro", "12" }, new[] { t.Rows[1][0], t.Rows[1][1], t.Rows[1][2], t.Rows[1][3].ToString() });
+
+            // sem data de criação (a mensagem também sem data de posição) ainda gravam
+            Assert.True(Grava.Mensagens(Emp, Rastr, null, null, null, "sem datas"));
+            Assert.True(Grava.Macros(Emp, Rastr, Monit, 0, null, Dt, "13", null, 0, "sem data", 0m, 0m, null));
+            Assert.Equal(2, Banco.Tabela("SELECT cdMsg FROM MENSAGENS WHERE cdEmpRastrea = @p0 AND dtCriacao IS NULL", Emp).Rows.Count);
         }
 
         [Fact]
@@ -87,6 +92,8 @@ namespace ClasseBiblioteca.Tests
         {
             Banco.Executa("DELETE FROM MonitEvento WHERE cdMonit = @p0", Monit);
             Banco.Executa("DELETE FROM MONITHIST WHERE CDMONIT = @p0", Monit);
+            Banco.Executa("DELETE FROM Monitoracao WHERE cdMonit = @p0", Monit);
+            Banco.Executa("INSERT INTO Monitoracao (cdMonit, cdViag, CdEmpRastrea, CdEndRastr, flSituacao) VALUES (@p0, @p1, @p2, @p3, 0)", Monit, 7000501, Emp, Rastr);
 
             Assert.True(Grava.EventoMonitoracao(Monit, 0, 5, 0, Dt.ToString(), "dados", 0, 0, 0));
             Assert.False(Grava.EventoMonitoracao(Monit, 0, 0, 0, Dt.ToString(), "sem evento", 0, 0, 0));
@@ -95,8 +102,9 @@ namespace ClasseBiblioteca.Tests
 
             var e = Banco.Tabela("SELECT cdEvento, dtPos, dsDados FROM MonitEvento WHERE cdMonit = @p0", Monit);
             Assert.Equal(new object[] { 5, Dt, "dados" }, e.Rows.Cast<DataRow>().Single().ItemArray);
-            var h = Banco.Tabela("SELECT FLTIPOHIST, DSHIST FROM MONITHIST WHERE CDMONIT = @p0", Monit);
-            Assert.Equal(new object[] { 3, "histórico" }, h.Rows.Cast<DataRow>().Single().ItemArray);
+            // the history row carries the monitoring's trip
+            var h = Banco.Tabela("SELECT FLTIPOHIST, DSHIST, CDVIAG FROM MONITHIST WHERE CDMONIT = @p0", Monit);
+            Assert.Equal(new object[] { 3, "histórico", 7000501 }, h.Rows.Cast<DataRow>().Single().ItemArray);
         }
 
         /// <summary>
@@ -176,7 +184,7 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal(Dt, datas.Item1);
             Assert.InRange(datas.Item2, DateTime.Now.AddMinutes(-1), DateTime.Now);
             var gravada = (DateTime)Banco.Valor("SELECT DTULTPOS FROM ParamEmpRastrea WHERE cdEmpRastrea = @p0", empresa);
-            Assert.Equal(datas.Item2.AddTicks(-(datas.Item2.Ticks % TimeSpan.TicksPerSecond)), gravada);
+            Assert.Equal(new System.Data.SqlTypes.SqlDateTime(datas.Item2).Value, gravada);
             Assert.Null(Grava.BuscaEAtualizaUltimaDataRequisicao(7000399));   // empresa sem parâmetros
         }
 
@@ -194,6 +202,11 @@ namespace ClasseBiblioteca.Tests
             // AtuProcMonit.Inserir grava as quatro datas como vieram
             Assert.True(new AtuProcMonit(Proc, Dt, Dt, Dt, Dt).Inserir());
             Assert.Equal(Dt, Banco.Valor("SELECT dtultreceb FROM ProcMonit WHERE cdProc = @p0", Proc));
+
+            // sem datas guardadas, as dadas são gravadas
+            Banco.Executa("UPDATE ProcMonit SET dtultreceb = NULL, dtultgrava = NULL WHERE cdProc = @p0", Proc);
+            Assert.True(Grava.AtualizaProcessosMonitoracao(Proc, Dt, Dt, Dt.AddHours(4), Dt.AddHours(5)));
+            Assert.Equal(new object[] { Dt.AddHours(4), Dt.AddHours(5) }, Banco.Tabela("SELECT dtultreceb, dtultgrava FROM ProcMonit WHERE cdProc = @p0", Proc).Rows[0].ItemArray);
 
             Assert.False(Grava.AtualizaProcessosMonitoracao(7000099, Dt, Dt, Dt, Dt));   // processo desconhecido
             Assert.False(new AtuProcMonit(7000099, Dt, Dt, Dt, Dt).Inserir());

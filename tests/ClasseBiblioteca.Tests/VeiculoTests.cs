@@ -124,6 +124,11 @@ namespace ClasseBiblioteca.Tests
             // Nothing differs any more, so no UPDATE is sent.
             Assert.False(Grava.AtualizaDadosDoVeiculo(Emp, "R6000141", "CONTA", null, "3", null, "SRV", null, 1, -1, -1, -1, -1, -1, 1));
             Assert.False(Grava.AtualizaDadosDoVeiculo(Emp, "R6999999", "CONTA", null, null, null, null, null, -1, -1, -1, -1, -1));
+
+            // Left out, the client account and the telemetry flag keep their stored values.
+            Banco.Executa("UPDATE Veiculo SET cdContaTecCli = 7 WHERE cdVeic = @p0", 6000141);
+            Assert.True(Grava.AtualizaDadosDoVeiculo(Emp, "R6000141", "CONTA", null, "3", null, "SRV2", null, 1, -1, -1, -1, -1));
+            Assert.Equal(new object[] { "SRV2", 7, 1 }, Banco.Tabela("SELECT dsServidor, cdContaTecCli, flPossuiTelemetria FROM Veiculo WHERE cdVeic = @p0", 6000141).Rows[0].ItemArray);
         }
 
         [Fact]
