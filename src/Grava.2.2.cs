@@ -58,13 +58,13 @@ namespace ClasseBiblioteca
         {
             try
             {
-                System.IO.StreamWriter _arquivo = new System.IO.StreamWriter(localEArquivo, append);
-                _arquivo.WriteLine("*****************************************************");
-                _arquivo.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "]");
-                _arquivo.WriteLine(msgGravacao);
-                // Dispose is skipped if a write throws, and every error here is swallowed. A log
-                // failure therefore never reaches the caller.
-                _arquivo.Dispose();
+                // Every error here is swallowed, so a log failure never reaches the caller.
+                using (System.IO.StreamWriter _arquivo = new System.IO.StreamWriter(localEArquivo, append))
+                {
+                    _arquivo.WriteLine("*****************************************************");
+                    _arquivo.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "]");
+                    _arquivo.WriteLine(msgGravacao);
+                }
             }
             catch (Exception ex)
             {
@@ -93,10 +93,15 @@ namespace ClasseBiblioteca
                     _banco.Comando.Parameters.AddWithValue("@pdsExcecao", pDescricaoOcorrencia);
                     _banco.Comando.Parameters.AddWithValue("@pdsAcao", pDescricaoAcao);
 
-                    _banco.Comando.ExecuteNonQuery();
-
+                    try
+                    {
+                        _banco.Comando.ExecuteNonQuery();
+                    }
+                    finally
+                    {
+                        _banco.FechaConexao();
+                    }
                 }
-                _banco.FechaConexao();
             }
         }
     }

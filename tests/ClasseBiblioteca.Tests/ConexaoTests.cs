@@ -146,7 +146,8 @@ namespace ClasseBiblioteca.Tests
             .Count(c => c.RemoteEndPoint.Port == BancoFixture.Porta && c.State == TcpState.Established);
 
         /// <summary>Each writer called more times than the pool holds (100): every call gives its
-        /// connection back, so the pool keeps the size it had after the first round.</summary>
+        /// connection back, even when it fails, so the pool keeps the size it had after the first
+        /// round.</summary>
         [Fact]
         public void EscritoresDevolvemAConexaoAoPool()
         {
@@ -171,6 +172,7 @@ namespace ClasseBiblioteca.Tests
                 Assert.True(Grava.AtualizaLayoutDoVeiculo(n, n, i));
                 Grava.AtualizaParamEmpRastrea(new Maskara.ParamEmpRastrea { Id = id, codigoEmpRastrea = n, idSeqPosicao = i });
                 Assert.Equal(i, Convert.ToInt32(Banco.Valor("SELECT CDULTPOS FROM ParamEmpRastrea WHERE id = @p0", id)));
+                Assert.Throws<SqlException>(() => GravaLog.GravaLogOcorrencia(true, n, "Rotina", "Regra", null, "Acao"));
                 if (i == 1) conexoes = ConexoesAoBanco();
             }
             Assert.InRange(ConexoesAoBanco(), 1, conexoes);
