@@ -741,9 +741,9 @@ namespace ClasseBiblioteca
                 if(lbd.AbreConexao())
                 {
                   
-                    // An empty value means the pair was not mapped, or no value was supplied for a
-                    // sequence column, so the stored resume point is left as it is.
-                    if (!String.IsNullOrEmpty(lvalor))
+                    // An empty column or value means the pair was not mapped, or no value was
+                    // supplied for a sequence column, so the stored resume point is left as it is.
+                    if (!String.IsNullOrEmpty(lvalor) && !String.IsNullOrEmpty(lnomeColunaSequencial))
                     {
                         // A positive parameter id limits the update to that one row. Otherwise
                         // every ParamEmpRastrea row for the provider gets the value.
