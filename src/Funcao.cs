@@ -1791,7 +1791,7 @@ namespace ClasseBiblioteca
               criaArquivo.WriteEndElement();
               criaArquivo.Close();
               DirectoryInfo diExeAtualizador = new DirectoryInfo(@"\\servidor.example\geral\Exe\Atualiza_Kernel\Atualizador.exe");
-              File.Copy(diExeAtualizador.ToString(), diVersaoAtual + "\\Atualizador.exe");
+              File.Copy(diExeAtualizador.ToString(), diVersaoAtual + "\\Atualizador.exe", true);
               Process.Start(diVersaoAtual + "\\Atualizador.exe");
 
               retorno = true;

@@ -128,6 +128,14 @@ namespace ClasseBiblioteca.Tests
                 for (int i = 0; i < 100 && !File.Exists(marca); i++)
                     Thread.Sleep(100);
                 Assert.True(File.Exists(marca));
+
+                // A later version: the updater copied the first time is already here.
+                File.Delete(marca);
+                File.SetLastWriteTime(Path.Combine(novaVersao, nomeApp), DateTime.Now.AddHours(2));
+                Assert.True(Funcao.ExisteAtualizacao(novaVersao));
+                for (int i = 0; i < 100 && !File.Exists(marca); i++)
+                    Thread.Sleep(100);
+                Assert.True(File.Exists(marca));
             }
             finally
             {
