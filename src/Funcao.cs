@@ -1333,7 +1333,7 @@ namespace ClasseBiblioteca
       for (i = 1; i <= n_vezes; i++)
       {
         for (j = 0; j < 15; j++)
-          if (pHexDec[i - 1] == carAceitos[j])
+          if (char.ToUpper(pHexDec[i - 1]) == carAceitos[j])
           {
             break;
           }

@@ -19,6 +19,7 @@ namespace ClasseBiblioteca.Tests
         [Theory]
         [InlineData("FF", 255)]
         [InlineData("1A", 26)]
+        [InlineData("1a", 26)]
         public void GetValorHexDecFloatLeCadaDigito(string hex, int esperado)
         {
             Funcao.GetValorHexDecFloat(hex);
