@@ -267,6 +267,7 @@ namespace ClasseBiblioteca
                                                                             " where cdMonit		=	@CdMonit				");
           #endregion
 
+          pNrCnpjCli = 0;
           if (dr.HasRows)
           {
             dr.Read();

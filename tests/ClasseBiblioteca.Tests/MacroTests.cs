@@ -200,9 +200,11 @@ namespace ClasseBiblioteca.Tests
         [InlineData("R0000", 8000052, "7", 73, null, "MT")]     // the trip client's CPF wins
         [InlineData("R0000", 8000053, "7", 74, null, "MC")]     // the shared macros
         [InlineData("R8051", 8000051, "99", 0, null, null)]     // unknown macro number
+        [InlineData("R0000", 0, "7", 74, null, "MC")]           // no monitoring: not the former lookup's client
         public void RecuperaMacroClienteProcuraVeiculoDocumentoECompartilhada(string rastreador, int monitoracao, string macro, int codigo, string descricao, string mascara)
         {
             Cenario();
+            Funcao.RecuperaMacroCliente(8000005, "R0000", 8000051, "7", "R");
             Funcao.RecuperaMacro achada = Funcao.RecuperaMacroCliente(8000005, rastreador, monitoracao, macro, "R");
             Assert.Equal((codigo, descricao, mascara), (achada.codigoMacroOpen, achada.descricaoMacroCliente, achada.descricaoMascara));
         }
