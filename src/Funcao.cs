@@ -267,6 +267,7 @@ namespace ClasseBiblioteca
                                                                             " where cdMonit		=	@CdMonit				");
           #endregion
 
+          pNrCnpjCli = 0;
           if (dr.HasRows)
           {
             dr.Read();
@@ -1333,7 +1334,7 @@ namespace ClasseBiblioteca
       for (i = 1; i <= n_vezes; i++)
       {
         for (j = 0; j < 15; j++)
-          if (pHexDec[i - 1] == carAceitos[j])
+          if (char.ToUpper(pHexDec[i - 1]) == carAceitos[j])
           {
             break;
           }
@@ -1791,7 +1792,7 @@ namespace ClasseBiblioteca
               criaArquivo.WriteEndElement();
               criaArquivo.Close();
               DirectoryInfo diExeAtualizador = new DirectoryInfo(@"\\servidor.example\geral\Exe\Atualiza_Kernel\Atualizador.exe");
-              File.Copy(diExeAtualizador.ToString(), diVersaoAtual + "\\Atualizador.exe");
+              File.Copy(diExeAtualizador.ToString(), diVersaoAtual + "\\Atualizador.exe", true);
               Process.Start(diVersaoAtual + "\\Atualizador.exe");
 
               retorno = true;
