@@ -265,7 +265,7 @@ namespace ClasseBiblioteca
                     con.Comando.Parameters.Clear();
                     con.Comando.Parameters.AddWithValue("@cdemprastrea", pcodigoEmpRastrea);
                     con.Comando.Parameters.AddWithValue("@flsituacao", 101);
-                    con.Comando.Parameters.AddWithValue("@dsservidor", pServidor);
+                    con.Comando.Parameters.AddWithValue("@dsservidor", pServidor ?? "");
                     // The claim must run before the select, because the select filters on
                     // flSituacao = 101 only.
                     con.executaSQL(@"update cmdveic set flsituacao = 101
@@ -277,8 +277,7 @@ namespace ClasseBiblioteca
                     // dsServidor is empty or NULL.
                     con.Comando.Parameters.Clear();
                     con.Comando.Parameters.AddWithValue("@dsservidor", pServidor ?? "");
-                    // This company code reads v.nrContaEmpRastr and requires an exact server
-                    // match, so vehicles with no server are not returned by this branch.
+                    // This company code reads v.nrContaEmpRastr.
                     if (pcodigoEmpRastrea == 37206)
                     {
                         retorno = con.selectDataTable(@"select c.cdMonit,c.cdViag,c.cdendrastr,c.dtComando,c.flTipoCmd,c.dsComando,
@@ -293,7 +292,7 @@ namespace ClasseBiblioteca
                                 left join EventoAcao ea (nolock) on  c.cdEvtAcao = ea.cdEvtAcao 
                                 left join viagem vi (nolock) on c.cdviag = vi.cdviag 
                                 where c.flSituacao	 = 101
-                                  and c.cdemprastrea	 = " + pcodigoEmpRastrea.ToString() + @"  and v.dsServidor	 = @dsservidor");
+                                  and c.cdemprastrea	 = " + pcodigoEmpRastrea.ToString() + @"  and (v.dsServidor	 = @dsservidor or v.dsServidor is null)");
                     }
                     else if (pcodigoEmpRastrea == 236086 || pcodigoEmpRastrea == 1515658)
                     {
@@ -373,8 +372,6 @@ namespace ClasseBiblioteca
                     con.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
                     DataTable dados = new DataTable();
 
-                    // This company code requires an exact server match, so vehicles whose
-                    // dsServidor is NULL are left out of the result.
                     if (pcodigoEmpRastrea == 37206)
                     {
                         dados = con.selectDataTable(@"select c.cdVeic,c.cdMonit,c.cdViag,v.nrContaEmpRastr,c.cdendrastr,c.nrPlacaVeic,c.cdCmdVeic,
@@ -390,7 +387,7 @@ namespace ClasseBiblioteca
                             left join EventoAcao ea (nolock) on  c.cdEvtAcao = ea.cdEvtAcao 
                             left join viagem vi (nolock) on c.cdviag = vi.cdviag 
                             where c.flSituacao	 = 101
-                              and c.cdemprastrea	 = " + pcodigoEmpRastrea.ToString() + @"  and v.dsServidor	 = @dsServidor");
+                              and c.cdemprastrea	 = " + pcodigoEmpRastrea.ToString() + @"  and (v.dsServidor	 = @dsServidor or v.dsServidor is null)");
                     }
                     else if(pcodigoEmpRastrea == 236086 || pcodigoEmpRastrea == 1515658 || pcodigoEmpRastrea == 580314 || pcodigoEmpRastrea == 2132281)
                     {
@@ -520,11 +517,9 @@ namespace ClasseBiblioteca
                         nvComando.nivelSeguranca = dados.Rows[i]["nrNivelSeg"].ToString();
                         nvComando.descricaoComandoBIN = dados.Rows[i]["dsComandoBin"].ToString();
                         nvComando.tipoComando = dados.Rows[i]["flTipoCmd"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["flTipoCmd"].ToString());
-                        // Convert.ToDateTime throws on an empty string. A NULL dtComando or
-                        // dtEnvio stops the loop, the catch logs it, and the caller receives only
-                        // the rows mapped before that row.
+                        // A command not sent yet has no dtEnvio; its dataEnvio keeps the default.
                         nvComando.dataComando = Convert.ToDateTime(dados.Rows[i]["dtComando"].ToString());
-                        nvComando.dataEnvio = Convert.ToDateTime(dados.Rows[i]["dtEnvio"].ToString());
+                        nvComando.dataEnvio = dados.Rows[i]["dtEnvio"].ToString() == "" ? new DateTime() : Convert.ToDateTime(dados.Rows[i]["dtEnvio"].ToString());
                         nvComando.numeroMacro = dados.Rows[i]["nrMacro"].ToString();
                         nvComando.situacaoComando = dados.Rows[i]["flSituacao"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["flSituacao"].ToString());
                         nvComando.IdExterno = dados.Rows[i]["idExterno"].ToString() == "" ? 0 : int.Parse(dados.Rows[i]["idExterno"].ToString());
@@ -570,8 +565,9 @@ namespace ClasseBiblioteca
                     con.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
                     // cmdveic is joined to the vehicle by tracker address alone, and the company
                     // filter is applied only on the command. The technology row must match the
-                    // vehicle's security level, or its columns come back NULL.
-                    retorno = con.selectDataTable(@" SELECT cr.cdCmdEmpRastr, cr.dsCmdBin,c.cdendrastr,c.nrPlacaVeic, c.flTipoCmd,					c.dsComandoBin, c.idExterno, c.idEnvio, c.dsComando, c.cdComando,c.cdMonit, c.dtComando,				c.cdEndRastr,c.cdMonit,v.cdveic, c.cdCmdVeic								 FROM Veiculo v (nolock)										 left join cmdveic c (nolock) on (v.cdEnderRastr = c.cdEndRastr)					 left join CMDEmpRastr cr (nolock) on (c.cdComando = cr.cdComando and v.nrNivelSeg = cr.nrNivelOBC)	 WHERE c.flSituacao		= 2						and c.dtIncl		> DATEADD(mi,-90,GETDATE())							and c.cdemprastrea	= " + pcodigoEmpRastrea.ToString() + @"	and (v.dsServidor	= @dsServidor or v.dsServidor is null)		 order by c.dtIncl asc ");
+                    // command's company and the vehicle's security level, or its columns come
+                    // back NULL.
+                    retorno = con.selectDataTable(@" SELECT cr.cdCmdEmpRastr, cr.dsCmdBin,c.cdendrastr,c.nrPlacaVeic, c.flTipoCmd,					c.dsComandoBin, c.idExterno, c.idEnvio, c.dsComando, c.cdComando,c.cdMonit, c.dtComando,				c.cdEndRastr,c.cdMonit,v.cdveic, c.cdCmdVeic								 FROM Veiculo v (nolock)										 left join cmdveic c (nolock) on (v.cdEnderRastr = c.cdEndRastr)					 left join CMDEmpRastr cr (nolock) on (c.cdComando = cr.cdComando and v.nrNivelSeg = cr.nrNivelOBC and c.CdEmpRastrea = cr.CdEmpRastrea)	 WHERE c.flSituacao		= 2						and c.dtIncl		> DATEADD(mi,-90,GETDATE())							and c.cdemprastrea	= " + pcodigoEmpRastrea.ToString() + @"	and (v.dsServidor	= @dsServidor or v.dsServidor is null)		 order by c.dtIncl asc ");
 
                     con.FechaConexao();
                 }

@@ -29,7 +29,7 @@ namespace ClasseBiblioteca
 
                     bd.Comando.Parameters.Clear();
                     bd.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
-                    bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor);
+                    bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
                     // Situation 2 is the state this query treats as awaiting confirmation. The
                     // same value is used in AguardandoConfirmacaoDosAlvos.
                     bd.Comando.Parameters.AddWithValue("@flSituacao", 2);
@@ -122,7 +122,7 @@ namespace ClasseBiblioteca
 
                     bd.Comando.Parameters.Clear();
                     bd.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
-                    bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor);
+                    bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
                     bd.Comando.Parameters.AddWithValue("@flSituacao", 2);
                     bd.Comando.Parameters.AddWithValue("@cdComando", 10000);
 
@@ -133,6 +133,7 @@ namespace ClasseBiblioteca
                                 INNER JOIN Veiculo V(nolock) on v.cdVeic = c.cdVeic
 								left join CMDEmpRastr cr (nolock) on (c.cdComando   = cr.cdComando				
                                                   and v.nrNivelSeg   = cr.nrNivelOBC)
+                                                  and c.CdEmpRastrea = cr.CdEmpRastrea
                                 where C.dtComando  > DATEADD(mi,-90,GETDATE())	
                                 AND C.CdEmpRastrea = @cdEmpRastrea
                                 AND C.cdComando = @cdComando

@@ -26,7 +26,7 @@ namespace ClasseBiblioteca.Tests
                 "DELETE HistManutVeic WHERE cdVeic BETWEEN 9000000 AND 9999999",
                 "DELETE CMD WHERE cdComando BETWEEN 9000000 AND 9999999",
                 "DELETE CMDComposto WHERE cdCMD BETWEEN 9000000 AND 9999999",
-                "DELETE CMDEmpRastr WHERE cdComando BETWEEN 9000000 AND 9999999",
+                "DELETE CMDEmpRastr WHERE cdComando BETWEEN 9000000 AND 9999999 OR CdEmpRastrea BETWEEN 9000000 AND 9999999",
                 "DELETE EventoComando WHERE cdCli BETWEEN 9000000 AND 9999999" })
                 Banco.Executa(sql);
             foreach (var tabela in new[] { "Monitoracao", "MONITCHECKPOINT", "MonitEvento", "MonitHistPos", "Mensagens" })
@@ -110,7 +110,7 @@ namespace ClasseBiblioteca.Tests
         [Theory]
         [InlineData(9000002, "X", 0, 2, 2, "", "BINC")]   // nível do veículo casa o da tecnologia; servidor nulo entra
         [InlineData(9000002, "H", 1, 2, 1, "T", "BINC")]  // qtdTop limita a lista
-        [InlineData(37206, "X", 0, 1, 1, "T", "BINC")]    // servidor exato, sem nível
+        [InlineData(37206, "X", 0, 2, 2, "T", "BINC")]    // sem nível
         [InlineData(236086, "X", 0, 2, 2, "T", "BINC")]   // sem nível
         [InlineData(164048, "H", 0, 2, 2, "T", "BT")]     // binário da tecnologia
         [InlineData(1093381, "", 0, 2, 2, "T", "BINC")]   // veículo sem nível casa qualquer nível
@@ -122,14 +122,17 @@ namespace ClasseBiblioteca.Tests
             Enfileira(emp, 9000111, 9000031);
             Enfileira(emp, 9000112, 9000031);
             Banco.Executa("UPDATE CMDVEIC SET idEnvio = cdVeic WHERE cdVeic IN (9000111, 9000112)");
+            Banco.Executa("UPDATE CMDVEIC SET dtEnvio = NULL WHERE cdVeic = 9000112"); // ainda não enviado
 
+            // Sem servidor: reserva e devolve só o do veículo sem servidor.
+            Assert.Single(Consulta.AguardandoEnvio(emp, null).Rows.Cast<DataRow>().Where(r => r["cdVeic"].ToString() == "9000112"));
             var tabela = Consulta.AguardandoEnvio(emp, "SRV9").Rows.Cast<DataRow>().Where(r => r["cdVeic"].ToString().StartsWith("900011"));
             Assert.Equal(qtdTabela, tabela.Count());
             Assert.Equal(2, Banco.Tabela("SELECT 1 FROM CMDVEIC WHERE cdVeic IN (9000111, 9000112) AND flSituacao = 101").Rows.Count);
 
             var lista = Consulta.AguardandoEnvioComando(emp, "SRV9", top).Where(c => c.codigoVeiculo / 10 == 900011).ToList();
             Assert.Equal(qtdLista, lista.Count);
-            Assert.All(lista, c => Assert.Equal($"{c.codigoVeiculo} {tecnologia} {bin} 101", $"{c.IdEnvio} {c.codigoComandoTecnologia} {c.descricaoComandoBIN} {c.situacaoComando}"));
+            Assert.All(lista, c => Assert.Equal($"{c.codigoVeiculo} {tecnologia} {bin} 101 {c.codigoVeiculo == 9000112}", $"{c.IdEnvio} {c.codigoComandoTecnologia} {c.descricaoComandoBIN} {c.situacaoComando} {c.dataEnvio == new DateTime()}"));
         }
 
         // Dois comandos do veículo 9000121 entregues ao serviço (situação 2) com os ids de envio 9000501 e 9000502.
@@ -159,10 +162,21 @@ namespace ClasseBiblioteca.Tests
         public void AguardandoConfirmacao_OsEnviadosDoServidor()
         {
             var (a, b) = Enviados();
-            Assert.Equal(2, Consulta.AguardandoConfirmacao(Emp, "SRV9").Rows.Count);
+            // Outra empresa define os mesmos comandos no mesmo nível.
+            foreach (var (emp, tecnologia) in new[] { (Emp, "T"), (9000004, "X") })
+            {
+                CmdEmpRastr(emp, 9000041, "H", tecnologia, "B");
+                CmdEmpRastr(emp, 10000, "H", tecnologia, "B");
+            }
+            Assert.Equal(new[] { "T", "T" }, Consulta.AguardandoConfirmacao(Emp, "SRV9").Rows.Cast<DataRow>().Select(r => r["cdCmdEmpRastr"].ToString()));
             var lista = Consulta.AguardandoConfirmacaoComando(Emp, "SRV9");
             Assert.Equal(new[] { $"{a} 9000501", $"{b} 9000502" }, lista.Select(c => $"{c.idComandoVeiculo} {c.IdEnvio}").OrderBy(s => s));
-            Assert.Equal(b, Assert.Single(Consulta.AguardandoConfirmacaoDosAlvos(Emp, "SRV9")).idComandoVeiculo);
+            var alvo = Assert.Single(Consulta.AguardandoConfirmacaoDosAlvos(Emp, "SRV9"));
+            Assert.Equal($"{b} T", $"{alvo.idComandoVeiculo} {alvo.codigoComandoTecnologia}");
+
+            // Sem servidor: os dos veículos sem servidor.
+            Banco.Executa("UPDATE Veiculo SET dsServidor = NULL WHERE cdVeic = 9000121");
+            Assert.Equal(2, Consulta.AguardandoConfirmacaoComando(Emp, null).Count);
         }
 
         [Fact]
