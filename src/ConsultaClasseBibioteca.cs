@@ -645,7 +645,7 @@ namespace ClasseBiblioteca
                                                 pVeicManutencao = true;
                                             if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == 6)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == 1029)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == 6)
                                                 pVeicManutencao = true;
                                             if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == 115)
                                                 pVeicManutencao = true;

@@ -295,9 +295,11 @@ namespace ClasseBiblioteca.Tests
         [InlineData("6999999", 0, 1006, 0, false)]
         [InlineData("|13", 0, 1006, 0, true)]
         [InlineData("13", 0, 904, 6000193, true)]
+        [InlineData("10", 0, 6, 6000193, true)]       // baú traseiro da carreta cobre o alerta de baú
+        [InlineData("10", 0, 1029, 6000193, false)]   // e não o de antena
         public void VeiculoEmManutencao_CausaQueCobreOAlerta(string causas, int situacao, int alerta, int carreta, bool coberto)
         {
-            foreach (int causa in new[] { 5, 13, 48 })
+            foreach (int causa in new[] { 5, 10, 13, 48 })
             {
                 Banco.Executa("DELETE FROM TpAcessMotivoManut WHERE cdMotivoManutencao = @p0", causa);
                 Banco.Executa("INSERT INTO TpAcessMotivoManut (cdMotivoManutencao) VALUES (@p0)", causa);
