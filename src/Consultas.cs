@@ -510,13 +510,13 @@ namespace ClasseBiblioteca
                 BDTransaction clsBD = new BDTransaction();
                 if (clsBD.AbreConexao())
                 {
-                    // The position date is formatted into the SQL literal with the current
-                    // culture's DateTime.ToString, so the match depends on the server reading that
-                    // format and on seconds precision; milliseconds are dropped. Example: a
-                    // position at 14:05:30.250 compares as 14:05:30.
+                    // The position date is bound as a parameter, so it keeps its milliseconds and
+                    // does not depend on the culture.
+                    clsBD.Comando.Parameters.Clear();
+                    clsBD.Comando.Parameters.AddWithValue("@dtUltPos", pdataPosicao);
                     dtReaderRetorno = clsBD.executaSQLDataReader(string.Format(@"SELECT top 1 dtUltPos 
                         FROM MonitNConf (NOLOCK)
-                        WHERE MonitNConf.cdMonit = {0} and MonitNConf.cdTpNConf = {1} and MonitNConf.dtUltPos = '{2}'", pcodigoMonitoracao, pcodigoAlerta, pdataPosicao), 1);
+                        WHERE MonitNConf.cdMonit = {0} and MonitNConf.cdTpNConf = {1} and MonitNConf.dtUltPos = @dtUltPos", pcodigoMonitoracao, pcodigoAlerta), 1);
                     // Only existence matters; TOP 1 stops at the first matching alert for this
                     // monitoring, type and position date.
                     blRetorno = dtReaderRetorno.HasRows;

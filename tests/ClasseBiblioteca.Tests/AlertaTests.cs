@@ -274,6 +274,10 @@ namespace ClasseBiblioteca.Tests
             int logs = Logs();
             Assert.True(Consulta.MesmoTipoAlertaGerado(n, n + 1, dtPos, Emp));
             Assert.False(Consulta.MesmoTipoAlertaGerado(n, n + 1, dtPos.AddSeconds(1), Emp));
+            // Posição com milissegundos.
+            Insere("INSERT INTO MonitNConf (cdNConf, cdMonit, CdOp, flSituacao, cdTpNConf, dtUltPos) VALUES (@p0, @p1, 0, 6, @p2, @p3)", n + 6, n, n + 7, dtPos.AddMilliseconds(250));
+            Assert.True(Consulta.MesmoTipoAlertaGerado(n, n + 7, dtPos.AddMilliseconds(250), Emp));
+            Assert.False(Consulta.MesmoTipoAlertaGerado(n, n + 7, dtPos, Emp));
             Assert.Equal(logs, Logs());
         }
 
