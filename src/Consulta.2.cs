@@ -17,9 +17,9 @@ namespace ClasseBiblioteca
             // connection does not open or the query throws, every flag stays 0 and every date
             // keeps its default, the same as a vehicle with all flags at 0.
             StatusEventoVeiculo eventoVeiculo = new StatusEventoVeiculo();
+            BDTransaction vBanco = new BDTransaction();
             try
             {
-                BDTransaction vBanco = new BDTransaction();
                 if (vBanco.AbreConexao())
                 {
                     vBanco.Comando.Parameters.Clear();
@@ -86,7 +86,7 @@ namespace ClasseBiblioteca
                         }
                     }
                     // The reader is closed before the connection. An exception above skips both
-                    // closes and goes straight to the log.
+                    // closes; the catch closes the connection.
                     vSQLDataReader.Close();
                     vBanco.FechaConexao();
                 }
@@ -95,6 +95,7 @@ namespace ClasseBiblioteca
             {
                 // The exception is logged and swallowed. The object is returned with whatever
                 // fields were set before the failing column.
+                vBanco.FechaConexao();
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Consulta status de evento do veiculo", "Ao realizar a consulta", "Erro: " + ex.Message, "Informar equipe Integração.");
             }
             return eventoVeiculo;

@@ -123,6 +123,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception ex)
             {
+                BD.FechaConexao();
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Consulta evento da tecnologia", "Ao consultar evento: ", "Erro:" + ex.Message, "Informar equipe Integração.");
             }
             // The same instance is returned on success, on no match and after a logged error.
@@ -514,11 +515,10 @@ namespace ClasseBiblioteca
             Boolean retorno = false;
 
             int _cdViag = 0;
+            BDTransaction BD = new BDTransaction();
             try
             {
                 SqlDataReader XMLreader = null;
-
-                BDTransaction BD = new BDTransaction();
 
                 if (BD.AbreConexao())
                 {
@@ -641,6 +641,7 @@ namespace ClasseBiblioteca
             }
             catch (Exception ex)
             {
+                BD.FechaConexao();
                 Grava.LogDecorrencias(true, Funcao.RecuperaCodigoEmpresaRastreamento(""), "Consulta regra da geração de alarme", "Ao consultar: ", "Erro:" + ex.Message, "Informar equipe Integração.");
             }
 

@@ -23,11 +23,10 @@ namespace ClasseBiblioteca
             // the fields rather than test for null.
             detalheMacroCli retorno = new detalheMacroCli();
             string numeroConta = String.Empty;
+            BDTransaction baseb = new BDTransaction();
 
             try
             {
-                BDTransaction baseb = new BDTransaction();
-
                 if (baseb.AbreConexao())
                 {
                     // Each provider code takes its own lookup path. Any code not listed here goes
@@ -393,8 +392,8 @@ namespace ClasseBiblioteca
                         }
                         if (!dr.IsClosed) dr.Close();
                     }
-                    // Reached only when every step succeeds. An exception skips it and goes
-                    // straight to the logging below.
+                    // Reached only when every step succeeds. An exception skips it; the catch
+                    // below closes the connection.
                     baseb.FechaConexao();
                 }
             }
@@ -403,6 +402,7 @@ namespace ClasseBiblioteca
                 // Errors are logged and swallowed, so the caller receives whatever fields were
                 // filled before the failure. numeroConta is never assigned, so its part of the log
                 // text is always empty.
+                baseb.FechaConexao();
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea,
                     "Consulta detalhes da macro do cliente",
                     "Ao consultar: Detalhes: " + numeroConta + " - " + retorno.codigoMacroOpen + " - " + retorno.descricaoMacroCliente + " - " + retorno.descricaoMascara,
@@ -611,11 +611,9 @@ namespace ClasseBiblioteca
                     if (dr.HasRows)
                     {
                         dr.Read();
-                        // CdMonit is parsed without an empty check, so a command with no
-                        // monitoring throws here and retorno is returned partly filled.
-                        retorno.codigoMonitoracao = int.Parse(dr["CdMonit"].ToString());
-                        // Empty numeric columns map to 0 so that commands without a trip, command
-                        // code, send id or status still load.
+                        // Empty numeric columns map to 0 so that commands without a monitoring,
+                        // trip, command code, send id or status still load.
+                        retorno.codigoMonitoracao = dr["CdMonit"].ToString() == "" ? 0 : int.Parse(dr["CdMonit"].ToString());
                         retorno.codigoViagem = dr["cdViag"].ToString() == "" ? 0 : int.Parse(dr["cdViag"].ToString());
                         retorno.numeroRastreador = dr["cdendrastr"].ToString();
                         retorno.codigoComando = dr["cdComando"].ToString() == "" ? 0 : int.Parse(dr["cdComando"].ToString());
@@ -623,9 +621,8 @@ namespace ClasseBiblioteca
                         retorno.comandoNaTecnologia = dr["cdCmdEmpRastr"].ToString();
                         retorno.statusComando = dr["flSituacao"].ToString() == "" ? 0 : int.Parse(dr["flSituacao"].ToString());
                         retorno.descricaoComando = dr["dsComando"].ToString();
-                        // A NULL dtEnvio gives empty text, which Convert.ToDateTime cannot parse,
-                        // so an unsent command fails here and is only logged.
-                        retorno.dataEnvio = Convert.ToDateTime(dr["dtEnvio"].ToString());
+                        // A command not sent yet has no dtEnvio; its dataEnvio keeps the default.
+                        retorno.dataEnvio = dr["dtEnvio"].ToString() == "" ? new DateTime() : Convert.ToDateTime(dr["dtEnvio"].ToString());
                     }
                     baseb.FechaConexao();
                 }
