@@ -182,6 +182,12 @@ namespace ClasseBiblioteca
 			}
 		}
 		/// <summary>
+		/// True on a thread while LogDecorrencias writes there, so a failure of the log write
+		/// (its own catch, or executaSQL logging a failed insert) does not call it again.
+		/// </summary>
+		[ThreadStatic]
+		private static bool gravandoLog;
+		/// <summary>
 		/// Log para controle de erros
 		/// </summary>
 		/// <param name="pgravaLog"></param>
@@ -197,17 +203,20 @@ namespace ClasseBiblioteca
 												string pDescricaoOcorrencia,
 												string pDescricaoAcao)
 		{
-			// When pgravaLog is false, nothing is written.
-			if (pgravaLog)
+			// When pgravaLog is false, nothing is written. A call made while this thread is
+			// already writing the log writes nothing either, so a log that cannot be written
+			// (database unreachable, insert refused) ends instead of calling itself endlessly.
+			if (pgravaLog && !gravandoLog)
 			{
+				gravandoLog = true;
 				try
 				{
 					BDTransaction transaction = new BDTransaction();
 					if (transaction.AbreConexao())
 					{
 						// The process recorded is the file name of the entry assembly, for example
-						// "Servico.exe".
-						string myAppName = Path.GetFileName(Assembly.GetEntryAssembly().GetName().CodeBase);
+						// "Servico.exe", and empty in a hosted process, which has no entry assembly.
+						string myAppName = Path.GetFileName(Assembly.GetEntryAssembly()?.GetName().CodeBase ?? "");
 						transaction.Comando.Parameters.AddWithValue("@pcdEmpRastrea", pcodigoEmpRastreamento);
 						transaction.Comando.Parameters.AddWithValue("@pdsRotina", pNomeRotina);
 						transaction.Comando.Parameters.AddWithValue("@pdsRegra", pDescricaoRegra);
@@ -222,9 +231,14 @@ namespace ClasseBiblioteca
 				}
 				catch (Exception e)
 				{
+					// Still inside the write, so this call returns at once.
 					Grava.LogDecorrencias(true, pcodigoEmpRastreamento,
 						"Grava Log de Ocorrências", "Ao Gravar log",
 						"Erro: " + e.Message, "Informar equipe Integração.");
+				}
+				finally
+				{
+					gravandoLog = false;
 				}
 			}
 		}

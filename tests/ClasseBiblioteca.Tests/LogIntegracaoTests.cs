@@ -31,6 +31,33 @@ namespace ClasseBiblioteca.Tests
             Assert.Equal("ClasseBiblioteca.Tests.exe", logs[0].dsProcesso);
         }
 
+        /// <summary>A hosted process has no entry assembly, as an application domain that runs no
+        /// exe: the log is written there too, with no process name. With the database out of reach
+        /// the log is not written and the call ends.</summary>
+        [Fact]
+        public void LogDecorrenciasEmProcessoHospedadoOuSemBanco()
+        {
+            string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            string semBanco = Path.Combine(Path.GetTempPath(), "semBanco940.config");
+            File.WriteAllText(semBanco, File.ReadAllText(config).Replace("127.0.0.1," + BancoFixture.Porta, "127.0.0.1,1").Replace("Connect Timeout=60", "Connect Timeout=1"));
+            foreach (var (arquivo, gravaLog) in new (string, CrossAppDomainDelegate)[] { (config, GravaLogHospedado), (semBanco, GravaLogSemBanco) })
+            {
+                var dominio = AppDomain.CreateDomain("Hospedado", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = arquivo });
+                try { dominio.DoCallBack(gravaLog); }
+                finally { AppDomain.Unload(dominio); }
+            }
+            File.Delete(semBanco);
+
+            var log = Assert.Single(Consulta.ConsultaLogIntegracao(940003));
+            Assert.Equal("Hospedado", log.dsRotina);
+            Assert.Equal("", log.dsProcesso);
+            Assert.Empty(Consulta.ConsultaLogIntegracao(940004));
+        }
+
+        static void GravaLogHospedado() => Grava.LogDecorrencias(true, 940003, "Hospedado", "Regra", "Excecao", "Acao");
+
+        static void GravaLogSemBanco() => Grava.LogDecorrencias(true, 940004, "Sem banco", "Regra", "Excecao", "Acao");
+
         [Fact]
         public void GravaLogOcorrenciaGravaPeloNomeDosParametros()
         {
