@@ -238,15 +238,15 @@ namespace ClasseBiblioteca
                     _banco.Comando.Parameters.AddWithValue("@DsCorpo", email.DsCorpo);
                     _banco.Comando.Parameters.AddWithValue("@DtRecebimento", email.DtRecebimento);
 
-                    gravou = _banco.executaSQL(@"INSERT INTO EmailRecebido (dsDe,dsPara,dsCC,dsCCO,dsAssunto,dsCorpo,dtRecebimento,dtInclusao,cdOpIncl)
-                            VALUES(@DsDe,@DsPara,@DsCC,@DsCCO,@DsAssunto,@DsCorpo,@DtRecebimento,GetDate(),0)", 1);
+                    // The new id is read by SCOPE_IDENTITY in the insert's own command, so an
+                    // insert by another session cannot give this e-mail another row's id.
+                    SqlDataReader dr = _banco.selectDataReader(@"INSERT INTO EmailRecebido (dsDe,dsPara,dsCC,dsCCO,dsAssunto,dsCorpo,dtRecebimento,dtInclusao,cdOpIncl)
+                            VALUES(@DsDe,@DsPara,@DsCC,@DsCCO,@DsAssunto,@DsCorpo,@DtRecebimento,GetDate(),0)
+                            SELECT SCOPE_IDENTITY() AS ID");
+                    gravou = dr != null;
                     if (!gravou)
                         return retorno;
 
-                    // IDENT_CURRENT gives the last identity generated for the table in any
-                    // session, not only this insert. A concurrent insert can therefore return
-                    // another row's id.
-                    SqlDataReader dr = _banco.selectDataReader("SELECT IDENT_CURRENT('EmailRecebido') AS ID");
                     if (dr.HasRows)
                     {
                         dr.Read();
@@ -286,14 +286,14 @@ namespace ClasseBiblioteca
                     _banco.Comando.Parameters.AddWithValue("@dsNomeArquivo", arquivo.DsNomeArquivo);
                     _banco.Comando.Parameters.AddWithValue("@dados", arquivo.Dados);
 
-                    retorno = _banco.executaSQL(@" INSERT INTO Arquivo (dsNomeArquivo,dados,dtInclusao,cdOpIncl)
-                                                                    VALUES(@dsNomeArquivo,@dados,GetDate(),0)", 1);
+                    // Same SCOPE_IDENTITY read as for e-mails, so the link gets this file's id.
+                    SqlDataReader dr = _banco.selectDataReader(@" INSERT INTO Arquivo (dsNomeArquivo,dados,dtInclusao,cdOpIncl)
+                                                                    VALUES(@dsNomeArquivo,@dados,GetDate(),0)
+                                                                    SELECT SCOPE_IDENTITY() AS ID");
+                    retorno = dr != null;
                     if (!retorno)
                         return retorno;
 
-                    // Same IDENT_CURRENT lookup as for e-mails, so concurrent inserts into Arquivo
-                    // can produce a wrong link.
-                    SqlDataReader dr = _banco.selectDataReader("SELECT IDENT_CURRENT('Arquivo') AS ID");
                     if (dr.HasRows)
                     {
                         dr.Read();

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using ClasseBiblioteca;
 using Xunit;
 
@@ -87,6 +89,34 @@ namespace ClasseBiblioteca.Tests
             Assert.NotEmpty(Banco.Tabela("SELECT dsExcecao FROM LogIntegracao WHERE dsRotina = 'Salvar emails processados'").Rows);
             Assert.False(Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = "nulo.txt", Dados = null }, 12000011));
             Assert.False(Grava.AtualizaUltimoEmailProcessado(12000011, 5));
+        }
+
+        /// <summary>E-mails and attachments saved at the same time from several threads: each
+        /// call gets, and links, the id of its own row.</summary>
+        [Fact]
+        public void EmailsEAnexosGravadosAoMesmoTempoFicamComOSeuId()
+        {
+            const int cliente = 12000060;
+            var gravados = new ConcurrentBag<(string assunto, int id, bool anexou)>();
+            var linhas = Enumerable.Range(0, 16).Select(t => new Thread(() =>
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    string assunto = "Paralelo 12000060-" + t + "-" + i;
+                    int id = Grava.SalvaEmailRecebido(new Maskara.EmailRecebido { DsDe = "de@x.com", DsPara = "para@x.com", DsCC = "", DsCCO = "", DsAssunto = assunto, DsCorpo = "corpo", DtRecebimento = "2024-03-05 14:30:00" }, cliente);
+                    gravados.Add((assunto, id, Grava.SalvaArquivo(new Maskara.Arquivo { DsNomeArquivo = assunto + ".txt", Dados = new byte[] { 1 } }, id)));
+                }
+            })).ToList();
+            linhas.ForEach(l => l.Start());
+            linhas.ForEach(l => l.Join());
+
+            foreach (var (assunto, id, anexou) in gravados)
+            {
+                Assert.True(anexou);
+                Assert.Equal(assunto, Banco.Valor("SELECT dsAssunto FROM EmailRecebido WHERE cdEmailRecebido = @p0", id));
+                Assert.Equal(assunto + ".txt", Banco.Valor("SELECT a.dsNomeArquivo FROM Arquivo a JOIN EmailAnexo e ON e.cdArquivo = a.cdArquivo WHERE e.cdEmailRecebido = @p0", id));
+            }
+            Assert.Equal(320, Banco.Tabela("SELECT DISTINCT cdEmailRecebido FROM EmailRecebidoCliente WHERE cdCliente = @p0", cliente).Rows.Count);
         }
 
         [Fact]
