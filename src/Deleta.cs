@@ -22,9 +22,9 @@ namespace ClasseBiblioteca
             // Returns the result reported by executaSQL. The value is false when the connection
             // does not open or an exception is logged.
             bool vDeletar = false;
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.AddWithValue("@CdEmpRastrea", pcodigoEmpRastreamento);
@@ -36,6 +36,11 @@ namespace ClasseBiblioteca
             catch (Exception ex)
             {
                 Grava.LogDecorrencias(true, pcodigoEmpRastreamento, "Deleta status de eventos do veículo", "Ao realizar Delete", "Erro: " + ex.Message, "Informar equipe de Integração.");
+            }
+            finally
+            {
+                // The connection is also given back when a delete throws.
+                vBD.FechaConexao();
             }
 
             return vDeletar;
@@ -100,9 +105,9 @@ namespace ClasseBiblioteca
             // Returns true only when the MacroCli delete reports success. The result of the
             // LayoutDeMacros delete does not affect the return value.
             bool vDeletar = false;
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.Clear();
@@ -129,6 +134,11 @@ namespace ClasseBiblioteca
             {
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Deleta Layout de Macros", "Ao realizar Delete", "Erro: " + ex.Message, "Informar equipe de Integração.");
             }
+            finally
+            {
+                // The connection is also given back when a delete throws.
+                vBD.FechaConexao();
+            }
 
             return vDeletar;
         }
@@ -144,9 +154,9 @@ namespace ClasseBiblioteca
             // Returns true only when the MacroCli delete reports success. In that case the
             // matching MacroOmnilink rows are removed as well.
             bool vDeletar = false;
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.Clear();
@@ -169,6 +179,11 @@ namespace ClasseBiblioteca
             {
                 Grava.LogDecorrencias(true, pcodigoEmpRastrea, "Deleta Macros do Cliente", "Ao realizar Delete", "Erro: " + ex.Message, "Informar equipe de Integração.");
             }
+            finally
+            {
+                // The connection is also given back when a delete throws.
+                vBD.FechaConexao();
+            }
 
             return vDeletar;
         }
@@ -182,9 +197,9 @@ namespace ClasseBiblioteca
             // Removes every embarked target of the trip. The result is false when the connection
             // does not open or the delete fails.
             bool vDeletar = false;
+            BDTransaction vBD = new BDTransaction();
             try
             {
-                BDTransaction vBD = new BDTransaction();
                 if (vBD.AbreConexao())
                 {
                     vBD.Comando.Parameters.AddWithValue("@cdViag", pcodigoViagem);
@@ -197,6 +212,11 @@ namespace ClasseBiblioteca
                 // The company code for the log is resolved with an empty argument, because this
                 // method receives only the trip code.
                 Grava.LogDecorrencias(true, Funcao.RecuperaCodigoEmpresaRastreamento(""), "Deleta Alvos Embarcado", "Ao realizar Delete", "Erro: " + ex.Message, "Informar equipe de Integração.");
+            }
+            finally
+            {
+                // The connection is also given back when a delete throws.
+                vBD.FechaConexao();
             }
 
             return vDeletar;

@@ -63,9 +63,9 @@ namespace ClasseBiblioteca
 
 			// Returns false whenever the connection fails to open or the insert fails.
 			bool retorno = false;
+			BDTransaction transaction = new BDTransaction();
 			try
 			{
-				BDTransaction transaction = new BDTransaction();
 				if (transaction.AbreConexao())
 				{
 					transaction.Comando.Parameters.Clear();
@@ -149,6 +149,12 @@ namespace ClasseBiblioteca
 								"Grava Alvo Embarcado", "Ao Gravar Alvo Embarcado",
 								"Erro: " + e.Message, "Informar equipe Integração.");
 				}
+			}
+			finally
+			{
+				// A coordinate that is not a number throws after the connection opened, so it is
+				// given back here too.
+				transaction.FechaConexao();
 			}
 			return retorno;
 		}

@@ -174,6 +174,11 @@ namespace ClasseBiblioteca.Tests
                 if (i == 1) conexoes = ConexoesAoBanco();
             }
             Assert.InRange(ConexoesAoBanco(), 1, conexoes);
+
+            // A coordinate that is not a number fails the insert after the connection opened.
+            for (int i = 1; i <= 20; i++)
+                Assert.False(Grava.AlvoEmbarcado(0, null, i, "2", "norte", "-46", "Rua", "1", "Centro", "01000000", "", "", 1, 0, 0, n, 0, "Alvo", n));
+            Assert.InRange(ConexoesAoBanco(), 1, conexoes);
         }
     }
 }
