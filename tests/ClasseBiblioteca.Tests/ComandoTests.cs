@@ -125,7 +125,7 @@ namespace ClasseBiblioteca.Tests
             Banco.Executa("UPDATE CMDVEIC SET dtEnvio = NULL WHERE cdVeic = 9000112"); // ainda não enviado
 
             // Sem servidor: reserva e devolve só o do veículo sem servidor.
-            Assert.Single(Consulta.AguardandoEnvio(emp, null).Rows.Cast<DataRow>().Where(r => r["cdVeic"].ToString() == "9000112"));
+            Assert.Single(Consulta.AguardandoEnvio(emp, null).Rows.Cast<DataRow>(), r => r["cdVeic"].ToString() == "9000112");
             var tabela = Consulta.AguardandoEnvio(emp, "SRV9").Rows.Cast<DataRow>().Where(r => r["cdVeic"].ToString().StartsWith("900011"));
             Assert.Equal(qtdTabela, tabela.Count());
             Assert.Equal(2, Banco.Tabela("SELECT 1 FROM CMDVEIC WHERE cdVeic IN (9000111, 9000112) AND flSituacao = 101").Rows.Count);
