@@ -159,7 +159,7 @@ namespace ClasseBiblioteca
                     this.comando.CommandType = System.Data.CommandType.Text;
                 // True only when at least one row was affected, so an UPDATE that matches no
                 // row returns false, just as an error does.
-                ret = this.comando.ExecuteNonQuery() > 0 ? true : false;
+                ret = this.comando.ExecuteNonQuery() > 0;
             }
             catch (Exception ex)
             {
