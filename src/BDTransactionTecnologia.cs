@@ -149,7 +149,7 @@ namespace ClasseBiblioteca
         // MODIFICAÇÃO: 10/10/2009 - #ADICIONADO O IF PARA FORMATAR O TIPO DE PROC PARA TEXT
         public SqlDataReader executaSQLDataReader(string strSQL, int intTpExec)
         {
-            SqlDataReader sql = null;
+            SqlDataReader reader = null;
 
             try
             {
@@ -158,7 +158,7 @@ namespace ClasseBiblioteca
                 comando.Connection = conexao;
                 if (intTpExec == 1)
                     comando.CommandType = CommandType.Text;
-                sql = comando.ExecuteReader();
+                reader = comando.ExecuteReader();
             }
             catch (Exception ex)
             {
@@ -171,7 +171,7 @@ namespace ClasseBiblioteca
                     "Informar equipe Integração.");
             }
 
-            return sql;
+            return reader;
         }
 
         // Função que retorna a execução do SELECT - De Sucesso ou Erro
@@ -202,7 +202,7 @@ namespace ClasseBiblioteca
         // Função que retorna a execução do SELECT - De Sucesso ou Erro
         public SqlDataReader selectDataReader(string strSelect)
         {
-            SqlDataReader sql = null;
+            SqlDataReader reader = null;
 
             try
             {
@@ -210,7 +210,7 @@ namespace ClasseBiblioteca
                 comando.CommandText = strSelect;
                 comando.Connection = conexao;
                 comando.CommandType = CommandType.Text;
-                sql = comando.ExecuteReader();
+                reader = comando.ExecuteReader();
             }
             catch (Exception ex)
             {
@@ -223,7 +223,7 @@ namespace ClasseBiblioteca
                     "Informar equipe Integração.");
             }
 
-            return sql;
+            return reader;
         }
 
         // Função que retorna a execução do SELECT (Manipulando Dataset) - De Sucesso ou Erro
