@@ -424,7 +424,7 @@ namespace ClasseBiblioteca
         {
           #region Seguem  regras codificadas
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 38315)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutoSat)
           {
             if (pdescricaoMaskara != null)
             {
@@ -492,7 +492,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 37206)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink)
           {
             string auxMskMacro = string.Empty;
 
@@ -582,7 +582,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 696234)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutotrac)
           {
 
             #region Declaração de Variáveis
@@ -818,7 +818,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 17803)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
           {
             string pDescMsgOriginalAux = pdescricaoOriginal;
             string msgMacroOriginal = string.Empty;
@@ -872,7 +872,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 580314)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSighra)
           {
             #region EmpRastreamento 580314
             #region Declaração de Variáveis
@@ -910,7 +910,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 75657)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenControlloc)
           {
             #region EmpRastreamento 75657
 
@@ -948,7 +948,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 1093381)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenRavex)
           {
             #region EmpRastreamento 1093381
             string pDescOriginal = pdescricaoOriginal;
@@ -986,7 +986,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 2132281)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenCeabs)
           {
             #region EmpRastreamento 2132281
             if (pdescricaoMaskara != null)
@@ -1045,7 +1045,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 1515658)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenLinker)
           {
             string auxDescOriginal = string.Empty;
             string auxDescOriginal2 = string.Empty;
@@ -1153,7 +1153,7 @@ namespace ClasseBiblioteca
       int PosIni = 0;
       int PosFim = 0;
       int tamPalavra = 0;
-      if (pcodigoEmpRastrea == /*EmpRastreamento*/ 37206 || pcodigoEmpRastrea == /*EmpRastreamento*/ 17803)
+      if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
       {
         string Ret = "";
     
@@ -1725,7 +1725,7 @@ namespace ClasseBiblioteca
       if (pvlMin != -999 && pvlMax != -999)
         return pValorTemperatura > pvlMin && pValorTemperatura < pvlMax;
 
-      else if (pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 17803)
+      else if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
         return pValorTemperatura > -40 && pValorTemperatura < 28;
 
       else
