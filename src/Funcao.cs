@@ -1881,7 +1881,7 @@ namespace ClasseBiblioteca
 
         // Verifica se há antigos alvos associados a outras viagens, que não foram desassociados, porem finalidado
         if (Deleta.AlvosEmbarcado(pcodigoViagem))
-          Grava.AtualizaSituacaoDoAlvoNaViagem(pcodigoViagem, 0);
+          Grava.AtualizaSituacaoDoAlvoNaViagem(pcodigoViagem, Maskara.TipoSituacaoAlvos.Inicial);
 
         // Verifica se os Alvos já foram embarcados/cadastrados
         if (!Consulta.AlvosCadastrados(pcodigoViagem))
@@ -1961,8 +1961,8 @@ namespace ClasseBiblioteca
                                                   pcodigoEmpRastrea))
                           {
                             flAlvosJaCad = true;
-                            if (!retorno.ContainsKey(2))
-                              retorno.Add(2, null);
+                            if (!retorno.ContainsKey(Maskara.TipoSituacaoAlvos.AssociacaoEfetuada))
+                              retorno.Add(Maskara.TipoSituacaoAlvos.AssociacaoEfetuada, null);
                           }
                         }
                       }
@@ -1976,13 +1976,13 @@ namespace ClasseBiblioteca
                   }
                 }
                 else
-                  retorno.Add(5, "O número de alvos a serem embarcados supera a quantidade máxima de " + qtdMaxAlvosEquipamento.ToString() + " para este equipamento.");
+                  retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "O número de alvos a serem embarcados supera a quantidade máxima de " + qtdMaxAlvosEquipamento.ToString() + " para este equipamento.");
               }
               else
-                retorno.Add(5, "Nao foram encontrados alvos a serem embarcados.");
+                retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "Nao foram encontrados alvos a serem embarcados.");
             }
             else
-              retorno.Add(5, "Só é permitido associar alvos de viagens novas ou em andamento.");
+              retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "Só é permitido associar alvos de viagens novas ou em andamento.");
           }
         }
         else
@@ -1994,9 +1994,9 @@ namespace ClasseBiblioteca
           for (int i = 0; i < codigosDosAlvosCarregados.Count; i++)
           {
             if (!string.IsNullOrEmpty(codigosDosAlvosCarregados[i].codigoApoio))
-              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), 5);
+              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), Maskara.tipoDeAlvo.PontoDeApoio);
             else
-              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), 4);
+              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), Maskara.tipoDeAlvo.Cliente);
           }
         }
       }
@@ -2005,7 +2005,7 @@ namespace ClasseBiblioteca
         Grava.LogDecorrencias(true, RecuperaCodigoEmpresaRastreamento(""), "Prepara envio do comandos Associa Alvos", "Ao verificar lista de Alvos - Viagem : " + pcodigoViagem.ToString(),
                               "Erro: " + e.Message, "Informar equipe Integração.");
 
-        retorno.Add(5, e.Message);
+        retorno.Add(Maskara.TipoSituacaoAlvos.Erro, e.Message);
       }
       return retorno;
     }
@@ -2019,22 +2019,22 @@ namespace ClasseBiblioteca
     {
       int situacaoVeiculo = -1;
       if (psituacaoDaViagem == Maskara.TipoSituacaoViagem.Concluida || psituacaoDaViagem == Maskara.TipoSituacaoViagem.Cancelada)
-        situacaoVeiculo = 10;
+        situacaoVeiculo = Maskara.SituacaoDoVeiculo.ComViagemFinalizadaCancelada;
       else
         situacaoVeiculo = Consulta.SituacaoDoVeiculoEmTransito(pcodigoEmpRastreamento, pcodigoMonitoracao, pdataInclEvtAcao);
 
-      if (situacaoVeiculo != 1)
+      if (situacaoVeiculo != Maskara.SituacaoDoVeiculo.Parado)
       {
-        if (situacaoVeiculo == 2)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.EmMovimento)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi identificado veículo em movimento.");
 
-        if (situacaoVeiculo == 3)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.ComReinicio)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi recebida uma macro de reinicio após a geração do evento que impede o envio do comando.");
 
-        if (situacaoVeiculo == 5)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.EmManutencao)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi identificado veículo em manutenção.");
 
-        if (situacaoVeiculo == 10)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.ComViagemFinalizadaCancelada)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois a viagem está finalizada ou cancelada.");
       }
       return situacaoVeiculo;
@@ -2089,45 +2089,45 @@ namespace ClasseBiblioteca
       Maskara.Alertas retorno = new Maskara.Alertas();
       if (pdescricaoDoAlarme.ToUpper().Contains("PANICO") || pdescricaoDoAlarme.ToUpper().Contains("PÂNICO"))
       {
-        retorno.tipoNaoConformidade = 2;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.BotaoPanico;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 5;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.BotaoPanico;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("SENSOR BAU") || pdescricaoDoAlarme.ToUpper().Contains("SENSOR BAÚ"))
       {
-        retorno.tipoNaoConformidade = 6;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.SensorPortaBau;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("CARONA"))
       {
-        retorno.tipoNaoConformidade = 115;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeCabine;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("MOTORISTA"))
       {
-        retorno.tipoNaoConformidade = 115;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeCabine;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("DESENGATE"))
       {
-        retorno.tipoNaoConformidade = 5;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.SensorEngateDesengate;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("PAINEL"))
       {
-        retorno.tipoNaoConformidade = 904;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.Painel_Violado;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 13;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.PainelViolado;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("ANTENA"))
       {
-        retorno.tipoNaoConformidade = 1029;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeAntena;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 48;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.ViolacaoDeAntena;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("JAMMER"))
       {
-        retorno.tipoNaoConformidade = 1016;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.PossivelJammer;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       return retorno;
