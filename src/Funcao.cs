@@ -126,7 +126,7 @@ namespace ClasseBiblioteca
         StreamWriter log;
         log = new StreamWriter(_caminhoLog, true, System.Text.Encoding.ASCII);
         string linha = DateTime.Now.ToString() + " - " + strLog + "\r\n";
-        log.Write(linha.ToString());
+        log.Write(linha);
         log.Close();
       }
       catch
@@ -520,7 +520,7 @@ namespace ClasseBiblioteca
 
                 while (playoutMacro != "")
                 {
-                  contadorPR = contadorPR = contadorPR + 1;
+                  contadorPR = contadorPR + 1;
 
                   valIniPNT = playoutMacro.IndexOf("|") + 1;
                   valFimPNT = pdescricaoMaskara.IndexOf(pmarcador) + 1;
@@ -885,7 +885,7 @@ namespace ClasseBiblioteca
             #region Rastreamento dos Dados da Mascara
             while (pdescricaoMaskara.Contains(pmarcador))
             {
-              cont = cont = cont + 1;
+              cont = cont + 1;
               int posicao = pdescricaoMaskara.IndexOf(pmarcador);
               string aux1 = pdescricaoMaskara.Substring(0, posicao + 1);
               aux1 = aux1.Replace("#$D#$A", "");
@@ -923,7 +923,7 @@ namespace ClasseBiblioteca
             #region Rastreamento dos Dados da Mascara
             while (pdescricaoMaskara.Contains(pmarcador))
             {
-              cont = cont = cont + 1;
+              cont = cont + 1;
               int posicao = pdescricaoMaskara.IndexOf(pmarcador);
               string aux1 = pdescricaoMaskara.Substring(0, posicao + 1);
               aux1 = aux1.Replace("#$D#$A", "");
@@ -1084,8 +1084,8 @@ namespace ClasseBiblioteca
           {
 
             string inicioMacroVersao = "Macro " + pnumeroMacro + "Versão " + pversaoMacro;
-            string inverterBarra = System.Convert.ToString("\\");
-            string pularLinhaEmCelular = System.Convert.ToString("\r\n");
+            string inverterBarra = "\\";
+            string pularLinhaEmCelular = "\r\n";
 
             string maskaraSemBarra = pdescricaoMaskara;
 
@@ -1219,7 +1219,7 @@ namespace ClasseBiblioteca
       int retorno = 0;
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.DIAS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Days.ToString());
+        retorno = pdataAtual.Subtract(pdataAnterior).Days;
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.HORAS.ToString())
       {
@@ -1287,17 +1287,17 @@ namespace ClasseBiblioteca
       pResultCoord = 0;
       try
       {
-        grau = Convert.ToDouble(Convert.ToString(pCoordenadas).Substring(1, 3));
-        minutos = Convert.ToInt32(Convert.ToString(pCoordenadas).Substring(5, 2));
-        segundos = Convert.ToInt32(Convert.ToString(pCoordenadas).Substring(8, 2));
-        cardeal = Convert.ToString(pCoordenadas).Substring(13, 1);
+        grau = Convert.ToDouble(pCoordenadas.Substring(1, 3));
+        minutos = Convert.ToInt32(pCoordenadas.Substring(5, 2));
+        segundos = Convert.ToInt32(pCoordenadas.Substring(8, 2));
+        cardeal = pCoordenadas.Substring(13, 1);
         if (minutos > 0)
         {
-          grau = grau + ((double)minutos / 60);
+          grau = grau + (minutos / 60);
         }
         if (segundos > 0)
         {
-          grau = grau + ((double)segundos / 3600);
+          grau = grau + (segundos / 3600);
         }
         if (cardeal == "S" || cardeal == "W")
         {
@@ -1406,8 +1406,7 @@ namespace ClasseBiblioteca
         int qtLinhas = File.ReadAllLines(PathArquvoCD).GetLength(0);
         for (int i = 1; i <= qtLinhas; i++)
         {
-          string file = PathArquvoCD;
-          string[] lines = File.ReadAllLines(file);
+          string[] lines = File.ReadAllLines(PathArquvoCD);
           arquivo = (lines[i - 1].Split('='));
           if (arquivo[0].Trim() == "ultimoSeqReq")
             if (TipoSeq == 0)
@@ -1435,7 +1434,7 @@ namespace ClasseBiblioteca
                 lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
           sArquivo.Close();
 
-          File.WriteAllLines(file, lines);
+          File.WriteAllLines(PathArquvoCD, lines);
 
         }
         retorno = true;
@@ -1512,7 +1511,7 @@ namespace ClasseBiblioteca
               dr.Close();
               SqlDataReader dr2 = banco.selectDataReader(" SELECT cdTpNConf FROM NConfNgerarSemAe  (nolock)  WHERE cdCli = " + codigoCliente.ToString() + " AND cdTpNConf = " + pcdTpNConf.ToString());
 
-              acessoNaoPermitido = dr2.HasRows || dr2.Read() ? false : true;
+              acessoNaoPermitido = !(dr2.HasRows || dr2.Read());
               dr2.Close();
               banco.FechaConexao();
               return acessoNaoPermitido;
@@ -1686,9 +1685,7 @@ namespace ClasseBiblioteca
       string newtext = "";
 
       Regex rgx = new Regex(regexRemoveCaracterEspecial);
-      string novoTexto = rgx.Replace(pdescricaoConteudo, newtext);
-
-      return novoTexto;
+      return rgx.Replace(pdescricaoConteudo, newtext);
 
     }
     public static void LiberaMemoria()
@@ -1734,14 +1731,12 @@ namespace ClasseBiblioteca
     public static DateTime FusoHorarioBrasil(DateTime dataUTC)
     {
       TimeZone localZone = TimeZone.CurrentTimeZone;
-      DateTime corDataUTC = localZone.ToLocalTime(dataUTC);
-      return corDataUTC;
+      return localZone.ToLocalTime(dataUTC);
     }
     public static DateTime FusoHorarioUniversal(DateTime dataUTC)
     {
       TimeZone localZone = TimeZone.CurrentTimeZone;
-      DateTime corDataUTC = localZone.ToUniversalTime(dataUTC);
-      return corDataUTC;
+      return localZone.ToUniversalTime(dataUTC);
     }
     /// <summary>
     /// Esse método converte um enum em uma lista
@@ -1837,9 +1832,7 @@ namespace ClasseBiblioteca
 
           if (Consulta.ComandoComposto(pcodigoComando))
           {
-            DataTable dt = new DataTable();
-
-            dt = Consulta.ComandoSimpleXComandoComposto(pcodigoEmpRastrea, pcodigoComando, pnivelSeguranca);
+            DataTable dt = Consulta.ComandoSimpleXComandoComposto(pcodigoEmpRastrea, pcodigoComando, pnivelSeguranca);
 
             for (int index = 0; index < dt.Rows.Count; index++)
             {
@@ -1917,7 +1910,7 @@ namespace ClasseBiblioteca
                     {
                       string auxDsNome = string.Empty;
 
-                      cont = cont = cont + 1;
+                      cont = cont + 1;
 
                       //Variaveis para validar os dados e passar para os alvos que será usado para embarcar
                       int flAlvoJaCad = dtPontosEDocumentosDaViagem.Rows[item]["flAlvoJaCad"].ToString() == "" ? 0 : int.Parse(dtPontosEDocumentosDaViagem.Rows[item]["flAlvoJaCad"].ToString());
@@ -2011,9 +2004,7 @@ namespace ClasseBiblioteca
     }
     public static double CalcDistEntrePontos(double plat1, double pLong1, double pLat2, double pLong2)
     {
-      double dist = Math.Sqrt(Math.Pow(plat1 - pLat2, 2) + Math.Pow(pLong1 - pLong2, 2)) * 105984;
-
-      return dist;
+      return Math.Sqrt(Math.Pow(plat1 - pLat2, 2) + Math.Pow(pLong1 - pLong2, 2)) * 105984;
     }
     public static int VerificaVeiculoParado(int pcodigoEmpRastreamento, int pcodigoMonitoracao, DateTime pdataInclEvtAcao, int psituacaoDaViagem, string pdescricaoComando)
     {
@@ -2043,9 +2034,7 @@ namespace ClasseBiblioteca
     public static string ValidaNodeXml(XmlElement Element)
     {
       string retorno = string.Empty;
-      XmlElement element;
-      element = Element;
-      if (element != null)
+      if (Element != null)
         retorno = Element.InnerText;
 
       return retorno;
@@ -2056,7 +2045,7 @@ namespace ClasseBiblioteca
     /// <returns></returns>
     public static long CalculaMollesegundosComBaseNoAnoZero()
     {
-      long date = Convert.ToDateTime(DateTime.Now).Ticks;
+      long date = DateTime.Now.Ticks;
       return date / TimeSpan.TicksPerMillisecond;
     }
     /// <summary>
