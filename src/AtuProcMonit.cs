@@ -63,38 +63,38 @@ namespace ClasseBiblioteca
         ///<returns>Verdadeiro atualizou no banco de dados.</returns>      
         public bool Inserir()
         {
-            bool _retorno = false;
-            BDTransaction _banco = new BDTransaction();
+            bool retorno = false;
+            BDTransaction banco = new BDTransaction();
             // A fresh BDTransaction is opened here. AbreConexao catches nothing, so if Open fails
             // the exception leaves this method.
-            if (_banco.AbreConexao())
+            if (banco.AbreConexao())
             {
                 try
                 {
-                    _banco.Comando.Parameters.Clear();
-                    _banco.Comando.Parameters.AddWithValue("@cdProc", this._cdProc);
-                    _banco.Comando.Parameters.AddWithValue("@DtIniProc", this._dtIniProc);
-                    _banco.Comando.Parameters.AddWithValue("@DtUltExec", this._dtUltExc);
-                    _banco.Comando.Parameters.AddWithValue("@DtUltReceb", this._dtUltReceb);
-                    _banco.Comando.Parameters.AddWithValue("@DtUltGrav", this._dtUltGrav);
+                    banco.Comando.Parameters.Clear();
+                    banco.Comando.Parameters.AddWithValue("@cdProc", this._cdProc);
+                    banco.Comando.Parameters.AddWithValue("@DtIniProc", this._dtIniProc);
+                    banco.Comando.Parameters.AddWithValue("@DtUltExec", this._dtUltExc);
+                    banco.Comando.Parameters.AddWithValue("@DtUltReceb", this._dtUltReceb);
+                    banco.Comando.Parameters.AddWithValue("@DtUltGrav", this._dtUltGrav);
                     // With mode 1, executaSQL returns true only when at least one row changed, so
                     // a CDPROC with no PROCMONIT row returns false. executaSQL logs and swallows
                     // its own errors, so _msgErro is set only by failures outside that call.
-                    if (_banco.executaSQL(@"UPDATE PROCMONIT SET                           
+                    if (banco.executaSQL(@"UPDATE PROCMONIT SET                           
                                                                dtinicio    =@DtIniProc,                                                                
                                                                dtultexec   =@DtUltExec,
                                                                dtultreceb  =@DtUltReceb,
                                                                dtultgrava  =@DtUltGrav   
                                              WHERE CDPROC = " + this._cdProc.ToString(), 1))
-                        _retorno = true;
+                        retorno = true;
                 }
                 catch (Exception ex)
                 {
                     this._msgErro = "ProcMonit.Update() " + ex.Message;
                 }
-                _banco.FechaConexao();
+                banco.FechaConexao();
             }
-            return _retorno;
+            return retorno;
         }
     }
 }

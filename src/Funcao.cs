@@ -377,10 +377,10 @@ namespace ClasseBiblioteca
       if (strNomeExecutavel == "")
       {
         string path = Assembly.GetEntryAssembly().GetName().CodeBase;
-        string Temp = Path.GetFileName(path);
-        if (Temp.IndexOf("Sascar") != -1)
-          Temp = "Kernel_Sascar.exe";
-        strNomeExecutavel = Temp;
+        string nomeArquivo = Path.GetFileName(path);
+        if (nomeArquivo.IndexOf("Sascar") != -1)
+          nomeArquivo = "Kernel_Sascar.exe";
+        strNomeExecutavel = nomeArquivo;
       }
 
       try
@@ -1188,14 +1188,14 @@ namespace ClasseBiblioteca
         {
           if (!string.IsNullOrEmpty(pdescricaoMaskara))
           {
-            string[] mobileDataComma = pdescricaoMaskara.Split('#');
-            if (mobileDataComma.Length > 1)
+            string[] mascaraSeparada = pdescricaoMaskara.Split('#');
+            if (mascaraSeparada.Length > 1)
             {
-              for (int i = 1; i < mobileDataComma.Length; i++)
+              for (int i = 1; i < mascaraSeparada.Length; i++)
               {
-                string nomeDaMascara = mobileDataComma[i];
+                string nomeDaMascara = mascaraSeparada[i];
 
-                PosIni = mobileDataComma[i].Length;
+                PosIni = mascaraSeparada[i].Length;
 
                 string[] tamMascara = nomeDaMascara.Split('_');
                 if (tamMascara.Length > 1)
@@ -1402,36 +1402,36 @@ namespace ClasseBiblioteca
       bool retorno = false;
       using (StreamReader sArquivo = new StreamReader(PathArquvoCD))
       {
-        string[] arquivo;
+        string[] partesDaLinha;
         int qtLinhas = File.ReadAllLines(PathArquvoCD).GetLength(0);
         for (int i = 1; i <= qtLinhas; i++)
         {
           string[] lines = File.ReadAllLines(PathArquvoCD);
-          arquivo = (lines[i - 1].Split('='));
-          if (arquivo[0].Trim() == "ultimoSeqReq")
+          partesDaLinha = (lines[i - 1].Split('='));
+          if (partesDaLinha[0].Trim() == "ultimoSeqReq")
             if (TipoSeq == 0)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqPos")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqPos")
             if (TipoSeq == 1)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqMsg")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqMsg")
             if (TipoSeq == 2)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqMacro")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqMacro")
             if (TipoSeq == 3)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqEvt")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqEvt")
             if (TipoSeq == 4)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqTmp")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqTmp")
             if (TipoSeq == 5)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
           sArquivo.Close();
 
           File.WriteAllLines(PathArquvoCD, lines);

@@ -26,13 +26,13 @@ namespace ClasseBiblioteca.Extensions
             StringBuilder json = new StringBuilder();
             if (args.Arguments.Count > 0)
             {
-                StringBuilder temp;
+                StringBuilder argJson;
                 List<string> argsList = new List<string>();
                 foreach (var arg in args.Arguments)
                 {
-                    temp = new StringBuilder();
-                    _serializer.Serialize(arg, temp);
-                    argsList.Add(temp.ToString());
+                    argJson = new StringBuilder();
+                    _serializer.Serialize(arg, argJson);
+                    argsList.Add(argJson.ToString());
                 }
                 json.Append(string.Join(", ", argsList.ToArray()));
             }
