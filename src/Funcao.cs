@@ -126,7 +126,7 @@ namespace ClasseBiblioteca
         StreamWriter log;
         log = new StreamWriter(_caminhoLog, true, System.Text.Encoding.ASCII);
         string linha = DateTime.Now.ToString() + " - " + strLog + "\r\n";
-        log.Write(linha.ToString());
+        log.Write(linha);
         log.Close();
       }
       catch
@@ -377,10 +377,10 @@ namespace ClasseBiblioteca
       if (strNomeExecutavel == "")
       {
         string path = Assembly.GetEntryAssembly().GetName().CodeBase;
-        string Temp = Path.GetFileName(path);
-        if (Temp.IndexOf("Sascar") != -1)
-          Temp = "Kernel_Sascar.exe";
-        strNomeExecutavel = Temp;
+        string nomeArquivo = Path.GetFileName(path);
+        if (nomeArquivo.IndexOf("Sascar") != -1)
+          nomeArquivo = "Kernel_Sascar.exe";
+        strNomeExecutavel = nomeArquivo;
       }
 
       try
@@ -424,7 +424,7 @@ namespace ClasseBiblioteca
         {
           #region Seguem  regras codificadas
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 38315)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutoSat)
           {
             if (pdescricaoMaskara != null)
             {
@@ -492,7 +492,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 37206)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink)
           {
             string auxMskMacro = string.Empty;
 
@@ -520,7 +520,7 @@ namespace ClasseBiblioteca
 
                 while (playoutMacro != "")
                 {
-                  contadorPR = contadorPR = contadorPR + 1;
+                  contadorPR = contadorPR + 1;
 
                   valIniPNT = playoutMacro.IndexOf("|") + 1;
                   valFimPNT = pdescricaoMaskara.IndexOf(pmarcador) + 1;
@@ -582,7 +582,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 696234)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutotrac)
           {
 
             #region Declaração de Variáveis
@@ -818,7 +818,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 17803)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
           {
             string pDescMsgOriginalAux = pdescricaoOriginal;
             string msgMacroOriginal = string.Empty;
@@ -872,7 +872,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 580314)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSighra)
           {
             #region EmpRastreamento 580314
             #region Declaração de Variáveis
@@ -885,7 +885,7 @@ namespace ClasseBiblioteca
             #region Rastreamento dos Dados da Mascara
             while (pdescricaoMaskara.Contains(pmarcador))
             {
-              cont = cont = cont + 1;
+              cont = cont + 1;
               int posicao = pdescricaoMaskara.IndexOf(pmarcador);
               string aux1 = pdescricaoMaskara.Substring(0, posicao + 1);
               aux1 = aux1.Replace("#$D#$A", "");
@@ -910,7 +910,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 75657)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenControlloc)
           {
             #region EmpRastreamento 75657
 
@@ -923,7 +923,7 @@ namespace ClasseBiblioteca
             #region Rastreamento dos Dados da Mascara
             while (pdescricaoMaskara.Contains(pmarcador))
             {
-              cont = cont = cont + 1;
+              cont = cont + 1;
               int posicao = pdescricaoMaskara.IndexOf(pmarcador);
               string aux1 = pdescricaoMaskara.Substring(0, posicao + 1);
               aux1 = aux1.Replace("#$D#$A", "");
@@ -948,7 +948,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*EmpRastreamento*/pcodigoEmpRastrea == 1093381)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenRavex)
           {
             #region EmpRastreamento 1093381
             string pDescOriginal = pdescricaoOriginal;
@@ -986,7 +986,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 2132281)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenCeabs)
           {
             #region EmpRastreamento 2132281
             if (pdescricaoMaskara != null)
@@ -1045,7 +1045,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 1515658)
+          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenLinker)
           {
             string auxDescOriginal = string.Empty;
             string auxDescOriginal2 = string.Empty;
@@ -1084,8 +1084,8 @@ namespace ClasseBiblioteca
           {
 
             string inicioMacroVersao = "Macro " + pnumeroMacro + "Versão " + pversaoMacro;
-            string inverterBarra = System.Convert.ToString("\\");
-            string pularLinhaEmCelular = System.Convert.ToString("\r\n");
+            string inverterBarra = "\\";
+            string pularLinhaEmCelular = "\r\n";
 
             string maskaraSemBarra = pdescricaoMaskara;
 
@@ -1153,7 +1153,7 @@ namespace ClasseBiblioteca
       int PosIni = 0;
       int PosFim = 0;
       int tamPalavra = 0;
-      if (pcodigoEmpRastrea == /*EmpRastreamento*/ 37206 || pcodigoEmpRastrea == /*EmpRastreamento*/ 17803)
+      if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
       {
         string Ret = "";
     
@@ -1188,14 +1188,14 @@ namespace ClasseBiblioteca
         {
           if (!string.IsNullOrEmpty(pdescricaoMaskara))
           {
-            string[] mobileDataComma = pdescricaoMaskara.Split('#');
-            if (mobileDataComma.Length > 1)
+            string[] mascaraSeparada = pdescricaoMaskara.Split('#');
+            if (mascaraSeparada.Length > 1)
             {
-              for (int i = 1; i < mobileDataComma.Length; i++)
+              for (int i = 1; i < mascaraSeparada.Length; i++)
               {
-                string nomeDaMascara = mobileDataComma[i];
+                string nomeDaMascara = mascaraSeparada[i];
 
-                PosIni = mobileDataComma[i].Length;
+                PosIni = mascaraSeparada[i].Length;
 
                 string[] tamMascara = nomeDaMascara.Split('_');
                 if (tamMascara.Length > 1)
@@ -1219,7 +1219,7 @@ namespace ClasseBiblioteca
       int retorno = 0;
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.DIAS.ToString())
       {
-        retorno = System.Convert.ToInt32(pdataAtual.Subtract(pdataAnterior).Days.ToString());
+        retorno = pdataAtual.Subtract(pdataAnterior).Days;
       }
       if (ptipoCalculoCalandario == Maskara.TipoCalculoCalandario.HORAS.ToString())
       {
@@ -1287,17 +1287,17 @@ namespace ClasseBiblioteca
       pResultCoord = 0;
       try
       {
-        grau = Convert.ToDouble(Convert.ToString(pCoordenadas).Substring(1, 3));
-        minutos = Convert.ToInt32(Convert.ToString(pCoordenadas).Substring(5, 2));
-        segundos = Convert.ToInt32(Convert.ToString(pCoordenadas).Substring(8, 2));
-        cardeal = Convert.ToString(pCoordenadas).Substring(13, 1);
+        grau = Convert.ToDouble(pCoordenadas.Substring(1, 3));
+        minutos = Convert.ToInt32(pCoordenadas.Substring(5, 2));
+        segundos = Convert.ToInt32(pCoordenadas.Substring(8, 2));
+        cardeal = pCoordenadas.Substring(13, 1);
         if (minutos > 0)
         {
-          grau = grau + ((double)minutos / 60);
+          grau = grau + (minutos / 60);
         }
         if (segundos > 0)
         {
-          grau = grau + ((double)segundos / 3600);
+          grau = grau + (segundos / 3600);
         }
         if (cardeal == "S" || cardeal == "W")
         {
@@ -1402,40 +1402,39 @@ namespace ClasseBiblioteca
       bool retorno = false;
       using (StreamReader sArquivo = new StreamReader(PathArquvoCD))
       {
-        string[] arquivo;
+        string[] partesDaLinha;
         int qtLinhas = File.ReadAllLines(PathArquvoCD).GetLength(0);
         for (int i = 1; i <= qtLinhas; i++)
         {
-          string file = PathArquvoCD;
-          string[] lines = File.ReadAllLines(file);
-          arquivo = (lines[i - 1].Split('='));
-          if (arquivo[0].Trim() == "ultimoSeqReq")
+          string[] lines = File.ReadAllLines(PathArquvoCD);
+          partesDaLinha = (lines[i - 1].Split('='));
+          if (partesDaLinha[0].Trim() == "ultimoSeqReq")
             if (TipoSeq == 0)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqPos")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqPos")
             if (TipoSeq == 1)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqMsg")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqMsg")
             if (TipoSeq == 2)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqMacro")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqMacro")
             if (TipoSeq == 3)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqEvt")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqEvt")
             if (TipoSeq == 4)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
-          if (arquivo[0].Trim() == "ultimoSeqTmp")
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
+          if (partesDaLinha[0].Trim() == "ultimoSeqTmp")
             if (TipoSeq == 5)
               if (UltimaSeq != "")
-                lines[i - 1] = arquivo[0].Trim() + "=" + UltimaSeq.ToString();
+                lines[i - 1] = partesDaLinha[0].Trim() + "=" + UltimaSeq.ToString();
           sArquivo.Close();
 
-          File.WriteAllLines(file, lines);
+          File.WriteAllLines(PathArquvoCD, lines);
 
         }
         retorno = true;
@@ -1512,7 +1511,7 @@ namespace ClasseBiblioteca
               dr.Close();
               SqlDataReader dr2 = banco.selectDataReader(" SELECT cdTpNConf FROM NConfNgerarSemAe  (nolock)  WHERE cdCli = " + codigoCliente.ToString() + " AND cdTpNConf = " + pcdTpNConf.ToString());
 
-              acessoNaoPermitido = dr2.HasRows || dr2.Read() ? false : true;
+              acessoNaoPermitido = !(dr2.HasRows || dr2.Read());
               dr2.Close();
               banco.FechaConexao();
               return acessoNaoPermitido;
@@ -1686,9 +1685,7 @@ namespace ClasseBiblioteca
       string newtext = "";
 
       Regex rgx = new Regex(regexRemoveCaracterEspecial);
-      string novoTexto = rgx.Replace(pdescricaoConteudo, newtext);
-
-      return novoTexto;
+      return rgx.Replace(pdescricaoConteudo, newtext);
 
     }
     public static void LiberaMemoria()
@@ -1725,7 +1722,7 @@ namespace ClasseBiblioteca
       if (pvlMin != -999 && pvlMax != -999)
         return pValorTemperatura > pvlMin && pValorTemperatura < pvlMax;
 
-      else if (pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 17803)
+      else if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
         return pValorTemperatura > -40 && pValorTemperatura < 28;
 
       else
@@ -1734,14 +1731,12 @@ namespace ClasseBiblioteca
     public static DateTime FusoHorarioBrasil(DateTime dataUTC)
     {
       TimeZone localZone = TimeZone.CurrentTimeZone;
-      DateTime corDataUTC = localZone.ToLocalTime(dataUTC);
-      return corDataUTC;
+      return localZone.ToLocalTime(dataUTC);
     }
     public static DateTime FusoHorarioUniversal(DateTime dataUTC)
     {
       TimeZone localZone = TimeZone.CurrentTimeZone;
-      DateTime corDataUTC = localZone.ToUniversalTime(dataUTC);
-      return corDataUTC;
+      return localZone.ToUniversalTime(dataUTC);
     }
     /// <summary>
     /// Esse método converte um enum em uma lista
@@ -1837,9 +1832,7 @@ namespace ClasseBiblioteca
 
           if (Consulta.ComandoComposto(pcodigoComando))
           {
-            DataTable dt = new DataTable();
-
-            dt = Consulta.ComandoSimpleXComandoComposto(pcodigoEmpRastrea, pcodigoComando, pnivelSeguranca);
+            DataTable dt = Consulta.ComandoSimpleXComandoComposto(pcodigoEmpRastrea, pcodigoComando, pnivelSeguranca);
 
             for (int index = 0; index < dt.Rows.Count; index++)
             {
@@ -1881,7 +1874,7 @@ namespace ClasseBiblioteca
 
         // Verifica se há antigos alvos associados a outras viagens, que não foram desassociados, porem finalidado
         if (Deleta.AlvosEmbarcado(pcodigoViagem))
-          Grava.AtualizaSituacaoDoAlvoNaViagem(pcodigoViagem, 0);
+          Grava.AtualizaSituacaoDoAlvoNaViagem(pcodigoViagem, Maskara.TipoSituacaoAlvos.Inicial);
 
         // Verifica se os Alvos já foram embarcados/cadastrados
         if (!Consulta.AlvosCadastrados(pcodigoViagem))
@@ -1917,7 +1910,7 @@ namespace ClasseBiblioteca
                     {
                       string auxDsNome = string.Empty;
 
-                      cont = cont = cont + 1;
+                      cont = cont + 1;
 
                       //Variaveis para validar os dados e passar para os alvos que será usado para embarcar
                       int flAlvoJaCad = dtPontosEDocumentosDaViagem.Rows[item]["flAlvoJaCad"].ToString() == "" ? 0 : int.Parse(dtPontosEDocumentosDaViagem.Rows[item]["flAlvoJaCad"].ToString());
@@ -1961,8 +1954,8 @@ namespace ClasseBiblioteca
                                                   pcodigoEmpRastrea))
                           {
                             flAlvosJaCad = true;
-                            if (!retorno.ContainsKey(2))
-                              retorno.Add(2, null);
+                            if (!retorno.ContainsKey(Maskara.TipoSituacaoAlvos.AssociacaoEfetuada))
+                              retorno.Add(Maskara.TipoSituacaoAlvos.AssociacaoEfetuada, null);
                           }
                         }
                       }
@@ -1976,13 +1969,13 @@ namespace ClasseBiblioteca
                   }
                 }
                 else
-                  retorno.Add(5, "O número de alvos a serem embarcados supera a quantidade máxima de " + qtdMaxAlvosEquipamento.ToString() + " para este equipamento.");
+                  retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "O número de alvos a serem embarcados supera a quantidade máxima de " + qtdMaxAlvosEquipamento.ToString() + " para este equipamento.");
               }
               else
-                retorno.Add(5, "Nao foram encontrados alvos a serem embarcados.");
+                retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "Nao foram encontrados alvos a serem embarcados.");
             }
             else
-              retorno.Add(5, "Só é permitido associar alvos de viagens novas ou em andamento.");
+              retorno.Add(Maskara.TipoSituacaoAlvos.Erro, "Só é permitido associar alvos de viagens novas ou em andamento.");
           }
         }
         else
@@ -1994,9 +1987,9 @@ namespace ClasseBiblioteca
           for (int i = 0; i < codigosDosAlvosCarregados.Count; i++)
           {
             if (!string.IsNullOrEmpty(codigosDosAlvosCarregados[i].codigoApoio))
-              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), 5);
+              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), Maskara.tipoDeAlvo.PontoDeApoio);
             else
-              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), 4);
+              Grava.AjustaTipoAlvoParaEmbarque(pcodigoViagem, int.Parse(codigosDosAlvosCarregados[i].codigoAlvoEmbarcado), Maskara.tipoDeAlvo.Cliente);
           }
         }
       }
@@ -2005,36 +1998,34 @@ namespace ClasseBiblioteca
         Grava.LogDecorrencias(true, RecuperaCodigoEmpresaRastreamento(""), "Prepara envio do comandos Associa Alvos", "Ao verificar lista de Alvos - Viagem : " + pcodigoViagem.ToString(),
                               "Erro: " + e.Message, "Informar equipe Integração.");
 
-        retorno.Add(5, e.Message);
+        retorno.Add(Maskara.TipoSituacaoAlvos.Erro, e.Message);
       }
       return retorno;
     }
     public static double CalcDistEntrePontos(double plat1, double pLong1, double pLat2, double pLong2)
     {
-      double dist = Math.Sqrt(Math.Pow(plat1 - pLat2, 2) + Math.Pow(pLong1 - pLong2, 2)) * 105984;
-
-      return dist;
+      return Math.Sqrt(Math.Pow(plat1 - pLat2, 2) + Math.Pow(pLong1 - pLong2, 2)) * 105984;
     }
     public static int VerificaVeiculoParado(int pcodigoEmpRastreamento, int pcodigoMonitoracao, DateTime pdataInclEvtAcao, int psituacaoDaViagem, string pdescricaoComando)
     {
       int situacaoVeiculo = -1;
       if (psituacaoDaViagem == Maskara.TipoSituacaoViagem.Concluida || psituacaoDaViagem == Maskara.TipoSituacaoViagem.Cancelada)
-        situacaoVeiculo = 10;
+        situacaoVeiculo = Maskara.SituacaoDoVeiculo.ComViagemFinalizadaCancelada;
       else
         situacaoVeiculo = Consulta.SituacaoDoVeiculoEmTransito(pcodigoEmpRastreamento, pcodigoMonitoracao, pdataInclEvtAcao);
 
-      if (situacaoVeiculo != 1)
+      if (situacaoVeiculo != Maskara.SituacaoDoVeiculo.Parado)
       {
-        if (situacaoVeiculo == 2)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.EmMovimento)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi identificado veículo em movimento.");
 
-        if (situacaoVeiculo == 3)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.ComReinicio)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi recebida uma macro de reinicio após a geração do evento que impede o envio do comando.");
 
-        if (situacaoVeiculo == 5)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.EmManutencao)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois foi identificado veículo em manutenção.");
 
-        if (situacaoVeiculo == 10)
+        if (situacaoVeiculo == Maskara.SituacaoDoVeiculo.ComViagemFinalizadaCancelada)
           Grava.CheckPoint(pcodigoMonitoracao, "Comando " + pdescricaoComando + " não liberado pelo sistema pois a viagem está finalizada ou cancelada.");
       }
       return situacaoVeiculo;
@@ -2043,9 +2034,7 @@ namespace ClasseBiblioteca
     public static string ValidaNodeXml(XmlElement Element)
     {
       string retorno = string.Empty;
-      XmlElement element;
-      element = Element;
-      if (element != null)
+      if (Element != null)
         retorno = Element.InnerText;
 
       return retorno;
@@ -2056,7 +2045,7 @@ namespace ClasseBiblioteca
     /// <returns></returns>
     public static long CalculaMollesegundosComBaseNoAnoZero()
     {
-      long date = Convert.ToDateTime(DateTime.Now).Ticks;
+      long date = DateTime.Now.Ticks;
       return date / TimeSpan.TicksPerMillisecond;
     }
     /// <summary>
@@ -2089,45 +2078,45 @@ namespace ClasseBiblioteca
       Maskara.Alertas retorno = new Maskara.Alertas();
       if (pdescricaoDoAlarme.ToUpper().Contains("PANICO") || pdescricaoDoAlarme.ToUpper().Contains("PÂNICO"))
       {
-        retorno.tipoNaoConformidade = 2;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.BotaoPanico;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 5;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.BotaoPanico;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("SENSOR BAU") || pdescricaoDoAlarme.ToUpper().Contains("SENSOR BAÚ"))
       {
-        retorno.tipoNaoConformidade = 6;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.SensorPortaBau;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("CARONA"))
       {
-        retorno.tipoNaoConformidade = 115;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeCabine;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("MOTORISTA"))
       {
-        retorno.tipoNaoConformidade = 115;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeCabine;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("DESENGATE"))
       {
-        retorno.tipoNaoConformidade = 5;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.SensorEngateDesengate;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("PAINEL"))
       {
-        retorno.tipoNaoConformidade = 904;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.Painel_Violado;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 13;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.PainelViolado;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("ANTENA"))
       {
-        retorno.tipoNaoConformidade = 1029;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.ViolacaoDeAntena;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
-        retorno.itemManutencao = 48;
+        retorno.itemManutencao = Maskara.TipoCausaDaManutencao.ViolacaoDeAntena;
       }
       else if (pdescricaoDoAlarme.ToUpper().Contains("JAMMER"))
       {
-        retorno.tipoNaoConformidade = 1016;
+        retorno.tipoNaoConformidade = Maskara.AlarmesNaoConformidades.PossivelJammer;
         retorno.descricaoAlarme = pdescricaoDoAlarme;
       }
       return retorno;
