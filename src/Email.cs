@@ -60,7 +60,7 @@ namespace ClasseBiblioteca
             catch (Exception ex)
             {
                 // Failures are logged under the fixed company code 164048.
-                Grava.LogDecorrencias(true, Maskara.EmpresaRastreamento.CodOpenSascar, "Envia e-mail de tualizar Layout Macros", "Ao enviar E-mail", "Erro:" + ex.Message, "Informar equipe Integração.");
+                Grava.LogDecorrencias(true, 164048, "Envia e-mail de tualizar Layout Macros", "Ao enviar E-mail", "Erro:" + ex.Message, "Informar equipe Integração.");
             }
 
             return vSucesso;

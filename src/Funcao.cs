@@ -424,7 +424,7 @@ namespace ClasseBiblioteca
         {
           #region Seguem  regras codificadas
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutoSat)
+          if (/*EmpRastreamento*/pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 38315)
           {
             if (pdescricaoMaskara != null)
             {
@@ -492,7 +492,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink)
+          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 37206)
           {
             string auxMskMacro = string.Empty;
 
@@ -582,7 +582,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenAutotrac)
+          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 696234)
           {
 
             #region Declaração de Variáveis
@@ -818,7 +818,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
+          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 17803)
           {
             string pDescMsgOriginalAux = pdescricaoOriginal;
             string msgMacroOriginal = string.Empty;
@@ -872,7 +872,7 @@ namespace ClasseBiblioteca
             }
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSighra)
+          if (/*EmpRastreamento*/ pcodigoEmpRastrea == 580314)
           {
             #region EmpRastreamento 580314
             #region Declaração de Variáveis
@@ -910,7 +910,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenControlloc)
+          if (/*EmpRastreamento*/pcodigoEmpRastrea == 75657)
           {
             #region EmpRastreamento 75657
 
@@ -948,7 +948,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenRavex)
+          if (/*EmpRastreamento*/pcodigoEmpRastrea == 1093381)
           {
             #region EmpRastreamento 1093381
             string pDescOriginal = pdescricaoOriginal;
@@ -986,7 +986,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenCeabs)
+          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 2132281)
           {
             #region EmpRastreamento 2132281
             if (pdescricaoMaskara != null)
@@ -1045,7 +1045,7 @@ namespace ClasseBiblioteca
             #endregion
           }
 
-          if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenLinker)
+          if (/*pcodigoEmpRastrea*/ pcodigoEmpRastrea == 1515658)
           {
             string auxDescOriginal = string.Empty;
             string auxDescOriginal2 = string.Empty;
@@ -1153,7 +1153,7 @@ namespace ClasseBiblioteca
       int PosIni = 0;
       int PosFim = 0;
       int tamPalavra = 0;
-      if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOmnilink || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
+      if (pcodigoEmpRastrea == /*EmpRastreamento*/ 37206 || pcodigoEmpRastrea == /*EmpRastreamento*/ 17803)
       {
         string Ret = "";
     
@@ -1722,7 +1722,7 @@ namespace ClasseBiblioteca
       if (pvlMin != -999 && pvlMax != -999)
         return pValorTemperatura > pvlMin && pValorTemperatura < pvlMax;
 
-      else if (pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenSascar || pcodigoEmpRastrea == Maskara.EmpresaRastreamento.CodOpenOnixSat)
+      else if (pcodigoEmpRastrea == 164048 || pcodigoEmpRastrea == 17803)
         return pValorTemperatura > -40 && pValorTemperatura < 28;
 
       else
