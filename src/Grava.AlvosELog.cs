@@ -357,7 +357,7 @@ namespace ClasseBiblioteca
             bool enviarMonitoracao = true;
             int codigoCliente = -1;
             int situacaoMonitoracao = -1;
-            int tipoTratamento = 1;
+            int tipoTratamento = Maskara.TipoDeTratamentoSupervisor.TratamentoPeloSupervisor;
             int prioridade = -1;
             int tratamentoParaDescricao = 1;
             string descricaoSupervisor = string.Empty;
@@ -463,7 +463,7 @@ namespace ClasseBiblioteca
                                             // One whose flsupervisor already equals tipoTratamento
                                             // (always 1 here) is not updated either. In both cases
                                             // no history row is written and false is returned.
-                                            if (situacaoMonitoracao != 2 && tipoTratamento != situacaoMonitoracao)
+                                            if (situacaoMonitoracao != Maskara.TipoDeTratamentoSupervisor.TratamentoPeloGRS && tipoTratamento != situacaoMonitoracao)
                                             {
                                                 #region Atualiza Monitoração
                                                 transaction.Comando.Parameters.Clear();
@@ -545,7 +545,7 @@ namespace ClasseBiblioteca
 					// column types.
 					transaction.Comando.Parameters.AddWithValue("@cdViag", pcodigoViagem.ToString());
 					transaction.Comando.Parameters.AddWithValue("@flsituacao", psituacaoAlvo.ToString());
-					if (ptipoAtualizacao == "Individual")
+					if (ptipoAtualizacao == Maskara.TiposRegistro.Individual)
 					{
 						transaction.Comando.Parameters.AddWithValue("@dsNome", pnomeAlvo);
 						if (pcodigoEmpRastrea == 37206)
@@ -554,7 +554,7 @@ namespace ClasseBiblioteca
 											 WHERE cdViag = @cdViag and dsNome = @dsNome", 1);
 						}
 					}
-					if (ptipoAtualizacao == "Todos")
+					if (ptipoAtualizacao == Maskara.TiposRegistro.Todos)
 						retorno = transaction.executaSQL(@" UPDATE alvoembarcado SET flsituacao = @flsituacao 
 											 WHERE cdViag = @cdViag", 1);
 

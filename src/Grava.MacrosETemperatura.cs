@@ -659,7 +659,7 @@ namespace ClasseBiblioteca
                             bool possuiAlertaPendente = false;
                             // Only type 908 is checked for a pending alert. Other types can open
                             // another alert while one is already pending.
-                            if (ptipoNaoConformeidade == 908)
+                            if (ptipoNaoConformeidade == Maskara.AlarmesNaoConformidades.VeiculoSemSinal)
                                 possuiAlertaPendente = Consulta.ExisteAlertaPendente(mdadosDaMonitoracao.codigoMonitoracao, ptipoNaoConformeidade);
 
                             if (!possuiAlertaPendente)

@@ -223,7 +223,7 @@ namespace ClasseBiblioteca
                             if (Funcao.CalculaTempo(DateTime.Now, dataDeAlteracao, Maskara.TipoCalculoCalandario.MINUTOS.ToString()) > 60)
                             {
                                 string mensagemDeAlerta = "Alerta: Status de acionamento \\n Motivo: A mensagen de Status " + pdescricaoEvento + " \n esta ocorrendo a ( 60 ) minutos";
-                                AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, 329, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);
+                                AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, Maskara.AlarmesNaoConformidades.StatusDeAlerta, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);
                             }
                         }
                         oDataAccess.FechaConexao();
@@ -623,7 +623,7 @@ namespace ClasseBiblioteca
                     oDataAccess.Comando.Parameters.AddWithValue("@cdEmprastrea", pcodigoEmpRastreamento);
                     oDataAccess.Comando.Parameters.AddWithValue("@flSituacao", pstatusDoComando);
                     oDataAccess.Comando.Parameters.AddWithValue("@cdErroEmpRastr", pcodigoDoErro);
-                    if (pstatusDoComando == 2)
+                    if (pstatusDoComando == Maskara.StatusComando.AguardConfimacao)
                     {
                         oDataAccess.Comando.Parameters.AddWithValue("@idEnvio", pidEnvio);
                         registrou = oDataAccess.executaSQL(" UPDATE cmdveic set flSituacao\t    = @flSituacao,\r\n"

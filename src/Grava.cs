@@ -33,9 +33,9 @@ namespace ClasseBiblioteca
             {
                 // Rule check and color priority both use type 37; a priority of 0 or less stops
                 // the alert before anything is written.
-                if (Consulta.RegraPermiteGerarAlerta(codigoMonitoracao, 37))
+                if (Consulta.RegraPermiteGerarAlerta(codigoMonitoracao, Maskara.AlarmesNaoConformidades.ComandoNaoEnviado))
                 {
-                    int codigoPrioridade = Consulta.PrioridadeDeCores(37);
+                    int codigoPrioridade = Consulta.PrioridadeDeCores(Maskara.AlarmesNaoConformidades.ComandoNaoEnviado);
 
                     if (codigoPrioridade > 0)
                     {
@@ -43,7 +43,7 @@ namespace ClasseBiblioteca
                         if (bdTransaction.AbreConexao())
                         {
                             bdTransaction.Comando.Parameters.Clear();
-                            bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", 37);
+                            bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", Maskara.AlarmesNaoConformidades.ComandoNaoEnviado);
                             bdTransaction.Comando.Parameters.AddWithValue("@mmNConf", descricaoMotivo);
                             bdTransaction.Comando.Parameters.AddWithValue("@vlPrioridade", codigoPrioridade);
 
@@ -71,7 +71,7 @@ namespace ClasseBiblioteca
                                 bdTransaction.Comando.Parameters.Clear();
                                 bdTransaction.Comando.Parameters.AddWithValue("@cdMonit", codigoMonitoracao);
                                 bdTransaction.Comando.Parameters.AddWithValue("@cdNConf", codigoNConf);
-                                bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", 37);
+                                bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", Maskara.AlarmesNaoConformidades.ComandoNaoEnviado);
                                 bdTransaction.executaSQL(" INSERT into MonitNConf(cdNConf, cdMonit, CdOp, flSituacao, cdTpnConf)\r\n" +
                                                          "\t\t\t\t\t\t\t\t\t\t\t\t  values(@cdNConf, @cdMonit, 0, 0, @cdTpNConf)", 1);
 
@@ -107,9 +107,9 @@ namespace ClasseBiblioteca
                 {
                     // Rule and priority are looked up for type 37, but the rows are written with
                     // type 301 and flSituacao 10.
-                    if (Consulta.RegraPermiteGerarAlerta(codigoMonitoracao, 37))
+                    if (Consulta.RegraPermiteGerarAlerta(codigoMonitoracao, Maskara.AlarmesNaoConformidades.ComandoNaoEnviado))
                     {
-                        int codigoPrioridade = Consulta.PrioridadeDeCores(37);
+                        int codigoPrioridade = Consulta.PrioridadeDeCores(Maskara.AlarmesNaoConformidades.ComandoNaoEnviado);
 
                         if (codigoPrioridade > 0)
                         {
@@ -117,7 +117,7 @@ namespace ClasseBiblioteca
                             if (bdTransaction.AbreConexao())
                             {
                                 bdTransaction.Comando.Parameters.Clear();
-                                bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", 301);
+                                bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", Maskara.AlarmesNaoConformidades.NaoPossuiSensor);
                                 bdTransaction.Comando.Parameters.AddWithValue("@mmNConf", descricaoMotivo);
                                 bdTransaction.Comando.Parameters.AddWithValue("@vlPrioridade", codigoPrioridade);
 
@@ -139,7 +139,7 @@ namespace ClasseBiblioteca
                                         bdTransaction.Comando.Parameters.Clear();
                                         bdTransaction.Comando.Parameters.AddWithValue("@cdMonit", codigoMonitoracao);
                                         bdTransaction.Comando.Parameters.AddWithValue("@cdNConf", codigoNConf);
-                                        bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", 301);
+                                        bdTransaction.Comando.Parameters.AddWithValue("@cdTpNConf", Maskara.AlarmesNaoConformidades.NaoPossuiSensor);
                                         bdTransaction.executaSQL(" INSERT into MonitNConf(cdNConf, cdMonit, CdOp, flSituacao, cdTpnConf)\r\n" +
                                                                  "\t\t\t\t\t\t\t\t\t\t\t\t\t\tvalues(@cdNConf, @cdMonit, 0, 10, @cdTpNConf)", 1);
 
@@ -287,7 +287,7 @@ namespace ClasseBiblioteca
 
                         // Accessory type 29 is recorded only when the vehicle body has a
                         // temperature sensor, per Consulta.CarroceriaPossueSensorTemperatura.
-                        if (pacessorioOpen == 29)
+                        if (pacessorioOpen == Maskara.Acessorios.SensorTemperatura)
                             pPodeInserirAcessorio = Consulta.CarroceriaPossueSensorTemperatura(pcodigoVeiculo);
 
                         if (pPodeInserirAcessorio)
@@ -819,7 +819,7 @@ namespace ClasseBiblioteca
                             gravadoSucesso = true;
                             // The sender comes from the remetenteDoEmail app setting; when it is
                             // missing, null is passed.
-                            Email.AtualizacaoLayoutMacros(System.Configuration.ConfigurationManager.AppSettings["remetenteDoEmail"], "desenvolvimento@empresa.example",
+                            Email.AtualizacaoLayoutMacros(System.Configuration.ConfigurationManager.AppSettings["remetenteDoEmail"], Maskara.EmailsPadrao.Desenvolvimento,
                                       "", "Integração - Layout de Macros", "Para conhecimento e providência, um novo Layout de Macros foi cadastrado pelo sistema." +
                                       "\nLayout:" + pcodigoLayout.ToString() + " - " + pnomeLayout + "| Tipo: " + pTipoLayout +
                                       " \nFavor verificar as configuração das mascaras do Layout no módulo de tabelas básicas", "Kernel");
