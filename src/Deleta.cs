@@ -63,7 +63,7 @@ namespace ClasseBiblioteca
 
             // CreateDirectory does nothing if the folder already exists, so the listing below does
             // not fail for a missing folder.
-            DirectoryInfo dte = Directory.CreateDirectory(pcaminhoLog);
+            Directory.CreateDirectory(pcaminhoLog);
             bool vflag = false;
 
             DirectoryInfo dta = new DirectoryInfo(pcaminhoLog);

@@ -70,9 +70,7 @@ namespace ClasseBiblioteca
 
                                     if (lsqlGrava != null)
                                     {
-                                        // HasRows is already a bool. The round trip through
-                                        // ToString and Boolean.Parse gives the same value.
-                                        if (Boolean.Parse(lsqlGrava.HasRows.ToString()))
+                                        if (lsqlGrava.HasRows)
                                         {
                                             lsqlGrava.Read();
                                             // Int32.Parse throws if the identity does not fit in
@@ -201,9 +199,7 @@ namespace ClasseBiblioteca
                                                     if (lbd.AbreConexao()) {
 
                                                         lbd.Comando.Parameters.Clear();
-                                                        // Converting pcodigoAlerta to text and back produces
-                                                        // the same int value.
-                                                        lbd.Comando.Parameters.AddWithValue("@cdTpNConf", int.Parse(pcodigoAlerta.ToString()));
+                                                        lbd.Comando.Parameters.AddWithValue("@cdTpNConf", pcodigoAlerta);
                                                         lbd.Comando.Parameters.AddWithValue("@mmNConf", pdescricaoEvento);
                                                         lbd.Comando.Parameters.AddWithValue("@vlPrioridade", lnivelAlerta);
                                                         // The caller's situation value goes into both NCONF

@@ -807,9 +807,7 @@ namespace ClasseBiblioteca
 					if (codigoRetornoTesteTemperatura > 0)
 					{
 
-						int cdRtrnTTemp = codigoRetornoTesteTemperatura;
-
-						int pcodigoTesteTemperatura = cdRtrnTTemp;
+						int pcodigoTesteTemperatura = codigoRetornoTesteTemperatura;
 						if (pcodigoTesteTemperatura > 0)
 						{
 							#region Grava Detalhes do Teste de Temperatura
@@ -890,8 +888,8 @@ namespace ClasseBiblioteca
 					transaction.Comando.Parameters.AddWithValue("@cdProcesso", pcodigoProcesso);
 					transaction.Comando.Parameters.AddWithValue("@cdCiclo", pcodigoCiclo);
 					// A null start or end date is stored as NULL.
-					transaction.Comando.Parameters.AddWithValue("@dtIni", (pdataInicio == null) ? DBNull.Value : (object)Convert.ToDateTime(pdataInicio));
-					transaction.Comando.Parameters.AddWithValue("@dtFim", (pdataFim == null) ? DBNull.Value : (object)Convert.ToDateTime(pdataFim));
+					transaction.Comando.Parameters.AddWithValue("@dtIni", (pdataInicio == null) ? DBNull.Value : (object)pdataInicio);
+					transaction.Comando.Parameters.AddWithValue("@dtFim", (pdataFim == null) ? DBNull.Value : (object)pdataFim);
 
 					retorno = transaction.executaSQL(@" Insert into Ciclos(cdProcesso,cdCiclo,dtIni,dtFim)
 									values(@cdProcesso,@cdCiclo,@dtIni,@dtFim)", 1);

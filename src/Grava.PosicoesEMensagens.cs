@@ -426,7 +426,6 @@ namespace ClasseBiblioteca
                                 decimal pvalorVelocidade, int pstatusIgnicao, DateTime pdataPosicao, int ptipoPosicao)
         {
             var registrou = false;
-            var tempo = DateTime.Now - pdataPosicao;
             BDTransaction oDataAccess = new BDTransaction();
             try
             {

@@ -466,8 +466,7 @@ namespace ClasseBiblioteca
                             // value other than null or -1 is given, even if unchanged.
                             if (pveiculoIniciouViagem != null && pveiculoIniciouViagem != -1)
                             {
-                                int veiculoIniciouViagem = (int)pveiculoIniciouViagem;
-                                AtualizaStringBuilderSQL(ref sbSQL, veiculoIniciouViagem, "flIniciouViagem");
+                                AtualizaStringBuilderSQL(ref sbSQL, (int)pveiculoIniciouViagem, "flIniciouViagem");
                             }
 
                             if (ppossuiIE != -1 && codigoIE != ppossuiIE)
@@ -518,7 +517,7 @@ namespace ClasseBiblioteca
                                 sbSQL.AppendLine();
                                 // The vehicle key is placed into the text rather than bound as a
                                 // parameter; it comes from the cdVeic column read above.
-                                sbSQL.AppendFormat("WHERE cdVeic = {0}", codigoVeiculo.ToString());
+                                sbSQL.AppendFormat("WHERE cdVeic = {0}", codigoVeiculo);
 
                                 dtrVeiculo.Close();
 
