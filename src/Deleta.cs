@@ -64,10 +64,10 @@ namespace ClasseBiblioteca
             // CreateDirectory does nothing if the folder already exists, so the listing below does
             // not fail for a missing folder.
             Directory.CreateDirectory(pcaminhoLog);
-            bool vflag = false;
+            bool vpossuiArquivos = false;
 
-            DirectoryInfo dta = new DirectoryInfo(pcaminhoLog);
-            FileInfo[] filesInDir = dta.GetFiles();
+            DirectoryInfo diretorio = new DirectoryInfo(pcaminhoLog);
+            FileInfo[] filesInDir = diretorio.GetFiles();
 
             // Returns true whenever the folder holds files, even if none was old enough to delete.
             // It returns false for an empty folder.
@@ -87,9 +87,9 @@ namespace ClasseBiblioteca
                         File.Delete(pcaminhoLog + fileD.Name);
                     }
                 }
-                vflag = true;
+                vpossuiArquivos = true;
             }
-            return vflag;
+            return vpossuiArquivos;
         }
 
 

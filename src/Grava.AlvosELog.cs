@@ -747,10 +747,10 @@ namespace ClasseBiblioteca
 			try
 			{
 				Consulta.dadosDaMonitoracao dados = Consulta.Monitoracao(pcodigoEmpRastrea, pcodigoRastreador);
-				// Item1 is the client's maximum temperature and Item2 the minimum.
+				// Item1 is the client's minimum temperature and Item2 the maximum.
 				Tuple<int, int> iTemp = BuscaTempMaxMinCliente(dados.codigoCliente);
-				int maximoTemperatura = iTemp.Item1;
-				int minimoTemperatura = iTemp.Item2;
+				int minimoTemperatura = iTemp.Item1;
+				int maximoTemperatura = iTemp.Item2;
 
 				// For this company, each reading is first rounded to an int and then
 				// integer-divided by 1000 for validation only. For example, 4500.7 becomes 4501
@@ -758,24 +758,24 @@ namespace ClasseBiblioteca
 				// received.
 				if (pcodigoEmpRastrea == 164048)
 				{
-					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1) / 1000, maximoTemperatura, minimoTemperatura);
-					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2) / 1000, maximoTemperatura, minimoTemperatura);
-					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3) / 1000, maximoTemperatura, minimoTemperatura);
-					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4) / 1000, maximoTemperatura, minimoTemperatura);
-					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5) / 1000, maximoTemperatura, minimoTemperatura);
-					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6) / 1000, maximoTemperatura, minimoTemperatura);
+					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1) / 1000, minimoTemperatura, maximoTemperatura);
+					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2) / 1000, minimoTemperatura, maximoTemperatura);
+					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3) / 1000, minimoTemperatura, maximoTemperatura);
+					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4) / 1000, minimoTemperatura, maximoTemperatura);
+					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5) / 1000, minimoTemperatura, maximoTemperatura);
+					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6) / 1000, minimoTemperatura, maximoTemperatura);
 				}
 				else if (pcodigoEmpRastrea == 17803 || pcodigoEmpRastrea == 37206 || pcodigoEmpRastrea == 2132281 || pcodigoEmpRastrea == 1815949)
 				{
 					// For these companies, readings are validated as received after
 					// Convert.ToInt32 rounding, which rounds half to even, so 4.5 becomes 4. They
 					// are then scaled by 1000 for storage, so 4.5 is stored as 4500.
-					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1), maximoTemperatura, minimoTemperatura);
-					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2), maximoTemperatura, minimoTemperatura);
-					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3), maximoTemperatura, minimoTemperatura);
-					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4), maximoTemperatura, minimoTemperatura);
-					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5), maximoTemperatura, minimoTemperatura);
-					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6), maximoTemperatura, minimoTemperatura);
+					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1), minimoTemperatura, maximoTemperatura);
+					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2), minimoTemperatura, maximoTemperatura);
+					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3), minimoTemperatura, maximoTemperatura);
+					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4), minimoTemperatura, maximoTemperatura);
+					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5), minimoTemperatura, maximoTemperatura);
+					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6), minimoTemperatura, maximoTemperatura);
 
 					ptemperatura1 *= 1000;
 					ptemperatura2 *= 1000;
@@ -788,12 +788,12 @@ namespace ClasseBiblioteca
 				{
 					// For these companies, readings are validated as received and stored without
 					// scaling.
-					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1), maximoTemperatura, minimoTemperatura);
-					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2), maximoTemperatura, minimoTemperatura);
-					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3), maximoTemperatura, minimoTemperatura);
-					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4), maximoTemperatura, minimoTemperatura);
-					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5), maximoTemperatura, minimoTemperatura);
-					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6), maximoTemperatura, minimoTemperatura);
+					gTemp1 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura1), minimoTemperatura, maximoTemperatura);
+					gTemp2 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura2), minimoTemperatura, maximoTemperatura);
+					gTemp3 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura3), minimoTemperatura, maximoTemperatura);
+					gTemp4 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura4), minimoTemperatura, maximoTemperatura);
+					gTemp5 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura5), minimoTemperatura, maximoTemperatura);
+					gTemp6 = Funcao.TemperaturaEValida(pcodigoEmpRastrea, Convert.ToInt32(ptemperatura6), minimoTemperatura, maximoTemperatura);
 				}
 
 				// For any company not listed above, every flag stays false, so nothing is stored

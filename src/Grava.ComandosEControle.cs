@@ -11,9 +11,9 @@ namespace ClasseBiblioteca
 		/// <summary>
 		/// Grava ciclo detalhado vinculado ao banco de eventos 
 		/// </summary>
-		/// <param name="obj"></param>
+		/// <param name="objCicloDetalhado"></param>
 		/// <returns></returns>
-		private static bool CicloDetalhado(Maskara.CicloDetalhado obj)
+		private static bool CicloDetalhado(Maskara.CicloDetalhado objCicloDetalhado)
 		{
 			// Stays false unless the insert reports success, so a failed connection and an
 			// exception both return false.
@@ -27,33 +27,33 @@ namespace ClasseBiblioteca
 					// The parameter collection is cleared first so no value from an earlier
 					// statement reaches this insert.
 					oCon.Comando.Parameters.Clear();
-					oCon.Comando.Parameters.AddWithValue("@cdProcesso", obj.codigoProcesso);
-					oCon.Comando.Parameters.AddWithValue("@cdCiclo", obj.codigoCiclo);
+					oCon.Comando.Parameters.AddWithValue("@cdProcesso", objCicloDetalhado.codigoProcesso);
+					oCon.Comando.Parameters.AddWithValue("@cdCiclo", objCicloDetalhado.codigoCiclo);
 
 					// Each routine level is optional. A code of zero or less is stored as NULL,
 					// not as 0, so a cycle with only two levels leaves levels 3 to 5 empty.
-					if (obj.codigoRotinaNivel1 > 0)
-						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel1", obj.codigoRotinaNivel1);
+					if (objCicloDetalhado.codigoRotinaNivel1 > 0)
+						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel1", objCicloDetalhado.codigoRotinaNivel1);
 					else
 						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel1", DBNull.Value);
 
-					if (obj.codigoRotinaNivel2 > 0)
-						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel2", obj.codigoRotinaNivel2);
+					if (objCicloDetalhado.codigoRotinaNivel2 > 0)
+						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel2", objCicloDetalhado.codigoRotinaNivel2);
 					else
 						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel2", DBNull.Value);
 
-					if (obj.codigoRotinaNivel3 > 0)
-						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel3", obj.codigoRotinaNivel3);
+					if (objCicloDetalhado.codigoRotinaNivel3 > 0)
+						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel3", objCicloDetalhado.codigoRotinaNivel3);
 					else
 						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel3", DBNull.Value);
 
-					if (obj.codigoRotinaNivel4 > 0)
-						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel4", obj.codigoRotinaNivel4);
+					if (objCicloDetalhado.codigoRotinaNivel4 > 0)
+						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel4", objCicloDetalhado.codigoRotinaNivel4);
 					else
 						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel4", DBNull.Value);
 
-					if (obj.codigoRotinaNivel5 > 0)
-						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel5", obj.codigoRotinaNivel5);
+					if (objCicloDetalhado.codigoRotinaNivel5 > 0)
+						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel5", objCicloDetalhado.codigoRotinaNivel5);
 					else
 						oCon.Comando.Parameters.AddWithValue("@cdRotinaNivel5", DBNull.Value);
 					
@@ -68,7 +68,7 @@ namespace ClasseBiblioteca
 			{
 				// The process code identifies the log entry here, because this routine has no
 				// tracking company code.
-				LogDecorrencias(true, obj.codigoProcesso, "Grava ciclo detalhado", "Ao realizar gravação", "Erro: " + E.Message, "Informar equipe Integração.");
+				LogDecorrencias(true, objCicloDetalhado.codigoProcesso, "Grava ciclo detalhado", "Ao realizar gravação", "Erro: " + E.Message, "Informar equipe Integração.");
 			}
 
 			return retorno;
@@ -542,7 +542,7 @@ namespace ClasseBiblioteca
 
             // The lookup runs before the connection is opened, so its exceptions are not caught by
             // this method.
-            Maskara.DadosParaEnvioDeEmail obj = Consulta.DadosParaEnvioEmail(pcodigoViagem, pcodigoCliente, ptipoEmail);
+            Maskara.DadosParaEnvioDeEmail dadosEmail = Consulta.DadosParaEnvioEmail(pcodigoViagem, pcodigoCliente, ptipoEmail);
 
             BDTransaction oCon = new BDTransaction();
             if (oCon.AbreConexao())
@@ -550,22 +550,22 @@ namespace ClasseBiblioteca
                 try
                 {
                     oCon.Comando.Parameters.Clear();                    
-                    oCon.Comando.Parameters.AddWithValue("DSCLIENTE", obj.nomeCliente);
+                    oCon.Comando.Parameters.AddWithValue("DSCLIENTE", dadosEmail.nomeCliente);
                     oCon.Comando.Parameters.AddWithValue("CDVIAG", pcodigoViagem);
-                    oCon.Comando.Parameters.AddWithValue("DSMOTORISTA", obj.nomeMotorista);
-                    oCon.Comando.Parameters.AddWithValue("DSTRANSP", obj.nomeTrasportadora);
+                    oCon.Comando.Parameters.AddWithValue("DSMOTORISTA", dadosEmail.nomeMotorista);
+                    oCon.Comando.Parameters.AddWithValue("DSTRANSP", dadosEmail.nomeTrasportadora);
                     // The subject line joins the tractor plate and the carrier name. For example,
                     // plate AAA9999 and carrier X give "COMUNICADO DE NÃO CONFORMIDADE VEÍCULO:
                     // AAA9999[X]".
-                    oCon.Comando.Parameters.AddWithValue("DSCABECALHO", "COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: " + obj.numeroPlacaCavalo + "[" + obj.nomeTrasportadora + "]");
-                    oCon.Comando.Parameters.AddWithValue("DSEMAIL", obj.email);
-                    oCon.Comando.Parameters.AddWithValue("NRPLACACAVALO", obj.numeroPlacaCavalo);
-                    oCon.Comando.Parameters.AddWithValue("NRPLACACARRETA", obj.numeroPlacaCarreta);
-                    oCon.Comando.Parameters.AddWithValue("NRFROTA", obj.numeroFrota);
-                    oCon.Comando.Parameters.AddWithValue("CDENDRASTR", obj.codigoRastreador);
-                    oCon.Comando.Parameters.AddWithValue("DSEMPRASTREA", obj.nomeEmpRastrea);
-                    oCon.Comando.Parameters.AddWithValue("DSCIDORIG", obj.nomeCidadeOrigem);
-                    oCon.Comando.Parameters.AddWithValue("DSCIDDEST", obj.nomeCidadeDestino);
+                    oCon.Comando.Parameters.AddWithValue("DSCABECALHO", "COMUNICADO DE NÃO CONFORMIDADE VEÍCULO: " + dadosEmail.numeroPlacaCavalo + "[" + dadosEmail.nomeTrasportadora + "]");
+                    oCon.Comando.Parameters.AddWithValue("DSEMAIL", dadosEmail.email);
+                    oCon.Comando.Parameters.AddWithValue("NRPLACACAVALO", dadosEmail.numeroPlacaCavalo);
+                    oCon.Comando.Parameters.AddWithValue("NRPLACACARRETA", dadosEmail.numeroPlacaCarreta);
+                    oCon.Comando.Parameters.AddWithValue("NRFROTA", dadosEmail.numeroFrota);
+                    oCon.Comando.Parameters.AddWithValue("CDENDRASTR", dadosEmail.codigoRastreador);
+                    oCon.Comando.Parameters.AddWithValue("DSEMPRASTREA", dadosEmail.nomeEmpRastrea);
+                    oCon.Comando.Parameters.AddWithValue("DSCIDORIG", dadosEmail.nomeCidadeOrigem);
+                    oCon.Comando.Parameters.AddWithValue("DSCIDDEST", dadosEmail.nomeCidadeDestino);
                     oCon.Comando.Parameters.AddWithValue("NRNCONF", pcodigoNCONF);
                     // The alert description is sent both as the event and as the alert text.
                     oCon.Comando.Parameters.AddWithValue("DSEVENTO", pdescricaoAlerta);

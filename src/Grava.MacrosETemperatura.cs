@@ -648,7 +648,7 @@ namespace ClasseBiblioteca
                 {
                     // The same message text is used both as the alert body and as the checkpoint
                     // note.
-                    string swhere = string.Concat("Comando não Enviado  \n Descrição: ", pNomeComando, " \n  Motivo: ", pMotivo, " \n  Data de Envio: ", pDataComando.ToString());                       
+                    string smensagem = string.Concat("Comando não Enviado  \n Descrição: ", pNomeComando, " \n  Motivo: ", pMotivo, " \n  Data de Envio: ", pDataComando.ToString());                       
                     int pCdNConf = 0;
                     //Verifica se tem habilitado o alerta de comandos não enviados para esta empresa
                     if (Consulta.PermiteAlertaCmdNaoEnviado(pcodigoEmpRastrea, pIdComandoVeiculo))
@@ -673,7 +673,7 @@ namespace ClasseBiblioteca
                                     {
                                         bdalertacmdnaoenviado.Comando.Parameters.Clear();
                                         bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@cdTpNConf", ptipoNaoConformeidade);
-                                        bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@mmNConf", swhere);
+                                        bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@mmNConf", smensagem);
                                         bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@vlPrioridade", nvlPrioridade);
 
                                         // The new NCONF key is read with @@IDENTITY in the same
@@ -716,7 +716,7 @@ namespace ClasseBiblioteca
                     }
                     else//Se não está habilitado é feito CHECKPOINT
                     {
-                        CheckPoint(mdadosDaMonitoracao.codigoMonitoracao, swhere);
+                        CheckPoint(mdadosDaMonitoracao.codigoMonitoracao, smensagem);
                     }
                 }
             }

@@ -17,8 +17,8 @@ namespace ClasseBiblioteca
         /// <returns></returns>
         public static Tuple<DateTime, DateTime> BuscaEAtualizaUltimaDataRequisicao(int pcodigoEmpresaRastreamento)
         {
-            DateTime ultimaDataConsultaExcel = DateTime.MinValue;
-            DateTime dataConsultaAtualExcel = DateTime.MinValue;
+            DateTime ultimaDataConsulta = DateTime.MinValue;
+            DateTime dataConsultaAtual = DateTime.MinValue;
             BDTransaction oDataAccess = new BDTransaction();
             try
             {
@@ -28,15 +28,15 @@ namespace ClasseBiblioteca
                                                                            + " where (CDEMPRASTREA = " + pcodigoEmpresaRastreamento + ")");
                     if (oDataReader.HasRows)
                     {
-                        dataConsultaAtualExcel = DateTime.Now;
+                        dataConsultaAtual = DateTime.Now;
                         oDataReader.Read();
-                        ultimaDataConsultaExcel = Convert.ToDateTime(oDataReader["DTULTPOS"].ToString());
+                        ultimaDataConsulta = Convert.ToDateTime(oDataReader["DTULTPOS"].ToString());
                         oDataReader.Close();
                         oDataAccess.Comando.Parameters.Clear();
-                        oDataAccess.Comando.Parameters.AddWithValue("@DTULTPOS", dataConsultaAtualExcel);
+                        oDataAccess.Comando.Parameters.AddWithValue("@DTULTPOS", dataConsultaAtual);
                         if (oDataAccess.executaSQL("UPDATE ParamEmpRastrea SET DTULTPOS = @DTULTPOS "
                                                 + String.Format(CultureInfo.InvariantCulture, " WHERE (CDEMPRASTREA = {0})", pcodigoEmpresaRastreamento), 1))
-                            return Tuple.Create(ultimaDataConsultaExcel, dataConsultaAtualExcel);
+                            return Tuple.Create(ultimaDataConsulta, dataConsultaAtual);
                     }
                 }
             }
