@@ -648,7 +648,7 @@ namespace ClasseBiblioteca
                 {
                     // The same message text is used both as the alert body and as the checkpoint
                     // note.
-                    string swhere = string.Concat("Comando não Enviado  \n Descrição: ", pNomeComando, " \n  Motivo: ", pMotivo, " \n  Data de Envio: ", pDataComando.ToString());                       
+                    string smensagem = string.Concat("Comando não Enviado  \n Descrição: ", pNomeComando, " \n  Motivo: ", pMotivo, " \n  Data de Envio: ", pDataComando.ToString());                       
                     int pCdNConf = 0;
                     //Verifica se tem habilitado o alerta de comandos não enviados para esta empresa
                     if (Consulta.PermiteAlertaCmdNaoEnviado(pcodigoEmpRastrea, pIdComandoVeiculo))
@@ -659,7 +659,7 @@ namespace ClasseBiblioteca
                             bool possuiAlertaPendente = false;
                             // Only type 908 is checked for a pending alert. Other types can open
                             // another alert while one is already pending.
-                            if (ptipoNaoConformeidade == 908)
+                            if (ptipoNaoConformeidade == Maskara.AlarmesNaoConformidades.VeiculoSemSinal)
                                 possuiAlertaPendente = Consulta.ExisteAlertaPendente(mdadosDaMonitoracao.codigoMonitoracao, ptipoNaoConformeidade);
 
                             if (!possuiAlertaPendente)
@@ -673,7 +673,7 @@ namespace ClasseBiblioteca
                                     {
                                         bdalertacmdnaoenviado.Comando.Parameters.Clear();
                                         bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@cdTpNConf", ptipoNaoConformeidade);
-                                        bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@mmNConf", swhere);
+                                        bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@mmNConf", smensagem);
                                         bdalertacmdnaoenviado.Comando.Parameters.AddWithValue("@vlPrioridade", nvlPrioridade);
 
                                         // The new NCONF key is read with @@IDENTITY in the same
@@ -716,7 +716,7 @@ namespace ClasseBiblioteca
                     }
                     else//Se não está habilitado é feito CHECKPOINT
                     {
-                        CheckPoint(mdadosDaMonitoracao.codigoMonitoracao, swhere);
+                        CheckPoint(mdadosDaMonitoracao.codigoMonitoracao, smensagem);
                     }
                 }
             }

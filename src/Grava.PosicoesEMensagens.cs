@@ -17,8 +17,8 @@ namespace ClasseBiblioteca
         /// <returns></returns>
         public static Tuple<DateTime, DateTime> BuscaEAtualizaUltimaDataRequisicao(int pcodigoEmpresaRastreamento)
         {
-            DateTime ultimaDataConsultaExcel = DateTime.MinValue;
-            DateTime dataConsultaAtualExcel = DateTime.MinValue;
+            DateTime ultimaDataConsulta = DateTime.MinValue;
+            DateTime dataConsultaAtual = DateTime.MinValue;
             BDTransaction oDataAccess = new BDTransaction();
             try
             {
@@ -28,15 +28,15 @@ namespace ClasseBiblioteca
                                                                            + " where (CDEMPRASTREA = " + pcodigoEmpresaRastreamento + ")");
                     if (oDataReader.HasRows)
                     {
-                        dataConsultaAtualExcel = DateTime.Now;
+                        dataConsultaAtual = DateTime.Now;
                         oDataReader.Read();
-                        ultimaDataConsultaExcel = Convert.ToDateTime(oDataReader["DTULTPOS"].ToString());
+                        ultimaDataConsulta = Convert.ToDateTime(oDataReader["DTULTPOS"].ToString());
                         oDataReader.Close();
                         oDataAccess.Comando.Parameters.Clear();
-                        oDataAccess.Comando.Parameters.AddWithValue("@DTULTPOS", dataConsultaAtualExcel);
+                        oDataAccess.Comando.Parameters.AddWithValue("@DTULTPOS", dataConsultaAtual);
                         if (oDataAccess.executaSQL("UPDATE ParamEmpRastrea SET DTULTPOS = @DTULTPOS "
                                                 + String.Format(CultureInfo.InvariantCulture, " WHERE (CDEMPRASTREA = {0})", pcodigoEmpresaRastreamento), 1))
-                            return Tuple.Create(ultimaDataConsultaExcel, dataConsultaAtualExcel);
+                            return Tuple.Create(ultimaDataConsulta, dataConsultaAtual);
                     }
                 }
             }
@@ -223,7 +223,7 @@ namespace ClasseBiblioteca
                             if (Funcao.CalculaTempo(DateTime.Now, dataDeAlteracao, Maskara.TipoCalculoCalandario.MINUTOS.ToString()) > 60)
                             {
                                 string mensagemDeAlerta = "Alerta: Status de acionamento \\n Motivo: A mensagen de Status " + pdescricaoEvento + " \n esta ocorrendo a ( 60 ) minutos";
-                                AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, 329, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);
+                                AlertaMonitoracao(pcodigoEmpRastreamento, pcodigoRastreador, Maskara.AlarmesNaoConformidades.StatusDeAlerta, mensagemDeAlerta, 0, DateTime.Now, Maskara.TipoSituacaoDoAlerta.Baixado);
                             }
                         }
                         oDataAccess.FechaConexao();
@@ -426,7 +426,6 @@ namespace ClasseBiblioteca
                                 decimal pvalorVelocidade, int pstatusIgnicao, DateTime pdataPosicao, int ptipoPosicao)
         {
             var registrou = false;
-            var tempo = DateTime.Now - pdataPosicao;
             BDTransaction oDataAccess = new BDTransaction();
             try
             {
@@ -623,7 +622,7 @@ namespace ClasseBiblioteca
                     oDataAccess.Comando.Parameters.AddWithValue("@cdEmprastrea", pcodigoEmpRastreamento);
                     oDataAccess.Comando.Parameters.AddWithValue("@flSituacao", pstatusDoComando);
                     oDataAccess.Comando.Parameters.AddWithValue("@cdErroEmpRastr", pcodigoDoErro);
-                    if (pstatusDoComando == 2)
+                    if (pstatusDoComando == Maskara.StatusComando.AguardConfimacao)
                     {
                         oDataAccess.Comando.Parameters.AddWithValue("@idEnvio", pidEnvio);
                         registrou = oDataAccess.executaSQL(" UPDATE cmdveic set flSituacao\t    = @flSituacao,\r\n"
