@@ -348,7 +348,7 @@ CREATE TABLE VeiculoPosicao (
 )
 GO
 
--- Columns in the order of INSERT INTO VEICULOTEMPERATURA SELECT (Consulta.5.cs): vehicle,
+-- Columns in the order of INSERT INTO VEICULOTEMPERATURA SELECT (Consulta.MotoristaETemperatura.cs): vehicle,
 -- inclusion time, temperature time, six temperatures.
 CREATE TABLE VeiculoTemperatura (
     cdVeic int NOT NULL PRIMARY KEY,
