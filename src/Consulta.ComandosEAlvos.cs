@@ -32,7 +32,7 @@ namespace ClasseBiblioteca
                     bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
                     // Situation 2 is the state this query treats as awaiting confirmation. The
                     // same value is used in AguardandoConfirmacaoDosAlvos.
-                    bd.Comando.Parameters.AddWithValue("@flSituacao", 2);
+                    bd.Comando.Parameters.AddWithValue("@flSituacao", StatusComando.AguardConfimacao);
 
                     #endregion
 
@@ -123,8 +123,8 @@ namespace ClasseBiblioteca
                     bd.Comando.Parameters.Clear();
                     bd.Comando.Parameters.AddWithValue("@cdEmpRastrea", pcodigoEmpRastrea);
                     bd.Comando.Parameters.AddWithValue("@dsServidor", pServidor ?? "");
-                    bd.Comando.Parameters.AddWithValue("@flSituacao", 2);
-                    bd.Comando.Parameters.AddWithValue("@cdComando", 10000);
+                    bd.Comando.Parameters.AddWithValue("@flSituacao", StatusComando.AguardConfimacao);
+                    bd.Comando.Parameters.AddWithValue("@cdComando", ComandosElvilor.AssociaAlvos);
 
                     #endregion
 
@@ -439,75 +439,75 @@ namespace ClasseBiblioteca
                 // command codes can share one accessory. To add a command that needs an accessory,
                 // add its case to the matching group.
                 switch (pcodigoComando) {
-                    case 76:
-                    case 78:
-                    case 10475:
-                    case 10474:
-                        pCodigoAcessorio = 23;
+                    case ComandosElvilor.AutorizaPortaMotorista:
+                    case ComandosElvilor.ProibePortaMotorista:
+                    case ComandosElvilor.ModoSeguroDesabSensorPortaMotorista:
+                    case ComandosElvilor.ModoSeguroHabSensorPortaMotorista:
+                        pCodigoAcessorio = Acessorios.SensorPortaMotorista;
                         break;
 
-                    case 77:
-                    case 79:
-                    case 10477:
-                    case 10476:
-                        pCodigoAcessorio = 24;
+                    case ComandosElvilor.AutorizaPortaCarona:
+                    case ComandosElvilor.ProibePortaCarona:
+                    case ComandosElvilor.ModoSeguroDesabSensorPortaCarona:
+                    case ComandosElvilor.ModoSeguroHabSensorPortaCarona:
+                        pCodigoAcessorio = Acessorios.SensorPortaCarona;
                         break;
 
-                    case 279:
-                    case 280:
-                        pCodigoAcessorio = 7;
+                    case ComandosElvilor.AutorizaPortas:
+                    case ComandosElvilor.ProibePortas:
+                        pCodigoAcessorio = Acessorios.SensorPortas;
                         break;
 
-                    case 10471:
-                    case 10470:
-                        pCodigoAcessorio = 25;
+                    case ComandosElvilor.ModoSeguroDesabSensorBauTraseiro:
+                    case ComandosElvilor.ModoSeguroHabilitaSensorBauTraseiro:
+                        pCodigoAcessorio = Acessorios.SensorBauTraseiro;
                         break;
 
-                    case 10468:
-                    case 10469:
-                        pCodigoAcessorio = 26;
+                    case ComandosElvilor.ModoSeguroHabilitaSensorBauLateral:
+                    case ComandosElvilor.ModoSeguroDesabSensorBauLateral:
+                        pCodigoAcessorio = Acessorios.SensorBauLateral;
                         break;
 
-                    case 25:
-                    case 24:
-                    case 10472:
-                    case 10473:
-                        pCodigoAcessorio = 8;
+                    case ComandosElvilor.PermiteDesengateCarreta:
+                    case ComandosElvilor.ProibeDesengateCarreta:
+                    case ComandosElvilor.ModoSeguroHabilitaSensorDesengate:
+                    case ComandosElvilor.ModoSeguroDesabSensorEngate:
+                        pCodigoAcessorio = Acessorios.SensorEngDesengCarreta;
                         break;
 
-                    case 32:
-                    case 31:
-                        pCodigoAcessorio = 9;
+                    case ComandosElvilor.Destrava_Bau:
+                    case ComandosElvilor.Trava_Bau:
+                        pCodigoAcessorio = Acessorios.AtuadorBau;
                         break;
 
-                    case 309:
-                    case 307:
-                    case 10461:
-                    case 10460:
-                        pCodigoAcessorio = 34;
+                    case ComandosElvilor.Destrava_BauTraseiro:
+                    case ComandosElvilor.Trava_BauTraseiro:
+                    case ComandosElvilor.ModoSeguroDestravaPortaBauTraseiro:
+                    case ComandosElvilor.ModoSeguroTravaPortaBauTraseiro:
+                        pCodigoAcessorio = Acessorios.AtuadorBauTraseiro;
                         break;
 
-                    case 195:
-                    case 171:
-                    case 10463:
-                    case 10462:
-                        pCodigoAcessorio = 35;
+                    case ComandosElvilor.Destrava_BauLateral:
+                    case ComandosElvilor.Trava_BauLateral:
+                    case ComandosElvilor.ModoSeguroDestravaPortaBauLateral:
+                    case ComandosElvilor.ModoSeguroTravaPortaBauLateral:
+                        pCodigoAcessorio = Acessorios.AtuadorBauLateral;
                         break;
 
-                    case 27:
-                    case 26:
-                    case 10465:
-                    case 10464:
-                        pCodigoAcessorio = 3000;
+                    case ComandosElvilor.Libera_Trava5Roda:
+                    case ComandosElvilor.Aciona_Trava5Roda:
+                    case ComandosElvilor.ModoSeguroDesativaTrava5Roda:
+                    case ComandosElvilor.ModoSeguroAtivarTrava5Roda:
+                        pCodigoAcessorio = Acessorios.AtuadorTrav5Rodata;
                         break;
 
-                    case 326:
-                    case 318:
-                    case 323:
-                    case 324:
-                    case 319:
-                    case 325:
-                        pCodigoAcessorio = 3010;
+                    case ComandosElvilor.AlteraTempoSatelite_10_MIN:
+                    case ComandosElvilor.AlteraTempoSatelite_15_MIN:
+                    case ComandosElvilor.AlteraTempoSatelite_30_MIN:
+                    case ComandosElvilor.AlteraTempoSatelite_45_MIN:
+                    case ComandosElvilor.AlteraTempoSatelite_5_MIN:
+                    case ComandosElvilor.AlteraTempoSatelite_60_MIN:
+                        pCodigoAcessorio = Acessorios.AntenaSatelital;
                         break;
                 }
 
@@ -572,32 +572,32 @@ namespace ClasseBiblioteca
                                 {
                                     // The flag is only ever set to true, never reset. Any single
                                     // matching cause among the segments is enough.
-                                    if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == 2))
+                                    if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == 904)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == 348)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
                                         pVeicManutencao = true;
                                     // The parentheses group only the cause check with 1029. Alert
                                     // 1006 sets the flag for any registered cause, whatever its
                                     // type.
-                                    if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == 1029) || pcodigoAlerta == 1006)
+                                    if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == 5)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == 6)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == 6)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == 6)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == 115)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == 115)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == 283)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.TecladoDesconectado && pcodigoAlerta == 1027)
+                                    if (pCdCausa == (int)TipoCausaDaManutencao.TecladoDesconectado && pcodigoAlerta == AlarmesNaoConformidades.TecladoDesconectado)
                                         pVeicManutencao = true;
                                 }
                             }
@@ -631,27 +631,27 @@ namespace ClasseBiblioteca
                                         int pCdCausa = codigos[b] == "" ? 0 : Convert.ToInt32(codigos[b]);
                                         if (ConsultaCausaDaManutencao(pCdCausa))
                                         {
-                                            if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == 2))
+                                            if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == 904)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == 348)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
                                                 pVeicManutencao = true;
-                                            if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == 1029) || pcodigoAlerta == 1006)
+                                            if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == 5)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == 6)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == 6)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == 6)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == 115)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == 1280)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaCarona)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == 283)
+                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
                                                 pVeicManutencao = true;
                                         }
                                     }
