@@ -209,13 +209,13 @@ namespace ClasseBiblioteca
                             // parked at the coordinates unless the reported speed is above zero.
                             if (velMediaKM < 1)  // Se deslocamento por segundo for menor que 1 o veiculo está nas coordenadas
                             {
-                                situacaoEmTransito = 1; // coordenadas
+                                situacaoEmTransito = SituacaoDoVeiculo.Parado; // coordenadas
 
                                 if (flVelArt > 0) // Se a velicade for maior 0 esta em coordenada com movimento
-                                    situacaoEmTransito = 2;
+                                    situacaoEmTransito = SituacaoDoVeiculo.EmMovimento;
                             }
                             else
-                                situacaoEmTransito = 2; // Em transito
+                                situacaoEmTransito = SituacaoDoVeiculo.EmMovimento; // Em transito
 
                             // The macro check runs after the distance rule and overrides it. When
                             // any movement macro is found since pdataEvtAcao, the result becomes 3
@@ -227,7 +227,7 @@ namespace ClasseBiblioteca
 
                         }
                         else //Veiculo Em Manutenção 
-                            situacaoEmTransito = 5;
+                            situacaoEmTransito = SituacaoDoVeiculo.EmManutencao;
 
                     }
 
@@ -275,7 +275,7 @@ namespace ClasseBiblioteca
                     // Only the existence of rows is checked. The macro code and date returned by
                     // the query are never read.
                     if (DrPosicao.HasRows)
-                        retorno = 3;
+                        retorno = SituacaoDoVeiculo.ComReinicio;
 
                     if (!DrPosicao.IsClosed)
                         DrPosicao.Close();
