@@ -572,32 +572,32 @@ namespace ClasseBiblioteca
                                 {
                                     // The flag is only ever set to true, never reset. Any single
                                     // matching cause among the segments is enough.
-                                    if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
+                                    if ((pCdCausa == TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
+                                    if (pCdCausa == TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
+                                    if (pCdCausa == TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
                                         pVeicManutencao = true;
                                     // The parentheses group only the cause check with 1029. Alert
                                     // 1006 sets the flag for any registered cause, whatever its
                                     // type.
-                                    if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
+                                    if ((pCdCausa == TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
+                                    if (pCdCausa == TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
                                         pVeicManutencao = true;
-                                    if (pCdCausa == (int)TipoCausaDaManutencao.TecladoDesconectado && pcodigoAlerta == AlarmesNaoConformidades.TecladoDesconectado)
+                                    if (pCdCausa == TipoCausaDaManutencao.TecladoDesconectado && pcodigoAlerta == AlarmesNaoConformidades.TecladoDesconectado)
                                         pVeicManutencao = true;
                                 }
                             }
@@ -631,27 +631,27 @@ namespace ClasseBiblioteca
                                         int pCdCausa = codigos[b] == "" ? 0 : Convert.ToInt32(codigos[b]);
                                         if (ConsultaCausaDaManutencao(pCdCausa))
                                         {
-                                            if ((pCdCausa == (int)TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
+                                            if ((pCdCausa == TipoCausaDaManutencao.BotaoPanico && pcodigoAlerta == AlarmesNaoConformidades.BotaoPanico))
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
+                                            if (pCdCausa == TipoCausaDaManutencao.PainelViolado && pcodigoAlerta == AlarmesNaoConformidades.Painel_Violado)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
+                                            if (pCdCausa == TipoCausaDaManutencao.PerdaDeBateria && pcodigoAlerta == AlarmesNaoConformidades.PerdaBateria)
                                                 pVeicManutencao = true;
-                                            if ((pCdCausa == (int)TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
+                                            if ((pCdCausa == TipoCausaDaManutencao.ViolacaoDeAntena && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeAntena) || pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDaAntena)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorEngateDesengate && pcodigoAlerta == AlarmesNaoConformidades.SensorEngateDesengate)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorBau && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBau)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorBauLateral && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauLateral)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorBauTraseiro && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaBauTraseiro)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorPorta && pcodigoAlerta == AlarmesNaoConformidades.ViolacaoDeCabine)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaCarona)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorPortaCarona && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaCarona)
                                                 pVeicManutencao = true;
-                                            if (pCdCausa == (int)TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
+                                            if (pCdCausa == TipoCausaDaManutencao.SensorPortaMotorista && pcodigoAlerta == AlarmesNaoConformidades.SensorPortaMotorista)
                                                 pVeicManutencao = true;
                                         }
                                     }

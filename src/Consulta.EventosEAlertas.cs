@@ -162,7 +162,7 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.Clear();
                     // @idMsg is always added so that the statement stays valid. It only takes
                     // effect when a message id is given.
-                    BD.Comando.Parameters.AddWithValue("@idMsg", (object)pcodigoEventoTecnologia ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
                                 string.Format("select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)", 0) +
@@ -217,7 +217,7 @@ namespace ClasseBiblioteca
                     SqlDataReader reqResult = null;
 
                     BD.Comando.Parameters.Clear();
-                    BD.Comando.Parameters.AddWithValue("@idMsg", (object)pcodigoEventoTecnologia ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
                                 string.Format("select idMsg from TipoMensagem (nolock)", 0) +
@@ -259,7 +259,7 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.Clear();
                     // A null tracker is sent as an empty string, so it only matches vehicles whose
                     // cdEnderRastr is stored empty.
-                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", (object)pcodigoRastreador ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", pcodigoRastreador ?? string.Empty);
 
                     SqlDataReader ldrConsulta = BD.selectDataReader(" select nrPlaca from Veiculo (nolock) WHERE CdEmpRastrea = " + pcodigoEmpRastrea.ToString() + " AND cdEnderRastr = @cdEnderRastr");
 
@@ -298,8 +298,8 @@ namespace ClasseBiblioteca
                 if (BD.AbreConexao())
                 {
                     BD.Comando.Parameters.Clear();
-                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", (object)pcodigoRastreador ?? string.Empty);
-                    BD.Comando.Parameters.AddWithValue("@nrplaca", (object)pplaca ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", pcodigoRastreador ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@nrplaca", pplaca ?? string.Empty);
 
                     // Only an exact string.Empty removes the filter. A null argument still adds
                     // it, and the parameter above sends it as an empty string.
@@ -376,7 +376,7 @@ namespace ClasseBiblioteca
                 {
                     BD.Comando.Parameters.Clear();
                     BD.Comando.Parameters.AddWithValue("@CdEmpRastrea", pcodigoEmpRastrea);
-                    BD.Comando.Parameters.AddWithValue("@nrPlaca", (object)pnumeroDaPlaca ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@nrPlaca", pnumeroDaPlaca ?? string.Empty);
 
                     SqlDataReader ldrConsulta = BD.selectDataReader(" SELECT cdEnderRastr FROM Veiculo (nolock) " +
                                                                     " WHERE CdEmpRastrea = @CdEmpRastrea and nrPlaca = @nrPlaca");
