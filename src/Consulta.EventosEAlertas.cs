@@ -165,7 +165,7 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
-                                string.Format("select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)", 0) +
+                                "select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)" +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
                                 string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
                                 string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
@@ -220,7 +220,7 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
-                                string.Format("select idMsg from TipoMensagem (nolock)", 0) +
+                                "select idMsg from TipoMensagem (nolock)" +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
                                 string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
                                 string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
@@ -348,8 +348,7 @@ namespace ClasseBiblioteca
                     {
                         while (ldrConsulta.Read())
                         {
-                            Tuple<string, string> tupinha = new Tuple<string, string>(ldrConsulta["cdVeic"].ToString(), ldrConsulta["nrPlaca"].ToString());
-                            retorno.Add(tupinha);
+                            retorno.Add(new Tuple<string, string>(ldrConsulta["cdVeic"].ToString(), ldrConsulta["nrPlaca"].ToString()));
                         }
                     }
                     ldrConsulta.Close();
@@ -439,7 +438,7 @@ namespace ClasseBiblioteca
 
                                 ldrConsulta = BD.selectDataReader(" SELECT cdTpNConf FROM NConfNgerarSemAe  (nolock)  WHERE cdCli = @cdCli AND cdTpNConf = @cdTpNConf");
 
-                                lretorno = ldrConsulta.HasRows ? false : true;
+                                lretorno = !ldrConsulta.HasRows;
 
                                 ldrConsulta.Close();
                             }

@@ -149,8 +149,7 @@ namespace ClasseBiblioteca
 
                             // Every field of the first row is copied as is, including a cdMacro of
                             // 0 when the column is empty.
-                            int codmacroOpen = dr["cdMacro"].ToString() == "" ? 0 : int.Parse(dr["cdMacro"].ToString());
-                            retorno.codigoMacroOpen = codmacroOpen;
+                            retorno.codigoMacroOpen = dr["cdMacro"].ToString() == "" ? 0 : int.Parse(dr["cdMacro"].ToString());
                             retorno.descricaoMacroCliente = dr["dsMacroCli"].ToString();
                             retorno.descricaoMascara = dr["dsMascara"].ToString();
                             retorno.numeroGrupoDasMacros = dr["nrContaEmpRastr"].ToString();
@@ -299,8 +298,7 @@ namespace ClasseBiblioteca
                         {
                             dr.Read();
 
-                            int codmacroOpen = dr["cdMacro"].ToString() == "" ? 0 : int.Parse(dr["cdMacro"].ToString());
-                            retorno.codigoMacroOpen = codmacroOpen;
+                            retorno.codigoMacroOpen = dr["cdMacro"].ToString() == "" ? 0 : int.Parse(dr["cdMacro"].ToString());
                             retorno.descricaoMacroCliente = dr["dsMacroCli"].ToString();
                             retorno.descricaoMascara = dr["dsMascara"].ToString();
                             retorno.numeroGrupoDasMacros = dr["nrContaEmpRastr"].ToString();
