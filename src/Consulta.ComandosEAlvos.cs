@@ -40,7 +40,7 @@ namespace ClasseBiblioteca
                     // This means a command's technology code depends on the vehicle's level, and
                     // cdCmdEmpRastr is empty when no row matches that level. The WHERE conditions
                     // on c turn the left join to cmdveic into an inner one in effect.
-                    SqlDataReader i = bd.selectDataReader(@" SELECT cr.cdCmdEmpRastr, cr.dsCmdBin, c.cdendrastr, c.nrPlacaVeic, c.flTipoCmd,
+                    SqlDataReader dr = bd.selectDataReader(@" SELECT cr.cdCmdEmpRastr, cr.dsCmdBin, c.cdendrastr, c.nrPlacaVeic, c.flTipoCmd,
                                       c.dsComandoBin, c.idExterno, c.idEnvio, c.dsComando, c.cdComando, c.cdMonit,
                                       c.dtComando, c.cdEndRastr, c.cdMonit, v.cdveic, c.cdCmdVeic, v.cdModeloEquip
                              FROM Veiculo v (nolock)	
@@ -55,30 +55,30 @@ namespace ClasseBiblioteca
                                 and (v.dsServidor	= @dsServidor or v.dsServidor is null)
                                 
                              order by c.dtIncl asc ");
-                    if (i.HasRows) 
+                    if (dr.HasRows) 
                     {
-                        while (i.Read()) 
+                        while (dr.Read()) 
                         {
                             Comandos pComando = new Comandos();
-                            pComando.codigoRastreador = i["cdEndRastr"].ToString();
-                            pComando.numeroPlaca = i["nrPlacaVeic"].ToString();
+                            pComando.codigoRastreador = dr["cdEndRastr"].ToString();
+                            pComando.numeroPlaca = dr["nrPlacaVeic"].ToString();
                             // idExterno, cdCmdVeic and flTipoCmd are parsed without an empty
                             // check. A NULL in any row throws, the catch logs the error, and only
                             // the rows read before it are returned.
-                            pComando.IdExterno = int.Parse(i["idExterno"].ToString());
+                            pComando.IdExterno = int.Parse(dr["idExterno"].ToString());
                             // idEnvio and cdComando may be NULL. An empty string maps them to 0.
-                            pComando.IdEnvio = i["idEnvio"].ToString() == "" ? 0 : int.Parse(i["idEnvio"].ToString());
-                            pComando.idComandoVeiculo = int.Parse(i["cdCmdVeic"].ToString());
-                            pComando.descricaoComando = i["dsComando"].ToString();
-                            pComando.codigoComando = i["cdComando"].ToString() == "" ? 0 : int.Parse(i["cdComando"].ToString());
-                            pComando.codigoComandoTecnologia = i["cdCmdEmpRastr"].ToString();
+                            pComando.IdEnvio = dr["idEnvio"].ToString() == "" ? 0 : int.Parse(dr["idEnvio"].ToString());
+                            pComando.idComandoVeiculo = int.Parse(dr["cdCmdVeic"].ToString());
+                            pComando.descricaoComando = dr["dsComando"].ToString();
+                            pComando.codigoComando = dr["cdComando"].ToString() == "" ? 0 : int.Parse(dr["cdComando"].ToString());
+                            pComando.codigoComandoTecnologia = dr["cdCmdEmpRastr"].ToString();
                             // dataEnvio is filled from dtComando as well. The query does not
                             // select any send date.
-                            pComando.dataComando = Convert.ToDateTime(i["dtComando"].ToString());
-                            pComando.dataEnvio = Convert.ToDateTime(i["dtComando"].ToString());
-                            pComando.descricaoComandoBIN = i["dsComandoBin"].ToString();
-                            pComando.cdModeloEquip = i["cdModeloEquip"].ToString();
-                            pComando.tipoComando = int.Parse(i["flTipoCmd"].ToString());
+                            pComando.dataComando = Convert.ToDateTime(dr["dtComando"].ToString());
+                            pComando.dataEnvio = Convert.ToDateTime(dr["dtComando"].ToString());
+                            pComando.descricaoComandoBIN = dr["dsComandoBin"].ToString();
+                            pComando.cdModeloEquip = dr["cdModeloEquip"].ToString();
+                            pComando.tipoComando = int.Parse(dr["flTipoCmd"].ToString());
                             pComandos.Add(pComando);
                         }
                     }
@@ -128,7 +128,7 @@ namespace ClasseBiblioteca
 
                     #endregion
 
-                    SqlDataReader i = bd.selectDataReader(@" select cdEndRastr,nrPlacaVeic,idExterno,idEnvio,cdCmdVeic,dsComando,c.cdComando,cdCmdEmpRastr,dtComando,dtComando,dsComandoBin,cdModeloEquip
+                    SqlDataReader dr = bd.selectDataReader(@" select cdEndRastr,nrPlacaVeic,idExterno,idEnvio,cdCmdVeic,dsComando,c.cdComando,cdCmdEmpRastr,dtComando,dtComando,dsComandoBin,cdModeloEquip
                                 from CMDVeic C (nolock)
                                 INNER JOIN Veiculo V(nolock) on v.cdVeic = c.cdVeic
 								left join CMDEmpRastr cr (nolock) on (c.cdComando   = cr.cdComando				
@@ -140,23 +140,23 @@ namespace ClasseBiblioteca
                                 and C.flSituacao = @flSituacao
                                 and dsServidor = @dsServidor
                                 ORDER BY C.dtIncl DESC");
-                    if (i.HasRows)
+                    if (dr.HasRows)
                     {
-                        while (i.Read())
+                        while (dr.Read())
                         {
                             Comandos pComando = new Comandos();
-                            pComando.codigoRastreador = i["cdEndRastr"].ToString();
-                            pComando.numeroPlaca = i["nrPlacaVeic"].ToString();
-                            pComando.IdExterno = int.Parse(i["idExterno"].ToString());
-                            pComando.IdEnvio = i["idEnvio"].ToString() == "" ? 0 : int.Parse(i["idEnvio"].ToString());
-                            pComando.idComandoVeiculo = int.Parse(i["cdCmdVeic"].ToString());
-                            pComando.descricaoComando = i["dsComando"].ToString();
-                            pComando.codigoComando = i["cdComando"].ToString() == "" ? 0 : int.Parse(i["cdComando"].ToString());
-                            pComando.codigoComandoTecnologia = i["cdCmdEmpRastr"].ToString();
-                            pComando.dataComando = Convert.ToDateTime(i["dtComando"].ToString());
-                            pComando.dataEnvio = Convert.ToDateTime(i["dtComando"].ToString());
-                            pComando.descricaoComandoBIN = i["dsComandoBin"].ToString();
-                            pComando.cdModeloEquip = i["cdModeloEquip"].ToString();
+                            pComando.codigoRastreador = dr["cdEndRastr"].ToString();
+                            pComando.numeroPlaca = dr["nrPlacaVeic"].ToString();
+                            pComando.IdExterno = int.Parse(dr["idExterno"].ToString());
+                            pComando.IdEnvio = dr["idEnvio"].ToString() == "" ? 0 : int.Parse(dr["idEnvio"].ToString());
+                            pComando.idComandoVeiculo = int.Parse(dr["cdCmdVeic"].ToString());
+                            pComando.descricaoComando = dr["dsComando"].ToString();
+                            pComando.codigoComando = dr["cdComando"].ToString() == "" ? 0 : int.Parse(dr["cdComando"].ToString());
+                            pComando.codigoComandoTecnologia = dr["cdCmdEmpRastr"].ToString();
+                            pComando.dataComando = Convert.ToDateTime(dr["dtComando"].ToString());
+                            pComando.dataEnvio = Convert.ToDateTime(dr["dtComando"].ToString());
+                            pComando.descricaoComandoBIN = dr["dsComandoBin"].ToString();
+                            pComando.cdModeloEquip = dr["cdModeloEquip"].ToString();
                             pComandos.Add(pComando);
                         }
                     }
@@ -191,38 +191,38 @@ namespace ClasseBiblioteca
                 BDTransaction bd = new BDTransaction();
                 if (bd.AbreConexao()) 
                 {
-                    SqlDataReader ss = bd.selectDataReader("select cdCli from Viagem (nolock) where cdViag= " + pcodigoViagem.ToString());
-                    if (ss.HasRows) 
+                    SqlDataReader drViagem = bd.selectDataReader("select cdCli from Viagem (nolock) where cdViag= " + pcodigoViagem.ToString());
+                    if (drViagem.HasRows) 
                     {
-                        ss.Read();
-                        int pcodigoCliente = int.Parse(ss["cdCli"].ToString());
-                        ss.Close();
+                        drViagem.Read();
+                        int pcodigoCliente = int.Parse(drViagem["cdCli"].ToString());
+                        drViagem.Close();
                         // Only the first matching row is read. If a client has duplicate rows for
                         // the same macro, the result depends on the order the database returns
                         // them.
-                        SqlDataReader i = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli= " + pcodigoCliente.ToString() + " and cdMacro = '" + pcodigoMacro.ToString() + "'");
-                        if (i.HasRows) 
+                        SqlDataReader dr = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli= " + pcodigoCliente.ToString() + " and cdMacro = '" + pcodigoMacro.ToString() + "'");
+                        if (dr.HasRows) 
                         {
-                            i.Read();
-                            pCodigo = int.Parse(i["cdEvento"].ToString());
-                            i.Close();
+                            dr.Read();
+                            pCodigo = int.Parse(dr["cdEvento"].ToString());
+                            dr.Close();
                         }
                         else 
                         {
-                            i.Close();
+                            dr.Close();
 
                             // The global fallback is used only when the client has no specific
                             // rule. A client rule always wins.
-                            SqlDataReader o = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli is null and cdMacro = '" + pcodigoMacro.ToString() + "'");
-                            if (o.HasRows) 
+                            SqlDataReader drGeral = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli is null and cdMacro = '" + pcodigoMacro.ToString() + "'");
+                            if (drGeral.HasRows) 
                             {
-                                o.Read();
-                                pCodigo = int.Parse(o["cdEvento"].ToString());
+                                drGeral.Read();
+                                pCodigo = int.Parse(drGeral["cdEvento"].ToString());
                             }
-                            o.Close();
+                            drGeral.Close();
                         }
                     }
-                    ss.Close();
+                    drViagem.Close();
                     bd.FechaConexao();
                 }
             }
@@ -245,14 +245,14 @@ namespace ClasseBiblioteca
                 BDTransaction bd = new BDTransaction();
                 if (bd.AbreConexao()) 
                 {
-                    SqlDataReader i = bd.selectDataReader("select cdEvento from EventoAlerta (nolock) where cdTpNConf= " + pCdTipoNConf.ToString());
-                    if (i.HasRows) 
+                    SqlDataReader dr = bd.selectDataReader("select cdEvento from EventoAlerta (nolock) where cdTpNConf= " + pCdTipoNConf.ToString());
+                    if (dr.HasRows) 
                     {
-                        i.Read();
-                        pCodigo = int.Parse(i["cdEvento"].ToString());
+                        dr.Read();
+                        pCodigo = int.Parse(dr["cdEvento"].ToString());
 
                     }
-                    i.Close();
+                    dr.Close();
                     bd.FechaConexao();
                 }
             }
@@ -275,32 +275,32 @@ namespace ClasseBiblioteca
                 BDTransaction bd = new BDTransaction();
                 if (bd.AbreConexao()) 
                 {
-                    SqlDataReader ss = bd.selectDataReader("select cdCli from Viagem (nolock) where cdViag= " + pcodigoViagem.ToString());
-                    if (ss.HasRows) 
+                    SqlDataReader drViagem = bd.selectDataReader("select cdCli from Viagem (nolock) where cdViag= " + pcodigoViagem.ToString());
+                    if (drViagem.HasRows) 
                     {
-                        ss.Read();
-                        int pcodigoCliente = int.Parse(ss["cdCli"].ToString());
-                        ss.Close();
-                        SqlDataReader i = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli= " + pcodigoCliente.ToString() + " and cdMacro = '" + pcodigoMacro.ToString() + "'");
-                        if (i.HasRows) 
+                        drViagem.Read();
+                        int pcodigoCliente = int.Parse(drViagem["cdCli"].ToString());
+                        drViagem.Close();
+                        SqlDataReader dr = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli= " + pcodigoCliente.ToString() + " and cdMacro = '" + pcodigoMacro.ToString() + "'");
+                        if (dr.HasRows) 
                         {
-                            i.Read();
-                            pCodigo = int.Parse(i["cdEvento"].ToString());
-                            i.Close();
+                            dr.Read();
+                            pCodigo = int.Parse(dr["cdEvento"].ToString());
+                            dr.Close();
                         }
                         else 
                         {
-                            i.Close();
-                            SqlDataReader o = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli is null and cdMacro = '" + pcodigoMacro.ToString() + "'");
-                            if (o.HasRows) 
+                            dr.Close();
+                            SqlDataReader drGeral = bd.selectDataReader("select cdEvento from EventoMacro (nolock) where cdCli is null and cdMacro = '" + pcodigoMacro.ToString() + "'");
+                            if (drGeral.HasRows) 
                             {
-                                o.Read();
-                                pCodigo = int.Parse(o["cdEvento"].ToString());
+                                drGeral.Read();
+                                pCodigo = int.Parse(drGeral["cdEvento"].ToString());
                             }
-                            o.Close();
+                            drGeral.Close();
                         }
                     }
-                    ss.Close();
+                    drViagem.Close();
                     bd.FechaConexao();
                 }
             }
@@ -324,13 +324,13 @@ namespace ClasseBiblioteca
             if (bd.AbreConexao()) 
             {
                 bd.Comando.Parameters.Clear();
-                SqlDataReader d = bd.selectDataReader(" select flPermiteRAsemAE from Cliente C(nolock),Monitoracao M(nolock)  where M.cdCli = C.cdCli and cdMonit = " + pCdMonit.ToString());
-                if (d.HasRows) 
+                SqlDataReader dr = bd.selectDataReader(" select flPermiteRAsemAE from Cliente C(nolock),Monitoracao M(nolock)  where M.cdCli = C.cdCli and cdMonit = " + pCdMonit.ToString());
+                if (dr.HasRows) 
                 {
-                    d.Read();
-                    pClientes.PermiteRAsemAE = int.Parse(d["flPermiteRAsemAE"].ToString());
+                    dr.Read();
+                    pClientes.PermiteRAsemAE = int.Parse(dr["flPermiteRAsemAE"].ToString());
                 }
-                d.Close();
+                dr.Close();
                 bd.FechaConexao();
             }
             return pClientes;
@@ -355,12 +355,12 @@ namespace ClasseBiblioteca
 
                    
 
-                    SqlDataReader i = bd.selectDataReader(" SELECT DSNAOGERARALERTAS, DSNAOGERARALERTASALVO FROM MONITORACAO (NOLOCK)  where cdMonit = " + pcodigoMonitoracao.ToString());
-                    if (i.HasRows) 
+                    SqlDataReader dr = bd.selectDataReader(" SELECT DSNAOGERARALERTAS, DSNAOGERARALERTASALVO FROM MONITORACAO (NOLOCK)  where cdMonit = " + pcodigoMonitoracao.ToString());
+                    if (dr.HasRows) 
                     {
-                        i.Read();
-                        pNaoGerarAlertas = i["DSNAOGERARALERTAS"].ToString();
-                        pNaoGerarAlertasAlvo = i["DSNAOGERARALERTASALVO"].ToString();
+                        dr.Read();
+                        pNaoGerarAlertas = dr["DSNAOGERARALERTAS"].ToString();
+                        pNaoGerarAlertasAlvo = dr["DSNAOGERARALERTASALVO"].ToString();
 
                         string[] NaoGerarAlertas = pNaoGerarAlertas.Split('|');
                         string[] NaoGerarAlertasAlvo = pNaoGerarAlertasAlvo.Split('|');
@@ -390,7 +390,7 @@ namespace ClasseBiblioteca
                             liberaEnvio = false;
                         }
                     }
-                    i.Close();
+                    dr.Close();
                     bd.FechaConexao();
                 }
             }
@@ -411,13 +411,13 @@ namespace ClasseBiblioteca
             BDTransaction bd = new BDTransaction();
             if (bd.AbreConexao()) 
             {
-                SqlDataReader s = bd.selectDataReader("select cdmonit from cmdveic (nolock) where cdCmdVeic = " + pIdComandoVeiculo.ToString());
-                if (s.HasRows) 
+                SqlDataReader dr = bd.selectDataReader("select cdmonit from cmdveic (nolock) where cdCmdVeic = " + pIdComandoVeiculo.ToString());
+                if (dr.HasRows) 
                 {
-                    s.Read();
-                    cdMonit = int.Parse(s["CdMonit"].ToString());
+                    dr.Read();
+                    cdMonit = int.Parse(dr["CdMonit"].ToString());
                 }
-                s.Close();
+                dr.Close();
                 bd.FechaConexao();
             }
             return cdMonit;
@@ -544,25 +544,25 @@ namespace ClasseBiblioteca
                     bd.Comando.Parameters.AddWithValue("@cdEnderRastr", pRastreador ?? string.Empty);
                     // TOP 1 with ORDER BY DTSOLICITA DESC reads only the latest request. An older
                     // open request is ignored once a newer one with another situation exists.
-                    SqlDataReader i = bd.selectDataReader("SELECT TOP 1 MANUT.DTSOLICITA, MANUT.DSMOTIVO, MANUT.DSCAUSAMANUT, MANUT.FLSITUACAO " +
+                    SqlDataReader dr = bd.selectDataReader("SELECT TOP 1 MANUT.DTSOLICITA, MANUT.DSMOTIVO, MANUT.DSCAUSAMANUT, MANUT.FLSITUACAO " +
                                 " FROM HISTMANUTVEIC MANUT(NOLOCK)				" +
                                 " INNER JOIN VEICULO VEIC ON (VEIC.CDVEIC = MANUT.CDVEIC )	" +
                                 " WHERE VEIC.CDENDERRASTR	= @cdEnderRastr   AND VEIC.CDEMPRASTREA	= " + pcodigoEmpRastrea.ToString() +
                                 " ORDER BY DTSOLICITA DESC ");
 
-                    if (i.HasRows) 
+                    if (dr.HasRows) 
                     {
-                        i.Read();
+                        dr.Read();
                         // Only situations "0" and "2" let the causes count. Any other value,
                         // including an empty one from NULL, leaves the result false for this
                         // vehicle.
-                        if (i["flsituacao"].ToString() == "0" || i["flsituacao"].ToString() == "2") 
+                        if (dr["flsituacao"].ToString() == "0" || dr["flsituacao"].ToString() == "2") 
                         {
                             // DSCAUSAMANUT holds cause codes separated by '|', for example "3|12"
                             // gives causes 3 and 12. An empty segment becomes cause 0 instead of
                             // failing Convert.ToInt32. A non-numeric segment throws and ends in
                             // the catch block.
-                            string[] codigos = i["DSCAUSAMANUT"].ToString().Split('|');
+                            string[] codigos = dr["DSCAUSAMANUT"].ToString().Split('|');
                             for (int b = 0; b < codigos.Length; b++) 
                             {
                                 int pCdCausa = codigos[b] == "" ? 0 : Convert.ToInt32(codigos[b]);
@@ -612,20 +612,20 @@ namespace ClasseBiblioteca
                         BDTransaction bd2 = new BDTransaction();
                         if (bd2.AbreConexao()) 
                         {
-                            SqlDataReader i2 = bd2.selectDataReader("SELECT TOP 1 MANUT.DTSOLICITA, MANUT.DSMOTIVO, MANUT.DSCAUSAMANUT, MANUT.FLSITUACAO " +
+                            SqlDataReader dr2 = bd2.selectDataReader("SELECT TOP 1 MANUT.DTSOLICITA, MANUT.DSMOTIVO, MANUT.DSCAUSAMANUT, MANUT.FLSITUACAO " +
                                             " FROM HISTMANUTVEIC MANUT(NOLOCK)				" +
                                             " INNER JOIN VEICULO VEIC ON (VEIC.CDVEIC = MANUT.CDVEIC )	" +
                                             " WHERE VEIC.CDVEIC	='" + cdCarreta.ToString() + "' ORDER BY DTSOLICITA DESC ");
 
-                            if (i2.HasRows)
+                            if (dr2.HasRows)
                             {
-                                i2.Read();
-                                if (i2["flsituacao"].ToString() == "0" || i2["flsituacao"].ToString() == "2")
+                                dr2.Read();
+                                if (dr2["flsituacao"].ToString() == "0" || dr2["flsituacao"].ToString() == "2")
                                 {
                                     // The cause-to-alert pairs in this block do not match the
                                     // vehicle block exactly. Edit the two lists one at a time,
                                     // checking each pair, and do not copy one over the other.
-                                    string[] codigos = i2["DSCAUSAMANUT"].ToString().Split('|');
+                                    string[] codigos = dr2["DSCAUSAMANUT"].ToString().Split('|');
                                     for (int b = 0; b < codigos.Length; b++)
                                     {
                                         int pCdCausa = codigos[b] == "" ? 0 : Convert.ToInt32(codigos[b]);
@@ -658,11 +658,11 @@ namespace ClasseBiblioteca
                                 }
                             }
                         }
-                        i.Close();
+                        dr.Close();
                         bd2.FechaConexao();
                     }
 
-                    i.Close();
+                    dr.Close();
                     bd.FechaConexao();
                 }
             }
@@ -687,8 +687,8 @@ namespace ClasseBiblioteca
                 {
                     bd.Comando.Parameters.Clear();
                     bd.Comando.Parameters.AddWithValue("@cdMotivoManutencao", pcodigoCausa);
-                    SqlDataReader i = bd.selectDataReader(" SELECT cdMotivoManutencao FROM TpAcessMotivoManut (NOLOCK) WHERE cdMotivoManutencao = @cdMotivoManutencao");
-                    if (i.HasRows)
+                    SqlDataReader dr = bd.selectDataReader(" SELECT cdMotivoManutencao FROM TpAcessMotivoManut (NOLOCK) WHERE cdMotivoManutencao = @cdMotivoManutencao");
+                    if (dr.HasRows)
                         pLiberaEnvio = true;
                    
                     bd.FechaConexao();
@@ -702,13 +702,13 @@ namespace ClasseBiblioteca
         }
 
         /// <summary>
-        /// Returns VLINTELIGENCIAEMB for the company as an integer, despite the variable name. It
+        /// Returns VLINTELIGENCIAEMB for the company as an integer. It
         /// returns 0 when the company is missing or on error. A NULL value throws inside int.Parse
         /// and is logged.
         /// </summary>
         public static int DadosDaEmpresaDeRastreamento(int pcodigoEmpRastreamento) 
         {
-            int pcodigoEmpRastrea = 0;
+            int pInteligenciaEmbarcada = 0;
             try 
             {
                 BDTransaction bd = new BDTransaction();
@@ -716,13 +716,13 @@ namespace ClasseBiblioteca
                 {
                     bd.Comando.Parameters.Clear();
                     bd.Comando.Parameters.AddWithValue("@CdEmpRastrea", pcodigoEmpRastreamento);
-                    SqlDataReader i = bd.selectDataReader(" SELECT VLINTELIGENCIAEMB FROM EMPRASTREAMENTO (NOLOCK) WHERE CDEMPRASTREA = @CdEmpRastrea");
-                    if (i.HasRows) 
+                    SqlDataReader dr = bd.selectDataReader(" SELECT VLINTELIGENCIAEMB FROM EMPRASTREAMENTO (NOLOCK) WHERE CDEMPRASTREA = @CdEmpRastrea");
+                    if (dr.HasRows) 
                     {
-                        i.Read();
-                        pcodigoEmpRastrea = int.Parse(i["VLINTELIGENCIAEMB"].ToString());
+                        dr.Read();
+                        pInteligenciaEmbarcada = int.Parse(dr["VLINTELIGENCIAEMB"].ToString());
                     }
-                    i.Close();
+                    dr.Close();
                     bd.FechaConexao();
                 }
             }
@@ -730,7 +730,7 @@ namespace ClasseBiblioteca
             {
                 Grava.LogDecorrencias(true, Funcao.RecuperaCodigoEmpresaRastreamento(""), "Consulta empresa de rastreamento", "Ao realizar a consulta", "Erro: " + ex.Message, "Informar equipe Integração.");
             }
-            return pcodigoEmpRastrea;
+            return pInteligenciaEmbarcada;
         }
 
         /// <summary>
@@ -753,26 +753,26 @@ namespace ClasseBiblioteca
 
                     #endregion
 
-                    SqlDataReader i = bd.selectDataReader(" SELECT cdviag,nrSeq,dsNome,dsRua,nrRua,dsBairro,vlLat,vlLong, flOrigem,flSituacao,cdTpAlvo,cdApoio,cdDoc,cdAlvoEmb     \t FROM AlvoEmbarcado (nolock)\t\t\t\t\t WHERE cdViag = @cdViag and flsituacao = @flsituacao");
-                    if (i.HasRows) 
+                    SqlDataReader dr = bd.selectDataReader(" SELECT cdviag,nrSeq,dsNome,dsRua,nrRua,dsBairro,vlLat,vlLong, flOrigem,flSituacao,cdTpAlvo,cdApoio,cdDoc,cdAlvoEmb     \t FROM AlvoEmbarcado (nolock)\t\t\t\t\t WHERE cdViag = @cdViag and flsituacao = @flsituacao");
+                    if (dr.HasRows) 
                     {
-                        while (i.Read()) 
+                        while (dr.Read()) 
                         {
                             AlvosDoCliente pAlvo = new AlvosDoCliente();
-                            pAlvo.codigoViagem = i["cdviag"].ToString();
-                            pAlvo.numeroSequencia = i["nrSeq"].ToString();
-                            pAlvo.nomeAlvo = i["dsNome"].ToString();
-                            pAlvo.rua = i["dsRua"].ToString();
-                            pAlvo.numeroRua = i["nrRua"].ToString();
-                            pAlvo.bairro = i["dsBairro"].ToString();
-                            pAlvo.valorLatitude = i["vlLat"].ToString();
-                            pAlvo.valorLongitude = i["vlLong"].ToString();
-                            pAlvo.origem = i["flOrigem"].ToString();
-                            pAlvo.situacao = i["flSituacao"].ToString();
-                            pAlvo.tipoAlvo = i["cdTpAlvo"].ToString();
-                            pAlvo.codigoApoio = i["cdApoio"].ToString();
-                            pAlvo.codigoDocumento = i["cdDoc"].ToString();
-                            pAlvo.codigoAlvoEmbarcado = i["cdAlvoEmb"].ToString();
+                            pAlvo.codigoViagem = dr["cdviag"].ToString();
+                            pAlvo.numeroSequencia = dr["nrSeq"].ToString();
+                            pAlvo.nomeAlvo = dr["dsNome"].ToString();
+                            pAlvo.rua = dr["dsRua"].ToString();
+                            pAlvo.numeroRua = dr["nrRua"].ToString();
+                            pAlvo.bairro = dr["dsBairro"].ToString();
+                            pAlvo.valorLatitude = dr["vlLat"].ToString();
+                            pAlvo.valorLongitude = dr["vlLong"].ToString();
+                            pAlvo.origem = dr["flOrigem"].ToString();
+                            pAlvo.situacao = dr["flSituacao"].ToString();
+                            pAlvo.tipoAlvo = dr["cdTpAlvo"].ToString();
+                            pAlvo.codigoApoio = dr["cdApoio"].ToString();
+                            pAlvo.codigoDocumento = dr["cdDoc"].ToString();
+                            pAlvo.codigoAlvoEmbarcado = dr["cdAlvoEmb"].ToString();
                             pAlvoCliente.Add(pAlvo);
 
                         }
@@ -848,13 +848,13 @@ namespace ClasseBiblioteca
                 if (bd.AbreConexao()) 
                 {
 
-                    SqlDataReader i = bd.selectDataReader(
+                    SqlDataReader dr = bd.selectDataReader(
                     " SELECT cdviag " +
                     " FROM AlvoEmbarcado (nolock) " +
                     " WHERE cdViag	=" + pCodViagem.ToString() +
                     "   and flsituacao	= 0");
 
-                    pcoteudov = i.HasRows;
+                    pcoteudov = dr.HasRows;
 
                     bd.FechaConexao();
                 }
@@ -881,17 +881,17 @@ namespace ClasseBiblioteca
                 {
                     bd.Comando.Parameters.Clear();
 
-                    SqlDataReader i = bd.selectDataReader(
+                    SqlDataReader dr = bd.selectDataReader(
                         " SELECT DISTINCT(flSituacao) " +
                         " FROM AlvoEmbarcado (nolock) " +
                         " WHERE cdViag		=" + pCodViagem.ToString());
 
-                    if (i.HasRows) 
+                    if (dr.HasRows) 
                     {
-                        while (i.Read()) 
+                        while (dr.Read()) 
                         {
                             // A NULL situation adds an empty entry, which shows up as "||".
-                            pcoteudov += (i["flSituacao"]?.ToString() + "|").Trim();
+                            pcoteudov += (dr["flSituacao"]?.ToString() + "|").Trim();
                         }
                     }
 
