@@ -182,7 +182,7 @@ namespace ClasseBiblioteca
                         DateTime dtNRastreador = Convert.ToDateTime(DrPosicao["dtPosAnt"]);
                         // int.Parse throws on a decimal or empty speed value, which also ends in
                         // the catch block with -1, where the connection is closed.
-                        int flVelArt = int.Parse(DrPosicao["vlVelocidade"].ToString());
+                        int velocidade = int.Parse(DrPosicao["vlVelocidade"].ToString());
                         string caumaManut = DrPosicao["ManutVeic"].ToString();
 
                         // The SQL CASE yields 'VEICULO EM MANUTENCAO' only when the maintenance
@@ -211,7 +211,7 @@ namespace ClasseBiblioteca
                             {
                                 situacaoEmTransito = SituacaoDoVeiculo.Parado; // coordenadas
 
-                                if (flVelArt > 0) // Se a velicade for maior 0 esta em coordenada com movimento
+                                if (velocidade > 0) // Se a velicade for maior 0 esta em coordenada com movimento
                                     situacaoEmTransito = SituacaoDoVeiculo.EmMovimento;
                             }
                             else
@@ -220,10 +220,10 @@ namespace ClasseBiblioteca
                             // The macro check runs after the distance rule and overrides it. When
                             // any movement macro is found since pdataEvtAcao, the result becomes 3
                             // whatever the coordinates showed.
-                            int CdMacro = MacrosDeMovimentoRecebidas(pcodigoEmpRastrea, pcodigoMonitoracao, pdataEvtAcao);
+                            int situacaoPorMacro = MacrosDeMovimentoRecebidas(pcodigoEmpRastrea, pcodigoMonitoracao, pdataEvtAcao);
 
-                            if (CdMacro != -1)
-                                situacaoEmTransito = CdMacro;
+                            if (situacaoPorMacro != -1)
+                                situacaoEmTransito = situacaoPorMacro;
 
                         }
                         else //Veiculo Em Manutenção 
@@ -796,13 +796,13 @@ namespace ClasseBiblioteca
 
                         if (!string.IsNullOrEmpty(Dr["dtPos"].ToString()))
                         {
-                            DateTime lotePosicao = Convert.ToDateTime(Dr["dtPos"].ToString());
+                            DateTime dataUltimaPosicao = Convert.ToDateTime(Dr["dtPos"].ToString());
 
                             // Example: if the last stored position is 10:00:00 and the incoming
                             // one is 10:01:30, the difference is 90 s, which is under 2 min, so
                             // the method returns false. An incoming time earlier than the stored
                             // one gives a negative span and also returns false.
-                            if ((pdataPosicaoAtual - lotePosicao) < new TimeSpan(0, 2, 0))
+                            if ((pdataPosicaoAtual - dataUltimaPosicao) < new TimeSpan(0, 2, 0))
                                 retorno = false;
                         }
                     }

@@ -509,7 +509,7 @@ namespace ClasseBiblioteca
         /// </summary>
         public static Boolean RegraPermiteGerarAlarme(int pcodigoMonitoracao, char ptipoAlerta)
         {
-            // Any other ptipoAlerta leaves XMLreader null. The Close at the end then throws, the
+            // Any other ptipoAlerta leaves ldrConsulta null. The Close at the end then throws, the
             // error is logged, and false is returned.
             Boolean retorno = false;
 
@@ -517,7 +517,7 @@ namespace ClasseBiblioteca
             BDTransaction BD = new BDTransaction();
             try
             {
-                SqlDataReader XMLreader = null;
+                SqlDataReader ldrConsulta = null;
 
                 if (BD.AbreConexao())
                 {
@@ -528,55 +528,55 @@ namespace ClasseBiblioteca
 
                         // Trips whose flSituacao is not 0 or 1 do not count as a current trip, so
                         // such a monitoring falls back to the client flag.
-                        XMLreader = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
+                        ldrConsulta = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
                                                            INNER JOIN Viagem V ( NOLOCK ) ON M.cdViag = V.cdViag 
                                                            WHERE   M.cdMonit = @cdMonit 
                                                              AND V.flSituacao in (0,1) ");
 
-                        if (XMLreader.HasRows)
+                        if (ldrConsulta.HasRows)
                         {
-                            XMLreader.Read();
+                            ldrConsulta.Read();
                             // The int.Parse is taken from the joined row, so cdViag is never NULL
                             // here.
-                            _cdViag = int.Parse(XMLreader["cdViag"].ToString());
-                            XMLreader.Close();
+                            _cdViag = int.Parse(ldrConsulta["cdViag"].ToString());
+                            ldrConsulta.Close();
 
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdViag", _cdViag);
 
-                            XMLreader = BD.selectDataReader(@" SELECT  GR.flLerAutoAlarmes FROM Viagem V ( NOLOCK )
+                            ldrConsulta = BD.selectDataReader(@" SELECT  GR.flLerAutoAlarmes FROM Viagem V ( NOLOCK )
                                                              INNER JOIN GerRiscoCli GR ( NOLOCK )
                                                              ON V.cdGerRiscoCli = GR.cdGerRiscoCli
                                                              WHERE V.cdViag = @cdViag");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoAlarmes"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoAlarmes"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                         else
                         {
                             // The empty reader must be closed before the next query runs on the
                             // same command.
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                            XMLreader = BD.selectDataReader(@" SELECT  C.flLerAutoAlarmesSemViag FROM Monitoracao M ( NOLOCK )
+                            ldrConsulta = BD.selectDataReader(@" SELECT  C.flLerAutoAlarmesSemViag FROM Monitoracao M ( NOLOCK )
                                                                INNER JOIN Cliente C ( NOLOCK )
                                                                ON M.CdCli = C.CdCli
                                                                WHERE   M.cdMonit = @cdMonit");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoAlarmesSemViag"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoAlarmesSemViag"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                     }
 
@@ -585,56 +585,56 @@ namespace ClasseBiblioteca
                         BD.Comando.Parameters.Clear();
                         BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                        XMLreader = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
+                        ldrConsulta = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
                                                          INNER JOIN Viagem V ( NOLOCK ) ON M.cdViag = V.cdViag 
                                                          WHERE   M.cdMonit = @cdMonit
                                                            AND V.flSituacao in (0,1) ");
 
-                        if (XMLreader.HasRows)
+                        if (ldrConsulta.HasRows)
                         {
-                            XMLreader.Read();
-                            _cdViag = int.Parse(XMLreader["cdViag"].ToString());
-                            XMLreader.Close();
+                            ldrConsulta.Read();
+                            _cdViag = int.Parse(ldrConsulta["cdViag"].ToString());
+                            ldrConsulta.Close();
 
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdViag", _cdViag);
 
-                            XMLreader = BD.selectDataReader(" SELECT  GR.flLerAutoMacros FROM Viagem V ( NOLOCK )" +
+                            ldrConsulta = BD.selectDataReader(" SELECT  GR.flLerAutoMacros FROM Viagem V ( NOLOCK )" +
                                                             " INNER JOIN GerRiscoCli GR ( NOLOCK )" +
                                                             " ON V.cdGerRiscoCli = GR.cdGerRiscoCli" +
                                                             " WHERE   V.cdViag = @cdViag");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoMacros"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoMacros"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                         else
                         {
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                            XMLreader = BD.selectDataReader(" SELECT  C.flLerAutoMacrosSemViag FROM Monitoracao M ( NOLOCK )" +
+                            ldrConsulta = BD.selectDataReader(" SELECT  C.flLerAutoMacrosSemViag FROM Monitoracao M ( NOLOCK )" +
                                                             " INNER JOIN Cliente C ( NOLOCK )" +
                                                             " ON M.CdCli = C.CdCli" +
                                                             " WHERE   M.cdMonit = " + pcodigoMonitoracao.ToString());
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoMacrosSemViag"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoMacrosSemViag"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                     }
                     // On the 'A' and 'M' paths the reader is already closed here, and a second
                     // Close is harmless.
-                    XMLreader.Close();
+                    ldrConsulta.Close();
                     BD.FechaConexao();
                 }
             }

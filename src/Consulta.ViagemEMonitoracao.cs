@@ -302,8 +302,8 @@ namespace ClasseBiblioteca
                         vSQLDataReader.Read();
                         // A null flag maps to 0. Any value other than 1, such as 0 or 2, keeps
                         // sending allowed.
-                        int vret = vSQLDataReader["FLNAOENVIASUPER"].ToString() == "" ? 0 : Int32.Parse(vSQLDataReader["FLNAOENVIASUPER"].ToString());
-                        if (vret == 1) vretorno = false;
+                        int vNaoEnviaSuper = vSQLDataReader["FLNAOENVIASUPER"].ToString() == "" ? 0 : Int32.Parse(vSQLDataReader["FLNAOENVIASUPER"].ToString());
+                        if (vNaoEnviaSuper == 1) vretorno = false;
                     }
                     vBanco.FechaConexao();
                 }
