@@ -341,27 +341,27 @@ namespace ClasseBiblioteca
                     // (CD...). A provider or type not listed leaves seqRequisicao empty, so the
                     // SELECT below is built with no column and fails; the exception is logged and
                     // an empty string is returned.
-                    if (pcodigoEmpRastrea == 164048)
+                    if (pcodigoEmpRastrea == (int)CodigosRastreamento.SASCAR)
                     {
                         if (ptipoRequisicao == TipoRequisicao.ACESSORIOS_VEICULO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTATUALIZAACESS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.LAYOUTS_MACRO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTATUALIZALAYMACRO.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 669018
-                         || pcodigoEmpRastrea == 929720
-                         || pcodigoEmpRastrea == 696234
-                         || pcodigoEmpRastrea == 177608
-                         || pcodigoEmpRastrea == 1815949)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.RASTREAMENTO_RND
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.EBS
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.EBS_2_WAY
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.INTERVIAS_AMERICANA
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.CMO_SEG)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTEVENTO.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTMSG.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MACROS.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTMACRO.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 17803
-                         || pcodigoEmpRastrea == 1515658
-                         || pcodigoEmpRastrea == 2460578
-                         || pcodigoEmpRastrea == 2578438
-                         || pcodigoEmpRastrea == 2428084
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.OMNILINK
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.GLOBALSAT_SOLO
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.A_BROADCASTING
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.MAESTRO
+                         || pcodigoEmpRastrea == (int)CodigosRastreamento.LINCE_FULL
                          || pcodigoEmpRastrea == 37206)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTPOS.ToString(); }
@@ -374,13 +374,13 @@ namespace ClasseBiblioteca
                         else if (ptipoRequisicao == TipoRequisicao.IMPORTACAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTIMPORT.ToString(); }
                         
                     }
-                    else if (pcodigoEmpRastrea == 236086)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.GERENCIA_DE_RISCO)
                     {
 
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTIDROTA.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTEVENTO.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 75657)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.MM_MOBILE)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMSG.ToString(); }
@@ -388,7 +388,7 @@ namespace ClasseBiblioteca
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTEVENTO.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.TEMPERATURA.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTTEMP.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 580314)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.WIZCOM)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMSG.ToString(); }
@@ -399,26 +399,26 @@ namespace ClasseBiblioteca
                         else if (ptipoRequisicao == TipoRequisicao.VEICULO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTATUALIZAACESS.ToString(); }
 
                     }
-                    else if (pcodigoEmpRastrea == 2293682)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.AUTOTRAC_SOLARIS_CARGAS)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMSG.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MACROS.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMACRO.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTEVENTO.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 3515209)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.NSTECH)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTEVENTO.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMSG.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 3219874)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.L_E_N_CARGAS)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTEVENTO.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MSG.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMSG.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 1280885)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.DATATRACK_MAIX)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString(); }
                     }
@@ -426,18 +426,18 @@ namespace ClasseBiblioteca
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString();
                     }
-                    else if (pcodigoEmpRastrea == 701811) 
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.LOGICKS) 
                     {
                         if (ptipoRequisicao == TipoRequisicao.VEICULO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTATUALIZAACESS.ToString(); }
                     }
-                    else if (pcodigoEmpRastrea == 1093381)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.SPOT_TRACE)
                     {
                         if (ptipoRequisicao == TipoRequisicao.VEICULO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTATUALIZAACESS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.MACROS.ToString()) { seqRequisicao = ParametrosRequisicao.CDULTMACRO.ToString(); }
 
                     }
-                    else if (pcodigoEmpRastrea == 3701145)
+                    else if (pcodigoEmpRastrea == (int)CodigosRastreamento.GERENCIADOR_DE_RISCO_AUTOTRAC)
                     {
                         if (ptipoRequisicao == TipoRequisicao.POSICAO.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTPOS.ToString(); }
                         else if (ptipoRequisicao == TipoRequisicao.EVENTOS.ToString()) { seqRequisicao = ParametrosRequisicao.DTULTEVENTO.ToString(); }
