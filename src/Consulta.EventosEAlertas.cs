@@ -162,10 +162,10 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.Clear();
                     // @idMsg is always added so that the statement stays valid. It only takes
                     // effect when a message id is given.
-                    BD.Comando.Parameters.AddWithValue("@idMsg", (object)pcodigoEventoTecnologia ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
-                                string.Format("select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)", 0) +
+                                "select idMsg,tpMsg,dsMsgOrig,dsMsg,flAlerta,cdAlerta,cdMotSuper,flAlarme from TipoMensagem (nolock)" +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
                                 string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
                                 string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
@@ -217,10 +217,10 @@ namespace ClasseBiblioteca
                     SqlDataReader reqResult = null;
 
                     BD.Comando.Parameters.Clear();
-                    BD.Comando.Parameters.AddWithValue("@idMsg", (object)pcodigoEventoTecnologia ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@idMsg", pcodigoEventoTecnologia ?? string.Empty);
 
                     reqResult = BD.selectDataReader(
-                                string.Format("select idMsg from TipoMensagem (nolock)", 0) +
+                                "select idMsg from TipoMensagem (nolock)" +
                                 string.Format(" where (({0}=1) or (CdEmpRastrea = {1}))", pcodigoEmpRastrea.HasValue ? 0 : 1, pcodigoEmpRastrea ?? 0) +
                                 string.Format(" and (({0}=1) or (TpMsg IN ({1})))", ptipoMensagem != null ? 0 : 1, ptipoMensagem == null ? "0" : string.Join<int>(",", ptipoMensagem)) +
                                 string.Format(" and (({0}=1) or (idMsg = @idMsg))", (pcodigoEventoTecnologia == null || pcodigoEventoTecnologia.Equals(string.Empty)) ? 1 : 0)
@@ -259,7 +259,7 @@ namespace ClasseBiblioteca
                     BD.Comando.Parameters.Clear();
                     // A null tracker is sent as an empty string, so it only matches vehicles whose
                     // cdEnderRastr is stored empty.
-                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", (object)pcodigoRastreador ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", pcodigoRastreador ?? string.Empty);
 
                     SqlDataReader ldrConsulta = BD.selectDataReader(" select nrPlaca from Veiculo (nolock) WHERE CdEmpRastrea = " + pcodigoEmpRastrea.ToString() + " AND cdEnderRastr = @cdEnderRastr");
 
@@ -298,8 +298,8 @@ namespace ClasseBiblioteca
                 if (BD.AbreConexao())
                 {
                     BD.Comando.Parameters.Clear();
-                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", (object)pcodigoRastreador ?? string.Empty);
-                    BD.Comando.Parameters.AddWithValue("@nrplaca", (object)pplaca ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@cdEnderRastr", pcodigoRastreador ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@nrplaca", pplaca ?? string.Empty);
 
                     // Only an exact string.Empty removes the filter. A null argument still adds
                     // it, and the parameter above sends it as an empty string.
@@ -348,8 +348,7 @@ namespace ClasseBiblioteca
                     {
                         while (ldrConsulta.Read())
                         {
-                            Tuple<string, string> tupinha = new Tuple<string, string>(ldrConsulta["cdVeic"].ToString(), ldrConsulta["nrPlaca"].ToString());
-                            retorno.Add(tupinha);
+                            retorno.Add(new Tuple<string, string>(ldrConsulta["cdVeic"].ToString(), ldrConsulta["nrPlaca"].ToString()));
                         }
                     }
                     ldrConsulta.Close();
@@ -376,7 +375,7 @@ namespace ClasseBiblioteca
                 {
                     BD.Comando.Parameters.Clear();
                     BD.Comando.Parameters.AddWithValue("@CdEmpRastrea", pcodigoEmpRastrea);
-                    BD.Comando.Parameters.AddWithValue("@nrPlaca", (object)pnumeroDaPlaca ?? string.Empty);
+                    BD.Comando.Parameters.AddWithValue("@nrPlaca", pnumeroDaPlaca ?? string.Empty);
 
                     SqlDataReader ldrConsulta = BD.selectDataReader(" SELECT cdEnderRastr FROM Veiculo (nolock) " +
                                                                     " WHERE CdEmpRastrea = @CdEmpRastrea and nrPlaca = @nrPlaca");
@@ -439,7 +438,7 @@ namespace ClasseBiblioteca
 
                                 ldrConsulta = BD.selectDataReader(" SELECT cdTpNConf FROM NConfNgerarSemAe  (nolock)  WHERE cdCli = @cdCli AND cdTpNConf = @cdTpNConf");
 
-                                lretorno = ldrConsulta.HasRows ? false : true;
+                                lretorno = !ldrConsulta.HasRows;
 
                                 ldrConsulta.Close();
                             }
@@ -510,7 +509,7 @@ namespace ClasseBiblioteca
         /// </summary>
         public static Boolean RegraPermiteGerarAlarme(int pcodigoMonitoracao, char ptipoAlerta)
         {
-            // Any other ptipoAlerta leaves XMLreader null. The Close at the end then throws, the
+            // Any other ptipoAlerta leaves ldrConsulta null. The Close at the end then throws, the
             // error is logged, and false is returned.
             Boolean retorno = false;
 
@@ -518,7 +517,7 @@ namespace ClasseBiblioteca
             BDTransaction BD = new BDTransaction();
             try
             {
-                SqlDataReader XMLreader = null;
+                SqlDataReader ldrConsulta = null;
 
                 if (BD.AbreConexao())
                 {
@@ -529,55 +528,55 @@ namespace ClasseBiblioteca
 
                         // Trips whose flSituacao is not 0 or 1 do not count as a current trip, so
                         // such a monitoring falls back to the client flag.
-                        XMLreader = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
+                        ldrConsulta = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
                                                            INNER JOIN Viagem V ( NOLOCK ) ON M.cdViag = V.cdViag 
                                                            WHERE   M.cdMonit = @cdMonit 
                                                              AND V.flSituacao in (0,1) ");
 
-                        if (XMLreader.HasRows)
+                        if (ldrConsulta.HasRows)
                         {
-                            XMLreader.Read();
+                            ldrConsulta.Read();
                             // The int.Parse is taken from the joined row, so cdViag is never NULL
                             // here.
-                            _cdViag = int.Parse(XMLreader["cdViag"].ToString());
-                            XMLreader.Close();
+                            _cdViag = int.Parse(ldrConsulta["cdViag"].ToString());
+                            ldrConsulta.Close();
 
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdViag", _cdViag);
 
-                            XMLreader = BD.selectDataReader(@" SELECT  GR.flLerAutoAlarmes FROM Viagem V ( NOLOCK )
+                            ldrConsulta = BD.selectDataReader(@" SELECT  GR.flLerAutoAlarmes FROM Viagem V ( NOLOCK )
                                                              INNER JOIN GerRiscoCli GR ( NOLOCK )
                                                              ON V.cdGerRiscoCli = GR.cdGerRiscoCli
                                                              WHERE V.cdViag = @cdViag");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoAlarmes"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoAlarmes"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                         else
                         {
                             // The empty reader must be closed before the next query runs on the
                             // same command.
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                            XMLreader = BD.selectDataReader(@" SELECT  C.flLerAutoAlarmesSemViag FROM Monitoracao M ( NOLOCK )
+                            ldrConsulta = BD.selectDataReader(@" SELECT  C.flLerAutoAlarmesSemViag FROM Monitoracao M ( NOLOCK )
                                                                INNER JOIN Cliente C ( NOLOCK )
                                                                ON M.CdCli = C.CdCli
                                                                WHERE   M.cdMonit = @cdMonit");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoAlarmesSemViag"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoAlarmesSemViag"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                     }
 
@@ -586,56 +585,56 @@ namespace ClasseBiblioteca
                         BD.Comando.Parameters.Clear();
                         BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                        XMLreader = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
+                        ldrConsulta = BD.selectDataReader(@" SELECT  M.cdViag FROM Monitoracao M ( NOLOCK ) 
                                                          INNER JOIN Viagem V ( NOLOCK ) ON M.cdViag = V.cdViag 
                                                          WHERE   M.cdMonit = @cdMonit
                                                            AND V.flSituacao in (0,1) ");
 
-                        if (XMLreader.HasRows)
+                        if (ldrConsulta.HasRows)
                         {
-                            XMLreader.Read();
-                            _cdViag = int.Parse(XMLreader["cdViag"].ToString());
-                            XMLreader.Close();
+                            ldrConsulta.Read();
+                            _cdViag = int.Parse(ldrConsulta["cdViag"].ToString());
+                            ldrConsulta.Close();
 
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdViag", _cdViag);
 
-                            XMLreader = BD.selectDataReader(" SELECT  GR.flLerAutoMacros FROM Viagem V ( NOLOCK )" +
+                            ldrConsulta = BD.selectDataReader(" SELECT  GR.flLerAutoMacros FROM Viagem V ( NOLOCK )" +
                                                             " INNER JOIN GerRiscoCli GR ( NOLOCK )" +
                                                             " ON V.cdGerRiscoCli = GR.cdGerRiscoCli" +
                                                             " WHERE   V.cdViag = @cdViag");
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoMacros"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoMacros"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                         else
                         {
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                             BD.Comando.Parameters.Clear();
                             BD.Comando.Parameters.AddWithValue("cdMonit", pcodigoMonitoracao);
 
-                            XMLreader = BD.selectDataReader(" SELECT  C.flLerAutoMacrosSemViag FROM Monitoracao M ( NOLOCK )" +
+                            ldrConsulta = BD.selectDataReader(" SELECT  C.flLerAutoMacrosSemViag FROM Monitoracao M ( NOLOCK )" +
                                                             " INNER JOIN Cliente C ( NOLOCK )" +
                                                             " ON M.CdCli = C.CdCli" +
                                                             " WHERE   M.cdMonit = " + pcodigoMonitoracao.ToString());
 
-                            if (XMLreader.HasRows)
+                            if (ldrConsulta.HasRows)
                             {
-                                XMLreader.Read();
-                                if (XMLreader["flLerAutoMacrosSemViag"].ToString() == "1")
+                                ldrConsulta.Read();
+                                if (ldrConsulta["flLerAutoMacrosSemViag"].ToString() == "1")
                                     retorno = true;
                             }
-                            XMLreader.Close();
+                            ldrConsulta.Close();
                         }
                     }
                     // On the 'A' and 'M' paths the reader is already closed here, and a second
                     // Close is harmless.
-                    XMLreader.Close();
+                    ldrConsulta.Close();
                     BD.FechaConexao();
                 }
             }
