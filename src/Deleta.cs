@@ -30,7 +30,6 @@ namespace ClasseBiblioteca
                     vBD.Comando.Parameters.AddWithValue("@CdEmpRastrea", pcodigoEmpRastreamento);
                     vBD.Comando.Parameters.AddWithValue("@cdVeic", pcondigoVeiculo);
                     vDeletar = vBD.executaSQL(@" DELETE StatusEventoVeiculo WHERE cdEmpRastrea = @cdEmpRastrea and cdVeic = @cdVeic", 1);
-                    vBD.FechaConexao();
                 }
             }
             catch (Exception ex)
@@ -39,7 +38,7 @@ namespace ClasseBiblioteca
             }
             finally
             {
-                // The connection is also given back when a delete throws.
+                // The connection is given back here, also when a delete throws.
                 vBD.FechaConexao();
             }
 
@@ -126,8 +125,6 @@ namespace ClasseBiblioteca
                         vBD.executaSQL(@" DELETE MacroOmnilink WHERE cdEmpRastrea	= " + pcodigoEmpRastrea.ToString() +
                                               "		          and nrContaEmpRastr	= '" + pnumeroContaEmpRastrea.ToString() + "'", 1);
                     }
-
-                    vBD.FechaConexao();
                 }
             }
             catch (Exception ex)
@@ -136,7 +133,7 @@ namespace ClasseBiblioteca
             }
             finally
             {
-                // The connection is also given back when a delete throws.
+                // The connection is given back here, also when a delete throws.
                 vBD.FechaConexao();
             }
 
@@ -171,8 +168,6 @@ namespace ClasseBiblioteca
                         vBD.executaSQL(@" DELETE MacroOmnilink WHERE cdEmpRastrea	= " + pcodigoEmpRastrea.ToString() +
                                               "		          and nrContaEmpRastr	= '" + pnumeroContaEmpRastrea.ToString() + "'", 1);
                     }
-                    
-                    vBD.FechaConexao();
                 }
             }
             catch (Exception ex)
@@ -181,7 +176,7 @@ namespace ClasseBiblioteca
             }
             finally
             {
-                // The connection is also given back when a delete throws.
+                // The connection is given back here, also when a delete throws.
                 vBD.FechaConexao();
             }
 
@@ -204,7 +199,6 @@ namespace ClasseBiblioteca
                 {
                     vBD.Comando.Parameters.AddWithValue("@cdViag", pcodigoViagem);
                     vDeletar = vBD.executaSQL(@" DELETE alvoEmbarcado WHERE cdViag = @cdViag", 1);
-                    vBD.FechaConexao();
                 }
             }
             catch (Exception ex)
@@ -215,7 +209,7 @@ namespace ClasseBiblioteca
             }
             finally
             {
-                // The connection is also given back when a delete throws.
+                // The connection is given back here, also when a delete throws.
                 vBD.FechaConexao();
             }
 

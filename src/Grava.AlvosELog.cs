@@ -135,7 +135,6 @@ namespace ClasseBiblioteca
 										@dsRua, @nrRua, @dsBairro, @nrCEP, @nrFone1, @nrFone2, getdate(), @CdOp, 
 										@CdCid, @cdApoio, @cdDoc, @cdViag, @cdTpAlvo, @dsNome)", 1);
 					#endregion
-					transaction.FechaConexao();
 				}
 			}
 			catch (Exception e)
@@ -152,8 +151,8 @@ namespace ClasseBiblioteca
 			}
 			finally
 			{
-				// A coordinate that is not a number throws after the connection opened, so it is
-				// given back here too.
+				// The connection is given back here, also when a coordinate that is not a number
+				// throws after the connection opened.
 				transaction.FechaConexao();
 			}
 			return retorno;
